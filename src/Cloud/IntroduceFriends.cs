@@ -1,0 +1,21 @@
+using Parse;
+
+namespace Cloud
+{
+	public class IntroduceFriends
+	{
+		public class Response : Cloud.Response
+		{
+		}
+		
+		public static Call CallAsync()
+		{
+			// The call has no request and the response has no fields, so only Result matters.
+			var call = Backbone.CreateCall<Response> ("IntroduceFriends");
+			return call.Execute ();		
+		}	
+		
+	}
+	
+	
+}

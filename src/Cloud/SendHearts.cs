@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using Parse;
+
+namespace Cloud
+{
+	public class SendHearts 
+	{
+		public class Request
+		{
+			public List<string> ReceiverIds;
+		}
+		
+		public class Response : Response<Request>
+		{
+			public List<string> SuccessIds;
+			public List<string> NotReceivedYetIds;
+			public List<string> NotEnoughTimeIds;
+			public DateTime Time;
+			
+			public override void Serialize(Json json)
+			{
+				// A negative Result stops parsing, so the lists stay null and Time keeps its
+				// default. Callers must check Result before reading them.
+				if (Result < 0) return;
+				
+				SuccessIds = json.GetList<string>("SuccessIds");
+				NotReceivedYetIds = json.GetList<string>("NotReceivedYetIds");
+				NotEnoughTimeIds = json.GetList<string>("NotEnoughTimeIds");
+				Time = json.GetDateTime("Time");				
+			}
+		}	
+		
+		public static Call CallAsync(List<string> receiverIds)
+		{
+			var request = new Request ();
+			request.ReceiverIds = receiverIds;
+			// The server function name must match the cloud function exactly.
+			var call = Backbone.CreateCallEx<Request, Response> ("SendHearts", request);
+			// ReceiverIds is also recorded in History, which stays with the call.
+			call.History.Add ("ReceiverIds", receiverIds);
+			return call.Execute ();		
+		}	
+	}
+	
+}

@@ -1,0 +1,37 @@
+namespace Cloud
+{
+	public class UseCoupon
+	{
+		public class Request
+		{
+			public string Code;
+		}
+		
+		public class Response : Response<Request>
+		{
+			public string EventId;
+			public string ItemType;
+			public int BundleCount;
+			
+			public override void Serialize(Json json)
+			{
+				// On a negative Result EventId and ItemType stay null and BundleCount stays 0.
+				if (Result < 0) return;
+				EventId = json.GetString("EventId");
+				ItemType = json.GetString("ItemType");
+				BundleCount = json.GetInt("BundleCount");
+			}
+		}	
+		
+		public static Call CallAsync(string code)
+		{
+			var request = new Request ();
+			request.Code = code;
+
+			var call = Backbone.CreateCallEx<Request, Response>("UseCoupon", request);
+			// The coupon code is recorded in History exactly as entered.
+			call.History.Add ("Code", code);
+			return call.Execute ();		
+		}	
+	}
+}

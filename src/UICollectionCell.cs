@@ -1,0 +1,18 @@
+using UnityEngine;
+
+using WaterToss.GameData;
+using WaterToss.Model;
+using WaterToss.GameInfo;
+
+public class UICollectionCell : MonoBehaviour
+{
+	public UIButton bgButton;
+	public UISprite iconSprite;
+
+	private Collection _collection;
+
+	/// <summary>
+	/// Set by UICollectionSetCell to the Collection this cell currently shows.
+	/// </summary>
+	public Collection col			{ get { return _collection; }	set { _collection = value; } }
+}

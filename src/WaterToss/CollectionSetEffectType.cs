@@ -1,0 +1,20 @@
+namespace WaterToss
+{
+	public enum CollectionSetEffectType
+	{
+		/// <summary>
+		/// Zero, so a default-initialized value means no bonus.
+		/// </summary>
+		None,
+		StageTimeLimit,
+		MagnetDuration,
+		VortexDuration,
+		ClockDuration,
+		GoldDoubleProbability,
+		AirplaneSpeed,
+		BonusGameMultiplier,
+		StageRetryTimeBonus,
+		BonusGameGold,
+		CollectionDropProbability,
+	}
+}
