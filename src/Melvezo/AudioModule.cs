@@ -47,8 +47,8 @@ namespace Melvezo
 		[Handler]
 		public void Handler_SoundEvent(Effect message)
 		{
-			// A message whose param is not a string is ignored.
-			string effectName = message.param as string;
+			// A message whose First is not a string is ignored.
+			string effectName = message.First as string;
 			if (effectName != null)
 			{
 				PlaySoundByEvent(effectName);
@@ -62,7 +62,7 @@ namespace Melvezo
 		[Handler]
 		public void Handler_BGMEvent(BGM message)
 		{
-			string bgmName = message.param as string;
+			string bgmName = message.First as string;
 			if (bgmName != null)
 			{
 				PlayBGM(bgmName, message.isLoop);

@@ -102,6 +102,29 @@ public class BitField
   public uint[]      Data            { get { return Bits; } }
 
   //============================================================
+  // Index of the first / last set bit; -1 when none is set.
+  //============================================================
+  public int First
+    {
+    get
+      {
+      for( int i=0; i<BitCount; ++i )
+        if( Get(i) ) return i;
+      return -1;
+      }
+    }
+
+  public int Last
+    {
+    get
+      {
+      for( int i=BitCount-1; i>=0; --i )
+        if( Get(i) ) return i;
+      return -1;
+      }
+    }
+
+  //============================================================
   // Resize, Init
   //============================================================
   public void Resize(int newCount)

@@ -141,9 +141,9 @@ namespace Melvezo
             bool hasHandlers = false;
             bool handled = false;
 
-            if(message.Name != null)
+            if(message.First != null)
             {
-                var infoes = nameToHandlerInfoes.GetOrDefault(message.Name);
+                var infoes = nameToHandlerInfoes.GetOrDefault(message.First);
                 if(infoes != null)
                 {
                     foreach(var info in infoes)
@@ -334,7 +334,7 @@ namespace Melvezo
 
         public bool Register(System.Type type, object messageName, object handler)
         {
-            return DoRegister(type, handler, messageName, 3000);
+            return DoRegister(type, messageName, handler, 3000);
         }
 
         public bool Register(System.Type type, object handler, HandlerPriority priority)
@@ -344,7 +344,7 @@ namespace Melvezo
 
         public bool Register(System.Type type, object messageName, object handler, HandlerPriority priority)
         {
-            return DoRegister(type, handler, messageName, (int)priority);
+            return DoRegister(type, messageName, handler, (int)priority);
         }
 
         public bool Register(System.Type type, object handler, int priority)
@@ -354,7 +354,7 @@ namespace Melvezo
 
         public bool Register(System.Type type, object messageName, object handler, int priority)
         {
-            return DoRegister(type, handler, messageName, priority);
+            return DoRegister(type, messageName, handler, priority);
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace Melvezo
         
         public bool Unregister(System.Type type, object messageName, object handler)
         {
-            return DoUnregister(type, handler, messageName, 3000);
+            return DoUnregister(type, messageName, handler, 3000);
         }
 
         public bool Unregister(System.Type type, object handler, HandlerPriority priority)
@@ -437,7 +437,7 @@ namespace Melvezo
 
         public bool Unregister(System.Type type, object messageName, object handler, HandlerPriority priority)
         {
-            return DoUnregister(type, handler, messageName, (int)priority);
+            return DoUnregister(type, messageName, handler, (int)priority);
         }
 
         public bool Unregister(System.Type type, object handler, int oldPriority)
@@ -447,7 +447,7 @@ namespace Melvezo
 
         public bool Unregister(System.Type type, object messageName, object handler, int oldPriority)
         {
-            return DoUnregister(type, handler, messageName, oldPriority);
+            return DoUnregister(type, messageName, handler, oldPriority);
         }
 
         /// <summary>
@@ -517,7 +517,7 @@ namespace Melvezo
 
             foreach(var running in runningStack)
             {
-                Debug.LogFormat("  {0} / {1} / {2}", running.GetType().Name, running.Name, running.Tag);
+                Debug.LogFormat("  {0} / {1} / {2}", running.GetType().Name, running.First, running.Second);
             }
         }
 
@@ -552,8 +552,8 @@ namespace Melvezo
             var group = typeToHandlerGroups.GetOrDefault(message.GetType());
             if(group != null)
             {
-                message.Name = messageName;
-                message.Tag = handlerName;
+                message.First = messageName;
+                message.Second = handlerName;
                 runningStack.Push(message);
                 // If a handler throws, Pop is skipped and the message stays on the running stack.
                 bool result = group.Handle(message);

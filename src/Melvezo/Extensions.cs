@@ -267,4 +267,64 @@ namespace Melvezo
             return false;
         }
     }
+
+    public static class DictionaryExtMethod
+    {
+        /// <summary>
+        /// default(TValue) when the key is missing.
+        /// </summary>
+        public static TValue GetOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> self, TKey key)
+        {
+            TValue value;
+            return self.TryGetValue(key, out value) ? value : default(TValue);
+        }
+
+        /// <summary>
+        /// True when the key was new.
+        /// </summary>
+        public static bool AddOrUpdate<TKey, TValue>(this Dictionary<TKey, TValue> self, TKey key, TValue value)
+        {
+            bool added = !self.ContainsKey(key);
+            self[key] = value;
+            return added;
+        }
+
+        /// <summary>
+        /// False, leaving the old value, when the key exists.
+        /// </summary>
+        public static bool AddIfNotExist<TKey, TValue>(this Dictionary<TKey, TValue> self, TKey key, TValue value)
+        {
+            return self.TryAdd(key, value);
+        }
+
+        /// <summary>
+        /// False when the old key is missing or the new one is taken.
+        /// </summary>
+        public static bool Rename<TKey, TValue>(this Dictionary<TKey, TValue> self, TKey oldKey, TKey newKey)
+        {
+            TValue value;
+            if(self.ContainsKey(newKey) || !self.TryGetValue(oldKey, out value))
+            {
+                return false;
+            }
+
+            self.Remove(oldKey);
+            self.Add(newKey, value);
+            return true;
+        }
+    }
+
+
+    public static class ReflectionExtMethod
+    {
+        public static T GetAttribute<T>(this System.Reflection.MemberInfo self, bool inherit) where T : System.Attribute
+        {
+            return System.Attribute.GetCustomAttribute(self, typeof(T), inherit) as T;
+        }
+
+        public static bool HasAttribute<T>(this System.Reflection.MemberInfo self) where T : System.Attribute
+        {
+            return System.Attribute.IsDefined(self, typeof(T));
+        }
+    }
 }

@@ -159,7 +159,7 @@ namespace Melvezo
 			Dispatcher dispatcher = m_stateDispatcherTable.GetOrDefault(m_currentState);
 			if (dispatcher != null)
 			{
-				dispatcher.Dispatch(message, message.param, message.sender);
+				dispatcher.Dispatch(message, message.First, message.Second);
 			}
 			return false;
 		}
@@ -184,10 +184,9 @@ namespace Melvezo
 					continue;
 				}
 
-				if (GameSystem.messaging.Register(attribute.channel
+				if (GameSystem.dispatcher.Register(attribute.channel
 					, (System.Func<MessageBase, bool>)func
-					, attribute.isFirst
-					, attribute.isTransactional) == false)
+					, attribute.priority) == false)
 				{
 					Debug.LogError("FSM.RegisterFSMInput(): Failed To Register: "
 						+ classType.Name);
@@ -205,10 +204,9 @@ namespace Melvezo
 			foreach (var attribute in attributes)
 			{
 				if (attribute.isDerived == false) continue;
-				GameSystem.messaging.Unregister(attribute.channel
+				GameSystem.dispatcher.Unregister(attribute.channel
 					, (System.Func<MessageBase, bool>)func
-					, attribute.isFirst
-					, attribute.isTransactional);
+					, attribute.priority);
 			}
 		}
 
@@ -250,7 +248,7 @@ namespace Melvezo
 				}
 				
 
-				if (dispatcher.Register(paramType, methodDelegate, attrib.isFirst) == false)
+				if (dispatcher.Register(paramType, methodDelegate) == false)
 				{
 					Debug.LogError("FSM.RegisterFSMHandler(): Register Fail: " + classType.Name + "." + methodInfo.Name);
 					continue;
@@ -302,7 +300,7 @@ namespace Melvezo
 					continue;
 				}
 
-				dispatcher.Unregister(paramType, handler, attrib.isFirst);
+				dispatcher.Unregister(paramType, handler);
 			}
 		}
 	}

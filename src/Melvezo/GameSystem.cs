@@ -73,9 +73,9 @@ namespace Melvezo
 
 			for(int i = 0; i < sceneConfigFiles.Length; i++) {
 				SceneConfigFile sceneConfigFile = sceneConfigFiles[i];
-				for(int j = 0; j < sceneConfigFile.keyValues.Count; j++) {
-					SceneConfigFile.KeyValue keyValue = sceneConfigFile.keyValues[j];
-					config.Add(keyValue.key, keyValue.val);
+				for(int j = 0; j < sceneConfigFile.dataList.Count; j++) {
+					SceneConfigFile.KeyValue keyValue = sceneConfigFile.dataList[j];
+					config.Add(keyValue.key, keyValue.value);
 				}
 			}
 

@@ -58,7 +58,7 @@ namespace Melvezo
 			}
 
 			// Handlers accumulate; nothing here removes them.
-			comp.onEnabled += handler;
+			comp.EnableDlgt += handler;
 		}
 	}
 }

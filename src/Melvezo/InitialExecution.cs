@@ -148,7 +148,7 @@ namespace Melvezo
 		protected virtual void InitializeExecution()
 		{
             // Set before any other startup step runs.
-            GameSystem.InitialExecution = this;
+            GameSystem.coroutineProcessor = this;
 
             LastExecution Obj = GetComponent<LastExecution>();
             if (Obj == null)

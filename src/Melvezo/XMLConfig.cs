@@ -19,8 +19,8 @@ namespace Melvezo
 		public void Parse(string text) 
 		{
 			XMLInStream stream = new XMLInStream(text);
-			for(int index = 0; index < stream.ࢵ.ࣄ.Count; index++) {
-				XMLNode node = stream.ࢵ.ࣄ[index];
+			for(int index = 0; index < stream.Root.Children.Count; index++) {
+				XMLNode node = stream.Root.Children[index];
 				ReadNode(node, string.Empty);
 			}
 		}		
@@ -29,20 +29,20 @@ namespace Melvezo
 		{
 			// Top-level names stand alone; child b of a becomes a.b, the same key as attribute b
 			// of a.
-			string key = ((prefix.IsNullOrEmpty())? node.fld: (prefix + '.' + node.fld));
+			string key = ((prefix.IsNullOrEmpty())? node.Name: (prefix + '.' + node.Name));
 			
 			// On a repeated key the first value stays; later ones only log a warning.
-			if(!ࠁ.AddIfNotExist(key, node.fle)) {
+			if(!MapList.AddIfNotExist(key, node.Value)) {
 				UnityEngine.Debug.LogWarning("XMLConfig.Read(): SameKey: " + key);
 			}
-			foreach(var attribute in node.ࡥ) {
+			foreach(var attribute in node.Attributes) {
 				string attributeKey = key + '.' + attribute.Key;
-				if(!ࠁ.AddIfNotExist(attributeKey, attribute.Value)) {
+				if(!MapList.AddIfNotExist(attributeKey, attribute.Value)) {
 					UnityEngine.Debug.LogWarning("XMLConfig.Read(): SameKey: " + attributeKey);
 				}
 			}
-			for(int index = 0; index < node.ࣄ.Count; index++) {
-				XMLNode child = node.ࣄ[index];
+			for(int index = 0; index < node.Children.Count; index++) {
+				XMLNode child = node.Children[index];
 				ReadNode(child, key);
 			}
 		}
