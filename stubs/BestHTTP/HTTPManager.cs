@@ -1,5 +1,5 @@
 // Stand-in for BestHTTP's HTTPManager: the shared client and the queue of finished requests.
-// The host calls OnUpdate once a frame on the main thread; that is where request callbacks run.
+// As in BestHTTP, a hidden updater object calls OnUpdate once a frame on the main thread; request callbacks run there.
 using System;
 using System.Collections.Concurrent;
 using System.Net.Http;
@@ -15,9 +15,18 @@ namespace BestHTTP
 
 		static readonly ConcurrentQueue<Action> finished = new ConcurrentQueue<Action>();
 
+		static UnityEngine.GameObject updater;
+
 		internal static void Enqueue(Action callback)
 		{
 			finished.Enqueue(callback);
+		}
+
+		// Made on the main thread when a request is sent.
+		internal static void EnsureUpdater()
+		{
+			if (updater == null)
+				updater = new UnityEngine.GameObject("HTTPUpdateDelegator", typeof(HTTPUpdateDelegator));
 		}
 
 		public static void OnUpdate()
@@ -34,6 +43,14 @@ namespace BestHTTP
 					UnityEngine.Debug.LogError("BestHTTP callback: " + e);
 				}
 			}
+		}
+	}
+
+	public class HTTPUpdateDelegator : UnityEngine.MonoBehaviour
+	{
+		void Update()
+		{
+			HTTPManager.OnUpdate();
 		}
 	}
 }

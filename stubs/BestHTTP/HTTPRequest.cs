@@ -33,6 +33,7 @@ namespace BestHTTP
 
 		public HTTPRequest Send()
 		{
+			HTTPManager.EnsureUpdater();
 			Task.Run(async () =>
 			{
 				try
