@@ -1,32 +1,220 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using Melvezo;
+using PathologicalGames;
 using UnityEngine;
 
 /// <summary>
-/// The boot scene as blank placeholders, made from what the game's code declares: an object at the
-/// path of every [SceneInjection] field, with that field's component, and the scene's single
-/// components. Engine scenes are not rebuilt; nothing here draws.
+/// The boot scene as blank placeholders, made from what the game's code declares and nothing else:
+/// an object at the path of every [SceneInjection] field, with that field's component; a UIELayer for
+/// every layer name the code shows, hides or handles Showing/Showed for; an object with a
+/// UIEEventDispatcher under a UIPanel for every "PANEL/OBJECT" name of a UI-event handler; the scene's
+/// single components; and in the Repository a blank placeholder for every asset name the code looks
+/// up there. Engine scenes are not rebuilt; nothing here draws.
 /// </summary>
 public static class PlaceholderScene
 {
+	const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+	const int ArrayPlaceholderLength = 4;
+
+	static Assembly gameAssembly;
+	static readonly List<GameObject> roots = new List<GameObject>();
+
+	/// <summary>
+	/// Made while every new root is inactive, then woken at once, as a loaded scene is.
+	/// </summary>
 	public static void Build(Assembly game)
 	{
+		gameAssembly = game;
+		roots.Clear();
+		var layers = new SortedSet<string>();
+		var uiEvents = new SortedSet<string>();
+		var injections = new List<SceneInjectionAttribute>();
+		var injectionTypes = new List<Type>();
 		foreach (Type type in game.GetTypes())
 		{
-			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			foreach (FieldInfo field in type.GetFields(Members))
 			{
 				var injection = field.GetCustomAttribute<SceneInjectionAttribute>(false);
 				if (injection != null)
-					Ensure(injection.path, field.FieldType);
+				{
+					injections.Add(injection);
+					injectionTypes.Add(field.FieldType);
+				}
+			}
+			foreach (MethodInfo method in type.GetMethods(Members))
+			{
+				var handler = method.GetCustomAttribute<HandlerAttribute>(false);
+				ParameterInfo[] parameters = method.GetParameters();
+				if (handler == null || !(handler.Name is string) || parameters.Length != 1)
+					continue;
+				Type message = parameters[0].ParameterType;
+				if (message == typeof(UIELayerManager.Showed) || message == typeof(UIELayerManager.Showing))
+					layers.Add((string)handler.Name);
+				else if (message.DeclaringType == typeof(UIEEventDispatcher) && ((string)handler.Name).Contains("/"))
+					uiEvents.Add((string)handler.Name);
 			}
 		}
 
-		Ensure(new[] { "Repository" }, typeof(Repository));
+		var assets = new Dictionary<string, Type>();
+		var pools = new SortedSet<string>();
+		var calls = new List<CodeScan.Call>(CodeScan.Calls(game));
+		// A method that passes one of its parameters on to a lookup, directly or through another
+		// such method, is a lookup too, for that parameter.
+		var forwarders = new Dictionary<MethodBase, Dictionary<int, MethodBase>>();
+		for (bool grown = true; grown;)
+		{
+			grown = false;
+			foreach (CodeScan.Call call in calls)
+				foreach (var lookup in Lookups(call, forwarders))
+				{
+					if (!(lookup.Value is int) || call.Caller.GetParameters()[(int)lookup.Value].ParameterType != typeof(string))
+						continue;
+					if (!forwarders.ContainsKey(call.Caller))
+						forwarders[call.Caller] = new Dictionary<int, MethodBase>();
+					if (!forwarders[call.Caller].ContainsKey((int)lookup.Value))
+					{
+						forwarders[call.Caller][(int)lookup.Value] = lookup.Key;
+						grown = true;
+					}
+				}
+		}
+		foreach (CodeScan.Call call in calls)
+			foreach (var lookup in Lookups(call, forwarders))
+				if (lookup.Value is string)
+					Collect(lookup.Key, (string)lookup.Value, call.NextComponent, layers, pools, assets);
+
+		// A name held in a constant, a field or a table of the looking-up class: every name-like
+		// literal of that class and its subclasses, as the kind of asset its lookups ask for.
+		foreach (CodeScan.Call call in calls)
+		{
+			object name = call.Arguments.Count > 0 ? call.Arguments[call.Arguments.Count - 1] : null;
+			if (call.Literal != null || !IsAssetLookup(call.Callee) || (name is int && call.Caller.GetParameters()[(int)name].ParameterType == typeof(string)))
+				continue;
+			Type asset = call.Callee.IsGenericMethod ? ((MethodInfo)call.Callee).GetGenericArguments()[0] : call.NextComponent ?? typeof(GameObject);
+			foreach (Type owner in game.GetTypes())
+				if (call.Caller.DeclaringType.IsAssignableFrom(owner))
+					foreach (string literal in CodeScan.Literals(owner))
+						if (System.Text.RegularExpressions.Regex.IsMatch(literal, "^[A-Za-z][A-Za-z0-9_]*$") && (!assets.ContainsKey(literal) || assets[literal] == typeof(GameObject)))
+							assets[literal] = asset;
+		}
+
+		GameObject uiRoot = Ensure(new[] { "UIRoot" }, typeof(UIELayerManager));
+		Ensure(new[] { "UIRoot", "Camera" }, typeof(UICamera));
+		foreach (string layer in layers)
+		{
+			GameObject panel = Ensure(new[] { "UIRoot", layer + "_Panel" }, typeof(UIPanel));
+			if (panel.GetComponent<UIELayer>() == null)
+				panel.AddComponent<UIELayer>().Name = layer;
+			// The popup layer is the top one (IdleMessageController waits while a layer at or above it is open).
+			panel.GetComponent<UIELayer>().Priority = layer == "Popup" ? 1 : 0;
+			// Layers start hidden; the game shows them.
+			panel.SetActive(false);
+		}
+		for (int i = 0; i < injections.Count; i++)
+			Ensure(injections[i].path, injectionTypes[i]);
+		foreach (string name in uiEvents)
+		{
+			string[] path = name.Split('/');
+			GameObject panel = GameObjectEx.Find(false, path[0]) ?? Ensure(new[] { "UIRoot", path[0] });
+			if (panel.GetComponent<UIPanel>() == null)
+				panel.AddComponent<UIPanel>();
+			// Every object of that name under the panel: a name can stand in several windows of one panel.
+			Ensure(new[] { path[0], path[1] });
+			foreach (Transform target in panel.GetComponentsInChildren<Transform>(true))
+				if (target.name == path[1] && target.GetComponent<UIEEventDispatcher>() == null)
+					AddPlaceholder(target.gameObject, typeof(UIEEventDispatcher));
+		}
+
+		foreach (string pool in pools)
+			Ensure(new[] { "Pools", pool }, typeof(SpawnPool));
+		Ensure(new[] { "MasterAudio" }, typeof(MasterAudio));
+		Ensure(new[] { "Parse" }, typeof(Parse.ParseInitializeBehaviour));
+
+		var repository = (Repository)Ensure(new[] { "Repository" }, typeof(Repository)).GetComponent(typeof(Repository));
+		GameObject holder = Ensure(new[] { "Repository", "Assets" });
+		holder.SetActive(false);
+		// A name the scene already holds is an object of the scene, not an asset.
+		foreach (var asset in assets)
+			if (GameObjectEx.Find(false, asset.Key) == null)
+				repository.resources.Add(MakeAsset(asset.Key, asset.Value, holder.transform));
+
+		foreach (GameObject root in roots)
+			root.SetActive(true);
+		roots.Clear();
+	}
+
+	/// <summary>
+	/// For a call to a lookup (or a method that forwards to one): the lookup, with the name argument
+	/// it gets here, a literal or the caller's parameter.
+	/// </summary>
+	static IEnumerable<KeyValuePair<MethodBase, object>> Lookups(CodeScan.Call call, Dictionary<MethodBase, Dictionary<int, MethodBase>> forwarders)
+	{
+		int count = call.Callee.GetParameters().Length;
+		int first = count - call.Arguments.Count;
+		if (call.Callee.DeclaringType == typeof(UIELayerManager) || IsPoolLookup(call.Callee) || IsAssetLookup(call.Callee))
+		{
+			// The name is the first argument; the literal loaded last stands for it where it is the only one.
+			object name = first <= 0 && call.Arguments.Count > 0 ? call.Arguments[-first] : call.Literal;
+			if (name != null)
+				yield return new KeyValuePair<MethodBase, object>(call.Callee, name);
+		}
+		else if (forwarders.ContainsKey(call.Callee))
+		{
+			// Loaded values are taken as the last arguments, after any computed ones.
+			foreach (var forward in forwarders[call.Callee])
+				if (forward.Key >= first && forward.Key - first < call.Arguments.Count)
+					yield return new KeyValuePair<MethodBase, object>(forward.Value, call.Arguments[forward.Key - first]);
+		}
+	}
+
+	static bool IsPoolLookup(MethodBase callee)
+	{
+		Type type = callee.DeclaringType;
+		return callee.Name == "get_Item" && type != null && type.IsGenericType && type.GetGenericArguments().Length == 2 && typeof(SpawnPool).IsAssignableFrom(type.GetGenericArguments()[1]);
+	}
+
+	static bool IsAssetLookup(MethodBase callee)
+	{
+		return callee.DeclaringType == typeof(Repository) && callee.Name != "Contains" && callee.IsStatic;
+	}
+
+	static void Collect(MethodBase callee, string name, Type next, SortedSet<string> layers, SortedSet<string> pools, Dictionary<string, Type> assets)
+	{
+		if (callee.DeclaringType == typeof(UIELayerManager) && callee.Name != "Reposition")
+			layers.Add(name);
+		else if (IsPoolLookup(callee))
+			pools.Add(name);
+		else if (IsAssetLookup(callee))
+		{
+			Type asset = callee.IsGenericMethod ? ((MethodInfo)callee).GetGenericArguments()[0] : typeof(GameObject);
+			if (asset == typeof(GameObject) || asset == typeof(UnityEngine.Object))
+				asset = next ?? typeof(GameObject);
+			if (!assets.ContainsKey(name) || assets[name] == typeof(GameObject))
+				assets[name] = asset;
+		}
+	}
+
+	/// <summary>
+	/// A blank asset: a texture, or an object under the inactive holder (so it runs nothing until it
+	/// is instantiated) with the component asked for, whose component fields point at blank children.
+	/// </summary>
+	static UnityEngine.Object MakeAsset(string name, Type type, Transform holder)
+	{
+		if (typeof(Texture).IsAssignableFrom(type))
+			return new Texture2D(1, 1) { name = name };
+
+		GameObject asset = new GameObject(name);
+		asset.transform.SetParent(holder, false);
+		AddPlaceholder(asset, type);
+		return asset;
 	}
 
 	/// <summary>
 	/// The object at the path (made where missing), with a component of the type where it is one.
+	/// The first name is found anywhere, each later one below the one before.
 	/// </summary>
 	public static GameObject Ensure(string[] path, Type componentType = null)
 	{
@@ -35,27 +223,70 @@ public static class PlaceholderScene
 		{
 			if (string.IsNullOrEmpty(name))
 				continue;
-			Transform found = current == null ? Find(name) : GameObjectEx.FindDescendant(current.transform, name, false);
+			Transform found = current == null ? GameObjectEx.Find(false, name)?.transform : GameObjectEx.FindDescendant(current.transform, name, false);
 			if (found == null)
 			{
 				found = new GameObject(name).transform;
 				if (current != null)
 					found.SetParent(current.transform, false);
+				else
+				{
+					found.gameObject.SetActive(false);
+					roots.Add(found.gameObject);
+				}
 			}
 			current = found.gameObject;
 		}
 
-		if (current != null && componentType != null && typeof(Component).IsAssignableFrom(componentType)
-			&& componentType != typeof(Transform) && !componentType.IsAbstract && current.GetComponent(componentType) == null)
-		{
-			current.AddComponent(componentType);
-		}
+		if (current != null && componentType != null && current.GetComponent(componentType) == null)
+			AddPlaceholder(current, componentType);
 		return current;
 	}
 
-	static Transform Find(string name)
+	/// <summary>
+	/// Adds the component; a game component's empty public component fields point at blank children
+	/// named after the fields.
+	/// </summary>
+	static void AddPlaceholder(GameObject target, Type type, int depth = 0)
 	{
-		GameObject found = GameObjectEx.Find(false, name);
-		return found == null ? null : found.transform;
+		if (!typeof(Component).IsAssignableFrom(type) || type == typeof(Transform) || type.IsAbstract)
+			return;
+		Component component = target.AddComponent(type);
+		// NGUI delivers touches to a widget through its collider.
+		if ((type == typeof(UIEEventDispatcher) || typeof(UIButton).IsAssignableFrom(type) || type == typeof(UIImageButton) || type == typeof(UIToggle)
+			|| type == typeof(UIInput) || typeof(UIProgressBar).IsAssignableFrom(type)) && target.GetComponent<Collider>() == null)
+			target.AddComponent<BoxCollider>();
+		if (type.Assembly != gameAssembly || depth > 1)
+			return;
+		foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+		{
+			Type fieldType = field.FieldType;
+			if (field.GetValue(component) != null && !fieldType.IsArray)
+				continue;
+			if (typeof(Texture).IsAssignableFrom(fieldType))
+				field.SetValue(component, new Texture2D(1, 1) { name = field.Name });
+			// An array of components (a row of cells) gets a few blank children.
+			Type element = fieldType.IsArray ? fieldType.GetElementType() : null;
+			if (element != null && typeof(Component).IsAssignableFrom(element) && element != typeof(Transform) && !element.IsAbstract
+				&& ((field.GetValue(component) as Array)?.Length ?? 0) == 0)
+			{
+				Array row = Array.CreateInstance(element, ArrayPlaceholderLength);
+				for (int i = 0; i < row.Length; i++)
+				{
+					GameObject cell = new GameObject(field.Name + i);
+					cell.transform.SetParent(target.transform, false);
+					AddPlaceholder(cell, element, depth + 1);
+					row.SetValue(cell.GetComponent(element), i);
+				}
+				field.SetValue(component, row);
+			}
+			if (fieldType.IsAbstract || !(typeof(Component).IsAssignableFrom(fieldType) || fieldType == typeof(GameObject)))
+				continue;
+			GameObject child = new GameObject(field.Name);
+			child.transform.SetParent(target.transform, false);
+			if (fieldType != typeof(GameObject))
+				AddPlaceholder(child, fieldType, depth + 1);
+			field.SetValue(component, fieldType == typeof(GameObject) ? (object)child : fieldType == typeof(Transform) ? child.transform : child.GetComponent(fieldType));
+		}
 	}
 }

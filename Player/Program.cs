@@ -108,8 +108,11 @@ public static class Program
 		return texts;
 	}
 
+	/// <summary>
+	/// The object at the path, an active one where there are several.
+	/// </summary>
 	public static GameObject Find(string path)
 	{
-		return GameObjectEx.Find(false, path.Split('/'));
+		return GameObjectEx.Find(true, path.Split('/')) ?? GameObjectEx.Find(false, path.Split('/'));
 	}
 }

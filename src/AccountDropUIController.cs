@@ -49,7 +49,7 @@ public class AccountDropUIController : SlidingPanelUIController
     [Handler("AccountDropUI")]
     void Handler_AccountDropUIController_Layer_Enabled(UIELayerManager.Showed e)
     {
-        if (e.showd == true)
+        if (e.Visible == true)
         {
             BeginPanelInnerTween();
             // The input is cleared on every show so an earlier confirmation is not reused.
@@ -61,7 +61,7 @@ public class AccountDropUIController : SlidingPanelUIController
     void Handler_AccountDropUI_Panel_Drop_Button(UIEEventDispatcher.Clicked e)
     {
         // Comparison is exact and case-sensitive against the localized string.
-        if (INT_InputLabel.value == Model.StringMap.Format(1710636u))
+        if (INT_InputLabel.value == Model.strings.Format(1710636u))
         {
             systemMessageController.ShowWaitingIndicator(true);
             Melvezo.GameSystem.Dispatch(new QueryDropOutAccount());
@@ -85,7 +85,7 @@ public class AccountDropUIController : SlidingPanelUIController
         systemMessageController.ShowWaitingIndicator(false);
         
         // On failure the panel stays open so the user can retry or cancel.
-        if (!message.Service_accountDropout)
+        if (message.exception || message.code < 0)
         {
             Melvezo.GameSystem.Dispatch(new AccountNotDroppedPopup());
             return;
@@ -94,7 +94,7 @@ public class AccountDropUIController : SlidingPanelUIController
         // Logout and local account removal happen before the popup, so closing it only needs to
         // quit.
         fbController.Logout();
-        Model.AccountData.Delete();
+        Model.storage.Delete();
         
         Melvezo.GameSystem.Dispatch(new AccountDroppedPopup(), "AccountDropUIContrller/AccountDeletedPopup", this);
         BeginPanelOuterTween();

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using WaterTank;
+using static WaterTank;
 using Melvezo;
-using WaterToss.GameData;
-using WaterToss.GameInfo;
+using static WaterToss.GameData;
+using static WaterToss.GameInfo;
 using WaterToss;
 
 // 업적 처리 관련 코드
@@ -41,7 +41,7 @@ public class AchievementController : Module
 		bool flag = 0 < this.pendingChanges;
 		if (flag)
 		{
-			Model.dsi.UpdateAchievements();
+			Model.gameInfo.UpdateAchievements();
 			GameSystem.Dispatch(new StorageController.RequestSave(), null, null);
 			GameSystem.Dispatch(new SyncController.RequestSync(), null, null);
 			this.pendingChanges = 0;
@@ -51,7 +51,7 @@ public class AchievementController : Module
 	[Handler("Map", HandlerPriority.VeryLate)]
 	private void Handler_Map(UIELayerManager.Showed message)
 	{
-		bool shown = message.ahz;
+		bool shown = message.Visible;
 		if (shown)
 		{
 			// The full scan runs once per controller lifetime, on the first map showing, to catch
@@ -63,9 +63,9 @@ public class AchievementController : Module
 				this.checkedAll = true;
 			}
 			this.UpdateDefault();
-			// At gzy 1 no stage has been cleared yet, so arrival goals are checked here in place
+			// At currentStage 1 no stage has been cleared yet, so arrival goals are checked here in place
 			// of the vehicle Arrived message.
-			bool flag2 = Model.dsi.gzy == 1;
+			bool flag2 = Model.gameInfo.currentStage == 1;
 			if (flag2)
 			{
 				this.UpdateStageArrived();
@@ -76,44 +76,44 @@ public class AchievementController : Module
 	[Handler(HandlerPriority.VeryLate)]
 	private void Handler_WaterTossController(WaterTossController.StageFinished message)
 	{
-		bool finished = message.ࡑ;
+		bool finished = message.isStageCleared;
 		if (finished)
 		{
-			MapController.Stage stage = AchievementController.MapControllerInstance.GetStage(Model.ࡕ.ࡵ);
+			MapController.Stage stage = AchievementController.MapControllerInstance.GetStage(Model.stageInfo.Id);
 			bool flag = stage == null;
 			if (!flag)
 			{
-				bool cleared = message.ࠍ;
+				bool cleared = message.isCurrentRecord;
 				if (cleared)
 				{
 					Achievement achievement = new Achievement
 					{
-						dqe = AchievementType.StageCleared
+						achievement = AchievementType.StageCleared
 					};
-					City city = Model.dsg.dpu.Find((City candidate) => candidate.drb == Model.ࡕ.ࡵ);
+					City city = Model.gameData.cityList.Find((City candidate) => candidate.stage == Model.stageInfo.Id);
 					bool flag2 = city != null;
 					if (flag2)
 					{
-						bool hasStamp = city.ࡅ;
+						bool hasStamp = city.isMajorCity;
 						if (hasStamp)
 						{
 							AchievementController.AchievementUnlocked msg = new AchievementController.AchievementUnlocked
 							{
-								crl = achievement,
-								ࡁ = RewardType.Stamp,
-								crm = Model.ࡕ.ࡵ
+								achievement = achievement,
+								rewardType = RewardType.Stamp,
+								rewardId = Model.stageInfo.Id
 							};
 							IdleMessageController.Enqueue(msg, null, null);
 						}
 						// The stage's unlock costume is attached only when the player has no entry
 						// for it, so clearing the same stage again gives no new unlock notice.
-						bool flag3 = city.ࠌ != 0 && !Model.dsi.haf.ContainsKey(city.ࠌ);
+						bool flag3 = city.costumeId != 0 && !Model.gameInfo.costumes.ContainsKey(city.costumeId);
 						if (flag3)
 						{
-							achievement.dqh = city.ࠌ;
+							achievement.costumeUnlock = city.costumeId;
 						}
 					}
-					// This ad hoc achievement has dqf 0, so it is never recorded as earned and can
+					// This ad hoc achievement has id 0, so it is never recorded as earned and can
 					// fire on every clear.
 					this.GainAchievements(achievement, false);
 				}
@@ -121,8 +121,8 @@ public class AchievementController : Module
 				// stars and region progress.
 				this.UpdateStampType();
 				this.UpdateStageCleared();
-				this.UpdateRegionClear(stage.ࢽ);
-				this.UpdateRegionStar(stage.ࢽ);
+				this.UpdateRegionClear(stage.region);
+				this.UpdateRegionStar(stage.region);
 				this.UpdateStar();
 			}
 		}
@@ -133,7 +133,7 @@ public class AchievementController : Module
 	{
 		// The shark goal only reads the score after a pinball stage, and a save is asked for even
 		// if nothing new was earned.
-		bool flag = Model.ࡕ.ࢼ == SimulationType.Pinball;
+		bool flag = Model.stageInfo.Type == SimulationType.Pinball;
 		if (flag)
 		{
 			this.UpdateFeedingShark();
@@ -146,12 +146,12 @@ public class AchievementController : Module
 	{
 		IdleMessageController.Enqueue(new AchievementController.AchievementUnlocked
 		{
-			crl = new Achievement
+			achievement = new Achievement
 			{
-				dqe = AchievementType.CollectionAchieved
+				achievement = AchievementType.CollectionAchieved
 			},
-			ࡁ = RewardType.Collection,
-			crm = message.ࣆ.ࣉ
+			rewardType = RewardType.Collection,
+			rewardId = message.collection.id
 		}, null, null);
 		this.pendingChanges++;
 		this.UpdateCollectionRelated();
@@ -178,7 +178,7 @@ public class AchievementController : Module
 	public static string GetConditionText(int key)
 	{
 		Achievement achievement;
-		bool flag = !Model.dsg.ࣈ.TryGetValue(key, out achievement);
+		bool flag = !Model.gameData.dictAchievement.TryGetValue(key, out achievement);
 		string result;
 		if (flag)
 		{
@@ -199,15 +199,15 @@ public class AchievementController : Module
 		{
 			return result;
 		}
-		switch (achievement.dqe)
+		switch (achievement.achievement)
 		{
 		case AchievementType.Default:
-			result = Model.dsn.Format(789395487u, new object[0]);
+			result = Model.strings.Format(789395487u, new object[0]);
 			break;
 		case AchievementType.FeedingShark:
 		{
-			int score = Convert.ToInt32(achievement.ࠑ[0]);
-			result = Model.dsn.Format(3871992445u, new object[]
+			int score = Convert.ToInt32(achievement.param[0]);
+			result = Model.strings.Format(3871992445u, new object[]
 			{
 				score
 			});
@@ -217,13 +217,13 @@ public class AchievementController : Module
 		{
 			string regionName = string.Empty;
 			Region region;
-			bool flag2 = Model.dsg.dpw.TryGetValue(Convert.ToInt32(achievement.ࠑ[0]), out region);
+			bool flag2 = Model.gameData.dictRegion.TryGetValue(Convert.ToInt32(achievement.param[0]), out region);
 			if (flag2)
 			{
-				regionName = region.ࠇ;
+				regionName = region.name;
 			}
-			int rate = Convert.ToInt32(achievement.ࠑ[1]);
-			result = Model.dsn.Format(3911876834u, new object[]
+			int rate = Convert.ToInt32(achievement.param[1]);
+			result = Model.strings.Format(3911876834u, new object[]
 			{
 				regionName,
 				rate
@@ -234,13 +234,13 @@ public class AchievementController : Module
 		{
 			string regionName = string.Empty;
 			Region region;
-			bool flag3 = Model.dsg.dpw.TryGetValue(Convert.ToInt32(achievement.ࠑ[0]), out region);
+			bool flag3 = Model.gameData.dictRegion.TryGetValue(Convert.ToInt32(achievement.param[0]), out region);
 			if (flag3)
 			{
-				regionName = region.ࠇ;
+				regionName = region.name;
 			}
-			int starCount = Convert.ToInt32(achievement.ࠑ[1]);
-			result = Model.dsn.Format(639798273u, new object[]
+			int starCount = Convert.ToInt32(achievement.param[1]);
+			result = Model.strings.Format(639798273u, new object[]
 			{
 				regionName,
 				starCount
@@ -249,24 +249,24 @@ public class AchievementController : Module
 		}
 		case AchievementType.StageArrived:
 		{
-			int stage = Convert.ToInt32(achievement.ࠑ[0]);
+			int stage = Convert.ToInt32(achievement.param[0]);
 			string text = string.Empty;
-			City city = Model.dsg.dpu.Find((City candidate) => candidate.drb == stage);
+			City city = Model.gameData.cityList.Find((City candidate) => candidate.stage == stage);
 			bool flag4 = city != null;
 			if (flag4)
 			{
-				text = city.ࢲ;
+				text = city.name;
 			}
-			// Targets at or beyond ham get the alternative text in place of the stage and city
+			// Targets at or beyond maxStage get the alternative text in place of the stage and city
 			// name.
-			bool flag5 = Model.dsi.ham <= stage;
+			bool flag5 = Model.gameInfo.maxStage <= stage;
 			if (flag5)
 			{
-				result = Model.dsn.Format(2362818155u, new object[0]);
+				result = Model.strings.Format(2362818155u, new object[0]);
 			}
 			else
 			{
-				result = Model.dsn.Format(3443989822u, new object[]
+				result = Model.strings.Format(3443989822u, new object[]
 				{
 					stage,
 					text
@@ -276,24 +276,24 @@ public class AchievementController : Module
 		}
 		case AchievementType.StageCleared:
 		{
-			int stage = Convert.ToInt32(achievement.ࠑ[0]);
-			// The condition text names the stage after the cleared one, e.g. ࠑ[0] 3 shows stage 4.
+			int stage = Convert.ToInt32(achievement.param[0]);
+			// The condition text names the stage after the cleared one, e.g. param[0] 3 shows stage 4.
 			stage++;
 			string cityName = string.Empty;
-			City city = Model.dsg.dpu.Find((City candidate) => candidate.drb == stage);
+			City city = Model.gameData.cityList.Find((City candidate) => candidate.stage == stage);
 			bool flag6 = city != null;
 			if (flag6)
 			{
-				cityName = city.ࢲ;
+				cityName = city.name;
 			}
-			bool flag7 = Model.dsi.ham <= stage;
+			bool flag7 = Model.gameInfo.maxStage <= stage;
 			if (flag7)
 			{
-				result = Model.dsn.Format(2362818155u, new object[0]);
+				result = Model.strings.Format(2362818155u, new object[0]);
 			}
 			else
 			{
-				result = Model.dsn.Format(3443989822u, new object[]
+				result = Model.strings.Format(3443989822u, new object[]
 				{
 					stage,
 					cityName
@@ -303,8 +303,8 @@ public class AchievementController : Module
 		}
 		case AchievementType.CollectionType:
 		{
-			int typeCount = Convert.ToInt32(achievement.ࠑ[0]);
-			result = Model.dsn.Format(1383653215u, new object[]
+			int typeCount = Convert.ToInt32(achievement.param[0]);
+			result = Model.strings.Format(1383653215u, new object[]
 			{
 				typeCount
 			});
@@ -314,33 +314,33 @@ public class AchievementController : Module
 		{
 			string setNames = string.Empty;
 			// Empty, zero and unknown ids are left out, and the names are joined with commas.
-			for (int i = 0; i < achievement.ࠑ.Length; i++)
+			for (int i = 0; i < achievement.param.Length; i++)
 			{
-				bool flag8 = string.IsNullOrEmpty(achievement.ࠑ[i]);
+				bool flag8 = string.IsNullOrEmpty(achievement.param[i]);
 				if (!flag8)
 				{
-					int setId = Convert.ToInt32(achievement.ࠑ[i]);
+					int setId = Convert.ToInt32(achievement.param[i]);
 					bool flag9 = setId == 0;
 					if (!flag9)
 					{
 						CollectionSet collectionSet;
-						bool flag10 = Model.dsg.dpt.TryGetValue(setId, out collectionSet);
+						bool flag10 = Model.gameData.dictCollectionSet.TryGetValue(setId, out collectionSet);
 						if (flag10)
 						{
 							bool flag11 = string.IsNullOrEmpty(setNames);
 							if (flag11)
 							{
-								setNames = collectionSet.dqp;
+								setNames = collectionSet.name;
 							}
 							else
 							{
-								setNames = setNames + ", " + collectionSet.dqp;
+								setNames = setNames + ", " + collectionSet.name;
 							}
 						}
 					}
 				}
 			}
-			result = Model.dsn.Format(3966581665u, new object[]
+			result = Model.strings.Format(3966581665u, new object[]
 			{
 				setNames
 			});
@@ -348,8 +348,8 @@ public class AchievementController : Module
 		}
 		case AchievementType.Star:
 		{
-			int amount = Convert.ToInt32(achievement.ࠑ[0]);
-			result = Model.dsn.Format(345250902u, new object[]
+			int amount = Convert.ToInt32(achievement.param[0]);
+			result = Model.strings.Format(345250902u, new object[]
 			{
 				amount
 			});
@@ -357,8 +357,8 @@ public class AchievementController : Module
 		}
 		case AchievementType.MileageUsed:
 		{
-			int amount = Convert.ToInt32(achievement.ࠑ[0]);
-			result = Model.dsn.Format(121280733u, new object[]
+			int amount = Convert.ToInt32(achievement.param[0]);
+			result = Model.strings.Format(121280733u, new object[]
 			{
 				amount
 			});
@@ -366,8 +366,8 @@ public class AchievementController : Module
 		}
 		case AchievementType.Friend:
 		{
-			int amount = Convert.ToInt32(achievement.ࠑ[0]);
-			result = Model.dsn.Format(1076323494u, new object[]
+			int amount = Convert.ToInt32(achievement.param[0]);
+			result = Model.strings.Format(1076323494u, new object[]
 			{
 				amount
 			});
@@ -375,8 +375,8 @@ public class AchievementController : Module
 		}
 		case AchievementType.StampType:
 		{
-			int amount = Convert.ToInt32(achievement.ࠑ[0]);
-			result = Model.dsn.Format(3082489873u, new object[]
+			int amount = Convert.ToInt32(achievement.param[0]);
+			result = Model.strings.Format(3082489873u, new object[]
 			{
 				amount
 			});
@@ -390,7 +390,7 @@ public class AchievementController : Module
 	public static void GetAchievementRate(int key, out string text, out int rate)
 	{
 		Achievement achievement;
-		bool flag = !Model.dsg.ࣈ.TryGetValue(key, out achievement);
+		bool flag = !Model.gameData.dictAchievement.TryGetValue(key, out achievement);
 		if (flag)
 		{
 			text = string.Empty;
@@ -419,19 +419,19 @@ public class AchievementController : Module
 		}
 		AchievementInfo achievementInfo;
 		// A recorded achievement always reports 100 percent regardless of current counts.
-		bool flag3 = Model.dsi.ࡊ.TryGetValue(achievement.dqf, out achievementInfo);
+		bool flag3 = Model.gameInfo.achievements.TryGetValue(achievement.id, out achievementInfo);
 		if (flag3)
 		{
-			text = Model.dsn.Format(2360936772u, new object[0]);
+			text = Model.strings.Format(2360936772u, new object[0]);
 			rate = 100;
 			return;
 		}
-		switch (achievement.dqe)
+		switch (achievement.achievement)
 		{
 		case AchievementType.FeedingShark:
 		{
-			int score = Model.dsi.had;
-			text = Model.dsn.Format(2011360966u, new object[]
+			int score = Model.gameInfo.bestPinballScore;
+			text = Model.strings.Format(2011360966u, new object[]
 			{
 				score
 			});
@@ -439,25 +439,25 @@ public class AchievementController : Module
 		}
 		case AchievementType.RegionClear:
 		{
-			int regionId = Convert.ToInt32(achievement.ࠑ[0]);
-			MapController.Region region = mapController.ࡵ.Find((MapController.Region candidate) => candidate.die == regionId);
+			int regionId = Convert.ToInt32(achievement.param[0]);
+			MapController.Region region = mapController.regions.Find((MapController.Region candidate) => candidate.id == regionId);
 			bool flag4 = region == null;
 			if (flag4)
 			{
 				return;
 			}
-			bool flag5 = 0 < region.ࡖ;
+			bool flag5 = 0 < region.stageCount;
 			if (flag5)
 			{
 				// Integer division truncates, e.g. 7 of 9 gives 77; a zero total yields 0 instead
 				// of dividing by zero.
-				rate = region.dig * 100 / region.ࡖ;
+				rate = region.clearedStageCount * 100 / region.stageCount;
 			}
 			else
 			{
 				rate = 0;
 			}
-			text = Model.dsn.Format(4017450361u, new object[]
+			text = Model.strings.Format(4017450361u, new object[]
 			{
 				rate
 			});
@@ -465,44 +465,44 @@ public class AchievementController : Module
 		}
 		case AchievementType.RegionStar:
 		{
-			int regionId = Convert.ToInt32(achievement.ࠑ[0]);
-			MapController.Region region = mapController.ࡵ.Find((MapController.Region candidate) => candidate.die == regionId);
+			int regionId = Convert.ToInt32(achievement.param[0]);
+			MapController.Region region = mapController.regions.Find((MapController.Region candidate) => candidate.id == regionId);
 			bool flag6 = region == null;
 			if (flag6)
 			{
 				return;
 			}
-			bool flag7 = 0 < region.ࡔ;
+			bool flag7 = 0 < region.maxStars;
 			if (flag7)
 			{
-				rate = region.dih * 100 / region.ࡔ;
+				rate = region.stars * 100 / region.maxStars;
 			}
 			else
 			{
 				rate = 0;
 			}
-			// The text shows the star count while rate is a percentage of ࡔ.
-			text = Model.dsn.Format(3138831204u, new object[]
+			// The text shows the star count while rate is a percentage of maxStars.
+			text = Model.strings.Format(3138831204u, new object[]
 			{
-				region.dih
+				region.stars
 			});
 			break;
 		}
 		case AchievementType.StageArrived:
 		{
-			// Progress counts from the stage before gzy, clamped to at least 1, e.g. gzy 1 or 2
+			// Progress counts from the stage before currentStage, clamped to at least 1, e.g. currentStage 1 or 2
 			// both give stage 1.
-			int currentStage = UnityEngine.Mathf.Max(1, Model.dsi.gzy - 1);
-			int targetStage = Convert.ToInt32(achievement.ࠑ[0]);
-			City city = Model.dsg.dpu.Find((City candidate) => candidate.drb == currentStage);
+			int currentStage = UnityEngine.Mathf.Max(1, Model.gameInfo.currentStage - 1);
+			int targetStage = Convert.ToInt32(achievement.param[0]);
+			City city = Model.gameData.cityList.Find((City candidate) => candidate.stage == currentStage);
 			bool flag8 = city == null;
 			if (flag8)
 			{
 				return;
 			}
-			// When the target is at or beyond ham, progress is measured against target-1, e.g.
+			// When the target is at or beyond maxStage, progress is measured against target-1, e.g.
 			// current 4 and target 9 gives 4*100/8 = 50.
-			bool flag9 = Model.dsi.ham <= targetStage;
+			bool flag9 = Model.gameInfo.maxStage <= targetStage;
 			if (flag9)
 			{
 				bool flag10 = 0 < targetStage - 1;
@@ -527,17 +527,17 @@ public class AchievementController : Module
 					rate = 0;
 				}
 			}
-			text = Model.dsn.Format(982628453u, new object[]
+			text = Model.strings.Format(982628453u, new object[]
 			{
 				currentStage,
-				city.ࢲ
+				city.name
 			});
 			break;
 		}
 		case AchievementType.CollectionType:
 		{
-			int target = Convert.ToInt32(achievement.ࠑ[0]);
-			int typeCount = Model.dsi.ࡆ.gij;
+			int target = Convert.ToInt32(achievement.param[0]);
+			int typeCount = Model.gameInfo.collections.Count;
 			bool flag12 = 0 < target;
 			if (flag12)
 			{
@@ -547,7 +547,7 @@ public class AchievementController : Module
 			{
 				rate = 0;
 			}
-			text = Model.dsn.Format(2011360966u, new object[]
+			text = Model.strings.Format(2011360966u, new object[]
 			{
 				typeCount
 			});
@@ -558,22 +558,22 @@ public class AchievementController : Module
 			// Item ids across all listed sets are gathered without duplicates, so an item shared
 			// by two sets counts once, e.g. 5 of 8 unique items gives 62.
 			List<int> list = new List<int>();
-			for (int i = 0; i < achievement.ࠑ.Length; i++)
+			for (int i = 0; i < achievement.param.Length; i++)
 			{
-				bool flag13 = string.IsNullOrEmpty(achievement.ࠑ[i]);
+				bool flag13 = string.IsNullOrEmpty(achievement.param[i]);
 				if (!flag13)
 				{
-					int setId = Convert.ToInt32(achievement.ࠑ[i]);
+					int setId = Convert.ToInt32(achievement.param[i]);
 					bool flag14 = setId == 0;
 					if (!flag14)
 					{
 						CollectionSet collectionSet;
-						bool flag15 = !Model.dsg.dpt.TryGetValue(setId, out collectionSet);
+						bool flag15 = !Model.gameData.dictCollectionSet.TryGetValue(setId, out collectionSet);
 						if (!flag15)
 						{
-							for (int j = 0; j < collectionSet.dqr.Count; j++)
+							for (int j = 0; j < collectionSet.collectionList.Count; j++)
 							{
-								list.AddIfNotExist(collectionSet.dqr[j].ࣉ);
+								list.AddIfNotExist(collectionSet.collectionList[j].id);
 							}
 						}
 					}
@@ -583,7 +583,7 @@ public class AchievementController : Module
 			int owned = 0;
 			for (int k = 0; k < list.Count; k++)
 			{
-				bool flag16 = Model.dsi.ࡆ.ContainsKey(list[k]);
+				bool flag16 = Model.gameInfo.collections.ContainsKey(list[k]);
 				if (flag16)
 				{
 					owned++;
@@ -598,7 +598,7 @@ public class AchievementController : Module
 			{
 				rate = 0;
 			}
-			text = Model.dsn.Format(2910761863u, new object[]
+			text = Model.strings.Format(2910761863u, new object[]
 			{
 				rate
 			});
@@ -606,12 +606,12 @@ public class AchievementController : Module
 		}
 		case AchievementType.Star:
 		{
-			int target = Convert.ToInt32(achievement.ࠑ[0]);
+			int target = Convert.ToInt32(achievement.param[0]);
 			int starCount = 0;
-			for (int l = 0; l < mapController.ࡵ.Count; l++)
+			for (int l = 0; l < mapController.regions.Count; l++)
 			{
-				MapController.Region region = mapController.ࡵ[l];
-				starCount += region.dih;
+				MapController.Region region = mapController.regions[l];
+				starCount += region.stars;
 			}
 			bool flag18 = 0 < target;
 			if (flag18)
@@ -624,7 +624,7 @@ public class AchievementController : Module
 			{
 				rate = 0;
 			}
-			text = Model.dsn.Format(3138831204u, new object[]
+			text = Model.strings.Format(3138831204u, new object[]
 			{
 				starCount
 			});
@@ -632,8 +632,8 @@ public class AchievementController : Module
 		}
 		case AchievementType.MileageUsed:
 		{
-			int target = Convert.ToInt32(achievement.ࠑ[0]);
-			int usedMileage = Model.dsi.hac;
+			int target = Convert.ToInt32(achievement.param[0]);
+			int usedMileage = Model.gameInfo.usedMileage;
 			bool flag19 = 0 < target;
 			if (flag19)
 			{
@@ -643,7 +643,7 @@ public class AchievementController : Module
 			{
 				rate = 0;
 			}
-			text = Model.dsn.Format(4160645887u, new object[]
+			text = Model.strings.Format(4160645887u, new object[]
 			{
 				usedMileage
 			});
@@ -651,8 +651,8 @@ public class AchievementController : Module
 		}
 		case AchievementType.Friend:
 		{
-			int target = Convert.ToInt32(achievement.ࠑ[0]);
-			int friendCount = Model.dsh.hbo.Count;
+			int target = Convert.ToInt32(achievement.param[0]);
+			int friendCount = Model.userInfo.ActiveFriends.Count;
 			bool flag20 = 0 < target;
 			if (flag20)
 			{
@@ -662,7 +662,7 @@ public class AchievementController : Module
 			{
 				rate = 0;
 			}
-			text = Model.dsn.Format(3236577625u, new object[]
+			text = Model.strings.Format(3236577625u, new object[]
 			{
 				friendCount
 			});
@@ -670,8 +670,8 @@ public class AchievementController : Module
 		}
 		case AchievementType.StampType:
 		{
-			int target = Convert.ToInt32(achievement.ࠑ[0]);
-			int stampCount = Model.dsi.ComputeStampCount();
+			int target = Convert.ToInt32(achievement.param[0]);
+			int stampCount = Model.gameInfo.ComputeStampCount();
 			bool flag21 = 0 < target;
 			if (flag21)
 			{
@@ -681,7 +681,7 @@ public class AchievementController : Module
 			{
 				rate = 0;
 			}
-			text = Model.dsn.Format(2011360966u, new object[]
+			text = Model.strings.Format(2011360966u, new object[]
 			{
 				stampCount
 			});
@@ -711,11 +711,11 @@ public class AchievementController : Module
 	// Default
 	private void UpdateDefault()
 	{
-		List<Achievement> list = Model.dsg.dpr[AchievementType.Default];
+		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.Default];
 		for (int num = 0; num < list.Count; num++)
 		{
 			Achievement achievement = list[num];
-			bool flag = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
 			if (!flag)
 			{
 				this.GainAchievements(achievement, true);
@@ -726,9 +726,9 @@ public class AchievementController : Module
 	// 지역 전체 수족관 달성
 	private void UpdateRegionClear()
 	{
-		for (int num = 0; num < AchievementController.MapControllerInstance.ࡵ.Count; num++)
+		for (int num = 0; num < AchievementController.MapControllerInstance.regions.Count; num++)
 		{
-			MapController.Region region = AchievementController.MapControllerInstance.ࡵ[num];
+			MapController.Region region = AchievementController.MapControllerInstance.regions[num];
 			this.UpdateRegionClear(region);
 		}
 	}
@@ -738,20 +738,20 @@ public class AchievementController : Module
 		bool flag = region == null;
 		if (!flag)
 		{
-			List<Achievement> list = Model.dsg.dpr[AchievementType.RegionClear];
+			List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.RegionClear];
 			// Percent is computed with 100 first to keep precision, e.g. 3 of 7 gives 42; the goal
-			// fires once it reaches the threshold in ࠑ[1].
-			int num = (0 >= region.ࡖ) ? 0 : (100 * region.dig / region.ࡖ);
+			// fires once it reaches the threshold in param[1].
+			int num = (0 >= region.stageCount) ? 0 : (100 * region.clearedStageCount / region.stageCount);
 			for (int num2 = 0; num2 < list.Count; num2++)
 			{
 				Achievement achievement = list[num2];
-				bool flag2 = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+				bool flag2 = Model.gameInfo.achievements.ContainsKey(achievement.id);
 				if (!flag2)
 				{
-					bool flag3 = Convert.ToInt32(achievement.ࠑ[0]) != region.die;
+					bool flag3 = Convert.ToInt32(achievement.param[0]) != region.id;
 					if (!flag3)
 					{
-						bool flag4 = num < Convert.ToInt32(achievement.ࠑ[1]);
+						bool flag4 = num < Convert.ToInt32(achievement.param[1]);
 						if (!flag4)
 						{
 							this.GainAchievements(achievement, false);
@@ -765,9 +765,9 @@ public class AchievementController : Module
 	// 지역 내 별 획득 달성
 	private void UpdateRegionStar()
 	{
-		for (int num = 0; num < AchievementController.MapControllerInstance.ࡵ.Count; num++)
+		for (int num = 0; num < AchievementController.MapControllerInstance.regions.Count; num++)
 		{
-			MapController.Region region = AchievementController.MapControllerInstance.ࡵ[num];
+			MapController.Region region = AchievementController.MapControllerInstance.regions[num];
 			this.UpdateRegionStar(region);
 		}
 	}
@@ -777,18 +777,18 @@ public class AchievementController : Module
 		bool flag = region == null;
 		if (!flag)
 		{
-			List<Achievement> list = Model.dsg.dpr[AchievementType.RegionStar];
-			int starCount = region.dih;
+			List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.RegionStar];
+			int starCount = region.stars;
 			for (int num = 0; num < list.Count; num++)
 			{
 				Achievement achievement = list[num];
-				bool flag2 = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+				bool flag2 = Model.gameInfo.achievements.ContainsKey(achievement.id);
 				if (!flag2)
 				{
-					bool flag3 = Convert.ToInt32(achievement.ࠑ[0]) != region.die;
+					bool flag3 = Convert.ToInt32(achievement.param[0]) != region.id;
 					if (!flag3)
 					{
-						bool flag4 = starCount < Convert.ToInt32(achievement.ࠑ[1]);
+						bool flag4 = starCount < Convert.ToInt32(achievement.param[1]);
 						if (!flag4)
 						{
 							this.GainAchievements(achievement, false);
@@ -810,30 +810,30 @@ public class AchievementController : Module
 	// 세트 획득 달성 업적 갱신
 	private void UpdateCollectionSetAchieved()
 	{
-		foreach (KeyValuePair<int, CollectionSetInfo> keyValuePair in Model.dsi.hae)
+		foreach (KeyValuePair<int, CollectionSetInfo> keyValuePair in Model.gameInfo.collectionSets)
 		{
 			int key = keyValuePair.Key;
 			CollectionSetInfo value = keyValuePair.Value;
 			// Set completion is recorded under the id 1000200 plus the set key, so the notice is
 			// queued once per set and needs no config entry.
 			int num = 1000200 + key;
-			bool flag = Model.dsi.ࡊ.ContainsKey(num);
+			bool flag = Model.gameInfo.achievements.ContainsKey(num);
 			if (!flag)
 			{
 				CollectionSet collectionSet;
-				bool flag2 = !Model.dsg.dpt.TryGetValue(key, out collectionSet);
+				bool flag2 = !Model.gameData.dictCollectionSet.TryGetValue(key, out collectionSet);
 				if (!flag2)
 				{
-					// A set counts as complete only when the owned count han equals the set's item
+					// A set counts as complete only when the owned count unlockCollectionCount equals the set's item
 					// count exactly.
-					bool flag3 = collectionSet.dqr.Count != value.han;
+					bool flag3 = collectionSet.collectionList.Count != value.unlockCollectionCount;
 					if (!flag3)
 					{
 						IdleMessageController.Enqueue(new AchievementController.CollectionSetAchieved
 						{
-							ࡸ = collectionSet
+							collectionSet = collectionSet
 						}, null, null);
-						Model.dsi.AddOrUpdate(num, new AchievementInfo());
+						Model.gameInfo.AddOrUpdate(num, new AchievementInfo());
 						this.pendingChanges++;
 					}
 				}
@@ -844,15 +844,15 @@ public class AchievementController : Module
 	// 수집 종류 달성 업적 갱신
 	private void UpdateCollectionType()
 	{
-		List<Achievement> list = Model.dsg.dpr[AchievementType.CollectionType];
-		int typeCount = Model.dsi.ࡆ.gij;
+		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.CollectionType];
+		int typeCount = Model.gameInfo.collections.Count;
 		for (int num = 0; num < list.Count; num++)
 		{
 			Achievement achievement = list[num];
-			bool flag = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
 			if (!flag)
 			{
-				int num2 = Convert.ToInt32(achievement.ࠑ[0]);
+				int num2 = Convert.ToInt32(achievement.param[0]);
 				bool flag3 = num2 > typeCount;
 				if (!flag3)
 				{
@@ -865,31 +865,31 @@ public class AchievementController : Module
 	// 세트 달성 업적 갱신
 	private void UpdateCollectionSet()
 	{
-		List<Achievement> list = Model.dsg.dpr[AchievementType.CollectionSet];
+		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.CollectionSet];
 		for (int num = 0; num < list.Count; num++)
 		{
 			Achievement achievement = list[num];
-			bool flag = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
 			if (!flag)
 			{
 				// Empty, zero or unknown set ids are skipped, so a goal whose entries are all
 				// skipped is granted at once.
 				bool flag2 = true;
-				for (int i = 0; i < achievement.ࠑ.Length; i++)
+				for (int i = 0; i < achievement.param.Length; i++)
 				{
-					bool flag3 = string.IsNullOrEmpty(achievement.ࠑ[i]);
+					bool flag3 = string.IsNullOrEmpty(achievement.param[i]);
 					if (!flag3)
 					{
-						int key = Convert.ToInt32(achievement.ࠑ[i]);
+						int key = Convert.ToInt32(achievement.param[i]);
 						bool flag5 = key == 0;
 						if (!flag5)
 						{
 							CollectionSet collectionSet;
-							bool flag6 = !Model.dsg.dpt.TryGetValue(key, out collectionSet);
+							bool flag6 = !Model.gameData.dictCollectionSet.TryGetValue(key, out collectionSet);
 							if (!flag6)
 							{
 								CollectionSetInfo collectionSetInfo;
-								bool flag7 = !Model.dsi.hae.TryGetValue(key, out collectionSetInfo) || collectionSet.dqr.Count != collectionSetInfo.han;
+								bool flag7 = !Model.gameInfo.collectionSets.TryGetValue(key, out collectionSetInfo) || collectionSet.collectionList.Count != collectionSetInfo.unlockCollectionCount;
 								if (flag7)
 								{
 									flag2 = false;
@@ -911,20 +911,20 @@ public class AchievementController : Module
 	// 획득 별개수 갱신
 	private void UpdateStar()
 	{
-		List<Achievement> list = Model.dsg.dpr[AchievementType.Star];
+		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.Star];
 		int num = 0;
-		for (int num2 = 0; num2 < AchievementController.MapControllerInstance.ࡵ.Count; num2++)
+		for (int num2 = 0; num2 < AchievementController.MapControllerInstance.regions.Count; num2++)
 		{
-			MapController.Region region = AchievementController.MapControllerInstance.ࡵ[num2];
-			num += region.dih;
+			MapController.Region region = AchievementController.MapControllerInstance.regions[num2];
+			num += region.stars;
 		}
 		for (int num3 = 0; num3 < list.Count; num3++)
 		{
 			Achievement achievement = list[num3];
-			bool flag = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
 			if (!flag)
 			{
-				bool flag2 = num < Convert.ToInt32(achievement.ࠑ[0]);
+				bool flag2 = num < Convert.ToInt32(achievement.param[0]);
 				if (!flag2)
 				{
 					this.GainAchievements(achievement, false);
@@ -936,15 +936,15 @@ public class AchievementController : Module
 	// 사용 x마일 달성 업적 갱신
 	private void UpdateUsedMileage()
 	{
-		List<Achievement> list = Model.dsg.dpr[AchievementType.MileageUsed];
-		int usedMileage = Model.dsi.hac;
+		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.MileageUsed];
+		int usedMileage = Model.gameInfo.usedMileage;
 		for (int num = 0; num < list.Count; num++)
 		{
 			Achievement achievement = list[num];
-			bool flag = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
 			if (!flag)
 			{
-				bool flag2 = usedMileage < Convert.ToInt32(achievement.ࠑ[0]);
+				bool flag2 = usedMileage < Convert.ToInt32(achievement.param[0]);
 				if (!flag2)
 				{
 					this.GainAchievements(achievement, false);
@@ -956,15 +956,15 @@ public class AchievementController : Module
 	// 친구 달성 업적 갱신
 	private void UpdateFriend()
 	{
-		List<Achievement> list = Model.dsg.dpr[AchievementType.Friend];
-		int count = Model.dsh.hbo.Count;
+		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.Friend];
+		int count = Model.userInfo.ActiveFriends.Count;
 		for (int num = 0; num < list.Count; num++)
 		{
 			Achievement achievement = list[num];
-			bool flag = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
 			if (!flag)
 			{
-				bool flag2 = count < Convert.ToInt32(achievement.ࠑ[0]);
+				bool flag2 = count < Convert.ToInt32(achievement.param[0]);
 				if (!flag2)
 				{
 					this.GainAchievements(achievement, false);
@@ -976,15 +976,15 @@ public class AchievementController : Module
 	// 도장 X가지 달성 업적 갱신
 	private void UpdateStampType()
 	{
-		List<Achievement> list = Model.dsg.dpr[AchievementType.StampType];
-		int num = Model.dsi.ComputeStampCount();
+		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.StampType];
+		int num = Model.gameInfo.ComputeStampCount();
 		for (int num2 = 0; num2 < list.Count; num2++)
 		{
 			Achievement achievement = list[num2];
-			bool flag = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
 			if (!flag)
 			{
-				int num3 = Convert.ToInt32(achievement.ࠑ[0]);
+				int num3 = Convert.ToInt32(achievement.param[0]);
 				bool flag3 = num3 > num;
 				if (!flag3)
 				{
@@ -997,15 +997,15 @@ public class AchievementController : Module
 	// X번째 마을 도착
 	private void UpdateStageArrived()
 	{
-		List<Achievement> list = Model.dsg.dpr[AchievementType.StageArrived];
-		int arrivedStage = AchievementController.MapControllerInstance.ࠋ.djm;
+		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.StageArrived];
+		int arrivedStage = AchievementController.MapControllerInstance.vehicle.destinationLocate.stageIndex;
 		for (int num = 0; num < list.Count; num++)
 		{
 			Achievement achievement = list[num];
-			bool flag = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
 			if (!flag)
 			{
-				bool flag3 = arrivedStage < Convert.ToInt32(achievement.ࠑ[0]);
+				bool flag3 = arrivedStage < Convert.ToInt32(achievement.param[0]);
 				if (!flag3)
 				{
 					this.GainAchievements(achievement, false);
@@ -1017,16 +1017,16 @@ public class AchievementController : Module
 	// X번째 마을 통과
 	private void UpdateStageCleared()
 	{
-		List<Achievement> list = Model.dsg.dpr[AchievementType.StageCleared];
-		// Cleared stages are gzy-1, so a goal with ࠑ[0] 5 is met once gzy reaches 6.
-		int num = Model.dsi.gzy - 1;
+		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.StageCleared];
+		// Cleared stages are currentStage-1, so a goal with param[0] 5 is met once currentStage reaches 6.
+		int num = Model.gameInfo.currentStage - 1;
 		for (int num2 = 0; num2 < list.Count; num2++)
 		{
 			Achievement achievement = list[num2];
-			bool flag = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
 			if (!flag)
 			{
-				bool flag3 = num < Convert.ToInt32(achievement.ࠑ[0]);
+				bool flag3 = num < Convert.ToInt32(achievement.param[0]);
 				if (!flag3)
 				{
 					this.GainAchievements(achievement, false);
@@ -1038,15 +1038,15 @@ public class AchievementController : Module
 	// X점 이상 먹이 먹은 서클 핀볼 달성 갱신
 	private void UpdateFeedingShark()
 	{
-		List<Achievement> list = Model.dsg.dpr[AchievementType.FeedingShark];
-		int score = Model.dsi.had;
+		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.FeedingShark];
+		int score = Model.gameInfo.bestPinballScore;
 		for (int num = 0; num < list.Count; num++)
 		{
 			Achievement achievement = list[num];
-			bool flag = Model.dsi.ࡊ.ContainsKey(achievement.dqf);
+			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
 			if (!flag)
 			{
-				bool flag3 = score < Convert.ToInt32(achievement.ࠑ[0]);
+				bool flag3 = score < Convert.ToInt32(achievement.param[0]);
 				if (!flag3)
 				{
 					this.GainAchievements(achievement, false);
@@ -1057,129 +1057,129 @@ public class AchievementController : Module
 
 	/// <summary>
 	/// Grants every reward an achievement carries, then records the achievement id; silent skips
-	/// the unlock notices (and the dkr count) but still applies rewards and records the id.
+	/// the unlock notices (and the newUnlockCount count) but still applies rewards and records the id.
 	/// </summary>
 	private void GainAchievements(Achievement achievement, bool silent = false)
 	{
-		bool flag = achievement.dqg != 0;
+		bool flag = achievement.costume != 0;
 		if (flag)
 		{
 			CostumeInfo costumeInfo;
-			bool flag2 = Model.dsi.haf.TryGetValue(achievement.dqg, out costumeInfo) && costumeInfo.hao == CostumeInfo.CostumeState.Acquired;
+			bool flag2 = Model.gameInfo.costumes.TryGetValue(achievement.costume, out costumeInfo) && costumeInfo.state == CostumeInfo.CostumeState.Acquired;
 			if (flag2)
 			{
-				UnityEngine.Debug.LogError(string.Format("AchievementController.GainAchievements() : costume {0} already exists. achievement id = {1}", achievement.dqg, achievement.dqf));
+				UnityEngine.Debug.LogError(string.Format("AchievementController.GainAchievements() : costume {0} already exists. achievement id = {1}", achievement.costume, achievement.id));
 			}
 			// A costume already Acquired is only logged and not granted again; a missing entry or
 			// one in the Known state is upgraded to Acquired.
-			bool flag3 = costumeInfo == null || costumeInfo.hao == CostumeInfo.CostumeState.Known;
+			bool flag3 = costumeInfo == null || costumeInfo.state == CostumeInfo.CostumeState.Known;
 			if (flag3)
 			{
-				Model.dsi.AddOrUpdate(achievement.dqg, new CostumeInfo(CostumeInfo.CostumeState.Acquired));
+				Model.gameInfo.AddOrUpdate(achievement.costume, new CostumeInfo(CostumeInfo.CostumeState.Acquired));
 				bool flag4 = !silent;
 				if (flag4)
 				{
 					AchievementController.AchievementUnlocked msg = new AchievementController.AchievementUnlocked
 					{
-						crl = achievement,
-						ࡁ = RewardType.Nana,
-						crm = achievement.dqg
+						achievement = achievement,
+						rewardType = RewardType.Nana,
+						rewardId = achievement.costume
 					};
 					IdleMessageController.Enqueue(msg, null, null);
-					Model.dsi.dkr++;
+					Model.gameInfo.newUnlockCount++;
 				}
 			}
 		}
-		bool flag5 = achievement.dqh != 0;
+		bool flag5 = achievement.costumeUnlock != 0;
 		if (flag5)
 		{
 			CostumeInfo costumeInfo2;
-			// An unlock costume (dqh) is added as Known only when no entry exists yet, so it never
+			// An unlock costume (costumeUnlock) is added as Known only when no entry exists yet, so it never
 			// downgrades a costume that is already Known or Acquired.
-			bool flag6 = Model.dsi.haf.TryGetValue(achievement.dqh, out costumeInfo2);
+			bool flag6 = Model.gameInfo.costumes.TryGetValue(achievement.costumeUnlock, out costumeInfo2);
 			if (flag6)
 			{
-				bool flag7 = costumeInfo2.hao == CostumeInfo.CostumeState.Acquired;
+				bool flag7 = costumeInfo2.state == CostumeInfo.CostumeState.Acquired;
 				if (flag7)
 				{
-					UnityEngine.Debug.LogError(string.Format("AchievementController.GainAchievements() : costume {0} already exists. achievement id = {1}", achievement.dqh, achievement.dqf));
+					UnityEngine.Debug.LogError(string.Format("AchievementController.GainAchievements() : costume {0} already exists. achievement id = {1}", achievement.costumeUnlock, achievement.id));
 				}
 			}
 			else
 			{
-				Model.dsi.AddOrUpdate(achievement.dqh, new CostumeInfo(CostumeInfo.CostumeState.Known));
+				Model.gameInfo.AddOrUpdate(achievement.costumeUnlock, new CostumeInfo(CostumeInfo.CostumeState.Known));
 				bool flag8 = !silent;
 				if (flag8)
 				{
 					AchievementController.AchievementUnlocked msg2 = new AchievementController.AchievementUnlocked
 					{
-						crl = achievement,
-						ࡁ = RewardType.NanaUnlock,
-						crm = achievement.dqh
+						achievement = achievement,
+						rewardType = RewardType.NanaUnlock,
+						rewardId = achievement.costumeUnlock
 					};
 					IdleMessageController.Enqueue(msg2, null, null);
-					Model.dsi.dkr++;
+					Model.gameInfo.newUnlockCount++;
 				}
 			}
 		}
 		// Items need both a nonzero id and a positive count; the new count adds to any existing
-		// one, e.g. 3 owned plus dqi 2 stores 5.
-		bool flag9 = achievement.ࡌ != 0 && 0 < achievement.dqi;
+		// one, e.g. 3 owned plus itemNum 2 stores 5.
+		bool flag9 = achievement.item != 0 && 0 < achievement.itemNum;
 		if (flag9)
 		{
 			ItemInfo itemInfo;
-			bool flag10 = Model.dsi.ࢂ.TryGetValue(achievement.ࡌ, out itemInfo);
+			bool flag10 = Model.gameInfo.items.TryGetValue(achievement.item, out itemInfo);
 			if (flag10)
 			{
-				itemInfo = new ItemInfo(itemInfo.ࢮ + achievement.dqi);
+				itemInfo = new ItemInfo(itemInfo.Count + achievement.itemNum);
 			}
 			else
 			{
-				itemInfo = new ItemInfo(achievement.dqi);
+				itemInfo = new ItemInfo(achievement.itemNum);
 			}
-			Model.dsi.AddOrUpdate(achievement.ࡌ, itemInfo);
+			Model.gameInfo.AddOrUpdate(achievement.item, itemInfo);
 			Item item;
-			bool flag11 = Model.dsg.dps.TryGetValue(achievement.ࡌ, out item);
+			bool flag11 = Model.gameData.dictItem.TryGetValue(achievement.item, out item);
 			if (flag11)
 			{
-				Model.dsi.UnlockItem(item);
+				Model.gameInfo.UnlockItem(item);
 			}
 			bool flag12 = !silent;
 			if (flag12)
 			{
 				AchievementController.AchievementUnlocked msg3 = new AchievementController.AchievementUnlocked
 				{
-					crl = achievement,
-					crm = achievement.ࡌ
+					achievement = achievement,
+					rewardId = achievement.item
 				};
 				IdleMessageController.Enqueue(msg3, null, null);
 			}
 		}
-		bool flag13 = achievement.ࣀ != 0;
+		bool flag13 = achievement.mileage != 0;
 		if (flag13)
 		{
-			Model.dsi.hab += achievement.ࣀ;
+			Model.gameInfo.mileage += achievement.mileage;
 			bool flag14 = !silent;
 			if (flag14)
 			{
 				AchievementController.AchievementUnlocked msg4 = new AchievementController.AchievementUnlocked
 				{
-					crl = achievement,
-					ࡁ = RewardType.Mileage
+					achievement = achievement,
+					rewardType = RewardType.Mileage
 				};
 				IdleMessageController.Enqueue(msg4, null, null);
 			}
 		}
 		// An id of 0 grants rewards without marking anything as earned or asking for a save, so
 		// such an entry can grant again on the next check.
-		bool flag15 = achievement.dqf != 0;
+		bool flag15 = achievement.id != 0;
 		if (flag15)
 		{
 			AchievementInfo achievementInfo;
-			bool flag16 = !Model.dsi.ࡊ.TryGetValue(achievement.dqf, out achievementInfo);
+			bool flag16 = !Model.gameInfo.achievements.TryGetValue(achievement.id, out achievementInfo);
 			if (flag16)
 			{
-				Model.dsi.AddOrUpdate(achievement.dqf, new AchievementInfo());
+				Model.gameInfo.AddOrUpdate(achievement.id, new AchievementInfo());
 			}
 			// The counter is raised even when the id was already recorded; Update() resets it
 			// after one save and sync.
@@ -1194,15 +1194,15 @@ public class AchievementController : Module
 
 	public class AchievementUnlocked : MessageBase
 	{
-		public Achievement crl;
+		public Achievement achievement;
 
-		public RewardType ࡁ;
+		public RewardType rewardType;
 
-		public int crm;
+		public int rewardId;
 	}
 	
 	public class CollectionSetAchieved : MessageBase
 	{
-		public CollectionSet ࡸ;
+		public CollectionSet collectionSet;
 	}
 }

@@ -1,8 +1,8 @@
 using System.Text;
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.GameInfo;
+using static WaterToss.GameData;
+using static WaterToss.GameInfo;
 
 /// <summary>
 /// The detail screen for one souvenir or costume, shown over the collection list. It is filled from
@@ -138,7 +138,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 	[Melvezo.Handler( "CollectionInfoUI" )]
 	public void Handler_UIELayerManager_Enabled( UIELayerManager.Showed message )
 	{
-		if ( message.show )
+		if ( message.Visible )
 		{					
 			InitCollectionInfo();
 			BeginPanelInnerTween( true, true );
@@ -151,7 +151,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			if ( null != m_nana_data )
 			{
 				m_tex_nana_image.mainTexture = null;
-				_backgroundController.RemoveCachedCostume( m_nana_data.textureName, maxCachedSize );		
+				_backgroundController.RemoveCachedCostume( m_nana_data.resourceName, "CollectionUI" );		
 				
 				if ( null != m_sprite_nana_premium )
 				{
@@ -175,7 +175,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 	[Melvezo.Handler( "CollectionInfoUI_Panel/Collection_Close_Button" )]
 	private void Handler_CollectionInfoUI_Panel_CollectionCloseButton_Pressed( UIEEventDispatcher.Pressed message )
 	{
-		UpdateLabelColor( m_label_collection_okay, message.isHover );
+		UpdateLabelColor( m_label_collection_okay, message.Enabled );
 	}
 
 	[Melvezo.Handler( "CollectionInfoUI_Panel/Collection_Close_Button" )]
@@ -191,7 +191,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 	[Melvezo.Handler( "CollectionInfoUI_Panel/Nana_Ok_Button" )]
 	private void Handler_CollectionInfoUI_Panel_NanaOkButton_Pressed( UIEEventDispatcher.Pressed message )
 	{
-		UpdateLabelColor( m_label_nana_okay, message.isHover );
+		UpdateLabelColor( m_label_nana_okay, message.Enabled );
 	}
 
 	[Melvezo.Handler( "CollectionInfoUI_Panel/Nana_Ok_Button" )]
@@ -210,20 +210,22 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		if ( null == m_nana_data )
 			return;
 
-		// Pressing the button while this costume is worn sets charLook back to 0; otherwise this
-		// costume is worn. The label is then updated, and other listeners are told the costume
+		// Pressing the button while this costume is worn sets selectedCostume back to 0; otherwise
+		// this costume is worn. The label is then updated, and other listeners are told the costume
 		// changed.
-		if ( m_nana_data.costumeId == Model.Self.charLook )
+		if ( m_nana_data.id == Model.optionInfo.selectedCostume )
 		{
-			Model.Self.charLook = 0;
+			Model.optionInfo.selectedCostume = 0;
 		}
 		else{
-			Model.Self.charLook = m_nana_data.costumeId;
+			Model.optionInfo.selectedCostume = m_nana_data.id;
 		}
 		
 		UpdateCostumeButton();	
 		
 		Melvezo.GameSystem.Dispatch( new CostumeSelectionChanged(), null );		
+		// The choice is kept in the saved options.
+		Melvezo.GameSystem.Dispatch( new StorageController.RequestSave() );
 	}	
 	
 	
@@ -232,7 +234,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 	{
 		// Maps the slider's 0..1 to an angle that falls as the value rises: 0.5 gives 180, 0 gives
 		// 360, 1 gives 0, so the centred slider shows the default facing.
-		float t = 180.0f + 360.0f * -(message.value - 0.5f);		
+		float t = 180.0f + 360.0f * -(message.Value - 0.5f);		
 		_nanaController.SetAngle( t );
 	}	
 	#endregion
@@ -283,15 +285,15 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		m_collectionSet.SetActive( true );
 		m_nana.SetActive( false );
 
-		m_sprite_collection.spriteName = m_set_data.PosterResource;
+		m_sprite_collection.spriteName = m_set_data.spriteName;
 		CollectionInfo info;
-		if ( Model.CollectionMgr.collectionInfos.TryGetValue( m_set_data.Id, out info ) ){
+		if ( Model.gameInfo.collections.TryGetValue( m_set_data.id, out info ) ){
 			m_sprite_collection.color = COLLECTION_GOT_COLOR;
-			m_label_collection_name.text = m_set_data.Title;
+			m_label_collection_name.text = m_set_data.name;
 			// The count label appears only for duplicates; a single copy shows no "x1".
-			if ( 1 < info.getCount )
+			if ( 1 < info.Count )
 			{
-				m_label_collection_count.text = string.Format( "x{0}", info.getCount );
+				m_label_collection_count.text = string.Format( "x{0}", info.Count );
 				m_label_collection_count.gameObject.SetActive( true );
 			}
 			else{
@@ -299,9 +301,9 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			}
 		}
 		else{
-			// A souvenir not yet collected looks faded if the cleared level is above its MaxLevel,
+			// A souvenir not yet collected looks faded once the player is past its last drop stage,
 			// and dark otherwise, along with the "???" name.
-			if ( m_set_data.MaxLevel < Model.CollectionMgr.areaClearLevel ){
+			if ( m_set_data.dropEnd < Model.gameInfo.currentStage ){
 				m_sprite_collection.color = COLLECTION_NOT_GOT_COLOR;
 			}
 			else{
@@ -312,12 +314,12 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			m_label_collection_count.gameObject.SetActive( false );
 		}		
 		
-		m_label_title.text = Model.TextMgr.Format( 3159033636u, m_set_data.Id );
+		m_label_title.text = Model.strings.Format( 3159033636u, m_set_data.id );
 		// The label is cleared here; for costumes FillCostumeDesc fills it only when the costume
 		// has an effect.
 		m_label_nana_buff.text = string.Empty;
 		
-		FillCollectionDesc( m_collectionType, m_set_data.Id, m_collectionSet );
+		FillCollectionDesc( m_collectionType, m_set_data.id, m_collectionSet );
 	}
 
 	private void InitCostume()
@@ -332,7 +334,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		}
 
 		// Update Nana Image
-		Texture nanaImage = _backgroundController.GetCostumeTexture( m_nana_data.textureName, maxCachedSize );
+		Texture nanaImage = _backgroundController.GetCostumeTexture( m_nana_data.resourceName, "CollectionUI" );
 		// If the texture cannot be loaded, the preview is hidden. Nothing shown here turns it back
 		// on for a later costume.
 		if ( !nanaImage )
@@ -343,12 +345,12 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			m_tex_nana_image.mainTexture = nanaImage;
 		}
 		
-		m_label_nana_name.text = m_nana_data.NameStr;
+		m_label_nana_name.text = m_nana_data.name;
 		
-		m_label_title.text = Model.TextMgr.Format( 735318221u, m_nana_data.costumeId );
+		m_label_title.text = Model.strings.Format( 735318221u, m_nana_data.id );
 		
 		CostumeInfo info = null;
-		Model.CollectionMgr.CostumeInventory.TryGetValue( m_nana_data.costumeId, out info );
+		Model.gameInfo.costumes.TryGetValue( m_nana_data.id, out info );
 				
 		bool isRare = m_nana_data.costumeClass == CostumeClassType.Premium;
 		
@@ -371,7 +373,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		if ( null == info )
 		{
 			m_tex_nana_image.color = COLLECTION_NOT_CLEAR_COLOR;
-			m_btn_nana_costume.isEnabled = false;
+			m_btn_nana_costume.enabled = false;
 			m_slider_nana_rotation.gameObject.SetActive( false );
 
 			if ( null != m_sprite_nana_premium ){							
@@ -382,7 +384,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			if ( info.state == CostumeInfo.CostumeState.Known )
 			{
 				m_tex_nana_image.color = COLLECTION_NOT_GOT_COLOR;
-				m_btn_nana_costume.isEnabled = false;
+				m_btn_nana_costume.enabled = false;
 				m_slider_nana_rotation.gameObject.SetActive( false );
 				
 				if ( null != m_sprite_nana_premium ){							
@@ -391,7 +393,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			}
 			else{
 				m_tex_nana_image.color = COLLECTION_GOT_COLOR;
-				m_btn_nana_costume.isEnabled = true;
+				m_btn_nana_costume.enabled = true;
 				
 				m_slider_nana_rotation.gameObject.SetActive( true );
 				m_slider_nana_rotation.value = 0.5f;			
@@ -414,7 +416,7 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		
 		UpdateCostumeButton();
 		
-		FillCollectionDesc( CollectionInfoUIController.CollectionType.Costume, m_nana_data.costumeId, m_nana );
+		FillCollectionDesc( CollectionInfoUIController.CollectionType.Costume, m_nana_data.id, m_nana );
 	}
 	
 	
@@ -423,12 +425,12 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		if ( null == m_nana_data )
 			return;		
 		
-		if ( m_nana_data.costumeId == Model.Self.charLook )
+		if ( m_nana_data.id == Model.optionInfo.selectedCostume )
 		{
-			m_label_nana_costume.text = Model.TextMgr.Format( 2278440417u );
+			m_label_nana_costume.text = Model.strings.Format( 2278440417u );
 		}
 		else{
-			m_label_nana_costume.text = Model.TextMgr.Format( 3874799541u );
+			m_label_nana_costume.text = Model.strings.Format( 3874799541u );
 		}		
 	}	
 	
@@ -451,19 +453,19 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		switch ( level )
 		{
 		case 0:
-			return Model.TextMgr.Format( 2311405376u );
+			return Model.strings.Format( 2311405376u );
 					
 		case 1:
-			return Model.TextMgr.Format( 2332952322u );
+			return Model.strings.Format( 2332952322u );
 
 		case 2:
-			return Model.TextMgr.Format( 2083851084u );
+			return Model.strings.Format( 2083851084u );
 
 		case 3:
-			return Model.TextMgr.Format( 2332952110u );
+			return Model.strings.Format( 2332952110u );
 
 		case 4:
-			return Model.TextMgr.Format( 438386496u );
+			return Model.strings.Format( 438386496u );
 		
 		default:
 			return string.Empty;
@@ -482,22 +484,22 @@ public class CollectionInfoUIController : SlidingPanelUIController
 			return;
 		
 		WaterToss.GameData.Collection set;
-		if ( !Model.GameMgr.collectionSets.TryGetValue( itemId, out set ) ){
+		if ( !Model.gameData.dictCollection.TryGetValue( itemId, out set ) ){
 			area.text = string.Empty;
 			difficult.text = string.Empty;
 			return;
 		}
 		
-		// Shows a level range such as "3~7", or a single number when MinLevel equals MaxLevel.
-		if ( set.MinLevel != set.MaxLevel )
+		// Shows a stage range such as "3~7", or a single number when dropBegin equals dropEnd.
+		if ( set.dropBegin != set.dropEnd )
 		{
-			area.text = string.Format( "{0}~{1}", set.MinLevel, set.MaxLevel );
+			area.text = string.Format( "{0}~{1}", set.dropBegin, set.dropEnd );
 		}
 		else{
-			area.text = string.Format( "{0}", set.MinLevel );
+			area.text = string.Format( "{0}", set.dropBegin );
 		}
 		
-		difficult.text = DropLevelDesc( set.DropLevel );
+		difficult.text = DropLevelDesc( set.dropLevel );
 	}
 
 	private static void FillCostumeDesc( int costumeId, GameObject obj )
@@ -513,28 +515,28 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		
 		// Defaults are set before any lookup fails, so an unowned or unknown costume shows the
 		// generic condition text and an empty rate.
-		conditionLabel.text = Model.TextMgr.Format( 1894811845u );
+		conditionLabel.text = Model.strings.Format( 1894811845u );
 		rateLabel.text = string.Empty;
 		
 		CostumeInfo info;
-		if ( !Model.CollectionMgr.CostumeInventory.TryGetValue( costumeId, out info ) )
+		if ( !Model.gameInfo.costumes.TryGetValue( costumeId, out info ) )
 			return;
 		
 		Nana nana;
-		if ( !Model.GameMgr.costumeByID.TryGetValue( costumeId, out nana )	)
+		if ( !Model.gameData.dictPlant.TryGetValue( costumeId, out nana )	)
 			return;					
 		
-		string conditionDesc;
-		ModelUtility.BuildCondition( nana, out conditionDesc );
+		// The condition and progress are those of the achievement that rewards the costume.
+		string conditionDesc = AchievementController.GetConditionText( nana.achievement );
 		
 		string achievementRate;
 		int achievementValue;
-		ModelUtility.BuildAchievementRate( nana, info, out achievementRate, out achievementValue );
+		AchievementController.GetAchievementRate( nana.achievement, out achievementRate, out achievementValue );
 		
 		conditionLabel.text = conditionDesc;
 		rateLabel.text = achievementRate;		
 		
-		if ( Model.GameMgr.HasEffect( costumeId ) )
+		if ( Model.gameData.HasEffect( costumeId ) )
 		{			
 			UILabel buffLabel = Melvezo.GameObjectExtMethod.FindChildComponent<UILabel>( obj, "Nana_Buff_Label", false );
 			if ( null == buffLabel )
@@ -542,9 +544,9 @@ public class CollectionInfoUIController : SlidingPanelUIController
 		
 			StringBuilder sb = new StringBuilder();
 			// Each effect's description goes on its own line.
-			foreach ( BuffEffectType bi in nana.enhancementList )
+			foreach ( BuffEffectType bi in nana.effect )
 			{
-				sb.AppendLine( BuffEffect.Get( bi ).desc );					
+				sb.AppendLine( BuffEffect.Get( bi ).Description );					
 			}			
 			
 			buffLabel.text = sb.ToString();

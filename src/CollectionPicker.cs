@@ -2,8 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.Model;
+using static WaterToss.GameData;
 
 /// <summary>
 /// Picks collectible rewards at random, with rarity drawn from a weighted table.
@@ -17,17 +16,17 @@ public class CollectionPicker
     static readonly float[] DropProbabilityPerRarity = { 20, 10, 5, 2 };
 
     /// <summary>
-    /// Returns a collection with VoucherType 0 for this stage while any of them is still unowned.
+    /// Returns a collection with dropLevel 0 for this stage while any of them is still unowned.
     /// Otherwise it draws a rarity and may return null.
     /// </summary>
     public static Collection GetStageRandomCollection(int stage)
     {
         Collection randomCollection = null;
 
-        var collectionList = CollectionModel.CollectionList.Values
+        var collectionList = Model.gameData.dictCollection.Values
                 .Select(c => c)
                 .ToList()
-                .FindAll(c => c.MinStage <= stage && stage <= c.MaxStage && c.VoucherType == 0);
+                .FindAll(c => c.dropBegin <= stage && stage <= c.dropEnd && c.dropLevel == 0);
 
         // The type-0 pool is used only while at least one entry is missing from the player's
         // collection.
@@ -37,7 +36,7 @@ public class CollectionPicker
             for (var i = 0; i < collectionList.Count; i++)
             {
                 Collection collection = collectionList[i];
-                if (!CollectionModel.Instance.col.ContainsKey(collection.IndexID))
+                if (!Model.gameInfo.collections.ContainsKey(collection.id))
                 {
                     collectionDone = false;
                     break;
@@ -54,7 +53,7 @@ public class CollectionPicker
             int rarity = 0;
             // The buff shrinks the roll range, which raises the odds of a hit. With a buff of 100
             // the range is 0..50, so the chance of any rarity goes from 37% to 74%.
-            float rate = Random.Range(0, 100.0f / (1f + BuffEffectBuffer.Main.CollectionPickerRelatedProbability * 0.01f));
+            float rate = Random.Range(0, 100.0f / (1f + BuffEffectBuffer.Instance.CollectionDropProbabilitu * 0.01f));
             for (var i = 0; i < DropProbabilityPerRarity.Length; i++)
             {
                 if (rate <= DropProbabilityPerRarity[i])
@@ -71,10 +70,10 @@ public class CollectionPicker
                 return null;
             }
 
-            collectionList = CollectionModel.CollectionList.Values
+            collectionList = Model.gameData.dictCollection.Values
                     .Select(c => c)
                     .ToList()
-                    .FindAll(c => c.MinStage <= stage && stage <= c.MaxStage && c.VoucherType == rarity);
+                    .FindAll(c => c.dropBegin <= stage && stage <= c.dropEnd && c.dropLevel == rarity);
             // A rarity can be hit and still have no candidates for this stage, so this can return
             // null.
             if (collectionList.Count == 0)
@@ -126,10 +125,10 @@ public class CollectionPicker
             return null;
         }
 
-        collList = CollectionModel.CollectionList.Values.Select(c => c)
+        collList = Model.gameData.dictCollection.Values.Select(c => c)
             .ToList()
             .FindAll(delegate (Collection coll) {
-                return coll.VoucherType == droppedRarity;
+                return coll.dropLevel == droppedRarity;
             });
 
         if (collList.Count == 0)

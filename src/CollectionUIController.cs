@@ -103,7 +103,7 @@ public class CollectionUIController : SlidingPanelUIController
 	{
 		base.Update();
 				
-		if ( !m_objectsInitializer.IsFinished ){
+		if ( !m_objectsInitializer.Initialized ){
 			m_objectsInitializer.UpdatePanel( m_panel.gameObject );
 		}
 		
@@ -153,13 +153,11 @@ public class CollectionUIController : SlidingPanelUIController
 	[Melvezo.Handler( "CollectionUI" )]
 	private void Handler_CollectionUIController_Layer_Enabled( UIELayerManager.Showed message )	
 	{		
-		if ( message.show )
+		if ( message.Visible )
 		{
-			// Each opening starts on the first tab.
-			Model.CollectionMgr.openedTabIndex = 0;
-			
 			BeginPanelInnerTween( true, true );				
 			
+			// Each opening starts on the first tab.
 			m_toggle_collection.value = true;
 			
 			// Each tab is moved 10000 units to the side and turned on, so its cells can lay out
@@ -191,7 +189,7 @@ public class CollectionUIController : SlidingPanelUIController
 			RemoveAllCells();			
 			// Closing returns every stamp cell to the pool and drops the cached costume textures,
 			// so opening again builds everything from scratch.
-			_backgroundController.RemoveCachedCostumes( maxCachedSize );
+			_backgroundController.RemoveCachedCostumes( "CollectionUI" );
 		}
 	}
 	
@@ -205,7 +203,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Melvezo.Handler( "CollectionUI_Panel/Toggle1_Collection" )]
 	private void Handler_CollectionUI_Panel_Toggle1_Collection( UIEEventDispatcher.StateChanged message )
 	{		
-		if ( message.value )
+		if ( message.Value )
 		{
 			m_pageSouvenir.ShowCurrentPage();
 		}		
@@ -214,7 +212,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Melvezo.Handler( "CollectionUI_Panel/Toggle2_Nana" )]
 	private void Handler_CollectionUI_Panel_Toggle2_Nana( UIEEventDispatcher.StateChanged message )
 	{
-		if ( message.value )
+		if ( message.Value )
 		{
 			m_pageCostume.ShowCurrentPage();
 		}
@@ -223,7 +221,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Melvezo.Handler( "CollectionUI_Panel/Toggle3_Stamp" )]
 	private void Handler_CollectionUI_Panel_Toggle3_Stamp( UIEEventDispatcher.StateChanged message )
 	{
-		if ( message.value )
+		if ( message.Value )
 		{		
 			m_objectsInitializer.UpdateScrollView( m_stampView, m_stampGrid );
 		}		
@@ -235,7 +233,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Melvezo.Handler( "CollectionUI_Panel/Collection" )]
 	private void Handler_CollectionUI_Panel_Collection_Clicked( UIEEventDispatcher.Clicked message )
 	{
-		UIEEventDispatcher uiEDispatcher = message.sender as UIEEventDispatcher;
+		UIEEventDispatcher uiEDispatcher = message.Second as UIEEventDispatcher;
 		
 		// Only clicks from a collection cell open the detail screen; other senders are ignored.
 		UICollectionCell uiCell = uiEDispatcher.GetComponent< UICollectionCell >();
@@ -245,7 +243,7 @@ public class CollectionUIController : SlidingPanelUIController
 		CollectionInfoUIController.RequestCollectionInfoUI msg = new CollectionInfoUIController.RequestCollectionInfoUI();
 		
 		msg.collectionType = CollectionInfoUIController.CollectionType.Souvenir;
-		msg.collection = uiCell.collection;
+		msg.collection = uiCell.col;
 		
 		Melvezo.GameSystem.Dispatch( msg );		
 	}
@@ -302,7 +300,7 @@ public class CollectionUIController : SlidingPanelUIController
 	[Melvezo.Handler( "CollectionUI_Panel/Nana" )]
 	private void Handler_CollectionUI_Panel_Nana_Clicked( UIEEventDispatcher.Clicked message )
 	{
-		UIEEventDispatcher uiEDispatcher = message.sender as UIEEventDispatcher;
+		UIEEventDispatcher uiEDispatcher = message.Second as UIEEventDispatcher;
 		
 		UINanaCell uiCell = uiEDispatcher.GetComponent< UINanaCell >();
 		if ( null == uiCell )
@@ -311,7 +309,7 @@ public class CollectionUIController : SlidingPanelUIController
 		CollectionInfoUIController.RequestCollectionInfoUI msg = new CollectionInfoUIController.RequestCollectionInfoUI();
 		
 		msg.collectionType = CollectionInfoUIController.CollectionType.Costume;
-		msg.nana = uiCell.costume;
+		msg.nana = uiCell.nana;
 		
 		Melvezo.GameSystem.Dispatch( msg );		
 	}
@@ -322,7 +320,7 @@ public class CollectionUIController : SlidingPanelUIController
 	private void PrepareStamps()
 	{
 		Transform stampInstanceParent = m_stampGrid.transform;	
-		List< WaterToss.GameData.City > infos = Model.GameMgr.allAreas;
+		List< WaterToss.GameData.City > infos = Model.gameData.cityList;
 		
 		int saved = UnityEngine.Random.seed;		
 		int pos = 0;
@@ -334,8 +332,8 @@ public class CollectionUIController : SlidingPanelUIController
 		{
 			WaterToss.GameData.City info = infos[ i ];
 			
-			//	has visited
-			if ( !info.showStamp || Model.CollectionMgr.areaClearLevel <= info.xMinLevel )
+			//	has visited: major cities before the current stage
+			if ( !info.isMajorCity || Model.gameInfo.currentStage <= info.stage )
 				continue;
 			
 			++pos;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 /// <summary>
 /// Sliding panel that sells the daily gift ticket through the purchase window; it stays open while
@@ -63,35 +63,35 @@ public class DailyGiftUIController : SlidingPanelUIController
     {
         // Purchasing needs a logged-in player; otherwise a not-logged-in popup is raised and
         // nothing is bought.
-        if (!Model.dsh.hbm)
+        if (!Model.userInfo.IsOnline)
         {
 			GameSystem.Dispatch(new PopupController.NotLoggedIn());
 			return;
         }
 
-        ShopItemInfo shopItemInfo = Model.ࡧ.ࢅ;
+        ShopItemInfo shopItemInfo = Model.shopInfo.Gacha01Item;
         // Stops here when the product check fails; the check is told to report the problem itself,
         // so no popup is raised here.
-        if (!Model.ࡧ.CheckAvailableProduct(shopItemInfo, true))
+        if (!Model.shopInfo.CheckAvailableProduct(shopItemInfo, true))
         {
 			return;
         }
 
 		PurchaseItemUIController.RequestOpen request = new PurchaseItemUIController.RequestOpen();
-        request.etf = shopItemInfo;
+        request.itemInfo = shopItemInfo;
         GameSystem.Dispatch(request);
     }
 
     [Handler("DailyGiftUI")]
     void Handler_DailyGiftUIController_Layer_Enabled(UIELayerManager.Showed message)
     {
-        if (message.ahz)
+        if (message.Visible)
         {
             BeginPanelInnerTween(true, true);
             // The gift button is re-enabled every time the layer shows, undoing the disable
             // applied when a gacha draw opens.
-            DailyGiftUI_Panel_DailyGiftButton.ࣆ = true;
-            DailyGiftUI_Panel_DailyGiftDescriptionLabel.ࠄ = Model.dsn.Format("{HAVE_TICKET} : {MAX_TICKET_COUNT}", Model.dsh.hbq);
+            DailyGiftUI_Panel_DailyGiftButton.isEnabled = true;
+            DailyGiftUI_Panel_DailyGiftDescriptionLabel.text = Model.strings.Format("{HAVE_TICKET} : {MAX_TICKET_COUNT}", Model.userInfo.TicketCount);
         }
 	}
 
@@ -100,6 +100,6 @@ public class DailyGiftUIController : SlidingPanelUIController
     {
         // Disables the gift button once a gacha draw starts, so the gift cannot be claimed twice
         // while the result is shown.
-        this.DailyGiftUI_Panel_DailyGiftButton.ࣆ = false;
+        this.DailyGiftUI_Panel_DailyGiftButton.isEnabled = false;
     }
 }

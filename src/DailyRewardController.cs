@@ -3,9 +3,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using WaterToss.GameData;
-using WaterToss.Model;
-using WaterToss.GameInfo;
+using static WaterToss.GameData;
+using static WaterToss.Model;
+using static WaterToss.GameInfo;
 
 /// <summary>
 /// Grants daily combo and voucher-tier rewards after login and queues the welcome popup ahead of
@@ -30,23 +30,23 @@ public class DailyRewardController : Melvezo.Module
     {
         // The force flag only takes effect when the build is not marked retail, so retail logins
         // always go through the normal checks.
-        bool forceReward = GameSystem.ࡆ.GetBool("ForceDailyReward") && !GameSystem.ࡆ.GetBool("Retail");
+        bool forceReward = GameSystem.config.GetBool("ForceDailyReward") && !GameSystem.config.GetBool("Retail");
 
-        if (!message.SuccessNewbie && !forceReward)
+        if (!message.Succeeded && !forceReward)
             return;
 
         // Without forcing, rewards are granted only when this flag is set, so a login that does
         // not set it grants nothing.
-        if (!dsh.ࡌ && !forceReward)
+        if (!userInfo.IsNewDay && !forceReward)
             return;
 
-        if (dsh.hbn == null)
+        if (userInfo.Profile == null)
             return;
 
         // Both values are read before any reward is granted, so the welcome popup shows the state
         // from before this login's gains.
-        int prevExpLevel = dsh.hbn.ࠃ;
-        int prevComboCount = dsh.hbn.hbb;
+        int prevExpLevel = userInfo.Profile.accPlayDay;
+        int prevComboCount = userInfo.Profile.dailyCombo;
         List<MessageBase> messageQueue = new List<MessageBase>();
 
         // A null result (no combo rows configured) skips the mileage grant but still lets voucher
@@ -94,14 +94,14 @@ public class DailyRewardController : Melvezo.Module
     {
         // The loading indicator is hidden and the page shown after a fixed 5 seconds, whether or
         // not the page load has finished.
-        giy.StartCoroutine(WaitMileageVoucherHelpLoading(5f));
+        GameSystem.coroutineProcessor.StartCoroutine(WaitMileageVoucherHelpLoading(5f));
 
         AdFrescaController.RequestPageLoad requestLoad = new AdFrescaController.RequestPageLoad();
-        requestLoad.dvy = false;
-        requestLoad.dvx = AdFrescaController.Page.MileageVoucherHelp;
+        requestLoad.showOnLoad = false;
+        requestLoad.page = AdFrescaController.Page.MileageVoucherHelp;
         GameSystem.Dispatch(requestLoad);
 
-        GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator { faa = true });
+        GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator { IsBlocking = true });
     }
 
     IEnumerator WaitMileageVoucherHelpLoading(float sec)
@@ -109,7 +109,7 @@ public class DailyRewardController : Melvezo.Module
         yield return new UnityEngine.WaitForSeconds(sec);
 
         SystemMessageController.ShowLoadingIndicator hideMessage = new SystemMessageController.ShowLoadingIndicator();
-        hideMessage.faa = false;
+        hideMessage.IsBlocking = false;
         GameSystem.Dispatch(hideMessage);
 
         AdFrescaController.RequestPageShow showAdFresca = new AdFrescaController.RequestPageShow();
@@ -124,10 +124,10 @@ public class DailyRewardController : Melvezo.Module
     {
         acquiredVoucherReward = null;
         toNextRequireExp = 0;
-        if (dsh.hbn == null)
+        if (userInfo.Profile == null)
             return;
 
-        int prevExpLevel = dsh.hbn.ࠃ;
+        int prevExpLevel = userInfo.Profile.accPlayDay;
 
         DailyReward acquiredReward;
         DailyReward nextReward;
@@ -146,12 +146,12 @@ public class DailyRewardController : Melvezo.Module
     {
         int prev = prevComboCount;
 
-        var dailyCombo = dsg.ࠊ[DailyRewardType.DailyCombo];
+        var dailyCombo = gameData.dictDailyRewardByType[DailyRewardType.DailyCombo];
         if (0 < dailyCombo.Count)
         {
             DailyReward last = dailyCombo[dailyCombo.Count - 1];
-            if (prev <= last.ࠓ)
-                return dailyCombo.Find(r => r.ࠓ == prev);
+            if (prev <= last.days)
+                return dailyCombo.Find(r => r.days == prev);
             else
                 return last;
         }
@@ -171,9 +171,9 @@ public class DailyRewardController : Melvezo.Module
         toNextRequireExp = 0;
         toNextComboCount = 0;
 
-        var platinumRewards = dsg.ࠊ[DailyRewardType.AccPlayDay_PlatinumVoucher];
-        var goldRewards     = dsg.ࠊ[DailyRewardType.AccPlayDay_GoldVoucher];
-        var silverRewards   = dsg.ࠊ[DailyRewardType.AccPlayDay_SilverVoucher];
+        var platinumRewards = gameData.dictDailyRewardByType[DailyRewardType.AccPlayDay_PlatinumVoucher];
+        var goldRewards     = gameData.dictDailyRewardByType[DailyRewardType.AccPlayDay_GoldVoucher];
+        var silverRewards   = gameData.dictDailyRewardByType[DailyRewardType.AccPlayDay_SilverVoucher];
 
         DailyReward prevPlatinumVoucher = null;
         DailyReward prevGoldVoucher = null;
@@ -182,11 +182,11 @@ public class DailyRewardController : Melvezo.Module
         for (int i = 0; i < platinumRewards.Count; ++i)
         {
             DailyReward r = platinumRewards[i];
-            if (prevExpLevel <= r.ࠓ)
+            if (prevExpLevel <= r.days)
             {
                 // Days left to that threshold; 0 means today is the threshold day, which is the
                 // only case where the caller grants the voucher.
-                toNextComboCount = r.ࠓ - prevExpLevel;
+                toNextComboCount = r.days - prevExpLevel;
                 prevPlatinumVoucher = r;
                 prevGoldVoucher = goldRewards[i];
                 prevSilverVoucher = silverRewards[i];
@@ -199,23 +199,23 @@ public class DailyRewardController : Melvezo.Module
             // The score compared with each tier's requirement is the sum of these fields, with the
             // second field counted twice.
             int curExpLevel = 0;
-            curExpLevel += (int)dsi.hab;
-            curExpLevel += (int)dsi.hac;
-            curExpLevel += (int)dsi.hac;
+            curExpLevel += (int)gameInfo.mileage;
+            curExpLevel += (int)gameInfo.usedMileage;
+            curExpLevel += (int)gameInfo.usedMileage;
             // Tiers are checked from highest to lowest so only the best reached tier is chosen.
             // Example: requirements 30/20/10 and a score of 25 give gold acquired, platinum next,
             // and 5 remaining.
-            if (prevPlatinumVoucher.drp <= curExpLevel)
+            if (prevPlatinumVoucher.rewardCondition <= curExpLevel)
             {
                 acquiredReward = prevPlatinumVoucher;
                 nextReward = null;
             }
-            else if (prevGoldVoucher.drp <= curExpLevel)
+            else if (prevGoldVoucher.rewardCondition <= curExpLevel)
             {
                 acquiredReward = prevGoldVoucher;
                 nextReward = prevPlatinumVoucher;
             }
-            else if (prevSilverVoucher.drp <= curExpLevel)
+            else if (prevSilverVoucher.rewardCondition <= curExpLevel)
             {
                 acquiredReward = prevSilverVoucher;
                 nextReward = prevGoldVoucher;
@@ -224,23 +224,23 @@ public class DailyRewardController : Melvezo.Module
             // Stays 0 when platinum is reached or when no tier is reached, because nextReward is
             // null in both cases.
             if (nextReward != null)
-                toNextRequireExp = nextReward.drp - curExpLevel;
+                toNextRequireExp = nextReward.rewardCondition - curExpLevel;
         }
     }
 
     void GainDailyComboReward(DailyReward reward, int comboDay, List<MessageBase> messageQueue)
     {
         // Only combo rows are accepted here; voucher rows go through GainVoucherReward.
-        if (reward == null || reward.drn != DailyRewardType.DailyCombo)
+        if (reward == null || reward.rewardType != DailyRewardType.DailyCombo)
             return;
 
-        if (reward.drq != 0)
+        if (reward.mileage != 0)
         {
-            dsi.hab += reward.drq;
+            gameInfo.mileage += reward.mileage;
 
             messageQueue.Add(new ShowDailyRewardPopup
             {
-                Message = dsn.Format("DailyReward_ComboMessage", (int)comboDay, (int)reward.drq),
+                Message = strings.Format("DailyReward_ComboMessage", (int)comboDay, (int)reward.mileage),
                 Type = RewardType.Mileage,
             });
         }
@@ -249,44 +249,44 @@ public class DailyRewardController : Melvezo.Module
     void GainVoucherReward(DailyReward reward, List<MessageBase> messageQueue)
     {
         // The guard mirrors GainDailyComboReward, so combo rows are never granted as vouchers.
-        if (reward == null || reward.drn == DailyRewardType.DailyCombo)
+        if (reward == null || reward.rewardType == DailyRewardType.DailyCombo)
             return;
 
         string voucher = string.Empty;
-        switch (reward.drn)
+        switch (reward.rewardType)
         {
-            case DailyRewardType.AccPlayDay_PlatinumVoucher: voucher = dsn.Format("Global_PlatinumCoupon"); break;
-            case DailyRewardType.AccPlayDay_GoldVoucher: voucher = dsn.Format("Global_GoldCoupon"); break;
-            case DailyRewardType.AccPlayDay_SilverVoucher: voucher = dsn.Format("Global_SilverCoupon"); break;
+            case DailyRewardType.AccPlayDay_PlatinumVoucher: voucher = strings.Format("Global_PlatinumCoupon"); break;
+            case DailyRewardType.AccPlayDay_GoldVoucher: voucher = strings.Format("Global_GoldCoupon"); break;
+            case DailyRewardType.AccPlayDay_SilverVoucher: voucher = strings.Format("Global_SilverCoupon"); break;
         }
 
-        if (reward.drq != 0)
+        if (reward.mileage != 0)
         {
-            dsi.hab += reward.drq;
+            gameInfo.mileage += reward.mileage;
 
             messageQueue.Add(new ShowDailyRewardPopup
             {
-                Message = dsn.Format("DailyReward_VoucherMileageMessage", voucher, (int)reward.drq),
+                Message = strings.Format("DailyReward_VoucherMileageMessage", voucher, (int)reward.mileage),
                 Type = RewardType.Mileage,
             });
         }
 
         // A costume is granted only when it is missing or only Known; one already Acquired gets no
         // popup and is not counted again.
-        if (reward.drr != 0)
+        if (reward.costume != 0)
         {
             CostumeInfo costumeInfo;
-            dsi.haf.TryGetValue((int)reward.drr, out costumeInfo);
+            gameInfo.costumes.TryGetValue((int)reward.costume, out costumeInfo);
 
             // 원래 획득한 상태였으면 새로 획득하지 않음 (수량은 늘어나지 않음)
-            if (costumeInfo == null || costumeInfo.hao == CostumeInfo.CostumeState.Known)
+            if (costumeInfo == null || costumeInfo.state == CostumeInfo.CostumeState.Known)
             {
-                dsi.AddOrUpdate(reward.drr, new CostumeInfo(CostumeInfo.CostumeState.Acquired));
+                gameInfo.AddOrUpdate(reward.costume, new CostumeInfo(CostumeInfo.CostumeState.Acquired));
                 messageQueue.Add(new ShowDailyRewardPopup
                 {
-                    Message = dsn.Format("DailyReward_VoucherCollectionMessage", voucher),
+                    Message = strings.Format("DailyReward_VoucherCollectionMessage", voucher),
                     Type = RewardType.Nana,
-                    RewardId = (int)reward.drr,
+                    RewardId = (int)reward.costume,
                 });
             }
         }
@@ -294,7 +294,7 @@ public class DailyRewardController : Melvezo.Module
         int collectionRate;
         // Silver vouchers pass rate 2 to the random collection pick, and every other tier passes
         // 3.
-        switch (reward.drn)
+        switch (reward.rewardType)
         { 
             case DailyRewardType.AccPlayDay_SilverVoucher:
                 {
@@ -313,17 +313,17 @@ public class DailyRewardController : Melvezo.Module
         {
             CollectionInfo prev;
             // An existing collection gets its count raised by one; a new one starts at 1.
-            if (dsi.ࡆ.TryGetValue((int)collection.ࣉ, out prev))
-                prev = new CollectionInfo(prev.ࡱ + 1);
+            if (gameInfo.collections.TryGetValue((int)collection.id, out prev))
+                prev = new CollectionInfo(prev.Count + 1);
             else
                 prev = new CollectionInfo(1);
-            dsi.AddOrUpdate(collection.ࣉ, prev);
+            gameInfo.AddOrUpdate(collection.id, prev);
 
             messageQueue.Add(new ShowDailyRewardPopup
             {
-                Message = dsn.Format("DailyReward_VoucherMessage", voucher, collection.ࢮ),
+                Message = strings.Format("DailyReward_VoucherMessage", voucher, collection.name),
                 Type = RewardType.Collection,
-                RewardId = collection.ࣉ,
+                RewardId = collection.id,
             });
         }
     }

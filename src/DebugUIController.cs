@@ -41,7 +41,7 @@ public class DebugUIController : Module
         m_Debug01_Texture.gameObject.SetActive(false);
         // Retail builds hide every label, so UpdateFps does nothing there once the label is
         // disabled.
-        if (GameSystem.ࡆ.GetBool("Retail") == true)
+        if (GameSystem.config.GetBool("Retail") == true)
         {
             m_FpsLabel.gameObject.SetActive(false);
             m_Debug01_Label.gameObject.SetActive(false);
@@ -53,10 +53,10 @@ public class DebugUIController : Module
     {
         // Text is written only when the FPS module reports a value and the label is live, e.g.
         // "59.8\n1080x1920".
-        if (m_FpsLabel.enabled == true && this.m_FpsModule.amt == true)
+        if (m_FpsLabel.enabled == true && this.m_FpsModule.Updated == true)
         {
-            m_FpsLabel.ࠄ = string.Format("{0}\n{1}x{2}",
-                this.m_FpsModule.ams.ToString("f1"),
+            m_FpsLabel.text = string.Format("{0}\n{1}x{2}",
+                this.m_FpsModule.Fps.ToString("f1"),
                 Screen.width,
                 Screen.height);
         }

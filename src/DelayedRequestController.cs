@@ -2,7 +2,7 @@ using Melvezo;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-using WaterToss.Model;
+using static WaterToss.Model;
 using System.Linq;
 
 /// <summary>
@@ -69,19 +69,19 @@ public class DelayedRequestController : Module
     [Handler("DelayedRequest")]
     void Handler_SendHearts_Response(Cloud.SendHearts.Response message)
     {
-        if (!message.IsOK)
+        if (!!message.exception)
         {
             GameSystem.Dispatch(new RelatedFriendsResponsed());
             return;
         }
 
         List<string> ids = new List<string>();
-        ids.AddRange(message.送信);
-        ids.AddRange(message.受容);
-        ids.AddRange(message.重複);
+        ids.AddRange(message.SuccessIds);
+        ids.AddRange(message.NotReceivedYetIds);
+        ids.AddRange(message.NotEnoughTimeIds);
         // Every returned id group gets the same send time, whether the heart was sent, accepted or
         // duplicated.
-        UpdateSendHearts(ids, message.送信時);
+        UpdateSendHearts(ids, message.Time);
 
         GameSystem.Dispatch(new RelatedFriendsResponsed { SendHearts = true });
     }
@@ -105,7 +105,7 @@ public class DelayedRequestController : Module
     [Handler]
     void Handler_RequestPermits_Response(Cloud.RequestPermits.Response message)
     {
-        if (!message.IsOK)
+        if (!!message.exception)
         {
             GameSystem.Dispatch(new PermitsResponsed());
             return;
@@ -115,7 +115,7 @@ public class DelayedRequestController : Module
 
         PermitsResponsed permit = new PermitsResponsed();
         permit.Success = true;
-        permit.Permits = message.承諾;
+        permit.Permits = message.SuccessIds;
         GameSystem.Dispatch(permit);
     }
 
@@ -130,58 +130,58 @@ public class DelayedRequestController : Module
     [Handler("Hearts", HandlerPriority.Late)]
     void Handler_AddIgnoredFriends_Response_Hearts(Cloud.AddIgnoredFriends.Response message)
     {
-        if (!message.IsOK)
+        if (!!message.exception)
         {
             GameSystem.Dispatch(new RelatedFriendsResponsed());
             return;
         }
 
-        UpdateIgnoreIds(message.削除対象外IDS);
+        UpdateIgnoreIds(message.ignoredFriends);
         CloudRemoveFriends(NextType.Hearts);
     }
 
     [Handler("Permits", HandlerPriority.Late)]
     void Handler_AddIgnoredFriends_Response_Permits(Cloud.AddIgnoredFriends.Response message)
     {
-        if (!message.IsOK)
+        if (!!message.exception)
         {
             GameSystem.Dispatch(new PermitsResponsed());
             return;
         }
 
-        UpdateIgnoreIds(message.削除対象外IDS);
+        UpdateIgnoreIds(message.ignoredFriends);
         CloudRemoveFriends(NextType.Permits);
     }
 
     [Handler("Hearts")]
     void Handler_RemoveFriends_Response_Hearts(Cloud.RemoveFriends.Response message)
     {
-        if (!message.IsOK)
+        if (!!message.exception)
         {
             GameSystem.Dispatch(new RelatedFriendsResponsed());
             return;
         }
 
-        UpdateRemoveIds(message.削除成功IDS, message.削除失敗IDS);
+        UpdateRemoveIds(message.friendIds, message.invalidIds);
         CloudSendHearts();
     }
 
     [Handler("Permits")]
     void Handler_RemoveFriends_Response_Permits(Cloud.RemoveFriends.Response message)
     {
-        if (!message.IsOK)
+        if (!!message.exception)
         {
             GameSystem.Dispatch(new PermitsResponsed());
             return;
         }
 
-        UpdateRemoveIds(message.削除成功IDS, message.削除失敗IDS);
+        UpdateRemoveIds(message.friendIds, message.invalidIds);
         CloudRequestPermits();
     }
 
     public void AddFriend(string fbId)
     {
-        if (dsh.IsFacebookFriend(fbId))
+        if (userInfo.Persons.ContainsKey(fbId) && userInfo.IsFacebookFriend(userInfo.Persons[fbId].FacebookId))
             noShowFbIds.AddIfNotExist(fbId);
         else
             removeFbIds.AddIfNotExist(fbId);
@@ -199,7 +199,7 @@ public class DelayedRequestController : Module
 
     public List<Person> ExcludeWillBeRemoved(List<Person> personList)
     {
-        return personList.Where(p => !removeFbIds.Contains(p.fbId) && !noShowFbIds.Contains(p.fbId)).ToList();
+        return personList.Where(p => !removeFbIds.Contains(p.Id) && !noShowFbIds.Contains(p.Id)).ToList();
     }
 
     public void AddHearts(string fbId)
@@ -222,7 +222,7 @@ public class DelayedRequestController : Module
 
         // The handler tag routes the response to either the Hearts or the Permits handler, which
         // decides the next step.
-        Cloud.AddIgnoredFriends.CallAsync(noShowFbIds).ctp.TypeName = next == NextType.Hearts ? "Hearts" : "Permits";
+        Cloud.AddIgnoredFriends.CallAsync(noShowFbIds).handler = next == NextType.Hearts ? "Hearts" : "Permits";
     }
 
     void CloudRemoveFriends(NextType next)
@@ -236,7 +236,7 @@ public class DelayedRequestController : Module
             return;
         }
 
-        Cloud.RemoveFriends.CallAsync(removeFbIds).ctp.TypeName = next == NextType.Hearts ? "Hearts" : "Permits";
+        Cloud.RemoveFriends.CallAsync(removeFbIds).handler = next == NextType.Hearts ? "Hearts" : "Permits";
     }
 
     void CloudSendHearts()
@@ -247,7 +247,7 @@ public class DelayedRequestController : Module
             return;
         }
 
-        Cloud.SendHearts.CallAsync(sendHearts).ctp.TypeName = "DelayedRequest";
+        Cloud.SendHearts.CallAsync(sendHearts).handler = "DelayedRequest";
     }
 
     void CloudRequestPermits()
@@ -260,7 +260,7 @@ public class DelayedRequestController : Module
         }
 
         // The value sent is one less than the stored stage field.
-        Cloud.RequestPermits.CallAsync(requestPermits, (int)dsi.gzy - 1);
+        Cloud.RequestPermits.CallAsync(requestPermits, gameInfo.currentStage - 1);
     }
 
     bool IsCompleted()
@@ -270,25 +270,25 @@ public class DelayedRequestController : Module
 
     void UpdateIgnoreIds(List<object> deletableIds)
     {
-        dsh.hbn.ࢳ = deletableIds;
-        dsh.RefreshActiveFriends(true);
+        userInfo.Profile.ignoredFriendList = deletableIds;
+        userInfo.RefreshActiveFriends(true);
         // The ignore list is cleared only after a successful response, so failed requests keep
         // their ids for the next run.
         noShowFbIds.Clear();
         GameSystem.Dispatch(new StorageController.RequestSave());
     }
 
-    void UpdateRemoveIds(List<object> removedIds, List<object> removeFailIds)
+    void UpdateRemoveIds(List<object> friendIds, List<object> removeFailIds)
     {
         for (int i = 0; i < removeFailIds.Count; ++i)
         {
             string failId = removeFailIds[i] as string;
             // Non-string entries are skipped.
             if (failId != null)
-                dsh.dpb.Remove(failId);
+                userInfo.Persons.Remove(failId);
         }
-        dsh.hbn.ࡺ = removedIds;
-        dsh.RefreshActiveFriends(true);
+        userInfo.Profile.friendList = friendIds;
+        userInfo.RefreshActiveFriends(true);
 
         removeFbIds.Clear();
         GameSystem.Dispatch(new StorageController.RequestSave());
@@ -296,10 +296,10 @@ public class DelayedRequestController : Module
 
     void UpdateSendHearts(List<string> userList, System.DateTime sendTime)
     {
-        var sendHeartInfos = dsh.hbn.hav;
+        var sendHeartInfos = userInfo.Profile.heartSentTimes;
         foreach (var userId in userList)
             sendHeartInfos.AddOrUpdate(userId, sendTime);
-        dsh.hbn.hav = sendHeartInfos;
+        userInfo.Profile.heartSentTimes = sendHeartInfos;
 
         sendHearts.Clear();
         GameSystem.Dispatch(new StorageController.RequestSave());

@@ -1,7 +1,6 @@
 using Melvezo;
 
-using WaterToss.GameData;
-using WaterToss.Model;
+using static WaterToss.Model;
 
 /// <summary>
 /// Debug key and button handlers. Most of the key handlers only act when the build is not flagged
@@ -38,8 +37,8 @@ public class DevCommandController : Module
     [Handler(UnityEngine.KeyCode.F8)]
     public void Handler_F8(Melvezo.InputModule.KeyDowned message)
     {
-        if (!GameSystem.ࡆ.GetBool("Retail"))
-            dsp.Reset();
+        if (!GameSystem.config.GetBool("Retail"))
+            waterTank.Reset();
     }
 
     [Handler(UnityEngine.KeyCode.F9)]
@@ -50,15 +49,15 @@ public class DevCommandController : Module
     [Handler(UnityEngine.KeyCode.F11)]
     public void Hander_F11(Melvezo.InputModule.KeyDowned message)
     {
-        if (!GameSystem.ࡆ.GetBool("Retail"))
-            dsp.ࢾ = ࢩ.Push();
+        if (!GameSystem.config.GetBool("Retail"))
+            waterTank.IsAirBlobFlowHandling = pumpButton.Push();
     }
 
     [Handler(UnityEngine.KeyCode.F11)]
     public void Hander_F11(Melvezo.InputModule.KeyUpped message)
     {
-        if (!GameSystem.ࡆ.GetBool("Retail"))
-            ࢩ.Release();
+        if (!GameSystem.config.GetBool("Retail"))
+            pumpButton.Release();
     }
 
     [Handler(UnityEngine.KeyCode.F12)]
@@ -111,7 +110,7 @@ public class DevCommandController : Module
         if (!ApplicationEx.IsDevelopBuild)
             return;
 
-        B01BtnLabel.ࠄ = NativeCall.IsMusicActive().ToString();
+        B01BtnLabel.text = NativeCall.IsMusicActive().ToString();
     }
 
     [Handler("MainMenu_Panel/B02_Button")]
@@ -129,27 +128,27 @@ public class DevCommandController : Module
     [Handler("MainMenu_Panel/B06_Button")]
     public void Handler_B06_Button(UIEEventDispatcher.Clicked message)
     {
-        ࡕ.dnw = 5f;
+        stageInfo.RemainTime = 5f;
     }
 
     [Handler("MainMenu_Panel/B07_Button")]
     public void Handler_B07_Button(UIEEventDispatcher.Clicked message)
     {
-        dsi.haa += 5;
+        gameInfo.heartAmount += 5;
     }
 
     [Handler("MainMenu_Panel/B35_Button")]
     public void Handler_B35_Button(UIEEventDispatcher.Clicked message)
     {
         // Falls back to an offset of 1 when the popup text does not parse.
-        int offset = numberText.gkr.ToInt(1);
-        ForceAdvanceStage((int)dsi.gzy + offset);
+        int offset = numberText.value.ToInt(1);
+        ForceAdvanceStage((int)gameInfo.currentStage + offset);
     }
 
     [Handler("MainMenu_Panel/B36_Button")]
     public void Handler_B36_Button(UIEEventDispatcher.Clicked message)
     {
-        ForceAdvanceStage((int)dsi.ham);
+        ForceAdvanceStage((int)gameInfo.maxStage);
     }
 
     [Handler]
@@ -160,11 +159,11 @@ public class DevCommandController : Module
 
     void UpdateWaterObjectDrag()
     {
-        for (int i = 0; i < dsp.fdm.Count; ++i)
+        for (int i = 0; i < waterTank.tokenInfos.Count; ++i)
         {
-            WaterTank.TokenInfo tokenInfo = dsp.fdm[i];
-            tokenInfo.ࢵ.drag = FluidOption.ࡃ;
-            tokenInfo.ࢵ.angularDrag = FluidOption.deb;
+            WaterTank.TokenInfo tokenInfo = waterTank.tokenInfos[i];
+            tokenInfo.rigidbody.drag = FluidOption.Drag;
+            tokenInfo.rigidbody.angularDrag = FluidOption.AngularDrag;
         }
     }
 
@@ -174,13 +173,13 @@ public class DevCommandController : Module
     /// </summary>
     void ForceAdvanceStage(int stage)
     {
-        dsi.ForceSetNextStage(stage);
-        dsi.ForceGenerateClearRecord();
+        gameInfo.ForceSetNextStage(stage);
+        gameInfo.ForceGenerateClearRecord();
 
         var mapCtrl = GameSystem.FindModule<MapController>();
         if (mapCtrl != null)
             mapCtrl.UpdateAllRegions();
         achvCtrl.CheckAll();
-        GameSystem.Dispatch(new StorageController.RequestSave { dyo = true });
+        GameSystem.Dispatch(new StorageController.RequestSave { force = true });
     }
 }

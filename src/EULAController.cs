@@ -31,7 +31,7 @@ public class EULAController : SlidingPanelUIController
         InitPrivatePolicyObjects();
 		
 		// Set as soon as the EULA registers so the scene load module knows this panel is in play.
-		m_SceneLoadModule.ࠒ = true;
+		m_SceneLoadModule.LoadSuspended = true;
 	}
 
     protected override void OnFinishPanelOuterTween()
@@ -48,18 +48,18 @@ public class EULAController : SlidingPanelUIController
     }
 
     /// <summary>
-    /// Here hbt true means not yet agreed; both must be false before the agreement time is stored
+    /// Here enabled true means not yet agreed; both must be false before the agreement time is stored
     /// and saved.
     /// </summary>
     void CheckAgreementState()
     {
-        if (false == EULA_Panel_PrivatePolicy_Agree_Button.hbt && 
-            false == EULA_Panel_TermsPolicy_Agree_Button.hbt)
+        if (false == EULA_Panel_PrivatePolicy_Agree_Button.enabled && 
+            false == EULA_Panel_TermsPolicy_Agree_Button.enabled)
         {
             MasterAudio.PlaySound("ButtonPressed");
             // The acceptance time is stored in UTC before the save request, so the saved data
             // carries it.
-            Model.dsh.dpa = System.DateTime.UtcNow;
+            Model.userInfo.EulaAcceptTime = System.DateTime.UtcNow;
             GameSystem.Dispatch(new StorageController.RequestSave());
             BeginPanelOuterTween(true);
         }
@@ -73,16 +73,16 @@ public class EULAController : SlidingPanelUIController
     {
         if(isOFF)
         {
-            EULA_Panel_PrivatePolicy_Agree_Button.hbt
+            EULA_Panel_PrivatePolicy_Agree_Button.enabled
                 = true;
-            EULA_Panel_TermsPolicy_Agree_Button.hbt
+            EULA_Panel_TermsPolicy_Agree_Button.enabled
                 = true;
         }
         else
         {
-            EULA_Panel_PrivatePolicy_Agree_Button.hbt
+            EULA_Panel_PrivatePolicy_Agree_Button.enabled
                 = false;
-            EULA_Panel_TermsPolicy_Agree_Button.hbt
+            EULA_Panel_TermsPolicy_Agree_Button.enabled
                 = false;
         }
     }
@@ -91,14 +91,14 @@ public class EULAController : SlidingPanelUIController
     void Handler_SettingUI_Panel_PrivatePolicy_Read_Button(UIEEventDispatcher.Clicked obj)
     {
         MasterAudio.PlaySound("ButtonPressed");
-        Application.OpenURL(Model.dsn.Format("HTTPS_PRIVATE_POLYCY_ADDRESS"));
+        Application.OpenURL(Model.strings.Format("HTTPS_PRIVATE_POLYCY_ADDRESS"));
     }
 
     [Handler("EULA_Panel/TermsPolicyRead_Button")]
     void Handler_SettingUI_Panel_TermsPolicy_Read_Button(UIEEventDispatcher.Clicked obj)
     {
         MasterAudio.PlaySound("ButtonPressed");
-        Application.OpenURL(Model.dsn.Format("HTTPS_TERMS_POLYCY_ADDRESS"));
+        Application.OpenURL(Model.strings.Format("HTTPS_TERMS_POLYCY_ADDRESS"));
     }
 
     [Handler("EULA_Panel/PrivacyPolicyAgree_Button")]
@@ -106,7 +106,7 @@ public class EULAController : SlidingPanelUIController
     {
         MasterAudio.PlaySound("ButtonPressed");
         // Agreement is one-way; pressing again leaves it agreed and simply rechecks.
-        EULA_Panel_PrivatePolicy_Agree_Button.hbt = false;
+        EULA_Panel_PrivatePolicy_Agree_Button.enabled = false;
         CheckAgreementState();
     }
 
@@ -114,7 +114,7 @@ public class EULAController : SlidingPanelUIController
     void Handler_SettingUI_Panel_TermsPolicy_Agree_Button(UIEEventDispatcher.Clicked obj)
     {
         MasterAudio.PlaySound("ButtonPressed");
-        EULA_Panel_TermsPolicy_Agree_Button.hbt = false;
+        EULA_Panel_TermsPolicy_Agree_Button.enabled = false;
         CheckAgreementState();
     }
 }

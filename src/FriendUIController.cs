@@ -59,9 +59,9 @@ public class FriendUIController : SlidingPanelUIController
 
 		// The panel is first brought up to date; only after InitReady is called does the scroll
 		// view get its one-time layout pass.
-		if (!panelInitializer.hcm)
+		if (!panelInitializer.Initialized)
         {
-            panelInitializer.UpdatePanel(FriendUI_Panel.gms);
+            panelInitializer.UpdatePanel(FriendUI_Panel.cachedGameObject);
         }
         else if (panelInitializer.IsInitReady(FriendUIPanel_FriendListScrollView))
         {
@@ -109,7 +109,7 @@ public class FriendUIController : SlidingPanelUIController
 
     protected void InitFriendsResources()
     {
-        this.FriendUI_Panel_AddFriend_Input.gpk = string.Empty;
+        this.FriendUI_Panel_AddFriend_Input.value = string.Empty;
         UpdateMyNickname();
         UpdateMyFriendCode();
         SetFriendsList();
@@ -126,7 +126,7 @@ public class FriendUIController : SlidingPanelUIController
 
     private void ShowNoHaveFriendsLabel(bool isShow)
     {
-        FriendUI_Panel_NoFriendsLabel.gms.SetActive(isShow);
+        FriendUI_Panel_NoFriendsLabel.cachedGameObject.SetActive(isShow);
     }
 
     void RemoveAllCells()
@@ -137,46 +137,46 @@ public class FriendUIController : SlidingPanelUIController
 
     void UpdateMyNickname()
     {
-        if (Model.dsh.hbn == null)
+        if (Model.userInfo.Profile == null)
         {
-            this.FriendUI_Panel_ChangeNickname_Input.gpk = string.Empty;
+            this.FriendUI_Panel_ChangeNickname_Input.value = string.Empty;
         }
-        else if (Model.dsh.hbn.hax == false && Model.dsh.hbm == false)
+        else if (Model.userInfo.Profile.hasNickName == false && Model.userInfo.IsOnline == false)
         {
-            this.FriendUI_Panel_ChangeNickname_Input.gpk = string.Empty;
+            this.FriendUI_Panel_ChangeNickname_Input.value = string.Empty;
         }
         else
         {
-            this.FriendUI_Panel_ChangeNickname_Input.gpk = Model.dsh.hbn.ࠋ;
+            this.FriendUI_Panel_ChangeNickname_Input.value = Model.userInfo.Profile.nickName;
         }
         UpdateControllerStates();
     }
 
     void UpdateMyFriendCode()
     {
-        if (Model.dsh.hbn == null)
+        if (Model.userInfo.Profile == null)
         {
-            FriendUIPanel_SearchMyFriendCodeLabel.ࠄ = "---,---,---";
+            FriendUIPanel_SearchMyFriendCodeLabel.text = "---,---,---";
         }
-        else if (string.IsNullOrEmpty(Model.dsh.hbn.ࢇ) == true)
+        else if (string.IsNullOrEmpty(Model.userInfo.Profile.usrId) == true)
         {
-            FriendUIPanel_SearchMyFriendCodeLabel.ࠄ = "---,---,---";
+            FriendUIPanel_SearchMyFriendCodeLabel.text = "---,---,---";
         }
         else
         {
-            string FCode = Model.dsh.hbn.ࢇ;
+            string FCode = Model.userInfo.Profile.usrId;
             // Commas are inserted from the right so the first index stays valid: "123456789"
             // becomes "123,456,789". The code must be at least six characters or Insert throws.
             FCode = FCode.Insert(6, ",");
             FCode = FCode.Insert(3, ",");
-            FriendUIPanel_SearchMyFriendCodeLabel.ࠄ = FCode;
+            FriendUIPanel_SearchMyFriendCodeLabel.text = FCode;
         }
     }
 
     void SetFriendsList()
     {
 		// Friends queued for removal are hidden at once, before the server confirms.
-		List<Person> friends = this.m_DelayedRequestController.ExcludeWillBeRemoved(Model.dsh.hbo);
+		List<Person> friends = this.m_DelayedRequestController.ExcludeWillBeRemoved(Model.userInfo.ActiveFriends);
 
         UpdateScrollItems(friends);
     }
@@ -185,17 +185,17 @@ public class FriendUIController : SlidingPanelUIController
     {
         bool active = false;
 
-        if (Model.dsh.hbn == null)
+        if (Model.userInfo.Profile == null)
         {
             active = false;
         }
-        else if (Model.dsh.hbn.hax == false && Model.dsh.hbm == false)
+        else if (Model.userInfo.Profile.hasNickName == false && Model.userInfo.IsOnline == false)
         {
             active = false;
         }
         else
         {
-            active = Model.dsh.hbn.hax;
+            active = Model.userInfo.Profile.hasNickName;
         }
 
         // The search input's collider gates typing, so disabling it blocks adding friends.
@@ -204,12 +204,12 @@ public class FriendUIController : SlidingPanelUIController
 
     bool CheckLoggedIn()
     {
-        if (Model.dsh.hbm == false)
+        if (Model.userInfo.IsOnline == false)
         {
             GameSystem.Dispatch(new PopupController.NotLoggedIn());
         }
 
-        return Model.dsh.hbm;
+        return Model.userInfo.IsOnline;
     }
 
     private void RefreshScrollView()
@@ -217,17 +217,17 @@ public class FriendUIController : SlidingPanelUIController
         this.scrollView.UpdateScroll();
         SetFriendsList();
         scrollView.RepositionScrollItems();
-        this.FriendUIPanel_FriendListGrid.ࠚ = true;
+        this.FriendUIPanel_FriendListGrid.repositionNow = true;
         // Toggling the panel off and on forces NGUI to rebuild the clipped list after the data
         // changes.
-        this.FriendUIPanel_FriendListScrollViewPanel.gms.SetActive(false);
-        this.FriendUIPanel_FriendListScrollViewPanel.gms.SetActive(true);
+        this.FriendUIPanel_FriendListScrollViewPanel.cachedGameObject.SetActive(false);
+        this.FriendUIPanel_FriendListScrollViewPanel.cachedGameObject.SetActive(true);
     }
 
     [Handler("FriendUI")]
     void Handler_FriendUI_Layer_Enable(UIELayerManager.Showing message)
     {
-        if (message.ahy)
+        if (message.Visible)
         {
             BeginPanelInnerTween(FriendUIPanel_WindowObject != null, true);
         }
@@ -244,7 +244,7 @@ public class FriendUIController : SlidingPanelUIController
     [Handler("FriendUI")]
     void Handler_FriendUI_Layer_Enabled(UIELayerManager.Showed message)
     {
-        if (message.ahz)
+        if (message.Visible)
         {
             InitFriendsResources();
         }
@@ -266,7 +266,7 @@ public class FriendUIController : SlidingPanelUIController
         }
 
         // An empty or unchanged nickname only restores the displayed name; no request is sent.
-        if (string.IsNullOrEmpty(obj.ࡡ) || obj.ࡡ.Equals(Model.dsh.hbn.ࠋ))
+        if (string.IsNullOrEmpty(obj.Text) || obj.Text.Equals(Model.userInfo.Profile.nickName))
         {
             UpdateMyNickname();
             return;
@@ -274,7 +274,7 @@ public class FriendUIController : SlidingPanelUIController
 
         ParseController.RequestQueryChangeNickname request
             = new ParseController.RequestQueryChangeNickname();
-        request.dvf = obj.ࡡ;
+        request.nickname = obj.Text;
         GameSystem.Dispatch(request);
         this.m_SystemMessageController.ShowWaitingIndicator(true, false);
     }
@@ -282,12 +282,12 @@ public class FriendUIController : SlidingPanelUIController
     [Handler("FriendUI_Panel/SearchFriend_Input")]
     public void Handler_FriendUI_Panel_AddFriend_Button(UIEEventDispatcher.InputChanged obj)
     {
-        string friendCode = obj.ahn;
+        string friendCode = obj.Value;
         if (friendCode.IsNullOrEmpty() == false && 
             friendCode[0] == '-')
         {
             // A leading minus sign is stripped on every change, so a code cannot begin with '-'.
-            this.FriendUI_Panel_AddFriend_Input.gpk = friendCode.Substring(1);
+            this.FriendUI_Panel_AddFriend_Input.value = friendCode.Substring(1);
         }
     }
 
@@ -299,17 +299,17 @@ public class FriendUIController : SlidingPanelUIController
             return;
         }
 
-        string friendCode = this.FriendUI_Panel_AddFriend_Input.gpk;
+        string friendCode = this.FriendUI_Panel_AddFriend_Input.value;
         if (string.IsNullOrEmpty(friendCode))
         {
             NoFriendNamePopup popup = new NoFriendNamePopup();
             GameSystem.Dispatch(popup);
             return;
         }
-        else if (friendCode == Model.dsh.hbn.ࢇ)
+        else if (friendCode == Model.userInfo.Profile.usrId)
         {
             IsFriendNameIsMePopup popup = new IsFriendNameIsMePopup();
-            popup.FriendCode = this.FriendUI_Panel_AddFriend_Input.gpk;
+            popup.FriendCode = this.FriendUI_Panel_AddFriend_Input.value;
             GameSystem.Dispatch(popup);
             return;
         }
@@ -319,16 +319,16 @@ public class FriendUIController : SlidingPanelUIController
 			RefreshScrollView();
 			return;
 		}
-		else if (Model.dsh.FindFriend(friendCode) != null)
+		else if (Model.userInfo.FindFriend(friendCode) != null)
         {
             IsExistMyFriendPopup popup = new IsExistMyFriendPopup();
-            popup.FriendCode = this.FriendUI_Panel_AddFriend_Input.gpk;
+            popup.FriendCode = this.FriendUI_Panel_AddFriend_Input.value;
             GameSystem.Dispatch(popup);
             return;
         }
 
         // The waiting indicator stays up until the add-friend response handler hides it.
-        Cloud.AddFriend.CallAsync(this.FriendUI_Panel_AddFriend_Input.gpk);
+        Cloud.AddFriend.CallAsync(this.FriendUI_Panel_AddFriend_Input.value);
         this.m_SystemMessageController.ShowWaitingIndicator(true, false);
     }
 
@@ -347,17 +347,17 @@ public class FriendUIController : SlidingPanelUIController
             return;
         }
 
-		UIEEventDispatcher uiController = obj.ࡼ as UIEEventDispatcher;
+		UIEEventDispatcher uiController = obj.Second as UIEEventDispatcher;
         // The remove button must sit directly under the cell that owns the person.
         UIFriendListCustomCell item = uiController.transform.parent.GetComponent<UIFriendListCustomCell> ();
 
-        if(item.m_Person == null)
+        if(item.person == null)
         {
             return;
         }
 
         AskRemoveFriendPopup popup = new AskRemoveFriendPopup();
-        popup.person = item.m_Person;
+        popup.person = item.person;
 
         // The popup is passed as context so the close handler can recover which person to remove.
         GameSystem.Dispatch(popup, "FriendUI/AskRemoveFriend", popup);
@@ -366,12 +366,12 @@ public class FriendUIController : SlidingPanelUIController
     [Handler("FriendUI/AskRemoveFriend")]
     void Handler_PopupController_AskRemoveFriend(PopupController.ClosedPopupMessage msg)
     {
-        if (!msg.ࠊ)
+        if (!msg.Accepted)
         {
             return;
         }
 
-        AskRemoveFriendPopup askRemoveFriendPopup = msg.ࡼ as AskRemoveFriendPopup;
+        AskRemoveFriendPopup askRemoveFriendPopup = msg.Second as AskRemoveFriendPopup;
         if (askRemoveFriendPopup == null)
         {
             return;
@@ -380,7 +380,7 @@ public class FriendUIController : SlidingPanelUIController
 		Person person = askRemoveFriendPopup.person;
 		// Removal is only queued; RefreshScrollView then hides that friend through
 		// ExcludeWillBeRemoved.
-		this.m_DelayedRequestController.AddFriend(person.dmm);
+		this.m_DelayedRequestController.AddFriend(person.Id);
 
 		RefreshScrollView();
     }
@@ -388,18 +388,18 @@ public class FriendUIController : SlidingPanelUIController
     [Handler]
     void Handler_FriendUI_CustomCell_DownloadImage(Person.ProfileLoaded obj)
     {
-        List<UIBaseScrollView.BaseScrollItem> items = scrollView.m_Items;
+        List<UIBaseScrollView.BaseScrollItem> items = scrollView.Items;
         for (int i = 0; i < items.Count; i++)
         {
             UIFriendScrollView.ScrollItem scrollItem = items[i] as UIFriendScrollView.ScrollItem;
             // Each item for that person gets its image updated; items whose cell is not currently
             // shown are skipped.
-            if (scrollItem.m_Person == obj.ࡹ)
+            if (scrollItem.Person == obj.Person)
             {
-                if(scrollItem.m_UIItem != null)
+                if(scrollItem.CellCustomComponent != null)
                 {
-                    UIFriendListCustomCell uiItem = scrollItem.m_UIItem as UIFriendListCustomCell;
-                    uiItem.UpdateLoadedImage(obj.ࡹ.GetProfileTexture());
+                    UIFriendListCustomCell uiItem = scrollItem.CellCustomComponent as UIFriendListCustomCell;
+                    uiItem.UpdateLoadedImage(obj.Person.GetProfileTexture());
                 }
             }
         }
@@ -410,7 +410,7 @@ public class FriendUIController : SlidingPanelUIController
     {
         // Ignored while the panel is hidden, so a response arriving then leaves the waiting
         // indicator as it is.
-        if (FriendUI_Panel.gms.activeSelf == false)
+        if (FriendUI_Panel.cachedGameObject.activeSelf == false)
             return;
 
         this.m_SystemMessageController.ShowWaitingIndicator(false, false);
@@ -423,21 +423,21 @@ public class FriendUIController : SlidingPanelUIController
 		this.m_SystemMessageController.ShowWaitingIndicator(false, false);
         // The input is cleared only on success with a non-negative result, keeping the code for a
         // retry otherwise.
-        if (obj.gxc == true && obj.ࣇ >= 0)
+        if (!obj.exception && obj.code >= 0)
         {
-            FriendUI_Panel_AddFriend_Input.gpk = string.Empty;
+            FriendUI_Panel_AddFriend_Input.value = string.Empty;
         }
     }
 
     [Handler("FriendUI_SetMyNamePopup")]
     void Handler_PopupController_SetMyNamePopup(PopupController.InputPopupMessage msg)
     {
-        if (string.IsNullOrEmpty(msg.erw))
+        if (string.IsNullOrEmpty(msg.Text))
             return;
 
         ParseController.RequestQueryChangeNickname request
             = new ParseController.RequestQueryChangeNickname();
-        request.dvf = msg.erw;
+        request.nickname = msg.Text;
         GameSystem.Dispatch(request, "FriendUIController", this);
         this.m_SystemMessageController.ShowWaitingIndicator(true, false);
     }
@@ -445,13 +445,13 @@ public class FriendUIController : SlidingPanelUIController
     [Handler]
     void Handler_UserInfo(UserInfo.ActiveFriendsChanged msg)
     {
-        if (FriendUI_Panel.gms.activeSelf == false)
+        if (FriendUI_Panel.cachedGameObject.activeSelf == false)
             return;
 
         RefreshScrollView();    
 
         // Readiness is re-marked only once the shown items match the new friend count.
-        if(msg.ࣆ.Count == this.scrollView.m_Items.Count)
+        if(msg.friends.Count == this.scrollView.Items.Count)
         {
             this.panelInitializer.InitReady(this.FriendUIPanel_FriendListScrollView);
         }

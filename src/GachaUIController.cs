@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 /// <summary>
 /// Shows a prize draw: cycles random collections, then lands on the awarded item or collection.
@@ -68,10 +68,10 @@ public class GachaUIController : SlidingPanelUIController
 
         if (message.PrizeType == "item")
         {
-            int itemId = Model.dsg.ItemServerNameToId(message.PrizeId);
-            if (Model.dsg.dps.ContainsKey(itemId))
+            int itemId = Model.gameData.ItemServerNameToId(message.PrizeId);
+            if (Model.gameData.dictItem.ContainsKey(itemId))
             {
-                this.finalItem = Model.dsg.dps[itemId];
+                this.finalItem = Model.gameData.dictItem[itemId];
                 UIELayerManager.SetVisible("GachaUI", true);
             }
             else
@@ -84,7 +84,7 @@ public class GachaUIController : SlidingPanelUIController
             // Collection prizes carry a numeric id; a non-numeric id throws here instead of
             // logging.
             int collectionId = System.Convert.ToInt32(message.PrizeId);
-            if (Model.dsg.ࢨ.TryGetValue(collectionId, out this.finalCollection))
+            if (Model.gameData.dictCollection.TryGetValue(collectionId, out this.finalCollection))
             {
                 UIELayerManager.SetVisible("GachaUI", true);
             }
@@ -112,8 +112,8 @@ public class GachaUIController : SlidingPanelUIController
         {
 			CollectionInfoUIController.RequestCollectionInfoUI message
 				= new CollectionInfoUIController.RequestCollectionInfoUI();
-			message.efc = CollectionInfoUIController.CollectionType.Souvenir;
-			message.efe = this.finalCollection;
+			message.collectionType = CollectionInfoUIController.CollectionType.Souvenir;
+			message.collection = this.finalCollection;
 
             GameSystem.Dispatch(message);
         }
@@ -124,13 +124,13 @@ public class GachaUIController : SlidingPanelUIController
     [Handler("GachaUI")]
     void Handler_GachaUIController_Layer_Enabled(UIELayerManager.Showed message)
     {
-        if (message.ahz)
+        if (message.Visible)
         {
             BeginPanelInnerTween(true, true);
             // Buttons stay disabled until the animation ends and enables the ones that fit the
             // prize.
-            this.GachaUI_Panel_DetailButton.hbt = false;
-            this.GachaUI_Panel_CloseButton.hbt = false;
+            this.GachaUI_Panel_DetailButton.enabled = false;
+            this.GachaUI_Panel_CloseButton.enabled = false;
 
             // Runs on the background sprite's MonoBehaviour, since this controller is not one
             // itself.
@@ -147,11 +147,11 @@ public class GachaUIController : SlidingPanelUIController
 
         GachaUI_Panel_CollectionSprite.gameObject.SetActive(true);
         GachaUI_Panel_ItemImageSprite.gameObject.SetActive(false);
-        this.GachaUI_Panel_CollectionSprite.ࡻ = col.dqk;
+        this.GachaUI_Panel_CollectionSprite.spriteName = col.spriteName;
 
-        GachaUI_Panel_CollectionNameLabel.ࠄ = col.ࢮ;
-        GachaUI_Panel_LevelLabel.ࠄ = Model.dsn.Format("Common/Level_C", 
-								  CollectionInfoUIController.DropLevelDesc(col.dqn));
+        GachaUI_Panel_CollectionNameLabel.text = col.name;
+        GachaUI_Panel_LevelLabel.text = Model.strings.Format("Common/Level_C", 
+								  CollectionInfoUIController.DropLevelDesc(col.dropLevel));
     }
 
     private void SetItem(Item item)
@@ -163,17 +163,17 @@ public class GachaUIController : SlidingPanelUIController
 
         GachaUI_Panel_CollectionSprite.gameObject.SetActive(false);
         GachaUI_Panel_ItemImageSprite.gameObject.SetActive(true);
-        this.GachaUI_Panel_ItemImageSprite.ࡻ = item.ࡖ;
+        this.GachaUI_Panel_ItemImageSprite.spriteName = item.spriteName;
 
-        GachaUI_Panel_CollectionNameLabel.ࠄ = item.dqj;
-        GachaUI_Panel_LevelLabel.ࠄ = string.Empty;
+        GachaUI_Panel_CollectionNameLabel.text = item.name;
+        GachaUI_Panel_LevelLabel.text = string.Empty;
     }
 
     private IEnumerator Coroutine_Gacha(Collection toShow, Item item)
     {
         //draw random collections
         Collection[] masterData =
-            Model.dsg.ࢨ.Values.ToArray();
+            Model.gameData.dictCollection.Values.ToArray();
 
         // 18 ticks of 1/6 second give about a three-second roll before the result.
         for (int i = 0; i < 18; ++i)
@@ -193,13 +193,13 @@ public class GachaUIController : SlidingPanelUIController
         {
             this.SetCollection(toShow);
             // Detail is enabled only for collections, since only they have an info screen.
-            this.GachaUI_Panel_DetailButton.hbt = true;
-            this.GachaUI_Panel_CloseButton.hbt = true;
+            this.GachaUI_Panel_DetailButton.enabled = true;
+            this.GachaUI_Panel_CloseButton.enabled = true;
         }
         else if (item != null)    //item
         {
             this.SetItem(item);
-            this.GachaUI_Panel_CloseButton.hbt = true;
+            this.GachaUI_Panel_CloseButton.enabled = true;
         }
         yield return null;
 	}

@@ -4,11 +4,10 @@ using System.Linq;
 using Melvezo;
 using UnityEngine;
 using WaterToss;
-using WaterToss.Model;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.GameCenter;
-using WaterToss.GameData;
-using WaterToss.GameInfo;
+using static WaterToss.GameData;
+using static WaterToss.GameInfo;
 using IAchievement = UnityEngine.SocialPlatforms.IAchievement;
 
 /// <summary>
@@ -62,6 +61,7 @@ public class GameCenterController : Module
     /// upload.
     /// </summary>
     private readonly Dictionary<string, bool> _unlockedAchievementIds = new Dictionary<string, bool>();
+    private bool _isNewRecorded;
 
     /// <summary>
     /// Uploads only go out while Logged. Until then the pending lists keep growing, and they are
@@ -95,7 +95,7 @@ public class GameCenterController : Module
     [Handler("Map")]
     private void Handler_Map_UIELayerManager_Showed(UIELayerManager.Showed a)
     {
-        if (!a.forward)
+        if (!a.Visible)
         {
             return;
         }
@@ -113,7 +113,7 @@ public class GameCenterController : Module
     [Handler]
     private void Handler_InitialExecution_Paused(InitialExecution.Paused a)
     {
-        if (!a.paused)
+        if (!a.IsPaused)
         {
             return;
         }
@@ -141,7 +141,7 @@ public class GameCenterController : Module
         Social.LoadAchievements(ach =>
         {
             var result = new LoginCompleted {success = true, achievements = ach};
-            GameSystem.messageQueue.Enqueue(result);
+            GameSystem.syncMessageQueue.Enqueue(result);
         });
     }
 
@@ -171,11 +171,18 @@ public class GameCenterController : Module
     }
 
     [Handler]
+    private void Handler_WaterTossController_StageFinished(WaterTossController.StageFinished a)
+    {
+        // A first clear or a better time is a new record; StageClearRecord follows it.
+        _isNewRecorded = a.isCurrentRecord || a.isBestRecord;
+    }
+
+    [Handler]
     private void Handler_WaterTossController_StageClearRecord(WaterTossController.StageClearRecord a)
     {
         // The leaderboards are re-reported only for a new record. Three-star achievements are
         // checked on every clear.
-        if (Record.isNewRecorded)
+        if (_isNewRecorded)
         {
             CheckLeaderboards();
         }
@@ -186,7 +193,7 @@ public class GameCenterController : Module
     [Handler]
     private void Handler_WaterTossController_UsedItem(WaterTossController.UsedItem a)
     {
-        CheckUseItem(a.usedItem);
+        CheckUseItem(a.item);
     }
     
     [Handler]
@@ -205,7 +212,7 @@ public class GameCenterController : Module
     [Handler]
     private void Handler_UserInfo_ActiveFriendsChanged(UserInfo.ActiveFriendsChanged a)
     {
-        if (0 < a.addedFriends.Count)
+        if (0 < a.added.Count)
         {
             CheckAddFriend();
         }
@@ -226,7 +233,13 @@ public class GameCenterController : Module
     [Handler]
     private void Handler_DailyRewardController_ShowWelcomeMessage(DailyRewardController.ShowWelcomeMessage a)
     {
-        switch (a.reward.type)
+        // No voucher tier reached: nothing to report.
+        if (a.AcquiredVoucherReward == null)
+        {
+            return;
+        }
+
+        switch (a.AcquiredVoucherReward.rewardType)
         {
             case DailyRewardType.AccPlayDay_PlatinumVoucher:
                 CheckPlatinumVoucher();
@@ -254,7 +267,7 @@ public class GameCenterController : Module
             return;
         }
         
-        _unlockedAchievementIds.AddIfNotExist(a.achievement.ID, true);
+        _unlockedAchievementIds.AddIfNotExist(a.achievement.gameCenterId, true);
     }
     
     [Handler]
@@ -313,13 +326,13 @@ public class GameCenterController : Module
                 if (success)
                 {
                     var loggedMessage = new GameCenterLogged();
-                    GameSystem.messageQueue.Enqueue(loggedMessage);
+                    GameSystem.syncMessageQueue.Enqueue(loggedMessage);
                 }
                 else
                 {
                     // This message keeps its default success of false, so its handler sets Failed.
                     var completedMessage = new LoginCompleted();
-                    GameSystem.messageQueue.Enqueue(completedMessage);
+                    GameSystem.syncMessageQueue.Enqueue(completedMessage);
                 }
             });
         }
@@ -327,7 +340,7 @@ public class GameCenterController : Module
     
     /// <summary>
     /// Each score is worked out from the current records when sent. For example, three cleared
-    /// stages with 3, 2 and 3 items report TotalStars 8, TotalThreeStarClearedStages 2 and
+    /// stages with 3, 2 and 3 stars report TotalStars 8, TotalThreeStarClearedStages 2 and
     /// NumberOfClearedStages 3.
     /// </summary>
     private void UploadLeaderboards()
@@ -335,21 +348,21 @@ public class GameCenterController : Module
         foreach (var leaderboard in _leaderboardsTobeUploaded)
         {
             var value = 0;
-            switch (leaderboard.Type)
+            switch (leaderboard.leaderboardType)
             {
                 case GameCenterLeaderboardType.TotalStars:
                     value = 0;
-                    foreach (var kvp in GameSystem.record.stageRecords)
+                    foreach (var kvp in Model.gameInfo.clearRecords)
                     {
-                        value += kvp.Value.GotItems;
+                        value += kvp.Value.Star;
                     }
                     break;
                 
                 case GameCenterLeaderboardType.TotalThreeStarClearedStages:
                     value = 0;
-                    foreach (var kvp in GameSystem.record.stageRecords)
+                    foreach (var kvp in Model.gameInfo.clearRecords)
                     {
-                        if (kvp.Value.GotItems == 3)
+                        if (kvp.Value.Star == 3)
                         {
                             value++;
                         }
@@ -357,12 +370,12 @@ public class GameCenterController : Module
                     break;
                 
                 case GameCenterLeaderboardType.NumberOfClearedStages:
-                    value = GameSystem.record.stageRecords.Count;
+                    value = Model.gameInfo.clearRecords.Count;
                     break;
             }
             
             // No callback is given, so a failed score report is not retried.
-            Social.ReportScore(value, leaderboard.ID, null);
+            Social.ReportScore(value, leaderboard.gameCenterId, null);
         }
 
         _leaderboardsTobeUploaded.Clear();
@@ -378,10 +391,10 @@ public class GameCenterController : Module
             _achievementsInUploading.AddIfNotExist(target, true);
             // The value 100.0 reports the achievement as fully completed. No partial progress is
             // ever sent.
-            Social.ReportProgress(target.ID, 100.0, (success) =>
+            Social.ReportProgress(target.gameCenterId, 100.0, (success) =>
             {
                 var result = new AchievementUploaded {success = success, achievement = target};
-                GameSystem.messageQueue.Enqueue(result);
+                GameSystem.syncMessageQueue.Enqueue(result);
             });
         }
         
@@ -402,7 +415,7 @@ public class GameCenterController : Module
     
     private void CheckLeaderboards()
     {
-        var values = GameData.gameCenter.GCLeaderboardDictionary;
+        var values = Model.gameData.dictGameCenterLeaderboard;
         foreach (var kvp in values)
         {
             _leaderboardsTobeUploaded.AddIfNotExist(kvp.Value);
@@ -411,8 +424,8 @@ public class GameCenterController : Module
     
     private void CheckCostume()
     {
-        var achievements = GameData.gameCenter.GCAchievementDictionary[GameCenterAchievementType.Costume];
-        var count = GameSystem.gameInfo.costumeDic.Where(c => c.Value.State == CostumeInfo.CostumeState.Acquired).Count();
+        var achievements = AchievementsOf(GameCenterAchievementType.Costume);
+        var count = Model.gameInfo.costumes.Where(c => c.Value.state == CostumeInfo.CostumeState.Acquired).Count();
         foreach (var achievement in achievements)
         {
             if (IsAchieved(achievement))
@@ -420,7 +433,7 @@ public class GameCenterController : Module
                 continue;
             }
             
-            if (count >= achievement.value)
+            if (count >= achievement.param)
             {
                 _achievementsTobeUploaded.AddIfNotExist(achievement);
             }
@@ -429,20 +442,19 @@ public class GameCenterController : Module
     
     private void CheckStamp()
     {
-        var achievements = GameData.gameCenter.GCAchievementDictionary[GameCenterAchievementType.Stamp];
+        var achievements = AchievementsOf(GameCenterAchievementType.Stamp);
         var count = 0;
-        var cities = GameData.data.Cities;
-        // This counts representative cities whose clear requirement the player's clear count
-        // exceeds strictly. Equal counts do not qualify.
+        var cities = Model.gameData.cityList;
+        // This counts the major cities already cleared: those before the current stage.
         for (var i = cities.Count - 1; i >= 0; i--)
         {
             var city = cities[i];
-            if (!city.IsRepresentative)
+            if (!city.isMajorCity)
             {
                 continue;
             }
 
-            if (GameSystem.gameInfo.NumberOfClear <= city.NeedNumberOfClear)
+            if (Model.gameInfo.currentStage <= city.stage)
             {
                 continue;
             }
@@ -457,7 +469,7 @@ public class GameCenterController : Module
                 continue;
             }
             
-            if (count >= achievement.value)
+            if (count >= achievement.param)
             {
                 _achievementsTobeUploaded.AddIfNotExist(achievement);
             }
@@ -466,8 +478,8 @@ public class GameCenterController : Module
     
     private void CheckThreeStarClear()
     {
-        var achievements = GameData.gameCenter.GCAchievementDictionary[GameCenterAchievementType.ThreeStar];
-        var count = GameSystem.record.stageRecords.Where(a => a.Value.GotItems == 3).Count();
+        var achievements = AchievementsOf(GameCenterAchievementType.ThreeStar);
+        var count = Model.gameInfo.clearRecords.Where(a => a.Value.Star == 3).Count();
         foreach (var achievement in achievements)
         {
             if (IsAchieved(achievement))
@@ -475,7 +487,7 @@ public class GameCenterController : Module
                 continue;
             }
             
-            if (count >= achievement.value)
+            if (count >= achievement.param)
             {
                 _achievementsTobeUploaded.AddIfNotExist(achievement);
             }
@@ -489,8 +501,8 @@ public class GameCenterController : Module
             return;
         }
         
-        var achievements = GameData.gameCenter.GCAchievementDictionary[GameCenterAchievementType.UseItem];
-        var itemId = item.ItemData.ID;
+        var achievements = AchievementsOf(GameCenterAchievementType.UseItem);
+        var itemId = item.ItemData.id;
         foreach (var achievement in achievements)
         {
             if (IsAchieved(achievement))
@@ -499,7 +511,7 @@ public class GameCenterController : Module
             }
             // Here the value field holds an item id, not a threshold. Only the first matching
             // achievement that is not yet achieved is queued.
-            if (itemId == achievement.value)
+            if (itemId == achievement.param)
             {
                 _achievementsTobeUploaded.AddIfNotExist(achievement);
                 break;
@@ -509,8 +521,8 @@ public class GameCenterController : Module
     
     private void CheckAddFriend()
     {
-        var achievements = GameData.gameCenter.GCAchievementDictionary[GameCenterAchievementType.AddFriend];
-        var count = UserInfo.activeFriends.Count;
+        var achievements = AchievementsOf(GameCenterAchievementType.AddFriend);
+        var count = Model.userInfo.ActiveFriends.Count;
         foreach (var achievement in achievements)
         {
             if (IsAchieved(achievement))
@@ -518,7 +530,7 @@ public class GameCenterController : Module
                 continue;
             }
 
-            if (count >= achievement.value)
+            if (count >= achievement.param)
             {
                 _achievementsTobeUploaded.AddIfNotExist(achievement);
             }
@@ -531,7 +543,7 @@ public class GameCenterController : Module
     /// </summary>
     private void CheckInviteFriend()
     {
-        var achievements = GameData.gameCenter.GCAchievementDictionary[GameCenterAchievementType.InviteFriend];
+        var achievements = AchievementsOf(GameCenterAchievementType.InviteFriend);
         foreach (var achievement in achievements)
         {
             if (IsAchieved(achievement))
@@ -545,8 +557,8 @@ public class GameCenterController : Module
     
     private void CheckGetMileage()
     {
-        var achievements = GameData.gameCenter.GCAchievementDictionary[GameCenterAchievementType.GetMileage];
-        var mileage = GameSystem.gameInfo.incMileage + GameSystem.gameInfo.eventMileage;
+        var achievements = AchievementsOf(GameCenterAchievementType.GetMileage);
+        var mileage = Model.gameInfo.mileage + Model.gameInfo.usedMileage;
         foreach (var achievement in achievements)
         {
             if (IsAchieved(achievement))
@@ -554,7 +566,7 @@ public class GameCenterController : Module
                 continue;
             }
 
-            if (mileage >= achievement.value)
+            if (mileage >= achievement.param)
             {
                 _achievementsTobeUploaded.AddIfNotExist(achievement);
             }
@@ -563,7 +575,7 @@ public class GameCenterController : Module
     
     private void CheckSilverVoucher()
     {
-        var achievements = GameData.gameCenter.GCAchievementDictionary[GameCenterAchievementType.SilverVoucher];
+        var achievements = AchievementsOf(GameCenterAchievementType.SilverVoucher);
         foreach (var achievement in achievements)
         {
             if (IsAchieved(achievement))
@@ -580,7 +592,7 @@ public class GameCenterController : Module
     
     private void CheckGoldVoucher()
     {
-        var achievements = GameData.gameCenter.GCAchievementDictionary[GameCenterAchievementType.GoldVoucher];
+        var achievements = AchievementsOf(GameCenterAchievementType.GoldVoucher);
         foreach (var achievement in achievements)
         {
             if (IsAchieved(achievement))
@@ -595,7 +607,7 @@ public class GameCenterController : Module
 
     private void CheckPlatinumVoucher()
     {
-        var achievements = GameData.gameCenter.GCAchievementDictionary[GameCenterAchievementType.PlatinumVoucher];
+        var achievements = AchievementsOf(GameCenterAchievementType.PlatinumVoucher);
         foreach (var achievement in achievements)
         {
             if (IsAchieved(achievement))
@@ -609,12 +621,26 @@ public class GameCenterController : Module
     }
 
     /// <summary>
+    /// The Game Center achievements of a type. GameData loads the Game Center tables on the iPhone
+    /// only; elsewhere there are none, and no check finds anything to report.
+    /// </summary>
+    private static List<GameCenterAchievement> AchievementsOf(GameCenterAchievementType type)
+    {
+        List<GameCenterAchievement> achievements;
+        if (!Model.gameData.dictGameCenterAchievementByType.TryGetValue(type, out achievements))
+        {
+            achievements = new List<GameCenterAchievement>();
+        }
+        return achievements;
+    }
+
+    /// <summary>
     /// An achievement counts as done if it is unlocked, being uploaded or waiting in the queue.
     /// This stops duplicates at every stage.
     /// </summary>
     private bool IsAchieved(GameCenterAchievement achievement)
     {
-        return _unlockedAchievementIds.ContainsKey(achievement.ID) ||
+        return _unlockedAchievementIds.ContainsKey(achievement.gameCenterId) ||
                _achievementsInUploading.ContainsKey(achievement) ||
                _achievementsTobeUploaded.Contains(achievement);
     }

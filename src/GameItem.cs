@@ -3,11 +3,11 @@ using PathologicalGames;
 using UnityEngine;
 using System.Collections.Generic;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 public class GameItem_TimeBonus : GameItemBase, IGameItem
 {
-	public GameItem_TimeBonus() : base(Model.ItemDB.Clock, ButtonName, ParticleName)
+	public GameItem_TimeBonus() : base(Model.gameData.itemTime, ButtonName, ParticleName)
 	{
 	}
 
@@ -20,16 +20,16 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 	{
 		// The one-time check runs before the base checks, so a bonus already used this game
 		// reports OneTimeUsed even when the item count is zero or settings disable items.
-		if (Model.ItemInGame.MightUsed)
+		if (Model.waterTank.timeBonusUsed)
 			return GameItemState.OneTimeUsed;
 
 		GameItemState state = base.IsUsable(tank);
 		if (state != GameItemState.Ok) return state;
 
-		if (Model.ItemInGame.StageCleared)
+		if (Model.stageInfo.StageClear)
 			return GameItemState.StageCleared;
 		// The bonus is refused during the first three seconds of play.
-		if (Model.ItemInGame.PlayedLength < 3.0f)
+		if (Model.stageInfo.TimeUsed < 3.0f)
 			return GameItemState.Cant;
 
 		return GameItemState.Ok;
@@ -39,7 +39,7 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 	public override void Reset()
 	{
 		base.Reset();
-		Model.ItemInGame.isOn = false;
+		Model.stageInfo.TimeExpanding = false;
 	}
 	
 	public override void Begin(WaterTank tank)
@@ -52,14 +52,14 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 			gameEffectTimer.gameObject.SetActive(true);
 			// The gauge runs 10 seconds plus the clock buff, for example 10 + 5 = 15 seconds, and
 			// warns before the end.
-			gameEffectTimer.Start(TimeToDoItem + BuffEffectBuffer.Current.ClockLength, true);
+			gameEffectTimer.Start(TimeToDoItem + BuffEffectBuffer.Instance.ClockDuration, true);
 			FadeOutButton();
 			DecreaseItemCount();
 
-			Model.ItemInGame.isOn = true;
-			// MightUsed is not cleared by Reset here, so the one-time lock lasts until something
-			// else clears it.
-			Model.ItemInGame.MightUsed = true;
+			Model.stageInfo.TimeExpanding = true;
+			// timeBonusUsed is not cleared by Reset here, so the one-time lock lasts until the next
+			// stage set-up clears it.
+			Model.waterTank.timeBonusUsed = true;
 		}
 	}
 
@@ -78,12 +78,12 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 	{
 		base.Update(tank, uiCamera, deltaTime);
 
-		// isOn follows the gauge: once the gauge stops playing, the bonus switches off and its
-		// gauge hides.
+		// Time expansion follows the gauge: once the gauge stops playing, the bonus switches off and
+		// its gauge hides.
 		if (gameEffectTimer != null && !gameEffectTimer.IsPlaying)
 		{
 			gameEffectTimer.gameObject.SetActive(false);
-			Model.ItemInGame.isOn = false;
+			Model.stageInfo.TimeExpanding = false;
 		}	
 	}
 
@@ -100,7 +100,7 @@ public class GameItem_TimeBonus : GameItemBase, IGameItem
 
 public class GameItem_Vortex : GameItemBase, IGameItem
 {
-	public GameItem_Vortex() : base(Model.ItemDB.Whirlpool, ButtonName, ParticleName)
+	public GameItem_Vortex() : base(Model.gameData.itemVortex, ButtonName, ParticleName)
 	{
 		// The whirlpool effect template is looked up once and later spawned at the touch point
 		// from the "All" pool.
@@ -154,12 +154,12 @@ public class GameItem_Vortex : GameItemBase, IGameItem
 	{
 		// pressCounter tracks how many touches are down, up to +1 per press and -1 per release, so
 		// a second finger does not start another whirlpool.
-		pressCounter += (Press.IsDown) ? 1 : -1;
+		pressCounter += (Press.Enabled) ? 1 : -1;
 		// The whirlpool starts only on the first press that lands on the tank input frame, and
 		// that is where one item is spent.
 		if (hit.collider != null &&
 			hit.collider.name == "FrameBoxInput" &&
-			Press.IsDown && pressCounter == 1)
+			Press.Enabled && pressCounter == 1)
 		{
 			MasterAudio.PlaySound("Item_Vortex");
 			isOn = true;
@@ -175,7 +175,7 @@ public class GameItem_Vortex : GameItemBase, IGameItem
 			if (gameEffectTimer != null)
 			{
 				gameEffectTimer.gameObject.SetActive(true);
-				gameEffectTimer.Start(TimeToDoItem + BuffEffectBuffer.Current.VortexLength);
+				gameEffectTimer.Start(TimeToDoItem + BuffEffectBuffer.Instance.VortexDuration);
 			}
 			DecreaseItemCount();
 			return true;
@@ -330,13 +330,13 @@ public abstract class GameItemBase
 	{
 		// The stage's unlimited item skips the unlock, settings and count checks.
 		if (IsUnlimitedStageItem()) return GameItemState.Ok;
-		if (!Model.InstalledItem.IsItemUnlocked(ItemData)) return GameItemState.Cant;
-		if (!Model.ItemInGame.EnableSetting)
+		if (!Model.gameInfo.IsItemUnlocked(ItemData)) return GameItemState.Cant;
+		if (!Model.waterTank.itemsEnabled)
 			return GameItemState.Cant;
 		if (GetItemCount() == 0)
 			return GameItemState.ZeroCount;
 
-		if (ItemData.IsUnlimited)
+		if (ItemData.hasInfinity)
 			return GameItemState.Ok;
 		return GameItemState.Ok;
 	}
@@ -349,15 +349,16 @@ public abstract class GameItemBase
 
 	public virtual void Begin(WaterTank tank)
 	{
+		tank.itemList.Add(this as IGameItem);
 		if (UpImage != null && gameItemParticle != null)
 		{
 			Vector3 ringPos = UpImage.transform.position;
 			ParticleSystem itemUse = PoolManager.Pools["All"].Spawn(gameItemParticle, ringPos, Quaternion.identity);
-			if (UpImage.UIParent != null)
+			if (UpImage.panel != null)
 			{
 				// The use effect draws one queue above the button's panel so it shows over the
 				// button.
-				int renderGap = UpImage.UIParent.RenderQueue + 1;
+				int renderGap = UpImage.panel.startingRenderQueue + 1;
 				foreach (Renderer each in itemUse.GetComponentsInChildren<Renderer>())
 					each.material.renderQueue = renderGap;
 				
@@ -416,7 +417,7 @@ public abstract class GameItemBase
 	{
 		WaterToss.GameInfo.ItemInfo itemInfo;
 		// An item missing from the working inventory counts as zero.
-		if (!(Model.InstalledItem.Working.TryGetValue(ItemData.Num, out itemInfo)))
+		if (!(Model.gameInfo.items.TryGetValue(ItemData.id, out itemInfo)))
 			return 0;
 
 		return itemInfo.Count;
@@ -426,30 +427,30 @@ public abstract class GameItemBase
 		// The stage's unlimited item never uses up stock.
 		if (IsUnlimitedStageItem()) return;
 
-		Model.InstalledItem.DecreaseItemCount(ItemData);
+		Model.gameInfo.DecreaseItemCount(ItemData);
 		int count = GetItemCount();
 		if (ItemCountText != null)
-			ItemCountText.Text = GetItemCountText(count);
+			ItemCountText.text = GetItemCountText(count);
 
-		bool isUnlocked = Model.InstalledItem.IsItemUnlocked(ItemData);
+		bool isUnlocked = Model.gameInfo.IsItemUnlocked(ItemData);
 		if (UnlockBy != null)
 			UnlockBy.gameObject.SetActive(isUnlocked && count == 0);
 	}
 
 	protected bool IsUnlimitedStageItem()
 	{
-		return Model.ItemInGame.ItemUnlimited == ItemData.Num;
+		return Model.waterTank.unlimitedItemId == ItemData.id;
 	}
 
 	private void UpdateItemData()
 	{
-		Item localItem = Model.InstalledItem.GetUnlimitedItem(ItemData);
+		Item localItem = Model.gameInfo.GetUnlimitedItem(ItemData);
 		if (localItem != null)
 			ItemData = localItem;
 	}
 	private string GetItemCountText(int count)
 	{
-		if (ItemData.IsUnlimited ||
+		if (ItemData.hasInfinity ||
 			IsUnlimitedStageItem())
 			return "∞";
 		else
@@ -474,7 +475,7 @@ public abstract class GameItemBase
 		// Earlier fades are cleared first so the fade-out below starts from plain white.
 		ResetButtonFading();
 		int count = GetItemCount();
-		bool isUnlocked = Model.InstalledItem.IsItemUnlocked(ItemData);
+		bool isUnlocked = Model.gameInfo.IsItemUnlocked(ItemData);
 		bool isUnlimited = IsUnlimitedStageItem();
 
 		// The button is hidden only when it is neither unlimited, unlocked nor in stock.
@@ -486,18 +487,18 @@ public abstract class GameItemBase
 		Button.gameObject.SetActive(true);
 		if (!isUnlimited)
 		{
-			if (!isUnlocked || count == 0 || Model.ItemInGame.EnableSetting == false)
+			if (!isUnlocked || count == 0 || Model.waterTank.itemsEnabled == false)
 				FadeOutButton();
 		}
 		if (ItemCountText != null)
-			ItemCountText.Text = GetItemCountText(count);
+			ItemCountText.text = GetItemCountText(count);
 
 		var lockedSpriteTransform = Button.transform.FindChild("Locked_Sprite");
 		if (lockedSpriteTransform != null)
 		{
 			var lockedSprite = lockedSpriteTransform.GetComponent<UISprite>();
 			if (lockedSprite != null)
-				lockedSprite.gameObject.SetActive(!isUnlimited && (!isUnlocked || Model.ItemInGame.EnableSetting == false));
+				lockedSprite.gameObject.SetActive(!isUnlimited && (!isUnlocked || Model.waterTank.itemsEnabled == false));
 		}
 
 		var gameEffectTimerTransform =Button.transform.FindChild("TimeGauge");

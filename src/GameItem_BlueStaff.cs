@@ -1,7 +1,8 @@
+using Melvezo;
 using PathologicalGames;
 using UnityEngine;
-using WaterToss.GameData;
-using WaterToss.Model;
+using static WaterToss.GameData;
+using static WaterToss.Model;
 
 /// <summary>
 /// This is an instant item. It sets off the goal action on every active blue token, then blocks
@@ -24,12 +25,12 @@ public class GameItem_BlueStaff : GameItemBase, IGameItem
     private bool running;
 
     public GameItem_BlueStaff() :
-        base(GameInfoManager.item_BlueStaff, itembuttonName, spawnPrefabName)
+        base(gameData.itemBomb, itembuttonName, spawnPrefabName)
     {
         PS = Repository.FindComponentOf<ParticleSystem>(spawnPrefabName2);
     }
 
-    public GameItemDurationType Type
+    public GameItemDurationType DurationType
     {
         get
         {
@@ -41,7 +42,7 @@ public class GameItem_BlueStaff : GameItemBase, IGameItem
     {
         get
         {
-            return itemData;
+            return ItemData;
         }
     }
 
@@ -62,7 +63,7 @@ public class GameItem_BlueStaff : GameItemBase, IGameItem
             return ret;
         }
 
-        if (StageManager.stageCleared)
+        if (stageInfo.StageClear)
         {
             return GameItemState.StageCleared;
         }
@@ -110,8 +111,6 @@ public class GameItem_BlueStaff : GameItemBase, IGameItem
             PoolManager.Pools["All"].Spawn(PS, spawnPos, Quaternion.identity);
         }
 
-        StageManager.isItemSkill = true;
-        
         DecreaseItemCount();
 
         FadeOutButton();
@@ -120,10 +119,10 @@ public class GameItem_BlueStaff : GameItemBase, IGameItem
         // running makes IsUsable return CoolTime until the timer reaches duration in Update.
         running = true;
 
-        if (null != itemRemainTimeBoard)
+        if (null != gameEffectTimer)
         {
-            itemRemainTimeBoard.gameObject.SetActive(true);
-            itemRemainTimeBoard.Start(duration, false); 
+            gameEffectTimer.gameObject.SetActive(true);
+            gameEffectTimer.Start(duration, false); 
         }
     }
     
@@ -158,9 +157,9 @@ public class GameItem_BlueStaff : GameItemBase, IGameItem
 
             running = false;
 
-            if (null != itemRemainTimeBoard)
+            if (null != gameEffectTimer)
             {
-                itemRemainTimeBoard.gameObject.SetActive(false);
+                gameEffectTimer.gameObject.SetActive(false);
             }
         }
     }

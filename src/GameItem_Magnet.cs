@@ -1,9 +1,10 @@
 using System.Collections.Generic;
+using Melvezo;
 using PathologicalGames;
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.Model;
+using static WaterToss.GameData;
+using static WaterToss.Model;
 
 /// <summary>
 /// This is a fixed-length item. The first touch on the frame picks the moving tokens nearby, and
@@ -36,12 +37,12 @@ public class GameItem_Magnet : GameItemBase, IGameItem
     private int fingerCount;
 
     public GameItem_Magnet() :
-        base(GameInfoManager.item_Magnet, itembuttonName, widgetParentName)
+        base(gameData.itemMagnet, itembuttonName, widgetParentName)
     {
         PS = Repository.FindComponentOf<ParticleSystem>(spawnPrefabName);
     }
 
-    public GameItemDurationType Type
+    public GameItemDurationType DurationType
     {
         get
         {
@@ -53,7 +54,7 @@ public class GameItem_Magnet : GameItemBase, IGameItem
     {
         get
         {
-            return itemData;
+            return ItemData;
         }
     }
 
@@ -97,20 +98,20 @@ public class GameItem_Magnet : GameItemBase, IGameItem
             FadeInButton();
         }
         
-        if (null != itemRemainTimeBoard)
+        if (null != gameEffectTimer)
         {
-            itemRemainTimeBoard.gameObject.SetActive(false);
+            gameEffectTimer.gameObject.SetActive(false);
         }
     }
 
     public bool ProcessInput(WaterTank waterTank, UIEEventDispatcher.Pressed arg, RaycastHit hit)
     {
-        fingerCount += arg.isPressed ? 1 : -1;
+        fingerCount += arg.Enabled ? 1 : -1;
         switch (state)
         {
             case State.Targetting:
                 // Targeting starts only on a fresh single-finger press on the frame collider.
-                if (hit.collider != null && hit.collider.name == "FrameBoxInput" && arg.isPressed && fingerCount == 1)
+                if (hit.collider != null && hit.collider.name == "FrameBoxInput" && arg.Enabled && fingerCount == 1)
                 {
                     MasterAudio.PlaySound("Item_Magnet");
 
@@ -131,12 +132,12 @@ public class GameItem_Magnet : GameItemBase, IGameItem
                             }
                         }
 
-                        if (null != itemRemainTimeBoard)
+                        if (null != gameEffectTimer)
                         {
-                            itemRemainTimeBoard.gameObject.SetActive(true);
+                            gameEffectTimer.gameObject.SetActive(true);
                             // The timer is lengthened by the buff's token-control bonus. Update
                             // ends the drag once the timer stops running.
-                            itemRemainTimeBoard.Start(duration + BuffEffectBuffer.instance.tokenControlTimeDelta, false);
+                            gameEffectTimer.Start(duration + BuffEffectBuffer.Instance.MagnetDuration, false);
                         }
 
                         // The item is used up only when tokens were caught. A miss sets finished
@@ -146,12 +147,12 @@ public class GameItem_Magnet : GameItemBase, IGameItem
                         return true;
                     }
 
-                    finished = true;
+                    IsStarting = true;
                 }
                 break;
 
             case State.Dragging:
-                if (arg.isPressed)
+                if (arg.Enabled)
                 {
                     magnetPos = hit.point;
                 }
@@ -159,7 +160,7 @@ public class GameItem_Magnet : GameItemBase, IGameItem
                 {
                     if (0 == fingerCount)
                     {
-                        finished = true;
+                        IsStarting = true;
                     }
                 }
                 
@@ -174,9 +175,9 @@ public class GameItem_Magnet : GameItemBase, IGameItem
         base.Update(waterTank, mainCamera, deltatime);
         
         // The drag ends when the timer stops.
-        if (state == State.Dragging && null != itemRemainTimeBoard && !itemRemainTimeBoard.running)
+        if (state == State.Dragging && null != gameEffectTimer && !gameEffectTimer.IsPlaying)
         {
-            finished = true;
+            IsStarting = true;
             return;
         }
         
@@ -186,7 +187,7 @@ public class GameItem_Magnet : GameItemBase, IGameItem
         {
             if (state == State.Dragging)
             {
-                finished = true;
+                IsStarting = true;
             }
 
             return;

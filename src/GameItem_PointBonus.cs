@@ -1,10 +1,10 @@
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.Model;
+using static WaterToss.GameData;
+using static WaterToss.Model;
 
 /// <summary>
-/// This is a one-time item for each stage. It sets a points multiplier that StageManager reads.
+/// This is a one-time item for each stage. It sets a points multiplier that the point gains read.
 /// </summary>
 public class GameItem_PointBonus : GameItemBase, IGameItem
 {
@@ -18,14 +18,14 @@ public class GameItem_PointBonus : GameItemBase, IGameItem
     public GameItem_PointBonus() :
         base
         (
-            GameInfoManager.item_PointBonus,
+            gameData.itemStarBonus,
             null,
             null
         )
     {
     }
 
-    public GameItemDurationType Type
+    public GameItemDurationType DurationType
     {
         get
         {
@@ -37,7 +37,7 @@ public class GameItem_PointBonus : GameItemBase, IGameItem
     {
         get
         {
-            return itemData;
+            return ItemData;
         }
     }
 
@@ -50,13 +50,13 @@ public class GameItem_PointBonus : GameItemBase, IGameItem
             return ret;
         }
 
-        if (StageManager.stageCleared)
+        if (stageInfo.StageClear)
         {
             return GameItemState.StageCleared;
         }
         
         // onePointBonusUsed allows only one use, which stays blocked while the flag is set.
-        if (StageManager.onePointBonusUsed)
+        if (waterTank.pointBonusUsed)
         {
             return GameItemState.OneTimeUsed;
         }
@@ -70,17 +70,17 @@ public class GameItem_PointBonus : GameItemBase, IGameItem
 
         DecreaseItemCount();
 
-        StageManager.onePointBonusUsed = true;
+        waterTank.pointBonusUsed = true;
 
         // The chance is a percent. For example, a chance of 25 gives a multiplier of 4 in about a
         // quarter of uses and 2 in the rest.
-        if (Random.Range(0f, 100f) < BuffEffectBuffer.instance.skillMileageBonusChance)
+        if (Random.Range(0f, 100f) < BuffEffectBuffer.Instance.GoldDoubleProbabilitu)
         {
-            StageManager.onePointBonusMultiplier = 4;
+            waterTank.pointBonusMultiplier = 4;
         }
         else
         {
-            StageManager.onePointBonusMultiplier = 2;
+            waterTank.pointBonusMultiplier = 2;
         }
     }
     

@@ -60,6 +60,10 @@ public class FluidOption
 	public static FloatVariable SolidiferWPushingForceDifforPoly = new FloatVariable(0, 0.15f, 2); // 0 0.15 2
 	public static FloatVariable SolidiferWringingForce = new FloatVariable(0, 0.2f, 2); // 0 0.2 2
 
+	// Drag of the water tokens' rigidbodies (debug sliders).
+	public static FloatVariable Drag = new FloatVariable(0, 1, 10); // 0 1 10
+	public static FloatVariable AngularDrag = new FloatVariable(0, 0.05f, 10); // 0 0.05 10
+
 
 }
 

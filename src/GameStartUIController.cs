@@ -91,8 +91,8 @@ public class GameStartUIController:Module
 	
 	public override void OnRegistered()
 	{
-		_versionLabel.text = GameSystem.I["Version"];
-		_copyrightLabel.text = Model.LocaleStrings.Get("COPY_RIGHT");
+		_versionLabel.text = GameSystem.config["Version"];
+		_copyrightLabel.text = Model.strings.Get("COPY_RIGHT");
 		InitializeDescText();
 		InitializeLogoSprite();
 		ChangeResolution();
@@ -102,7 +102,7 @@ public class GameStartUIController:Module
 	public void Handler_GameStartUI_Layer_Enabled(UIELayerManager.Showed msg)
 	{
 		//Show이 되었으면 시작.
-		if(msg.visibility)
+		if(msg.Visible)
 		{
 			// Each time the layer is shown, loading restarts from the EULA check.
 			_loading = Loading.CheckEula;
@@ -124,19 +124,19 @@ public class GameStartUIController:Module
 	
 	void InitializeDescText()
 	{
-		_checkEulaDesc = Model.LocaleStrings.Get("LOADING_01_CHECK_EULA");
-		_downloadingDLCDesc = Model.LocaleStrings.Get("LOADING_02_DOWNLOADING_DLC");
-		_createShaderDesc = Model.LocaleStrings.Get("Create_Shader");
-		_initModelDesc = Model.LocaleStrings.Get("Collecting_Game_Data");
-		_createAtlasDesc = Model.LocaleStrings.Get("Create_Atlas");
-		_createMaterialDesc = Model.LocaleStrings.Get("Create_Material");
-		_createFontDesc = Model.LocaleStrings.Get("Create_Font");
-		_endingDesc = Model.LocaleStrings.Get("LOADING_03_ENDING");
+		_checkEulaDesc = Model.strings.Get("LOADING_01_CHECK_EULA");
+		_downloadingDLCDesc = Model.strings.Get("LOADING_02_DOWNLOADING_DLC");
+		_createShaderDesc = Model.strings.Get("Create_Shader");
+		_initModelDesc = Model.strings.Get("Collecting_Game_Data");
+		_createAtlasDesc = Model.strings.Get("Create_Atlas");
+		_createMaterialDesc = Model.strings.Get("Create_Material");
+		_createFontDesc = Model.strings.Get("Create_Font");
+		_endingDesc = Model.strings.Get("LOADING_03_ENDING");
 	}
 	
 	void InitializeLogoSprite()
 	{
-		string spriteName = "ringtoss_title_" + GameSystem.I["Locale"];
+		string spriteName = "ringtoss_title_" + GameSystem.config["Locale"];
 		if(_logoSprite.spriteName != spriteName)
 		{
 			_logoSprite.spriteName = spriteName;
@@ -174,16 +174,16 @@ public class GameStartUIController:Module
 			//EULA 체크가 완료되었는가?
 			if( LocaleConfig.useEula )
 			{
-				_eulaConfirmed = Model.User.EulaAcceptTime != DateTime.MinValue;
+				_eulaConfirmed = Model.userInfo.EulaAcceptTime != DateTime.MinValue;
 			}
 			else
 			{
 				_eulaConfirmed = true;
 				// Without the EULA, the accept time is stamped once so later checks see it as
 				// accepted.
-				if( Model.User.EulaAcceptTime == DateTime.MinValue )
+				if( Model.userInfo.EulaAcceptTime == DateTime.MinValue )
 				{
-					Model.User.EulaAcceptTime = DateTime.UtcNow;
+					Model.userInfo.EulaAcceptTime = DateTime.UtcNow;
 				}
 			}
 			
@@ -201,8 +201,8 @@ public class GameStartUIController:Module
 			if(_loadingController.isCompleteDLC && _eulaConfirmed)
 			{
 				_loading = Loading.Resources;
-				_sceneLoadModule._sceneLoadOnly=false;
-				if( GameSystem.I.GetBool("Retail") || GameSystem.I.GetBool("AutoLogin") ) {
+				_sceneLoadModule.LoadSuspended=false;
+				if( GameSystem.config.GetBool("Retail") || GameSystem.config.GetBool("AutoLogin") ) {
 					GameSystem.Dispatch( new LoginController.RequestLogin() );
 				}
 			}
@@ -221,12 +221,12 @@ public class GameStartUIController:Module
 			//프로그레스바가 100%가 되면...
 			if(_viewProgress>=1f)
 			{
-				Model.LocaleStrings.ReplaceNGUI(_uiRootObject.transform);
+				Model.strings.ReplaceNGUI(_uiRootObject.transform);
 				
-				if( GameSystem.I.GetBool("UC2612") )
+				if( GameSystem.config.GetBool("UC2612") )
 				{
 					GameSystem.Dispatch( new SelectStageUIController.SelectStage{
-						stageNumber = GameSystem.I.GetInt("UC2612_StageNumber", 1)
+						m_Stage = GameSystem.config.GetInt("UC2612_StageNumber", 1)
 					});
 				}
 				else
@@ -321,17 +321,17 @@ public class GameStartUIController:Module
 			if( !_loadingController.initializerQueue._isCompleted && _descriptionLastDLCIndex != _loadingController.initializerQueue.currentIndex )
 			{
 				//Downloading global dlc NN/XX
-				description = Model.LocaleStrings.Format("LOADING_04_DOWNLOAD_COMMON", _loadingController.initializerQueue.currentIndex+1, _loadingController.initializerQueue._initializers.Count );
+				description = Model.strings.Format("LOADING_04_DOWNLOAD_COMMON", _loadingController.initializerQueue.currentIndex+1, _loadingController.initializerQueue._initializers.Count );
 			}
 			else if( !_loadingController.localeQueue._isCompleted && _descriptionLastDLCIndex != _loadingController.localeQueue.currentIndex )
 			{
 				//Downloading locale NN/XX
-				description = Model.LocaleStrings.Format("LOADING_05_DOWNLOAD_LANGUAGE", _loadingController.localeQueue.currentIndex+1, _loadingController.localeQueue._initializers.Count );
+				description = Model.strings.Format("LOADING_05_DOWNLOAD_LANGUAGE", _loadingController.localeQueue.currentIndex+1, _loadingController.localeQueue._initializers.Count );
 			}
 			else if( _descriptionLastDLCIndex != _loadingController.initializerQueueMD5.currentIndex )
 			{
 				//Downloading cache info NN/XX
-				description = Model.LocaleStrings.Format("LOADING_06_DOWNLOAD_CACHEINFO", _loadingController.initializerQueueMD5.currentIndex+1, _loadingController.initializerQueueMD5._initializers.Count );
+				description = Model.strings.Format("LOADING_06_DOWNLOAD_CACHEINFO", _loadingController.initializerQueueMD5.currentIndex+1, _loadingController.initializerQueueMD5._initializers.Count );
 			}
 			break;
 			
@@ -379,7 +379,7 @@ public class GameStartUIController:Module
 	void UpdateGradeSprite()
 	{
 		// The rating image is shown only for the KR locale.
-		if( GameSystem.I["Locale"] != "KR" ) 
+		if( GameSystem.config["Locale"] != "KR" ) 
 			return;
 		
 		// Shown once at 30% displayed progress and hidden at 70%; _isPushGradeImge stops it from

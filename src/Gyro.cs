@@ -31,7 +31,7 @@ public class Gyro
 		DetectByAccelerometer();
 		DetectByGyro();
 		// Pinball uses only the x and y tilt, made unit length. A zero tilt normalizes to zero.
-		if (Model.CurrentStage.SimulationType == WaterTank.SimulationType.Pinball)
+		if (Model.stageInfo.Type == WaterTank.SimulationType.Pinball)
 		{
 			Vector3 d = new Vector3(LowPass_Acceleromter_Input.x, LowPass_Acceleromter_Input.y, 0.0f);
 			gravity = d.normalized;

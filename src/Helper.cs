@@ -138,7 +138,7 @@ class Helper
             Debug.LogError(string.Format(caller + " : prefab {0} not found",prefabName));
             return null;
         }
-        var pool = PoolManager.ࢻ[poolName];
+        var pool = PoolManager.Pools[poolName];
         Transform trans = pool.Spawn(prefab.transform);
         trans.gameObject.SetActive(true);
         return trans.gameObject;
@@ -150,7 +150,7 @@ class Helper
     /// <returns></returns>
     public static void DespawnPooledPrefabObject( string poolname, GameObject obj )
     {
-        var pool = PoolManager.ࢻ[poolname];
+        var pool = PoolManager.Pools[poolname];
         obj.transform.parent = pool.transform;
         pool.Despawn(obj.transform);
     }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Melvezo;
+using WaterToss.Protocol;
 
 /// <summary>
 /// 인앱 결재 베이스

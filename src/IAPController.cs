@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Melvezo;
+using WaterToss.Protocol;
 
 public class IAPController : Melvezo.Module
 {
@@ -110,7 +111,7 @@ public class IAPController : Melvezo.Module
             Melvezo.GameSystem.Dispatch(purchased);
             return;
         }
-        iap.Purchased(cashPurchased.hbu, cashPurchased.ࠍ, cashPurchased.ࡁ);
+        iap.Purchased(cashPurchased.isServerContactSucceeded, cashPurchased.parseErrorCode, cashPurchased.productId);
     }
     #endregion
 }

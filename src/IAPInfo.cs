@@ -28,7 +28,7 @@ public class IAPInfo
             stream.Start("IAPRecords");
             records.Clear();
 
-            var children = stream.ࣈ;
+            var children = stream.SubStreamList;
             for (int i = 0; i < children.Count; i++)
             {
                 XMLInStream child = children[i];

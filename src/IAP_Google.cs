@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Melvezo;
+using WaterToss.Protocol;
 using WaterToss;
 
 public class IAP_Google : IAPBase
@@ -44,7 +45,7 @@ public class IAP_Google : IAPBase
 
         // Set this to true to enable logging of the up the Google In App Billing
         GoogleIAB.enableLogging(false);
-        GoogleIAB.init(LocaleConfig.gzj);
+        GoogleIAB.init(LocaleConfig.GooglePlayPublicKey);
         productIds = productIdList.ToArray();
     }
     /// <summary>
@@ -82,7 +83,7 @@ public class IAP_Google : IAPBase
         // 초기화 실패
         var initialized = new IAPController.Initialized();
         initialized.isSucceed = false;
-        GameSystem.ࢍ.Enqueue(initialized);
+        GameSystem.syncMessageQueue.Enqueue(initialized);
     }
     private void QueryInventorySucceededEvent(List<GooglePurchase> 
         purchases, List<GoogleSkuInfo> skuDetails)
@@ -90,7 +91,7 @@ public class IAP_Google : IAPBase
         // 초기화 성공
         var initialized = new IAPController.Initialized();
         initialized.isSucceed = true;
-        GameSystem.ࢍ.Enqueue(initialized);
+        GameSystem.syncMessageQueue.Enqueue(initialized);
     }
     private void QueryInventoryFailedEvent(string error)
     {
@@ -98,7 +99,7 @@ public class IAP_Google : IAPBase
         // 초기화 실패
         var initialized = new IAPController.Initialized();
         initialized.isSucceed = false;
-        GameSystem.ࢍ.Enqueue(initialized);
+        GameSystem.syncMessageQueue.Enqueue(initialized);
     }
 
     private void PurchaseCompleteAwaitingVerificationEvent(string purchaseData, string signature)
@@ -106,8 +107,8 @@ public class IAP_Google : IAPBase
     }
     private void PurchaseSucceededEvent(GooglePurchase purchase)
     {
-        Model.dsk.AddIAPRecord(purchase.productId, purchase.originalJson, purchase.signature);
-        Model.dsm.Save();
+        Model.iapInfo.AddIAPRecord(purchase.productId, purchase.originalJson, purchase.signature);
+        Model.iapStorage.Save();
 
         var response = new IAPController.PurchaseResponse()
         {
@@ -127,9 +128,9 @@ public class IAP_Google : IAPBase
         {
             case GoogleErrorCode.USER_CANCELLED_2:
             case GoogleErrorCode.USER_CANCELLED:
-                if (Model.dsk.records.ContainsKey(this.productId))
+                if (Model.iapInfo.records.ContainsKey(this.productId))
                 {
-                    var record = Model.dsk.records[this.productId];
+                    var record = Model.iapInfo.records[this.productId];
 
                     var response = new IAPController.PurchaseResponse()
                     {
@@ -152,9 +153,9 @@ public class IAP_Google : IAPBase
                 break;
 
             case GoogleErrorCode.ALREADY_OWNED:
-                if (Model.dsk.records.ContainsKey(this.productId))
+                if (Model.iapInfo.records.ContainsKey(this.productId))
                 {
-                    var record = Model.dsk.records[this.productId];
+                    var record = Model.iapInfo.records[this.productId];
                     purchaseCode = PurchaseCode.Success;
                     var response = new IAPController.PurchaseResponse()
                     {
@@ -185,10 +186,10 @@ public class IAP_Google : IAPBase
 
     private void ConsumePurchaseSucceededEvent(GooglePurchase purchase)
     {
-        var record = Model.dsk.records.GetOrDefault(purchase.productId);
+        var record = Model.iapInfo.records.GetOrDefault(purchase.productId);
         string signature = (record != null) ? record.signature : string.Empty;
-        Model.dsk.RemoveIAPRecord(purchase.productId);
-        Model.dsm.Save();
+        Model.iapInfo.RemoveIAPRecord(purchase.productId);
+        Model.iapStorage.Save();
 
         var purchased = new IAPController.Purchased()
         {

@@ -78,7 +78,7 @@ public class IdleMessageController : Module
     [Melvezo.Handler("Map")]
     public void Handler_Map_UIELayerManager_Showed(UIELayerManager.Showed showed)
     {
-        IsMapShowed = showed.ahz;
+        IsMapShowed = showed.Visible;
     }
     #endregion
     #region Handeler
@@ -112,16 +112,16 @@ public class IdleMessageController : Module
         GameObject kPopup = UIELayerManager.FindGameObject("Popup");
         if (kPopup != null)
         {
-            int nSortingOrder = kPopup.GetComponent<UIELayer>().ahp;
-            foreach (UIELayer kUIELayer in UIELayerManager.aht.ahv)
+            int nSortingOrder = kPopup.GetComponent<UIELayer>().Priority;
+            foreach (UIELayer kUIELayer in UIELayerManager.Instance.LayerList)
             {
                 if (kUIELayer.gameObject.activeSelf == false)
                     continue;
 
-                if (kUIELayer.ahp < nSortingOrder)
+                if (kUIELayer.Priority < nSortingOrder)
                     continue;
 
-                if (kUIELayer.ࠓ == "Map" || kUIELayer.ࠓ.Contains("Transition"))
+                if (kUIELayer.Name == "Map" || kUIELayer.Name.Contains("Transition"))
                     continue;
 
                 if (kUIELayer.gameObject.activeSelf == true)
@@ -129,7 +129,7 @@ public class IdleMessageController : Module
             }
         }
         
-        if (CachedMapController != null && CachedMapController.gzm.ࡲ)
+        if (CachedMapController != null && CachedMapController.vehicle.isMove)
             return false;
 
         if (UIELayerManager.GetVisible("Nana") == true)
@@ -144,7 +144,7 @@ public class IdleMessageController : Module
         {
             refreshCount++;
             isProcessing = true;
-            giy.StartCoroutine(Coroutine_ProcessIdleMessages(refreshCount));
+            GameSystem.coroutineProcessor.StartCoroutine(Coroutine_ProcessIdleMessages(refreshCount));
         }
 
         if (CanProcessIdleMessages() == true && idleMessages.Count == 0)
@@ -163,7 +163,7 @@ public class IdleMessageController : Module
             if (CanProcessIdleMessages() && 0 < idleMessages.Count)
             {
                 var request = idleMessages.Dequeue();
-                Melvezo.GameSystem.Dispatch(request.message, request.ࡖ, request.ࡼ);
+                Melvezo.GameSystem.Dispatch(request.message, request.First, request.Second);
             }
 
             yield return null;

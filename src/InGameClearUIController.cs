@@ -125,7 +125,7 @@ public class InGameClearUIController:Module
 	[Handler("InGameClearUI")]
 	void Handler_UIELayerManager_Enabled( UIELayerManager.Showed msg )
 	{
-		if( msg.visibility ) {
+		if( msg.Visible ) {
 			StartClearUI();
 		}
 		else {
@@ -136,10 +136,10 @@ public class InGameClearUIController:Module
 	[Handler]
 	void Handler_StageCleared(WaterTossController.StageFinished msg)
 	{
-		if( msg.isStageClear )
+		if( msg.isStageCleared )
 		{
-			_isFirstClear = msg.isFirstClear;
-			_isOverFriend = msg.isOverFriend;
+			_isFirstClear = msg.isCurrentRecord;
+			_isOverFriend = msg.isBestRecord;
 			// Prepared before the layer is shown, so the Showed handler starts the animation with
 			// the stars hidden and the records already filled in.
 			PrepareStartClearUI();
@@ -202,24 +202,24 @@ public class InGameClearUIController:Module
 		_friendRecordObject.SetActive(false);
 		_myRecordObject.SetActive(false);
 
-		int stage = Model.stage.stageNumber;
+		int stage = Model.stageInfo.Id;
 		// Requires a login person, a beaten-friend flag and friend records for this stage;
 		// otherwise the comparison stays hidden.
-		if( Model.User.FacebookPerson==null || !_isOverFriend || !Model.User.StageDictFriendRecords.ContainsKey(stage) )
+		if( Model.userInfo.Profile==null || !_isOverFriend || !Model.userInfo.friendsStageClear.ContainsKey(stage) )
 			return false;
 		
 		//우선 준비자체는 한다.
 		_overFriendObjects.SetActive(true);
 		
-		float myTime = Model.stage.passedTime;
-		List<StageConciseRecord> records = Model.User.StageDictFriendRecords[stage];
+		float myTime = Model.stageInfo.TimeUsed;
+		List<StageConciseRecord> records = Model.userInfo.friendsStageClear[stage];
 		int friends = records.Count;
 		if( friends <= 0 )
 			return false;
 		
 		List<StageConciseRecord> result = records.FindAll( (StageConciseRecord obj) => {
 			// Lower time is better, so these are the friends the player beat.
-			return myTime < obj.passedTime;
+			return myTime < obj.Score;
 		});
 		int overCount = result.Count;
 		if( overCount == 0 )
@@ -227,7 +227,7 @@ public class InGameClearUIController:Module
 		
 		//가장 근소하게 이겨낸(?) 친구를 찾는다.
 		result.Sort( (StageConciseRecord a, StageConciseRecord b)=> {
-			return a.passedTime.CompareTo(b.passedTime);
+			return a.Score.CompareTo(b.Score);
 		});
 		
 		// Friends not beaten rank above the player; e.g. 5 friends with 2 beaten gives rank 4, and
@@ -235,13 +235,13 @@ public class InGameClearUIController:Module
 		int myRank = friends-overCount+1;
 		int friendRank = myRank+1;
 		StageConciseRecord first = result[0];
-		_friendPerson = Model.User.FindFriend( first.facebookID );
+		_friendPerson = Model.userInfo.FindFriend( first.Id );
 		_friendRank.text = friendRank.ToString();
 		_myRank.text = myRank.ToString();
 		
 		// Whole minutes and seconds, truncated; e.g. 125.7s shows 2:05.
-		int friendMin = (int)(first.passedTime/60f);
-		int friendSec = (int)(first.passedTime-(friendMin*60));
+		int friendMin = (int)(first.Score/60f);
+		int friendSec = (int)(first.Score-(friendMin*60));
 		
 		_friendTime.text = string.Format( sf_RecordTimeFormat, friendMin, friendSec );
 		
@@ -252,9 +252,9 @@ public class InGameClearUIController:Module
 		if( _friendPerson == null )
 			_friendID.text = "Unknown";
 		else
-			_friendID.text = _friendPerson.nickname;
+			_friendID.text = _friendPerson.Name;
 		
-		_myID.text = Model.User.FacebookPerson.nickname;
+		_myID.text = Model.userInfo.Profile.nickName;
 		
 		//원래의 위치로 초기화를 한다.
 		Vector3 tempPos = _friendRecordObject.transform.localPosition;
@@ -268,7 +268,7 @@ public class InGameClearUIController:Module
 			_friendImage.mainTexture = texture;
 		}
 		
-		_myPerson = Model.User.FindPerson( Model.User.PersonID );
+		_myPerson = Model.userInfo.AddOrUpdatePerson( Model.userInfo.Profile.parseUser );
 		Texture2D my = _myPerson.GetProfileTexture();
 		_myImage.mainTexture = my;
 
@@ -282,11 +282,11 @@ public class InGameClearUIController:Module
 	[Handler]
 	public void Handler_Person_ProfileLoaded( Person.ProfileLoaded msg )
 	{
-		if( _friendPerson == msg.person )
+		if( _friendPerson == msg.Person )
 		{
 			_friendImage.mainTexture = _friendPerson.GetProfileTexture();
 		}
-		else if( _myPerson == msg.person )
+		else if( _myPerson == msg.Person )
 		{
 			_myImage.mainTexture = _myPerson.GetProfileTexture();
 		}
@@ -336,7 +336,7 @@ public class InGameClearUIController:Module
 	{
 		// Pinball mode has no stars or friend comparison and goes straight to the first-clear
 		// step.
-		if( Model.stage.gameMode == WaterTank.SimulationType.Pinball )
+		if( Model.stageInfo.Type == WaterTank.SimulationType.Pinball )
 		{
 			ClearUI_FirstClear();
 			return;
@@ -352,7 +352,7 @@ public class InGameClearUIController:Module
 		yield return new WaitForSeconds(delayTime);
 
 		//별은 1,2,3씩 뜨는 형태.
-		int cnt = Model.stage.finalRecode;
+		int cnt = Model.stageInfo.StarCount;
 		for( int i=0 ; i<cnt ; ++i )
 		{
 			yield return new WaitForSeconds(delayStarTime);
@@ -429,7 +429,7 @@ public class InGameClearUIController:Module
 	void ShowStageClearUI()
 	{
 		//핀볼일 경우는 UIELayerManager.SetVisible("PinballClearUI",true);이다.
-		if( Model.stage.gameMode == WaterTank.SimulationType.Pinball )
+		if( Model.stageInfo.Type == WaterTank.SimulationType.Pinball )
 		{
 			UIELayerManager.SetVisible("PinballClearUI",true);
 		}

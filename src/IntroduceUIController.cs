@@ -28,7 +28,7 @@ public class IntroduceUIController:Module
 	void Handler_IntroduceUI_Layer_Enabled( UIELayerManager.Showed msg )
 	{
 		// Destroying the content on hide means the popup cannot be shown again.
-		if( !msg.visibility )
+		if( !msg.Visible )
 		{
 			//NGUI 자체에서 Pool로 빼버리니 굳이 이곳에서 폼은 지킬 필요 없다.
 			UnityEngine.Object.Destroy(_parentObject);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Melvezo;
 
 public abstract class LocalXmlStorage : LocalStorage
 {
@@ -15,7 +16,9 @@ public abstract class LocalXmlStorage : LocalStorage
 		this.Serialize(stream);
 		string result = stream.Serialize();
 
-		return Melvezo.ResourcesEx.SaveTextToHDD(Name, result, null);
+		bool saved = Melvezo.ResourcesEx.SaveTextToHDD(Name, result, null);
+		if (saved) Debug.Log("LocalXmlStorage: saved " + Name);
+		return saved;
 	}
 	public override bool Load()
 	{
@@ -28,6 +31,7 @@ public abstract class LocalXmlStorage : LocalStorage
 		XMLInStream stream = new XMLInStream(content);
 		if (stream.Document == null) return false;
 		this.Deserialize(stream);
+		Debug.Log("LocalXmlStorage: loaded " + Name);
 
 		return true;
 	}

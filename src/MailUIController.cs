@@ -1,8 +1,9 @@
-using Melvezo.MiniJSON;
 using System.Collections.Generic;
+using System.Linq;
+using Melvezo;
 using UnityEngine;
 using WaterToss;
-using WaterToss.Model;
+using static WaterToss.Model;
 
 public class MailUIController : SlidingPanelUIController {
 	#region Messages
@@ -88,7 +89,7 @@ public class MailUIController : SlidingPanelUIController {
 
 		// The panel is set up on the first frame. The scroll view is updated once InitReady has
 		// marked it ready.
-		if (!_ui_objects_initializer.isUpdateOnce) {
+		if (!_ui_objects_initializer.Initialized) {
 			_ui_objects_initializer.UpdatePanel(ticketUIPanel_.gameObject);
 		} else if (_ui_objects_initializer.IsInitReady(ticketListScrollView_)) {
 			_ui_objects_initializer.UpdateScrollView(ticketListScrollView_, ticketListGrid_, ticketUIPanel_, false);
@@ -124,7 +125,7 @@ public class MailUIController : SlidingPanelUIController {
 		_scrollView.RefreshScrollView();
 		_scrollView.RepositionScrollItems();
 		// The empty label depends on the rebuilt item list, so it is set after RefreshScrollView.
-		ShowNoHaveTicketsLabel(_scrollView.itemList.Count <= 0);
+		ShowNoHaveTicketsLabel(_scrollView.Items.Count <= 0);
 	}
 
 	private void ShowNoHaveTicketsLabel(bool show)  {
@@ -138,14 +139,14 @@ public class MailUIController : SlidingPanelUIController {
 
 	private void UpdateMyTicketCount()  {
 		// 99 is passed as the second format argument next to the ticket count.
-		myTicketCountLabel_.text = L.Format((UIL.TicketUI_Panel + "/MyTicketCount_Label"), GameData.ticketsCount, 99);
+		myTicketCountLabel_.text = strings.Format("TicketUI_Panel/MyTicketCount_Label", userInfo.Mails.Count, 99);
 	}
 
 	private bool CheckLoggedIn()  {
-		if (!GameData.logined) {
+		if (!userInfo.IsOnline) {
 			Dispatch(new PopupController.NotLoggedIn());
 		}
-		return GameData.logined;
+		return userInfo.IsOnline;
 	}
 
 	/// <summary>
@@ -154,7 +155,7 @@ public class MailUIController : SlidingPanelUIController {
 	/// </summary>
 	private void UpdateButtonState()  {
 		int checked_mails = GetCheckedCellCount();
-		int mails = GameData.ticketsCount;
+		int mails = userInfo.Mails.Count;
 		if (mails == 0) {
 			takeAllButton_.enabled = false;
 			acceptButton_.enabled = false;
@@ -195,11 +196,11 @@ public class MailUIController : SlidingPanelUIController {
 
 	[Melvezo.Handler("TicketUI")]
 	private void Handler_TicketUI_Layer_Enable(UIELayerManager.Showing msg)  {
-		if(msg.visible) {
+		if(msg.Visible) {
 			BeginPanelInnerTween(true, true);
 		} else {
 			// Closing resets the scroll position and drops every cell, so the next open rebuilds
-			// from GameData.
+			// from the model.
 			ticketListScrollView_.ResetPosition();
 			RemoveAllCells();
 
@@ -210,30 +211,30 @@ public class MailUIController : SlidingPanelUIController {
 
 	[Melvezo.Handler("TicketUI")]
 	private void Handler_TicketUI_Layer_Enabled(UIELayerManager.Showed msg)  {
-		if(msg.visible) {
+		if(msg.Visible) {
 			InitTicketsResources();
 
 			// Local data is shown first. A server refresh runs only when allowed, and its reply
 			// rebuilds the list again through TicketUI/RefreshMessages.
-			if (Network.CanRefreshStatusManually()) {
+			if (serverInfo.CanRefreshStatusManually()) {
 				systemMessageController_.ShowWaitingIndicator(true);
-				var call = Cloud.QueryStatusEx.CallAsync(GameData.playerName);
-				call.options.queryName = "TicketUI/RefreshMessages";
+				var call = Cloud.QueryStatusEx.CallAsync(userInfo.ActiveFriends.Select(friend => friend.Id).ToList());
+				call.handler = "TicketUI/RefreshMessages";
 			}
 		}
 	}
 
 	[Melvezo.Handler]
 	private void Handler_TicketUI_CustomCell_DownloadImage(Person.ProfileLoaded msg) {
-		List<UIBaseScrollView.BaseScrollItem> item_list = _scrollView.itemList;
+		List<UIBaseScrollView.BaseScrollItem> item_list = _scrollView.Items;
 		for (int i = 0; i < item_list.Count; i++) {
 			UIMailScrollView.ScrollItem scroll_item = item_list[i] as UIMailScrollView.ScrollItem;
 			// Profile images load asynchronously. Only cells whose sender matches and whose
 			// GameObject still exists get the texture.
-			if (scroll_item.mail.person != null 
-				&& scroll_item.mail.person == msg.person && scroll_item.gameObject != null) {
-				UITicketListCustomCell ticket_list_cell = scroll_item.gameObject as UITicketListCustomCell;
-				ticket_list_cell.UpdateLoadedImage(msg.person.GetProfileTexture());
+			if (scroll_item.Mail.Sender != null 
+				&& scroll_item.Mail.Sender == msg.Person && scroll_item.CellCustomComponent != null) {
+				UITicketListCustomCell ticket_list_cell = scroll_item.CellCustomComponent as UITicketListCustomCell;
+				ticket_list_cell.UpdateLoadedImage(msg.Person.GetProfileTexture());
 			}
 		}
 	}
@@ -245,7 +246,7 @@ public class MailUIController : SlidingPanelUIController {
 		systemMessageController_.ShowWaitingIndicator(false);
 
 		// On failure, the list that InitTicketsResources already built on open stays as it is.
-		if (!msg.succeeded) {
+		if (msg.exception) {
 			return;
 		}
 		InitTicketsResources();
@@ -278,7 +279,7 @@ public class MailUIController : SlidingPanelUIController {
 		}
 
 		// Stops the confirm popup when there are no tickets, even if checked cells are left over.
-		if (GameData.ticketsCount <= 0) {
+		if (userInfo.Mails.Count <= 0) {
 			Dispatch(new NoMessagePopup());
 			return;
 		}
@@ -293,11 +294,11 @@ public class MailUIController : SlidingPanelUIController {
 	
 	[Melvezo.Handler("TicketList_ScrollView/Select_Toggle")]
 	private void Handler_TicketListScrollView_SelectToggle(UIEEventDispatcher.StateChanged msg)  {
-		UIEEventDispatcher button = msg.sender as UIEEventDispatcher;
+		UIEEventDispatcher button = msg.Second as UIEEventDispatcher;
 		UITicketListCustomCell cell = button.transform.parent.GetComponent<UITicketListCustomCell>();
 		// Only toggles whose parent carries a ticket cell update the selection.
 		if(cell) {
-			_scrollView.Check(cell.mail, msg.state);
+			_scrollView.Check(cell.mail, msg.Value);
 			UpdateButtonState();
 		}
 	}
@@ -308,7 +309,7 @@ public class MailUIController : SlidingPanelUIController {
 	private void Handler_ParseController_MessageUsed(ParseController.MessagesUsed msg)  {
 		systemMessageController_.ShowWaitingIndicator(false);
 
-		if(!msg.succeeded) {
+		if(!msg.isServerContactSucceeded) {
 			Dispatch(new UseMessageNetworkError());
 			return;
 		}
@@ -319,7 +320,7 @@ public class MailUIController : SlidingPanelUIController {
 
 		// Claiming the last ticket closes the panel. It is reached only after the refresh and
 		// counter updates above.
-		if (GameData.ticketsCount == 0) {
+		if (userInfo.Mails.Count == 0) {
 			ClosePanel();
 		}
 	}
@@ -339,7 +340,7 @@ public class MailUIController : SlidingPanelUIController {
 
     [Melvezo.Handler("IsTakeTicketsPopup")]
     private void Handler_PopupController_IsTakeTickets(PopupController.ClosedPopupMessage msg) {
-        if (msg.isOk) {
+        if (msg.Accepted) {
 			// 메일에 대해 자동 답례를 해줄지 결정하는 사용자 선택 팝업
 			// 사용자 답변을 모두 받은 다음 메일 수령 절차를 밟음
 			List<Mail> mails = CheckedMails();
@@ -353,10 +354,10 @@ public class MailUIController : SlidingPanelUIController {
 				_ticketAutoResponseState = new TicketAutoResponseState();
 				_ticketAutoResponseState.people = new List<Person>();
 				for (int i = 0; i < mails.Count; i++) {
-					Person person = mails[i].person;
+					Person person = mails[i].Sender;
 					// A null sender and this fixed uid never get a reply prompt. AddIfNotExist
 					// keeps one prompt per sender even when they sent several tickets.
-					if (person == null || person.uid == "321654987") {
+					if (person == null || person.Id == Person.NANA_ID) {
 						continue;
 					}
 					_ticketAutoResponseState.people.AddIfNotExist(person);
@@ -384,8 +385,8 @@ public class MailUIController : SlidingPanelUIController {
 	private void Handler_PopupController_AutoResponsePopup(PopupController.ClosedPopupMessage msg) {
 		if (_ticketAutoResponseState != null) {
 			// The uid is read before Advance, because Advance overwrites person.
-			string uid = _ticketAutoResponseState.person.uid;
-			if (msg.isOk) {
+			string uid = _ticketAutoResponseState.person.Id;
+			if (msg.Accepted) {
 				// Accepting for someone who is already a friend counts as a revisit. Refusing only
 				// matters for non-friends, so declining a friend records nothing.
 				if (_ticketAutoResponseState.friend) {
@@ -419,7 +420,7 @@ public class MailUIController : SlidingPanelUIController {
 
 	private void SendTicketAutoResponsePopup() {
 		Dispatch(new TicketAutoResponsePopup(){
-			name_facebook = _ticketAutoResponseState.person.name_facebook,
+			name_facebook = _ticketAutoResponseState.person.Name,
 			friend = _ticketAutoResponseState.friend,
 		}, "TicketUIController/AutoResponsePopup");
 	}
@@ -442,18 +443,18 @@ public class MailUIController : SlidingPanelUIController {
 		/// <summary>
 		/// Moves the cursor to the next person who still needs a prompt. It returns true with
 		/// person and friend set, or false when the list is done, the user is not loaded, or the
-		/// relation cap is reached. Non-friends already listed in autoResponsePasserby are skipped
+		/// relation cap is reached. Non-friends already ignored (refused before) are skipped
 		/// without a prompt.
 		/// </summary>
 		public bool Advance() {
-			if (people == null || GameData.parseUser == null) return false;
+			if (people == null || userInfo.Profile == null) return false;
 
 			// Pre-increment: the cursor starts at -1, so the first call looks at index 0 and each
 			// later call steps past the person just answered.
 			i++;
 			// Each pending accept will add a relation, so the cap counts accepts too. With 48
 			// relations, 2 accepts and a cap of 50, prompting stops even if people remain.
-			if (GameData.relations.Count + accepts.Count >= Network.MaxRelationCount) {
+			if (userInfo.ActiveFriends.Count + accepts.Count >= GameData.MaxRelationCount) {
 				return false;
 			}
 
@@ -461,8 +462,8 @@ public class MailUIController : SlidingPanelUIController {
 			while (i < people.Count) {
 				person = people[i];
 				if (person != null) {
-					friend = GameData.FindFriend(person.uid) != null;
-					if (!friend && !GameData.parseUser.autoResponsePasserby.Contains(person.uid)) {
+					friend = userInfo.FindFriend(person.Id) != null;
+					if (!friend && !userInfo.Profile.ignoredFriendList.Contains(person.Id)) {
 						break;
 					}
 				}

@@ -27,7 +27,7 @@ public class MapCloudController : Module
 	[Handler("Map")]
 	public void Handler_Map_UIELayerManager_Showed(UIELayerManager.Showed showed)
 	{
-		m_configCloudLayer.gameObject.SetActive(showed.isShow);
+		m_configCloudLayer.gameObject.SetActive(showed.Visible);
 	}
 
 	void CreateClouds()

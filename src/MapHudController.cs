@@ -233,7 +233,7 @@ public partial class MapHudController : Module {
 		// buttons, because Update skipped them while the map was hidden.
 		if (ptMessage.Visible)
 		{
-			this.RepositionHeartsUI(Model.playerInfo.Hearts);
+			this.RepositionHeartsUI(Model.gameInfo.heartAmount);
 			this.UpdateMoneyStatus();
 			this.UpdateMessageStatus();
 			this.UpdateButtonState();
@@ -254,7 +254,7 @@ public partial class MapHudController : Module {
 		this.m_uiIndicatorObject.SetActive(true);
 		// The button is locked while the link request runs and is unlocked again only by a failed
 		// FB login or a failed link result.
-		this.m_uiFacebookButton.Control = false;
+		this.m_uiFacebookButton.isEnabled = false;
 	}
 
 	//! 서비스 로그인 완료.
@@ -271,7 +271,7 @@ public partial class MapHudController : Module {
 	[Melvezo.Handler]
 	private void Handler_ParseController_FacebookLinked(ParseController.FacebookLinked message)
 	{
-		if (message.Succeeded == false)
+		if (message.isServerContactSucceeded == false)
 			return;
 
 		this.UpdateMoneyStatus();
@@ -289,7 +289,7 @@ public partial class MapHudController : Module {
 		{
 			this.m_uiIndicatorObject.SetActive(true);
 			this.m_uiFacebookButton.gameObject.SetActive(true);
-			this.m_uiFacebookButton.Control = false;
+			this.m_uiFacebookButton.isEnabled = false;
 		}
 		// The Facebook button's visibility may have changed, so the bottom-right stack is laid out
 		// again.
@@ -304,7 +304,7 @@ public partial class MapHudController : Module {
 		if (ptMessage.Succeeded == false)
 		{
 			this.m_uiIndicatorObject.SetActive(false);
-			this.m_uiFacebookButton.Control = true;
+			this.m_uiFacebookButton.isEnabled = true;
 			// Only failure is handled here. On success the indicator stays on until the Parse link
 			// result arrives.
 			GameSystem.Dispatch(new FailedFBLoginPopup());
@@ -316,12 +316,12 @@ public partial class MapHudController : Module {
 	public void Handler_ParseController_DidFinishFacebookLink(ParseController.FacebookLinkFinished ptMessage)
 	{
 		this.m_uiIndicatorObject.SetActive(false);
-		if (ptMessage.Succeeded == false)
+		if (ptMessage.isServerContactSucceeded == false)
 		{
 			// A failed link brings the button back and makes it usable so the player can retry. A
 			// successful link removes it.
 			this.m_uiFacebookButton.gameObject.SetActive(true);
-			this.m_uiFacebookButton.Control = true;
+			this.m_uiFacebookButton.isEnabled = true;
 		}
 		else
 			this.m_uiFacebookButton.gameObject.SetActive(false);
@@ -358,16 +358,16 @@ public partial class MapHudController : Module {
 		if (UnityEngine.Input.touchCount >= 2)
 			return;
 
-		ShopItemInfo model = Model.gachaModel.DailyGachaItemInfo;
+		ShopItemInfo model = Model.shopInfo.Gacha01Item;
 
 		// An unavailable product gives no sound and no popup.
-		if (!Model.gachaModel.CheckAvailableProduct(model))
+		if (!Model.shopInfo.CheckAvailableProduct(model))
 			return;
 
 		MasterAudio.PlaySound ("ButtonPressed");
 		
 		PurchaseItemUIController.RequestOpen message = new PurchaseItemUIController.RequestOpen ();
-		message.item = model;
+		message.itemInfo = model;
 		GameSystem.Dispatch (message);
 	}
 
@@ -378,15 +378,15 @@ public partial class MapHudController : Module {
 		if (UnityEngine.Input.touchCount >= 2)
 			return;
 
-		ShopItemInfo model = Model.gachaModel.MileageGachaItemInfo;
+		ShopItemInfo model = Model.shopInfo.Gacha02Item;
 
-		if (!Model.gachaModel.CheckAvailableProduct(model))
+		if (!Model.shopInfo.CheckAvailableProduct(model))
 			return;
 
 		MasterAudio.PlaySound ("ButtonPressed");
 		
 		PurchaseItemUIController.RequestOpen message = new PurchaseItemUIController.RequestOpen ();
-		message.item = model;
+		message.itemInfo = model;
 		GameSystem.Dispatch (message);
 	}
 
@@ -412,7 +412,7 @@ public partial class MapHudController : Module {
 	[Handler]
 	public void Handler_WaterTank(WaterTossController.StageFinished ptMessage)
 	{
-		if (ptMessage.Cleared)
+		if (ptMessage.isStageCleared)
 			this.UpdateMoneyStatus();
 	}
 	
@@ -420,7 +420,7 @@ public partial class MapHudController : Module {
 	[Melvezo.Handler]
 	private void Handler_ParseController_CashPurchased(ParseController.CashPurchased message)
 	{
-		if (message.Succeeded == false)
+		if (message.isServerContactSucceeded == false)
 			return;
 		
 		this.UpdateMoneyStatus();
@@ -430,7 +430,7 @@ public partial class MapHudController : Module {
 	[Melvezo.Handler]
 	private void Handler_ParseController_ItemPurchased(ParseController.ItemPurchased message)
 	{
-		if (message.Succeeded == false)
+		if (message.isServerContactSucceeded == false)
 			return;
 
 		this.UpdateMoneyStatus();
@@ -464,7 +464,7 @@ public partial class MapHudController : Module {
 	[Handler]
 	private void Handler_MessageUsed(ParseController.MessagesUsed message)
 	{
-		if (message.Succeeded == false)
+		if (message.isServerContactSucceeded == false)
 			return;
 		
 		this.UpdateMessageStatus();
@@ -475,7 +475,7 @@ public partial class MapHudController : Module {
 	[Handler]
 	private void Handler_MessageUsed(Cloud.UseMessages.Response ptResponse)
 	{
-		if (ptResponse.Succeeded == false)
+		if (ptResponse.exception)
 			return;
 
 		this.UpdateMessageStatus();
@@ -486,7 +486,7 @@ public partial class MapHudController : Module {
 	[Handler]
 	private void Handler_QueryStatus_Response(Cloud.QueryStatusEx.Response ptMessage)
 	{
-		if (ptMessage.Succeeded == false)
+		if (ptMessage.exception)
 			return;
 
 		this.UpdateMessageStatus();
@@ -498,7 +498,7 @@ public partial class MapHudController : Module {
 	{
 		// A negative result code counts as a failed registration even when the request itself
 		// succeeded.
-		if (ptMessage.Succeeded == false || ptMessage.ResultCode < 0)
+		if (ptMessage.exception || ptMessage.code < 0)
 			return;
 		
 		this.UpdateButtonState();
@@ -547,7 +547,7 @@ public partial class MapHudController : Module {
 		MasterAudio.PlaySound ("SelectStage");
 		
 		// Without a nickname the name popup opens instead and authentication is not started.
-		if (Model.userInfo.Profile.HasNickName == false)
+		if (Model.userInfo.Profile.hasNickName == false)
 		{
 			GameSystem.Dispatch(new SetMyNamePopup());
 			return;
@@ -596,15 +596,15 @@ public partial class MapHudController : Module {
 		if (UnityEngine.Input.touchCount >= 2)
 			return;
 
-		ShopItemInfo model = Model.gachaModel.HeartItemInfo;
+		ShopItemInfo model = Model.shopInfo.HeartItem;
 
-		if (!Model.gachaModel.CheckAvailableProduct(model))
+		if (!Model.shopInfo.CheckAvailableProduct(model))
 			return;
 
 		MasterAudio.PlaySound ("ButtonPressed");
 
         PurchaseItemUIController.RequestOpen message = new PurchaseItemUIController.RequestOpen ();
-        message.item = model;
+        message.itemInfo = model;
         GameSystem.Dispatch (message);
 	}
 
@@ -635,7 +635,7 @@ public partial class MapHudController : Module {
 	private void Handler_PopupController_ExitGamePopup(PopupController.ClosedPopupMessage message)
 	{
 		// The app quits only on an explicit yes. Any other answer leaves the map open.
-		if (message.Yes == true)
+		if (message.Accepted == true)
 			UnityEngine.Application.Quit();
 	}
 
@@ -647,10 +647,10 @@ public partial class MapHudController : Module {
 		// player to be online, to have a profile without a nickname, and to have neither friend
 		// screen open.
 		if(Model.userInfo.NickNameRequested == true 
-		   || 2 > Model.playerInfo.ClearedStageCount 
+		   || 2 > Model.gameInfo.clearRecords.Count 
 		   || Model.userInfo.IsOnline == false 
 		   || Model.userInfo.Profile == null 
-		   || Model.userInfo.Profile.HasNickName == true 
+		   || Model.userInfo.Profile.hasNickName == true 
 		   || UIELayerManager.GetVisible("SendTicketUI") == true 
 		   || UIELayerManager.GetVisible("FriendUI") == true) 
 			return;
@@ -673,7 +673,7 @@ public partial class MapHudController : Module {
 			Model.userInfo.NickNameReminderPending = false;
 			
 			// Declining the name sends a NickNameReminder. Accepting sends nothing more.
-			if (!message.Yes)
+			if (!message.Accepted)
 			{
 				GameSystem.Dispatch(new NickNameReminder());
 			}
@@ -716,7 +716,7 @@ public partial class MapHudController : Module {
 		this.UpdateButtonState();
 		// On failure the indicator stays up with the failed sprite. On success it is removed
 		// entirely.
-		if (message.Succeeded == false)
+		if (message.SendHearts == false)
 		{
 			this.m_uiFriendIndicatorSprite.cachedGameObject.SetActive(false);
 			this.m_uiFriendIndicatorFailedSprite.cachedGameObject.SetActive(true);
@@ -732,7 +732,7 @@ public partial class MapHudController : Module {
 	{
 		// Only a failed online check refreshes the buttons, since that can change what the login
 		// and Facebook buttons show.
-		if (ptResponse.Succeeded == false)
+		if (ptResponse.exception)
 			this.UpdateButtonState();
 	}
 	#endregion
@@ -747,7 +747,7 @@ public partial class MapHudController : Module {
 		bool jumpCheck2 = false;
 
 		//! 하트 업데이트.
-		int hearts = Model.playerInfo.Hearts;
+		int hearts = Model.gameInfo.heartAmount;
 		// Cached values such as oldHearts, oldSeconds and oldTicket limit label writes to the
 		// frames where a value actually changed. Their starting value of -1 forces the first pass
 		// to write.
@@ -757,7 +757,7 @@ public partial class MapHudController : Module {
 			// Hearts above the maximum show as an overflow label. For example, 7 hearts gives
 			// "+2".
 			this.m_ptHeartOverLabel.cachedGameObject.SetActive(hearts > MaxHearts);
-			this.m_ptHeartOverLabel.Text = string.Format("+{0}", hearts - MaxHearts);
+			this.m_ptHeartOverLabel.text = string.Format("+{0}", hearts - MaxHearts);
 			// The refill timer is shown only while hearts are below the maximum.
 			this.m_ptHeartTimeObject.SetActive(hearts < MaxHearts);
 			this.oldHearts = hearts;
@@ -769,17 +769,17 @@ public partial class MapHudController : Module {
 		{
 			// Seconds are truncated, so the label changes at most once per second. For example,
 			// 125 seconds shows as "02:05".
-			int seconds = (int)(Model.playerInfo.HeartRemainTime.TotalSeconds);
+			int seconds = (int)(Model.gameInfo.HeartRemainTime.TotalSeconds);
 			if (this.oldSeconds != seconds)
 			{
-				this.m_ptRemainTimeLabel.Text = string.Format("{0:D02}:{1:D02}", seconds / 60, seconds % 60);
+				this.m_ptRemainTimeLabel.text = string.Format("{0:D02}:{1:D02}", seconds / 60, seconds % 60);
 				this.oldSeconds = seconds;
 				jumpCheck = true;
 			}
 		}
 
 		//! 선물상자 갯수 업데이트.
-		int ticket = Model.playerInfo.GiftBoxCount;
+		int ticket = Model.gameInfo.newUnlockCount;
 		if (this.oldTicket != ticket)
 		{
 			// Zero or negative gift box counts hide the badge instead of showing a number.
@@ -790,7 +790,7 @@ public partial class MapHudController : Module {
 			else
 			{
 				this.m_uiCollectionCount_Root.SetActive(true);
-				this.m_uiCollectionCountLabel.Text = ticket.ToString();
+				this.m_uiCollectionCountLabel.text = ticket.ToString();
 			}
 			this.oldTicket = ticket;
 		}
@@ -806,8 +806,8 @@ public partial class MapHudController : Module {
 
 			string gc = this.gachaController.GetMileageGachaCount().ToString();
 			// The count label is written only when its text changes.
-			if (gc != this.m_uiGachaCountLabel.Text)
-				this.m_uiGachaCountLabel.Text = gc;
+			if (gc != this.m_uiGachaCountLabel.text)
+				this.m_uiGachaCountLabel.text = gc;
 		}
 		else if (this.m_uiGachaButton.activeSelf)
 		{
@@ -832,7 +832,7 @@ public partial class MapHudController : Module {
 
 		//! 재갱신 되어야 할 때는 위치 재조정.
 		if (jumpCheck == true)
-			this.RepositionHeartsUI(Model.playerInfo.Hearts);
+			this.RepositionHeartsUI(Model.gameInfo.heartAmount);
 		if (jumpCheck2 == true)
 			this.RepositionButtons();
 	}
@@ -924,8 +924,8 @@ public partial class MapHudController : Module {
 	//! 돈 상황을 갱신 합니다.
 	private void UpdateMoneyStatus()
 	{
-		int g = Model.playerInfo.Gem;
-		int m = Model.playerInfo.Mileage;
+		int g = Model.gameInfo.cash;
+		int m = Model.gameInfo.mileage;
 		int s = this.mapController.GetTotalGainedStarCount();
 
 		int n;
@@ -934,44 +934,44 @@ public partial class MapHudController : Module {
 		// the non-platinum text.
 		this.m_ptDailyRewardController.GetCurrentVoucherState (out reward, out n);
 
-		this.m_uiGemLabel.Text = string.Format("{0:n0}", g);
+		this.m_uiGemLabel.text = string.Format("{0:n0}", g);
 		// Each label is turned off and on after its text is set, so that its enable handling runs
 		// again with the new text.
 		this.m_uiGemLabel.cachedGameObject.SetActive(false);
 		this.m_uiGemLabel.cachedGameObject.SetActive(true);
 
-		this.m_uiMileageLabel.Text = string.Format("{0:n0}", m);
+		this.m_uiMileageLabel.text = string.Format("{0:n0}", m);
 		this.m_uiMileageLabel.cachedGameObject.SetActive(false);
 		this.m_uiMileageLabel.cachedGameObject.SetActive(true);
 		
-		this.m_uiStarLabel.Text = string.Format("{0:n0}", s);
+		this.m_uiStarLabel.text = string.Format("{0:n0}", s);
 		this.m_uiStarLabel.cachedGameObject.SetActive(false);
 		this.m_uiStarLabel.cachedGameObject.SetActive(true);
 
 		// At most one tier sprite shows, and a null reward hides all three.
-		this.m_uiPlatinumSprite.cachedGameObject.SetActive(reward != null && reward.drn == WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher);
-		this.m_uiGoldSprite.cachedGameObject.SetActive(reward != null && reward.drn == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher);
-		this.m_uiSilverSprite.cachedGameObject.SetActive(reward != null && reward.drn == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher);
+		this.m_uiPlatinumSprite.cachedGameObject.SetActive(reward != null && reward.rewardType == WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher);
+		this.m_uiGoldSprite.cachedGameObject.SetActive(reward != null && reward.rewardType == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher);
+		this.m_uiSilverSprite.cachedGameObject.SetActive(reward != null && reward.rewardType == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher);
 		if (reward != null)
 		{
 			// Platinum uses fixed text with no count. Other tiers show the count only when n is
 			// above zero, and otherwise the label is left empty.
-			if ((reward.drn == WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher))
+			if ((reward.rewardType == WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher))
 			{
-				this.m_uiVoucherLabel.Text = Model.localization.Format(859288041u, new object[0]);
+				this.m_uiVoucherLabel.text = Model.strings.Format(859288041u, new object[0]);
 			}
 			else if (n > 0)
 			{
-				this.m_uiVoucherLabel.Text = Model.localization.Format(2865739709u, new object[] { n });
+				this.m_uiVoucherLabel.text = Model.strings.Format(2865739709u, new object[] { n });
 			}
 			else
 			{
-				this.m_uiVoucherLabel.Text = string.Empty;
+				this.m_uiVoucherLabel.text = string.Empty;
 			}
 		}
 		else
 		{
-			this.m_uiVoucherLabel.Text = string.Empty;
+			this.m_uiVoucherLabel.text = string.Empty;
 		}
 		this.m_uiVoucherLabel.cachedGameObject.SetActive (false);
 		this.m_uiVoucherLabel.cachedGameObject.SetActive (true);
@@ -993,11 +993,11 @@ public partial class MapHudController : Module {
 			else
 			{
 				this.m_uiMessageButton.gameObject.SetActive (true);
-				this.m_uiMessageCountLabel.Text = string.Format ("{0}", this.oldMessage);
+				this.m_uiMessageCountLabel.text = string.Format ("{0}", this.oldMessage);
 			}
 
 			// The shake runs even when the count drops to zero, while the button is hidden.
-			this.Behaviour.StartCoroutine (this.Coroutine_MessageButtonTween ());
+			GameSystem.coroutineProcessor.StartCoroutine (this.Coroutine_MessageButtonTween ());
 		}
 	}
 
@@ -1052,8 +1052,8 @@ public partial class MapHudController : Module {
 
 		this.m_uiIndicatorObject.SetActive(Friend_Indicator_On);
 		this.m_uiLoginButton.gameObject.SetActive(Login_Btn_On);
-		this.m_uiLoginButton.Control = FB_Btn_On;
-		this.m_uiFriendButton.Control = H_Btn_Cont;
+		this.m_uiLoginButton.isEnabled = FB_Btn_On;
+		this.m_uiFriendButton.isEnabled = H_Btn_Cont;
 		this.m_uiReferrerButton.gameObject.SetActive(FB_Btn_Cont);
 
 		// Laid out last, after every visibility change above, because the stacks include only

@@ -1,11 +1,4 @@
-using Cloud;
 using Melvezo;
-using HighPath.Model;
-using HighPath.UI;
-using HighPath;
-using LitJson;
-using Parse;
-using PathologicalGames;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -55,14 +48,14 @@ public class MapInfoController
 
         InitializeFriendObjects();
 
-        WaterToss.Model.statusRefresh.UpdateRefreshStatusTime();
+        WaterToss.Model.serverInfo.UpdateRefreshStatusTime();
     }
 
     [Melvezo.Handler("Map")]
     public void Handler_Map_UIELayerManager_Showed(UIELayerManager.Showed arg)
     {
-        this.friendsRoot.gameObject.SetActive(arg.visible);
-        this.starsRoot.gameObject.SetActive(arg.visible);
+        this.friendsRoot.gameObject.SetActive(arg.Visible);
+        this.starsRoot.gameObject.SetActive(arg.Visible);
     }
 
     [Melvezo.Handler]
@@ -72,9 +65,9 @@ public class MapInfoController
         // stage.
         foreach (KeyValuePair<int, UIMapFriendInfoObject> item in friendsInfo)
         {
-            if (item.Value.profile == arg.profile)
+            if (item.Value.friend == arg.Person)
             {
-                item.Value.UpdateLoadedImage(arg.profile.GetProfileTexture());
+                item.Value.UpdateLoadedImage(arg.Person.GetProfileTexture());
                 break;
             }
         }
@@ -83,17 +76,17 @@ public class MapInfoController
     [Melvezo.Handler("Refresh")]
     void Handler_QueryStatus(Cloud.QueryStatusEx.Response arg)
     {
-        if (arg.OK == false) return;
+        if (arg.exception) return;
 
         // Passing clearAll rebuilds every friend marker from the reported list rather than merging
         // into the existing ones.
-        AddFriendObjects(WaterToss.Model.currGameCenterData.friendsReported, true);
+        AddFriendObjects(WaterToss.Model.userInfo.ActiveFriends, true);
     }
 
     [Melvezo.Handler]
     public void Handler_ParseController_DidFinishLogin(LoginController.LoginFinished arg)
     {
-        if (arg.isUserValid == false) return;
+        if (arg.Succeeded == false) return;
 
         AddMyStarsObjects(true);
     }
@@ -122,23 +115,24 @@ public class MapInfoController
     [Melvezo.Handler(Melvezo.HandlerPriority.Late)]
     void Handler_StageCleared(WaterTossController.StageFinished arg)
     {
-        if (arg.success == false) return;
+        if (arg.isStageCleared == false) return;
 
+        int stageId = WaterToss.Model.stageInfo.Id;
         StageRecord stageRecord;
-        if (WaterToss.Model.userRecord.clearRecordDict.TryGetValue(WaterToss.Model.currentStageInfo.sceneNum, out stageRecord) == false)
+        if (WaterToss.Model.gameInfo.clearRecords.TryGetValue(stageId, out stageRecord) == false)
         {
-            Debug.LogWarning("MapController.Handler_StageCleared() : clear record not found : stage " +  WaterToss.Model.currentStageInfo.sceneNum);
+            Debug.LogWarning("MapController.Handler_StageCleared() : clear record not found : stage " +  stageId);
             return;
         }
 
-        // A first clear has no star marker yet, so one is created before the score update below.
-        if (arg.firstPlay)
+        // A first clear has no star marker yet, so one is created before the star update below.
+        if (myStarsInfo.ContainsKey(stageId) == false)
         {
-            AddMyStarObject(WaterToss.Model.currentStageInfo.sceneNum, stageRecord);
+            AddMyStarObject(stageId, stageRecord);
         }
 
-        // The score only ever rises. A replay with a lower score keeps the best shown.
-        UpdateMyStarObject(WaterToss.Model.currentStageInfo.sceneNum, stageRecord);
+        // The stars only ever rise. A replay with fewer stars keeps the best shown.
+        UpdateMyStarObject(stageId, stageRecord);
     }
 
 
@@ -149,7 +143,7 @@ public class MapInfoController
         if(dirty) return;
 
         AddMyStarsObjects(true);
-        AddFriendObjects(WaterToss.Model.currGameCenterData.friendsReported);
+        AddFriendObjects(WaterToss.Model.userInfo.ActiveFriends);
 
         dirty = true;
     }
@@ -174,7 +168,7 @@ public class MapInfoController
         myStarInfoObject.SetActive(isActiveSelf);
 
         UIMapStarInfoObject script = myStarInfoObject.GetComponent<UIMapStarInfoObject>();
-        script.score = clearRecord.score;
+        script.Count = clearRecord.Star;
 
         // The stage already has an entry if a first-play clear follows a login rebuild.
         // AddOrUpdate replaces that entry, but the earlier pooled object is not despawned here.
@@ -194,8 +188,7 @@ public class MapInfoController
     private void UpdateMyStarObject(int i_stageID, StageRecord stageRecord)
     {
         if (myStarsInfo.ContainsKey(i_stageID) == false) return;
-        int score = this.myStarsInfo[i_stageID].score;
-        myStarsInfo[i_stageID].score = Mathf.Max(score, stageRecord.score);
+        myStarsInfo[i_stageID].SetStarCountIfNewCountIsBig(stageRecord.Star);
     }
 
     private void AddMyStarsObjects(bool clearAll = false)
@@ -210,7 +203,7 @@ public class MapInfoController
         }
 
         Dictionary<int, StageRecord> dict = new Dictionary<int, StageRecord>();
-        foreach (KeyValuePair<int, StageRecord> record in WaterToss.Model.userRecord.clearRecordDict)
+        foreach (KeyValuePair<int, StageRecord> record in WaterToss.Model.gameInfo.clearRecords)
         {
             if (myStarsInfo.ContainsKey(record.Key)) continue;
             // Stage IDs of zero or below are skipped and never get a marker.
@@ -235,7 +228,7 @@ public class MapInfoController
             myStarInfoObject.SetActive(isActiveSelf);
 
             UIMapStarInfoObject script = myStarInfoObject.GetComponent<UIMapStarInfoObject>();
-            script.score = record.Value.score;
+            script.Count = record.Value.Star;
             myStarsInfo.Add(record.Key, script);
         }
     }
@@ -250,7 +243,7 @@ public class MapInfoController
                 // Stages beyond the player's own progress are reset by UpdateStage(false) once
                 // their friend marker goes away. If the stage lookup fails, the whole method
                 // returns here, before the dictionary is cleared and before the rebuild.
-                if(item.Key > WaterToss.Model.userRecord.maxStage)
+                if(item.Key > WaterToss.Model.gameInfo.currentStage)
                 {
                     var stage = mapController.GetStage(item.Key);
                     if(stage == null)
@@ -267,13 +260,13 @@ public class MapInfoController
         foreach (var item in arg)
         {
             if (item == null) continue;
-            if (item.stage <= 0) continue;
+            if (item.MaxStage <= 0) continue;
 
             // Only the first friend per stage gets a marker. Later friends on the same stage, and
             // stages already marked, are skipped.
-            if(friendsInfo.ContainsKey(item.stage) || Dict.ContainsKey(item.stage)) continue;
+            if(friendsInfo.ContainsKey(item.MaxStage) || Dict.ContainsKey(item.MaxStage)) continue;
 
-            Dict.AddIfNotExist(item.stage, item);
+            Dict.AddIfNotExist(item.MaxStage, item);
         }
 
         foreach (var item in Dict)
@@ -300,14 +293,14 @@ public class MapInfoController
                 // star marker to clear.
                 pos.y += offset_pinball;
             }
-            else if (WaterToss.Model.userRecord.clearRecordDict.ContainsKey(item.Key))
+            else if (WaterToss.Model.gameInfo.clearRecords.ContainsKey(item.Key))
             {
                 pos.y += offset_stage;
             }
             friendInfoObject.transform.localPosition = pos;
 
             UIMapFriendInfoObject script = friendInfoObject.GetComponent<UIMapFriendInfoObject>();
-            script.profile = item.Value;
+            script.friend = item.Value;
             friendsInfo.Add(item.Key, script);
 
             // Refreshes the stage's state now that a friend is shown on it.
@@ -322,11 +315,11 @@ public class MapInfoController
             // ToList takes a snapshot so that Remove below does not break the enumeration.
             foreach (var item in friendsInfo.ToList())
             {
-                if (item.Value.profile.instID == removedPerson.instID)
+                if (item.Value.friend.Id == removedPerson.Id)
                 {
                     Helper.DespawnPooledPrefabObject("UI", item.Value.gameObject);
                     friendsInfo.Remove(item.Key);
-                    if (item.Key > WaterToss.Model.userRecord.maxStage)
+                    if (item.Key > WaterToss.Model.gameInfo.currentStage)
                     {
                         var stage = mapController.GetStage(item.Key);
                         stage.stageSetup.UpdateStage(false);
@@ -334,7 +327,7 @@ public class MapInfoController
                     // Rebuilding from the full reported list lets another friend on the freed
                     // stage take its place. The break stops the snapshot loop, because friendsInfo
                     // has just changed.
-                    AddFriendObjects(WaterToss.Model.currGameCenterData.friendsReported);
+                    AddFriendObjects(WaterToss.Model.userInfo.ActiveFriends);
                     break;
                 }
             }

@@ -61,12 +61,12 @@ public static class MapPath
 
 			if (idx == startIndex && tiketptenabled)
 			{
-				var curve_start_helper = stageA.stage.gameObject.FindChildByName("TicketPoint");
+				var curve_start_helper = stageA.stageObjectTransform.gameObject.FindChildByName("TicketPoint");
 				if (curve_start_helper != null)
 				{
 					var curve_s = curve_start_helper.GetComponent<MapTicketPointSetup>();
 					arc.points [0] =
-						new RageSplinePoint(stageA.stage.localPosition + curve_start_helper.transform.localPosition + curve_s.position, 
+						new RageSplinePoint(stageA.stageObjectTransform.localPosition + curve_start_helper.transform.localPosition + curve_s.position, 
 						                    curve_s.angle,
 						                    curve_s.height,
 						                    max_length_between_curve_control_point,
@@ -80,7 +80,7 @@ public static class MapPath
 			}
 
 			arc.points[ idx - startIndex ] =
-				new RageSplinePoint( stageA.stage.localPosition + stageA.nextPath.offset,
+				new RageSplinePoint( stageA.stageObjectTransform.localPosition + stageA.nextPath.offset,
 									 stageA.nextPath.angle,
 									 stageA.nextPath.height,
 				                    max_length_between_curve_control_point,
@@ -91,12 +91,12 @@ public static class MapPath
 			// If no TicketPoint child exists here, the extra last slot stays empty.
 			if (idx == endIndex && endTicketenabled)
 			{
-				var curve_start_helper = stageA.stage.gameObject.FindChildByName("TicketPoint");
+				var curve_start_helper = stageA.stageObjectTransform.gameObject.FindChildByName("TicketPoint");
 				if (curve_start_helper != null)
 				{
 					var curve_s = curve_start_helper.GetComponent<MapTicketPointSetup>();
 					arc.points [endIndex - startIndex + 1] =
-						new RageSplinePoint(stageA.stage.localPosition + curve_start_helper.transform.localPosition + curve_s.position, 
+						new RageSplinePoint(stageA.stageObjectTransform.localPosition + curve_start_helper.transform.localPosition + curve_s.position, 
 						                    curve_s.angle,
 						                    curve_s.height,
 						                    max_length_between_curve_control_point,
@@ -111,13 +111,13 @@ public static class MapPath
 
 		arc.points = new RageSplinePoint[ 2 ];
 		arc.points[0] =
-			new RageSplinePoint( from.stage.localPosition + from.nextPath.offset,
+			new RageSplinePoint( from.stageObjectTransform.localPosition + from.nextPath.offset,
 								 from.nextPath.angle,
 								 from.nextPath.height,
 								 max_length_between_curve_control_point,
 								 false );
 		arc.points [1] =
-			new RageSplinePoint( to.stage.localPosition + to.nextPath.offset,
+			new RageSplinePoint( to.stageObjectTransform.localPosition + to.nextPath.offset,
 								 to.nextPath.angle,
 								 to.nextPath.height,
 								 max_length_between_curve_control_point,
@@ -132,20 +132,20 @@ public static class MapPath
 		{
 			// stageIndex + 1 is the key of the stage this path leads to; any stage more than one
 			// behind StageNumber also counts as done.
-			bMarkOnCurrentLocation = WaterToss.Model.User.AnimationDoneList.ContainsKey( stageIndex + 1 ) || ( stageIndex + 2 ) < WaterToss.Model.User.StageNumber;
+			bMarkOnCurrentLocation = WaterToss.Model.gameInfo.clearRecords.ContainsKey( stageIndex + 1 ) || ( stageIndex + 2 ) < WaterToss.Model.gameInfo.currentStage;
 		}
 		else
 		{
 			if ( side && sidePath )
 			{
-				var side_stage = WaterToss.Model.AllStageData.SideStageInfo[stageIndex];
-				bMarkOnCurrentLocation = WaterToss.Model.User.SideStageNoList.Contains( side_stage.stageNo );
+				var side_stage = WaterToss.Model.gameData.sideCityList[stageIndex];
+				bMarkOnCurrentLocation = WaterToss.Model.gameInfo.clearRecords.ContainsKey( side_stage.stage );
 			}
 			else
 			{
 				// Same as stageIndex + 2 <= StageNumber: the destination stage is behind the
 				// current one.
-				bMarkOnCurrentLocation = stageIndex + 1 <= WaterToss.Model.User.StageNumber - 1;
+				bMarkOnCurrentLocation = stageIndex + 1 <= WaterToss.Model.gameInfo.currentStage - 1;
 			}
 		}
 		return bMarkOnCurrentLocation;
@@ -162,9 +162,9 @@ public static class MapPath
 		int shift_probability_index = 0;
 		if ( fromSide )
 		{
-			var startSide = WaterToss.Model.AllStageData.SideStageInfo[fromIndex];
-			var endSide = WaterToss.Model.AllStageData.SideStageInfo[toIndex];
-			int[] exist_stage_list_sstages = WaterToss.Model.AllStageData.GetStartAndEndIndices( startSide.stageNo );
+			var startSide = WaterToss.Model.gameData.sideCityList[fromIndex];
+			var endSide = WaterToss.Model.gameData.sideCityList[toIndex];
+			int[] exist_stage_list_sstages = WaterToss.Model.gameData.GetStartAndEndIndices( startSide.stage );
 			if( exist_stage_list_sstages == null )
 			{
 				return END_OF_ANIMATION_EDGE;
@@ -172,20 +172,20 @@ public static class MapPath
 			int startIndex = exist_stage_list_sstages [0];
 			// Keeps the last cleared side stage number that falls within this group's start..end
 			// range, or the group start if none does.
-			foreach (int index in WaterToss.Model.User.SideStageNoList)
+			foreach (int index in WaterToss.Model.gameInfo.clearRecords.Keys)
 			{
 				if (index >= exist_stage_list_sstages [0] && index <= exist_stage_list_sstages [1])
 				{
 					startIndex = index;
 				}
 			}
-			start_index = endSide.stageNo;
+			start_index = endSide.stage;
 			shift_probability_index = startIndex;
 		}
 		else
 		{
 			start_index = fromIndex + 1;
-			shift_probability_index = WaterToss.Model.User.StageNumber - 1;
+			shift_probability_index = WaterToss.Model.gameInfo.currentStage - 1;
 		}
 
 		// Reached or cleared paths are opaque; later ones fade with distance ahead. Example: 4

@@ -200,7 +200,7 @@ public class MapVehicle : MonoBehaviour {
 		_moveTimeBy = Time.timeSinceLevelLoad;
 
 		//버프 효과에 따라 이동 시간을 줄임
-		_moveTime /= 1f + WaterToss.BuffEffectBuffer.instance.highlandRate * 0.01f;	// 0.01f = percent
+		_moveTime /= 1f + WaterToss.BuffEffectBuffer.Instance.AirplaneSpeed * 0.01f;	// 0.01f = percent
 
 		MasterAudio.PlaySound("Airplane_Move", 1f, null, Mathf.Max(0f, 0.3f), null, false);
 
@@ -285,7 +285,7 @@ public class MapVehicle : MonoBehaviour {
 		normalized_delta = Mathf.SmoothStep(0f, 1f, normalized_delta);
 		
 		//곡선의 마지막 구간을 넘지 않도록 범위를 보정
-		normalized_delta *= (float)(_rageCurve.fmi.Length - 1) / _rageCurve.fmi.Length;
+		normalized_delta *= (float)(_rageCurve.points.Length - 1) / _rageCurve.points.Length;
 		
 		_targetPosition = _rageCurve.GetPoint(normalized_delta);
 	}

@@ -1,6 +1,4 @@
 using Melvezo;
-using HighPath;
-using HighPath.UI;
 using PathologicalGames;
 using System;
 using UnityEngine;
@@ -32,7 +30,7 @@ public class ModeController
     /// </summary>
     public void Switch(State newState)
     {
-        if ((State)currentState != newState)
+        if ((State)CurrentState != newState)
         {
             SwitchTo(newState);
         }

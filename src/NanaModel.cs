@@ -38,6 +38,19 @@ public class NanaModel : MonoBehaviour
 		private set { _modelInstance = value; }
 	}
 	private GameObject _modelInstance = null;
+
+	/// <summary>
+	/// The bone root of the model copy ("_0Base", like the breast bone's prefix), or the copy itself
+	/// when it has none. NanaController moves these bones onto its animated base.
+	/// </summary>
+	public GameObject Base
+	{
+		get
+		{
+			GameObject bones = (modelInstance != null) ? modelInstance.FindChildByName("_0Base") : null;
+			return (bones != null) ? bones : modelInstance;
+		}
+	}
 	
 	void Awake ()
 	{

@@ -162,7 +162,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 		base.OnFinishPanelOuterTween();
 
 		// The guide message is sent only for stages that are not in openGuideStages.
-		if(false == WaterToss.Model.UserProgress.openGuideStages.Contains(m_currentStage))
+		if(false == WaterToss.Model.gameInfo.openGuideStages.Contains(m_currentStage))
 		{
 			GameSystem.Dispatch(new CollectionGuideAfterClosed());
 		}
@@ -194,7 +194,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 	[Handler("NeedTicketUI")]
 	private void Handler_FriendUI_Layer_Enabled(UIELayerManager.Showed e)
 	{
-		if(e.enable == true)
+		if(e.Visible == true)
 		{
 			// The stage locker is held for as long as the panel is open. ClosePanel releases it
 			// after a 0.5 second delay.
@@ -217,7 +217,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 		m_indicatorSprite.gameObject.SetActive(false);
 		m_indicatorFailedSprite.gameObject.SetActive(false);
 
-		var evt = new SendTicketUIController.OpenSendTicketUI { m_type = SendTicketUIController.Type.Permits, m_myFriendList = m_itemObtainDataList };
+		var evt = new SendTicketUIController.OpenSendTicketUI { type = SendTicketUIController.Type.Permits, permitsData = m_itemObtainDataList };
 		GameSystem.Dispatch(evt);
 	}
 
@@ -225,7 +225,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 	private void Handler_NeedTicketUI_Panel_BuyButton(UIEEventDispatcher.Clicked e)
 	{
 		PurchaseItemUIController.RequestOpen requset = new PurchaseItemUIController.RequestOpen();
-		requset.m_item = WaterToss.Model.TicketShop.ticketItemInfo;
+		requset.itemInfo = WaterToss.Model.shopInfo.PermitItem;
 		MasterAudio.PlaySound("ButtonPressed");
 		GameSystem.Dispatch(requset);
 	}
@@ -255,10 +255,10 @@ public class NeedTicketUIController : SlidingPanelUIController
 	private void Handler_ParseController_ItemPurchased(ParseController.ItemPurchased e)
 	{
 		// Purchases started from other screens are ignored.
-		if(e.isUiRequest == false)
+		if(e.isPermitItem == false)
 			return;
 
-		if(e.isSuccess == true)
+		if(e.isServerContactSucceeded == true)
 		{
 			GameSystem.Dispatch(new Permitted());
 		}
@@ -282,11 +282,11 @@ public class NeedTicketUIController : SlidingPanelUIController
 		// i from m_friendList[i]. Friends past the third slot have no portrait.
 		for(int i = 0; i < m_friendList.Count; i++)
 		{
-			if(m_friendList[i].Key == e.person)
+			if(m_friendList[i].Key == e.Person)
 			{
 				if(i < m_permitUis.Count)
 				{
-					m_permitUis[i].m_portraitTexture.mainTexture = e.person.GetProfileTexture();
+					m_permitUis[i].m_portraitTexture.mainTexture = e.Person.GetProfileTexture();
 				}
 
 				break;
@@ -301,7 +301,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 	private void Handler_DelayedRequestController_RequestPermits(DelayedRequestController.RequestPermits e)
 	{
 		// The request button stays disabled until PermitsResponsed arrives.
-		m_requestButtonMessage.isEnabled = false;
+		m_requestButtonMessage.enabled = false;
 		m_indicatorSprite.gameObject.SetActive(true);
 		m_indicatorFailedSprite.gameObject.SetActive(false);
 	}
@@ -309,13 +309,13 @@ public class NeedTicketUIController : SlidingPanelUIController
 	[Handler]
 	private void Handler_DelayedRequestController_PermitsResponsed(DelayedRequestController.PermitsResponsed e)
 	{
-		m_requestButtonMessage.isEnabled = true;
+		m_requestButtonMessage.enabled = true;
 		m_indicatorSprite.gameObject.SetActive(false);
 
-		if(e.result == true)
+		if(e.Success == true)
 		{
 			// IDs already in the list are skipped, so a repeated response adds no duplicates.
-			foreach(string itemObtainId in e.obtainedIds)
+			foreach(string itemObtainId in e.Permits)
 			{
 				if(m_itemObtainDataList.Contains(itemObtainId) == false)
 				{
@@ -342,23 +342,18 @@ public class NeedTicketUIController : SlidingPanelUIController
         // stage that is locked.
         MapController.Stage stageInfo = mapController.GetStage(m_currentStage+1);
         // Fractional hours are truncated. For example, a wait of 4h30m is shown as 4.
-        int watingHour = (int)stageInfo.m_needTicketType.WatingTime.TotalHours;
-        string eventTitle = stageInfo.m_needTicketType._currentStageEvent.eventTitle;
-        // Falls back to namedEventTitle when eventTitle is null or empty.
-        if (string.IsNullOrEmpty(eventTitle))
-        {
-            eventTitle = stageInfo.m_needTicketType._currentStageEvent.namedEventTitle;
-        }
+        int watingHour = (int)MapController.PermitWaitingTime.TotalHours;
+        string eventTitle = stageInfo.city.name;
 		if(IsContinue())
 		{
-            m_descriptionTopLabel.text = WaterToss.Model.Localization.Format(2134870247, eventTitle);
-            m_descriptionBottomLabel.text = WaterToss.Model.Localization.Format(1672255635);
+            m_descriptionTopLabel.text = WaterToss.Model.strings.Format(2134870247, eventTitle);
+            m_descriptionBottomLabel.text = WaterToss.Model.strings.Format(1672255635);
 		}
 		else
 		{
-            m_descriptionTopLabel.text = WaterToss.Model.Localization.Format(2527633527, eventTitle, watingHour);		
+            m_descriptionTopLabel.text = WaterToss.Model.strings.Format(2527633527, eventTitle, watingHour);		
             // Shows how many permits are still missing. For example, 3 - 1 = 2.
-            m_descriptionBottomLabel.text = WaterToss.Model.Localization.Format(2903207860, (permitCount - m_permitUICount));
+            m_descriptionBottomLabel.text = WaterToss.Model.strings.Format(2903207860, (permitCount - m_permitUICount));
 		}
 	}
 
@@ -366,12 +361,12 @@ public class NeedTicketUIController : SlidingPanelUIController
 	{
 		m_stageInfo = mapController.GetStage(m_currentStage + 1);
 
-		ShopItemInfo ticketItemInfo = WaterToss.Model.TicketShop.ticketItemInfo;
+		ShopItemInfo ticketItemInfo = WaterToss.Model.shopInfo.PermitItem;
 
 		if(ticketItemInfo != null)
 		{
 			// The price is looked up per stage and may differ from the shop item's price.
-			int myPrice = WaterToss.Model.TicketShop.GetPermitPrice(m_currentStage);
+			int myPrice = WaterToss.Model.shopInfo.GetPermitPrice(m_currentStage);
 
 			m_freeLabel.gameObject.SetActive(myPrice == 0);
 			m_priceSeparatorSprite.gameObject.SetActive(myPrice == 0);
@@ -381,7 +376,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 			// with the separator sprite between them.
 			if(myPrice == 0)
 			{
-				m_costLabel.text = ticketItemInfo.price.ToString();
+				m_costLabel.text = ticketItemInfo.Price.ToString();
 				m_freeLabel.text = myPrice.ToString();
 			}
 			else
@@ -400,8 +395,8 @@ public class NeedTicketUIController : SlidingPanelUIController
 			m_eventIconSprite.gameObject.SetActive(false);
 		}
 
-		// Only friends whose table value equals the current stage count as ticket permits.
-		m_friendList = WaterToss.Model.Friends.friendTable.Where(t => t.Value == m_currentStage).ToList();
+		// The friends who permitted this gate, as the last QueryStagePermitted reply listed them.
+		m_friendList = WaterToss.Model.userInfo.stagePermitTable.ToList();
 		
 		UpdateTimeInfo();
 	}
@@ -409,7 +404,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 	private void UpdateTimeInfo()
 	{
 		DateTime currentTime = m_elapsedTimeForTimer;
-		TimeSpan offsetTime = m_stageInfo.m_needTicketType.WatingTime;
+		TimeSpan offsetTime = MapController.PermitWaitingTime;
 		// At most three friends are used, one per slot.
 		int friendListCount = Mathf.Min(m_friendList.Count, 3);
 
@@ -468,14 +463,14 @@ public class NeedTicketUIController : SlidingPanelUIController
 		ui.m_portraitTexture.gameObject.SetActive(true);
 		ui.m_depermitLabel.gameObject.SetActive(false);
 		ui.m_timerLabel.color = OnColor;
-		ui.m_timerLabel.text = WaterToss.Model.Localization.Format(1414804502, index + 1);
+		ui.m_timerLabel.text = WaterToss.Model.strings.Format(1414804502, index + 1);
 
 		// Valid only while index < min(friend count, 3), which the caller guarantees.
 		Person person = m_friendList[index].Key;
 
 		if(person != null)
 		{
-			ui.m_nameLabel.text = person.name;
+			ui.m_nameLabel.text = person.Name;
 			ui.m_portraitTexture.mainTexture = person.GetProfileTexture();
 		}
 		else
@@ -491,9 +486,9 @@ public class NeedTicketUIController : SlidingPanelUIController
 		ui.m_portraitSprite.gameObject.SetActive(false);
 		ui.m_depermitLabel.gameObject.SetActive(true);
 		ui.m_timerLabel.color = OnColor;
-		ui.m_timerLabel.text = WaterToss.Model.Localization.Format(1414804502, index+1);
+		ui.m_timerLabel.text = WaterToss.Model.strings.Format(1414804502, index+1);
 		ui.m_depermitLabel.color = OnColor;
-		ui.m_depermitLabel.text = WaterToss.Model.Localization.Format(630093276);
+		ui.m_depermitLabel.text = WaterToss.Model.strings.Format(630093276);
 	}
 
 	private void UpdateDepermit(int index, TimeSpan depermitTime)
@@ -503,7 +498,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 		ui.m_portraitSprite.gameObject.SetActive(false);
 		ui.m_depermitLabel.gameObject.SetActive(true);
 		ui.m_timerLabel.color = OffColor;
-		ui.m_timerLabel.text = WaterToss.Model.Localization.Format(2737774716, index+1);
+		ui.m_timerLabel.text = WaterToss.Model.strings.Format(2737774716, index+1);
 		ui.m_depermitLabel.color = OffColor;
 
 		if(Mathf.CeilToInt((float)depermitTime.Days) >= 1)
@@ -511,20 +506,20 @@ public class NeedTicketUIController : SlidingPanelUIController
 			// Days is already whole, so ceiling it has no effect. The hours part is
 			// ceil(TotalHours) % 24. For example, 1 day 5.5h gives TotalHours 29.5, which rounds
 			// up to 30 and shows as 1 day 6 hours.
-			ui.m_depermitLabel.text = WaterToss.Model.Localization.Format(600637342, Mathf.CeilToInt((float)depermitTime.Days), Mathf.CeilToInt((float)depermitTime.TotalHours)%24);
+			ui.m_depermitLabel.text = WaterToss.Model.strings.Format(600637342, Mathf.CeilToInt((float)depermitTime.Days), Mathf.CeilToInt((float)depermitTime.TotalHours)%24);
 		}
 		else
 		{
 			// Under one day, the hours are rounded up. For example, 2h10m shows as 3.
 			if(Mathf.CeilToInt((float)depermitTime.TotalHours) >= 1)
 			{
-				ui.m_depermitLabel.text = WaterToss.Model.Localization.Format(3489772758, Mathf.CeilToInt((float)depermitTime.TotalHours));
+				ui.m_depermitLabel.text = WaterToss.Model.strings.Format(3489772758, Mathf.CeilToInt((float)depermitTime.TotalHours));
 			}
 			else
 			{
 				// Reached only when TotalHours rounds up below 1, which means no time is left.
 				// Minutes are rounded up as well.
-				ui.m_depermitLabel.text = WaterToss.Model.Localization.Format(454663877, Mathf.CeilToInt((float)depermitTime.TotalMinutes));
+				ui.m_depermitLabel.text = WaterToss.Model.strings.Format(454663877, Mathf.CeilToInt((float)depermitTime.TotalMinutes));
 			}
 		}
 	}
@@ -541,7 +536,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 			m_stampSprite.gameObject.SetActive(true);
 			// The stamp shows only in the continue state, and a random stamp is applied each time
 			// it is shown.
-			RandomStampMaker.Get.ApplyRandomStamp(m_stampSprite);
+			RandomStampMaker.Instance.ApplyRandomStamp(m_stampSprite);
 		}
 		else
 		{

@@ -6,7 +6,7 @@ using Parse;
 using Melvezo;
 using Cloud;
 using WaterToss;
-using WaterToss.GameInfo;
+using static WaterToss.GameInfo;
 
 public class ParseController : Module
 {
@@ -124,6 +124,7 @@ public class ParseController : Module
         public DateTime nextPermitTermCloseDateTime;
         public List<object> permittedUserIds;
         public int resultCode;
+        public int permitPurchasedStage;
     }
 
     public class FacebookLinked : ParseResponseMessage
@@ -178,17 +179,17 @@ public class ParseController : Module
             return;
         }
 
-        if (!Model.currAppData.isOnline)
+        if (!Model.userInfo.IsOnline)
             return;
 
-        if (!Model.refreshStatusCtrl.CanRefreshStatus())
+        if (!Model.serverInfo.CanRefreshStatus())
             return;
 
-        var ret = Cloud.QueryStatusEx.CallAsync(Model.personList.friendIds);
-        // The "Refresh" bind case routes the reply to Handler_Refresh_QueryStatus.
-        ret.call.bindCase = "Refresh";
+        var ret = Cloud.QueryStatusEx.CallAsync(Model.userInfo.ActiveFriends.Select(friend => friend.Id).ToList());
+        // The "Refresh" handler name routes the reply to Handler_Refresh_QueryStatus.
+        ret.handler = "Refresh";
 
-        Model.refreshStatusCtrl.UpdateRefreshStatusTime();
+        Model.serverInfo.UpdateRefreshStatusTime();
     }
 
     public static void InitializeParseComponent()
@@ -233,7 +234,7 @@ public class ParseController : Module
     [Handler("ParseController/RecommendUpdatePopup")]
     void Handler_RecommendUpdatePopup(PopupController.ClosedPopupMessage msg)
     {
-        if (!msg.ok)
+        if (!msg.Accepted)
         {
             return;
         }
@@ -262,14 +263,14 @@ public class ParseController : Module
         }
         else
         {
-            if (string.IsNullOrEmpty(Model.currAppData.currentUser.facebookId)
-                && Model.currAppData.isFirstLaunch)
+            if ((Model.userInfo.Profile == null || string.IsNullOrEmpty(Model.userInfo.Profile.facebookId))
+                && Model.userInfo.IsFirstLaunch)
             {
                 m_facebookController.Init(false);
                 hasAccessToken = false;
 
-                Model.currAppData.isFirstLaunch = false;
-                Model.currAppData.facebookUserId = "";
+                Model.userInfo.IsFirstLaunch = false;
+                Model.userInfo.FacebookUserName = "";
             }
         }
 
@@ -282,18 +283,17 @@ public class ParseController : Module
     [Handler]
     public void Handler_WaterTossController_StageFinished(WaterTossController.StageFinished msg)
     {
-        if (!Model.currAppData.isOnline)
+        if (!Model.userInfo.IsOnline)
             return;
         
         if (msg.isStageCleared)
         {
-            // Friend introduction is skipped once 15 or more friends have been introduced
-            // recently; in that case the review popup branch is not checked either.
-            if (Model.gameSettingData.IsIntroducingFriendStage(Model.playData.playStage) && (Model.currAppData.recentIntroducedFriendIds.Count < 15))
+            // On a friend-introduction stage the review popup branch is not checked.
+            if (Model.gameData.IsIntroducingFriendStage(Model.gameInfo.playingStage))
             {
                 Cloud.IntroduceFriends.CallAsync();
             }
-            else if (Model.gameSettingData.IsReviewPopupStage(Model.playData.playStage))
+            else if (Model.gameData.IsReviewPopupStage(Model.gameInfo.playingStage))
             {
                 IdleMessageController.Enqueue(new ReviewEventController.RequestReviewEvent());
             }
@@ -315,7 +315,7 @@ public class ParseController : Module
     [Handler]
     void Handler_FBController_UserInformationFetched(FBController.UsersFetched message)
     {
-        if (!message.isSucceeded)
+        if (!message.Succeeded)
         {
             GameSystem.Dispatch(new FacebookLinkFinished());
             return;
@@ -323,9 +323,9 @@ public class ParseController : Module
 
         // The same Facebook account as the one already stored needs no server link, only the
         // friend import.
-        if (Model.currAppData.currentUser.facebookId == m_facebookController.User.id)
+        if (Model.userInfo.Profile.facebookId == m_facebookController.User.id)
         {
-            Model.currAppData.facebookUserId = m_facebookController.User.name;
+            Model.userInfo.FacebookUserName = m_facebookController.User.name;
 
             FindAllFacebookFriends();
         }
@@ -338,22 +338,21 @@ public class ParseController : Module
     [Handler]
     public void Handler_LinkFacebook_Response(Cloud.LinkFacebook.Response response)
     {
-        if (response.parseRequestFailed)
+        if (response.exception)
         {
             GameSystem.Dispatch(new FacebookLinkFinished());
         }
-        else if (response.parseErrorCode >= 0)
+        else if (response.code >= 0)
         {
             var msg = new FacebookLinked
             {
                 isServerContactSucceeded = true,
-                bonusCashAmount = response.bonusCash,
-                bonusHeartAmount = response.bonusHeart,
+                bonusCashAmount = response.rewardMileage,
             };
 
             GameSystem.Dispatch(msg);
         }
-        else if (response.parseErrorCode == -1)
+        else if (response.code == -1)
         {
             GameSystem.Dispatch(new UnlinkFacebookInOtherDevicePopup(), "ParseController_UnlinkFacebookInOtherDevicePopup", this);
         }
@@ -372,21 +371,21 @@ public class ParseController : Module
         }
 
         // Cash and hearts are resent unchanged; only the bonus hearts from linking are new.
-        Model.userData.SyncToServer(Model.userData.cash, Model.userData.heartAmount, message.bonusHeartAmount);
+        SyncToServer(Model.gameInfo.cash, Model.gameInfo.heartAmount, message.bonusHeartAmount);
         GameSystem.Dispatch(new FacebookLinkedPopup { bonusCashAmount = message.bonusCashAmount });
 
         // isFirstLaunch is set back to true after a successful link.
-        Model.currAppData.isFirstLaunch = true;
-        Model.currAppData.facebookUserId = m_facebookController.User.name;
+        Model.userInfo.IsFirstLaunch = true;
+        Model.userInfo.FacebookUserName = m_facebookController.User.name;
 
-        Model.currAppData.currentUser.facebookId = m_facebookController.User.id;
+        Model.userInfo.Profile.facebookId = m_facebookController.User.id;
 
         // A player who never chose a nickname takes the Facebook name, and the friend import then
         // runs from the "Facebook" nickname reply; otherwise friends are imported straight away.
-        if (Model.currAppData.currentUser.isNicknameChanged == false)
+        if (Model.userInfo.Profile.hasNickName == false)
         {
             var changeNameMsg = new QueryChangeNameFromFacebook();
-            changeNameMsg.nickname = Model.currAppData.facebookUserId;
+            changeNameMsg.nickname = Model.userInfo.FacebookUserName;
 
             GameSystem.Dispatch(changeNameMsg);
         }
@@ -401,24 +400,24 @@ public class ParseController : Module
     {
         var ret = Cloud.ChangeNickname.CallAsync(message.nickname,
             true);
-        // The "Facebook" bind case makes the reply continue the link flow by importing friends.
-        ret.call.bindCase = "Facebook";
+        // The "Facebook" handler name makes the reply continue the link flow by importing friends.
+        ret.handler = "Facebook";
     }
 
     [Handler]
     public void Handler_ForceLinkFacebook_Response(Cloud.ForceLinkFacebook.Response response)
     {
-        if (response.isServerContactSucceeded && response.parseErrorCode >= 0)
+        if (!response.exception && response.code >= 0)
         {
-            Model.currAppData.isFirstLaunch = true;
-            Model.currAppData.facebookUserId = m_facebookController.User.name;
+            Model.userInfo.IsFirstLaunch = true;
+            Model.userInfo.FacebookUserName = m_facebookController.User.name;
 
-            Model.currAppData.currentUser.facebookId = m_facebookController.User.id;
+            Model.userInfo.Profile.facebookId = m_facebookController.User.id;
 
-            if (Model.currAppData.currentUser.isNicknameChanged == false)
+            if (Model.userInfo.Profile.hasNickName == false)
             {
                 var changeNameMsg = new QueryChangeNameFromFacebook();
-                changeNameMsg.nickname = Model.currAppData.facebookUserId;
+                changeNameMsg.nickname = Model.userInfo.FacebookUserName;
 
                 GameSystem.Dispatch(changeNameMsg);
             }
@@ -436,7 +435,7 @@ public class ParseController : Module
     [Handler("ParseController_UnlinkFacebookInOtherDevicePopup")]
     void Handler_PopupController_UnlinkFacebookInOtherDevicePopup(PopupController.ClosedPopupMessage message)
     {
-        if (message.ok)
+        if (message.Accepted)
         {
             Cloud.ForceLinkFacebook.CallAsync(m_facebookController.User.id);
         }
@@ -466,25 +465,25 @@ public class ParseController : Module
     [Handler]
     public void Handler_QueryFacebookUsers_Response(Cloud.QueryFacebookUsersEx.Response response)
     {
-        if (response.parseRequestFailed)
+        if (response.exception)
         {
             GameSystem.Dispatch(new FacebookLinkFinished());
             return;
         }
 
-        for (int i = 0; i < response.parseUsers.Count; ++i)
+        for (int i = 0; i < response.users.Count; ++i)
         {
-            var person = Model.personList.AddOrUpdatePerson(response.parseUsers[i]);
+            var person = Model.userInfo.AddOrUpdatePerson(response.users[i]);
 
             // Users already in a relationship with the player are not added again as plain
             // friends.
-            if (false == Model.currAppData.currentUser.relationshipIds.Contains(person.userId))
+            if (false == Model.userInfo.Profile.friendList.Contains(person.Id))
             {
-                Model.personList.friendIds.AddIfNotExist(person.userId);
+                Model.userInfo.Profile.friendList.AddIfNotExist(person.Id);
             }
         }
 
-        Model.personList.RefreshActiveFriends();
+        Model.userInfo.RefreshActiveFriends(true);
 
         GameSystem.Dispatch(new StorageController.RequestSave());
 
@@ -499,21 +498,21 @@ public class ParseController : Module
     [Handler]
     public void Handler_RemoveFriend_Response(Cloud.RemoveFriends.Response response)
     {
-        if (response.isServerContactSucceeded == true &&
-            response.parseErrorCode >= 0)
+        if (!response.exception &&
+            response.code >= 0)
         {
-            for (int i = 0; i < response.removedUserIds.Count; i++)
+            for (int i = 0; i < response.removedIds.Count; i++)
             {
-                var friendUserId = response.removedUserIds[i] as string;
+                var friendUserId = response.removedIds[i] as string;
 
                 if (friendUserId != null)
                 {
-                    Model.personList.personById.Remove(friendUserId);
+                    Model.userInfo.Persons.Remove(friendUserId);
                 }
             }
 
-            Model.currAppData.currentUser.relationshipIds = response.relationshipIds;
-            Model.personList.RefreshActiveFriends();
+            Model.userInfo.Profile.friendList = response.friendIds;
+            Model.userInfo.RefreshActiveFriends(true);
         }
     }
 
@@ -522,12 +521,12 @@ public class ParseController : Module
     {
         // With no current user, a failed response is built locally so waiting listeners still get
         // a reply with the requested name.
-        if(Model.currAppData.currentUser == null)
+        if(Model.userInfo.Profile == null)
         {
             ChangeNickname.Response fakeResponse = new ChangeNickname.Response
             {
-                parseRequestFailed = true,
-                nickname = message.nickname,
+                exception = true,
+                name = message.nickname,
             };
 
             GameSystem.Dispatch(fakeResponse);
@@ -563,13 +562,13 @@ public class ParseController : Module
     [Handler(HandlerPriority.Early)]
     public void Handler_ChangeNickname_Response(Cloud.ChangeNickname.Response response)
     {
-        if (!response.isServerContactSucceeded || response.parseErrorCode < 0)
+        if (response.exception || response.code < 0)
         {
             return;
         }
 
-        Model.currAppData.currentUser.nickname = response.nickname;
-        Model.personList.AddOrUpdatePerson(Model.currAppData.currentUser.responseObject, false);
+        Model.userInfo.Profile.nickName = response.name;
+        Model.userInfo.AddOrUpdatePerson(Model.userInfo.Profile.parseUser);
 
         GameSystem.Dispatch(new StorageController.RequestSave());
     }
@@ -577,7 +576,7 @@ public class ParseController : Module
     [Handler("Facebook", HandlerPriority.Early)]
     public void Handler_ChangeNickname_Response_FromFacebook(Cloud.ChangeNickname.Response response)
     {
-        if (!response.isServerContactSucceeded || response.parseErrorCode < 0)
+        if (response.exception || response.code < 0)
         {
             return;
         }
@@ -588,12 +587,12 @@ public class ParseController : Module
     [Handler]
     public void Handler_AddFriend_Response(Cloud.AddFriend.Response response)
     {
-        if (response.isServerContactSucceeded == true &&
-            response.parseErrorCode >= 0)
+        if (!response.exception &&
+            response.code >= 0)
         {
-            Model.currAppData.currentUser.relationshipIds = response.relationshipIds;
-            Model.personList.AddOrUpdatePerson(response.friend);
-            Model.personList.RefreshActiveFriends();
+            Model.userInfo.Profile.friendList = response.result;
+            Model.userInfo.AddOrUpdatePerson(response.friend);
+            Model.userInfo.RefreshActiveFriends(true);
         }
     }
 
@@ -602,53 +601,57 @@ public class ParseController : Module
     {
         var messageIds = new List<string>(); 
         
-        for (int i = 0, icount = msg.messsagesUsed.Count;
+        for (int i = 0, icount = msg.mails.Count;
             i < icount; ++i)
         {
-            messageIds.Add(msg.messsagesUsed[i].objectId);
+            messageIds.Add(msg.mails[i].objectId);
         }
 
         var result = Cloud.UseMessages.CallAsync(messageIds);
-        result.call.userTag = msg;
+        result.ut = msg;
     }
 
     [Handler]
     public void Handler_UseMessages_Response(Cloud.UseMessages.Response response)
     {
-        var msg = response.userTag as MailUIController.QueryUseMessages;
+        var msg = response.ut as MailUIController.QueryUseMessages;
 
-        if (response.isServerContactSucceeded == true &&
-            response.parseErrorCode >= 0)
+        if (!response.exception &&
+            response.code >= 0)
         {
             // Each heart mail adds one heart locally before the sync, so three heart mails raise
             // the count by three.
             int heartCount = 0;
-            for (int i = 0; i < msg.messsagesUsed.Count; i++)
+            for (int i = 0; i < msg.mails.Count; i++)
             {
-                var heartMail = msg.messsagesUsed[i] as HeartMail;
+                var heartMail = msg.mails[i] as HeartMail;
                 if (heartMail != null)
                 {
                     heartCount++;
                 }
             }
-            Model.userData.heartAmount += heartCount;
+            Model.gameInfo.heartAmount += heartCount;
 
-            for (int i = 0; i < msg.messsagesUsed.Count; ++i)
+            for (int i = 0; i < msg.mails.Count; ++i)
             {
-                Model.mailList.mails.Remove(msg.messsagesUsed[i]);
+                Model.userInfo.Mails.Remove(msg.mails[i]);
             }
+            Model.userInfo.MessageCount = Model.userInfo.Mails.Count;
 
-            Model.userData.SyncToServer(response.cashAmount,
-                Model.userData.heartAmount,
-                response.bonusHeartAmount);
-            Model.userData.SetItemsFromParse(response.itemData.items);
+            SyncToServer(response.TotalCash,
+                Model.gameInfo.heartAmount,
+                0);
+            if (response.TotalItems != null)
+            {
+                Model.gameInfo.SetItemsFromParse(response.TotalItems.dictionary);
+            }
 
             GameSystem.Dispatch(new StorageController.RequestSave());
 
             var parseMsg = new MessagesUsed
             {
                 isServerContactSucceeded = true,
-                usedMessages = msg.messsagesUsed,
+                usedMessages = msg.mails,
             };
             GameSystem.Dispatch(parseMsg);
         }
@@ -681,24 +684,24 @@ public class ParseController : Module
         {
             goNextStep = false;
 
-            // Sending hearts carries no userTag and is not awaited, so its result never blocks or
+            // Sending hearts carries no ut and is not awaited, so its result never blocks or
             // fails the chain.
-            if (state.query.personSendHeart.Count > 0)
+            if (state.query.revisits.Count > 0)
             {
                 var personIds = new List<string>();
 
-                foreach (var person in state.query.personSendHeart)
+                foreach (var person in state.query.revisits)
                 {
-                    personIds.Add(person.userId);
+                    personIds.Add(person.Id);
                 }
 
                 Cloud.SendHearts.CallAsync(personIds);
             }
 
-            if (state.query.personToIgnore_TicketId.IsEmpty() == false)
+            if (state.query.refuses.IsEmpty() == false)
             {
-                var ret = Cloud.AddIgnoredFriends.CallAsync(state.query.personToIgnore_TicketId);
-                ret.call.userTag = state;
+                var ret = Cloud.AddIgnoredFriends.CallAsync(state.query.refuses);
+                ret.ut = state;
             }
             else
             {
@@ -725,13 +728,13 @@ public class ParseController : Module
 
             if (state.newIgnoredFriendIds != null)
             {
-                Model.currAppData.currentUser.ignoredUserIds = state.newIgnoredFriendIds;
+                Model.userInfo.Profile.ignoredFriendList = state.newIgnoredFriendIds;
             }
 
-            if (state.query.personToAdd_TicketId.IsEmpty() == false)
+            if (state.query.accepts.IsEmpty() == false)
             {
-                var ret = Cloud.AddFriends.CallAsync(state.query.personToAdd_TicketId);
-                ret.call.userTag = state;
+                var ret = Cloud.AddFriends.CallAsync(state.query.accepts);
+                ret.ut = state;
             }
             else
             {
@@ -754,21 +757,21 @@ public class ParseController : Module
             {
                 foreach (var objectId in state.newFriendIds)
                 {
-                    var findedPerson = state.query.friends.Find(
+                    var findedPerson = state.query.people.Find(
                         person =>
                         {
-                            return person.userId.Equals(objectId);
+                            return person.Id.Equals(objectId);
                         });
                     if (findedPerson == null)
                     {
                         continue;
                     }
 
-                    Model.personList.friendPerson.AddOrUpdate(findedPerson.userId, findedPerson);
+                    Model.userInfo.Persons.AddOrUpdate(findedPerson.Id, findedPerson);
                 }
 
-                Model.currAppData.currentUser.relationshipIds = state.newFriendIds;
-                Model.personList.RefreshActiveFriends();
+                Model.userInfo.Profile.friendList = state.newFriendIds;
+                Model.userInfo.RefreshActiveFriends(true);
             }
 
             // Ignoring alone still changes who counts as an active friend, so refresh when no
@@ -776,7 +779,7 @@ public class ParseController : Module
             if ((null != state.newIgnoredFriendIds) &&
                 (null == state.newFriendIds))
             {
-                Model.personList.RefreshActiveFriends();
+                Model.userInfo.RefreshActiveFriends(true);
             }
 
             GameSystem.Dispatch(new TicketAutoResponsed());
@@ -786,16 +789,16 @@ public class ParseController : Module
     [Handler]
     public void Handler_AddFriends_Response(Cloud.AddFriends.Response response)
     {
-        var state = response.userTag as QueryTicketAutoResponseState;
+        var state = response.ut as QueryTicketAutoResponseState;
         // The step is advanced before the success check, so a failure still moves to FriendIds,
         // where the false isStepSucceeded ends the chain.
         state.step = (QueryTicketAutoResponseState.Step)(state.step + 1);
 
-        if (response.isServerContactSucceeded == true &&
-            response.parseErrorCode >= 0)
+        if (!response.exception &&
+            response.code >= 0)
         {
             state.isStepSucceeded = true;
-            state.newFriendIds = response.relationshipIds;
+            state.newFriendIds = response.deletedFriendSlots;
 
             GameSystem.Dispatch(state);
         }
@@ -809,7 +812,7 @@ public class ParseController : Module
     [Handler]
     public void Handler_AddIgnoredFriends_Response(Cloud.AddIgnoredFriends.Response response)
     {
-        var state = response.userTag as QueryTicketAutoResponseState;
+        var state = response.ut as QueryTicketAutoResponseState;
 
         // A null tag means the ignore call was not part of a ticket auto-response chain, so the
         // ignored list is applied directly.
@@ -817,11 +820,11 @@ public class ParseController : Module
         {
             state.step = (QueryTicketAutoResponseState.Step)(state.step + 1);
 
-            if (response.isServerContactSucceeded == true &&
-                response.parseErrorCode >= 0)
+            if (!response.exception &&
+                response.code >= 0)
             {
                 state.isStepSucceeded = true;
-                state.newIgnoredFriendIds = response.ignoredIds;
+                state.newIgnoredFriendIds = response.ignoredFriends;
                 GameSystem.Dispatch(state);
             }
             else
@@ -832,32 +835,32 @@ public class ParseController : Module
         }
         else
         {
-            if (!response.isServerContactSucceeded)
+            if (response.exception)
             {
                 return;
             }
 
-            Model.currAppData.currentUser.ignoredUserIds = response.ignoredIds;
-            Model.personList.RefreshActiveFriends();
+            Model.userInfo.Profile.ignoredFriendList = response.ignoredFriends;
+            Model.userInfo.RefreshActiveFriends(true);
         }
     }
 
     [Handler]
     public void Handler_QueryFriendsStageClear_Response(Cloud.QueryFriendsStageClear.Response response)
     {
-        if (response.isServerContactSucceeded == true &&
-            response.parseErrorCode >= 0)
+        if (!response.exception &&
+            response.code >= 0)
         {
             var friendsInfo = new List<StageConciseRecord>();
 
-            for (int i = 0; i < response.items.Count; ++i)
+            for (int i = 0; i < response.friendStageClears.Count; ++i)
             {
-                StageConciseRecord record = StageConciseRecord.From(response.items[i]);
+                StageConciseRecord record = StageConciseRecord.From(response.friendStageClears[i]);
 
                 friendsInfo.Add(record);
             }
 
-            Model.personList.friendsStageClear.AddOrUpdate(response.Request.stage, friendsInfo);
+            Model.userInfo.friendsStageClear.AddOrUpdate(response.Request.stage, friendsInfo);
             GameSystem.Dispatch(new StorageController.RequestSave());
 
             var msg = new GetStageRecords
@@ -886,15 +889,15 @@ public class ParseController : Module
             store = "Editor";
         }
 
-        var ret = Cloud.PurchaseCash.CallAsync(msg.productId, msg.transactionId, msg.receipt, store);
-        ret.call.userTag = msg;
+        var ret = Cloud.PurchaseCash.CallAsync(msg.itemId, msg.signature, msg.signedData, store);
+        ret.ut = msg;
     }
 
     [Handler]
     public void Handler_PurchaseCash_Response(Cloud.PurchaseCash.Response response)
     {
-        var msg = response.userTag as PurchaseItemUIController.QueryPurchaseCash;
-        if (response.parseRequestFailed)
+        var msg = response.ut as PurchaseItemUIController.QueryPurchaseCash;
+        if (response.exception)
         {
             // A request that never reached the server uses error code 0 with
             // isServerContactSucceeded false; callers must check the flag, not the code.
@@ -902,26 +905,25 @@ public class ParseController : Module
             {
                 isServerContactSucceeded = false,
                 parseErrorCode = 0,
-                productId = msg.productId,
-                receipt = msg.rawReceipt,
+                productId = msg.itemId,
+                receipt = msg.request_id,
             };
             GameSystem.Dispatch(responseMsg);
         }
-        else if (response.parseErrorCode >= 0)
+        else if (response.code >= 0)
         {
-            Model.userData.SyncToServer(response.cashAmount, response.heartAmount, response.bonusHeartAmount);
-            Model.userData.SetItemsFromParse(response.itemData.items);
+            SyncToServer(response.cash, Model.gameInfo.heartAmount, 0);
+            Model.gameInfo.SetItemsFromParse(response.items.dictionary);
 
             var responseMsg = new CashPurchased
             {
                 isServerContactSucceeded = true,
-                parseErrorCode = response.parseErrorCode,
-                productId = msg.productId,
-                receipt = msg.rawReceipt,
-                changedCash = response.cashAmount,
-                changedHeart = response.heartAmount,
-                bonusHeart = response.bonusHeartAmount,
-                cashItems = response.itemData.items,
+                parseErrorCode = response.code,
+                productId = msg.itemId,
+                receipt = msg.request_id,
+                changedCash = response.cash,
+                changedHeart = Model.gameInfo.heartAmount,
+                cashItems = response.items.dictionary,
             };
             GameSystem.Dispatch(responseMsg);
         }
@@ -930,9 +932,9 @@ public class ParseController : Module
             var responseMsg = new CashPurchased
             {
                 isServerContactSucceeded = false,
-                parseErrorCode = response.parseErrorCode,
-                productId = msg.productId,
-                receipt = msg.rawReceipt,
+                parseErrorCode = response.code,
+                productId = msg.itemId,
+                receipt = msg.request_id,
             };
             GameSystem.Dispatch(responseMsg);
         }
@@ -944,38 +946,39 @@ public class ParseController : Module
         // The item id tells heart and permit purchases apart for the UI message.
         bool bPurchasedHeartItem = response.Request.itemId == "heart";
         bool bPurchasedPermitItem = response.Request.itemId == "permit";
-        if (response.isServerContactSucceeded == true &&
-            response.parseErrorCode >= 0)
+        if (!response.exception &&
+            response.code >= 0)
         {
-            Model.userData.SetItemsFromParse(response.itemData);
+            Model.gameInfo.SetItemsFromParse(response.result);
             if (bPurchasedHeartItem)
             {
                 // Buying hearts tops the count up to at least 5 without lowering a larger amount,
                 // then resets the recharge timers.
-                if (Model.userData.heartAmount < 5)
+                if (Model.gameInfo.heartAmount < 5)
                 {
-                    Model.userData.heartAmount = 5;
+                    Model.gameInfo.heartAmount = 5;
                 }
 
-                Model.userData.ResetHeartChargeTimes_Dangerous();
+                Model.gameInfo.ResetHeartChargeTimes_Dangerous();
             }
             // 코스튬이라면
-            if (Model.shopSaleInfo.shopItemInfos.ContainsKey(response.Request.itemId))
+            if (Model.shopInfo.items.ContainsKey(response.Request.itemId))
             {
-                var shopItemInfo = Model.shopSaleInfo.shopItemInfos[response.Request.itemId];
-                if (shopItemInfo.type == "costume")
+                var shopItemInfo = Model.shopInfo.items[response.Request.itemId];
+                if (shopItemInfo.Type == "costume")
                 {
-                    // A costume's shop value holds its numeric costume id, and the costume is
+                    // A costume's shop ImageKey holds its numeric costume id, and the costume is
                     // marked acquired locally.
-                    int costumeID = Convert.ToInt32(shopItemInfo.value);
+                    int costumeID = Convert.ToInt32(shopItemInfo.ImageKey);
                     var costumeInfo = new CostumeInfo(CostumeInfo.CostumeState.Acquired);
-                    Model.costumeTable.AddOrUpdate(costumeID, costumeInfo);
+                    Model.gameInfo.AddOrUpdate(costumeID, costumeInfo);
                 }
             }
 
-            Model.userData.SyncToServer(response.cashAmount,
-                response.heartAmount,
-                response.bonusHeartAmount);
+            SyncToServer(response.cash,
+                Model.gameInfo.heartAmount,
+                0);
+            Model.gameInfo.mileage = response.mileage;
 
             GameSystem.Dispatch(new StorageController.RequestSave());
 
@@ -983,12 +986,11 @@ public class ParseController : Module
             {
                 isServerContactSucceeded = true,
                 productId = response.Request.itemId,
-                parseErrorCode = response.parseErrorCode,
+                parseErrorCode = response.code,
                 isHeartItem = bPurchasedHeartItem,
                 isPermitItem = bPurchasedPermitItem,
-                changedCash = response.cashAmount,
-                changedHeart = response.heartAmount,
-                bonusHeart = response.bonusHeartAmount,
+                changedCash = response.cash,
+                changedHeart = Model.gameInfo.heartAmount,
             };
             GameSystem.Dispatch(msg);
         }
@@ -997,7 +999,7 @@ public class ParseController : Module
             var msg = new ItemPurchased
             {
                 isServerContactSucceeded = false,
-                parseErrorCode = response.parseErrorCode,
+                parseErrorCode = response.code,
                 productId = response.Request.itemId,
                 isHeartItem = bPurchasedHeartItem,
                 isPermitItem = bPurchasedPermitItem,
@@ -1013,7 +1015,7 @@ public class ParseController : Module
     }
 
     /// <summary>
-    /// These bind-case handlers and the unbound one below all see QueryStatusEx replies; Early
+    /// These named handlers and the unbound one below all see QueryStatusEx replies; Early
     /// priority stores friends and mails before other listeners read them.
     /// </summary>
     [Handler("TicketUI/RefreshMessages", HandlerPriority.Early)]
@@ -1036,10 +1038,14 @@ public class ParseController : Module
 
     void Handle_QueryStatusEx(Cloud.QueryStatusEx.Response response)
     {
-        if(response.isServerContactSucceeded && response.parseErrorCode >= 0)
+        if(!response.exception && response.code >= 0)
         {
-            Model.personList.SerializePersons(response.friends);
-            Model.mailList.SerializeMails(response.mails);
+            foreach (var user in response.RelatedUsers)
+            {
+                Model.userInfo.AddOrUpdatePerson(user);
+            }
+            Model.userInfo.Mails = response.Mails.Select(mail => Mail.From(mail)).ToList();
+            Model.userInfo.MessageCount = Model.userInfo.Mails.Count;
         }
     }
 
@@ -1047,14 +1053,14 @@ public class ParseController : Module
     void Handler_QueryStagePermit(QueryStagePermit msg)
     {
         var ret = Cloud.QueryStagePermitted.CallAsync();
-        ret.call.userTag = msg;
+        ret.ut = msg;
     }
 
     [Handler]
     public void Handler_QueryStagePermitted_Response(Cloud.QueryStagePermitted.Response response)
     {
-        var msg = response.userTag as QueryStagePermit;
-        if (response.parseRequestFailed)
+        var msg = response.ut as QueryStagePermit;
+        if (response.exception)
         {
             var responseMsg = new StagePermitted
             {
@@ -1063,46 +1069,47 @@ public class ParseController : Module
             };
             GameSystem.Dispatch(responseMsg);
         }
-        else if (response.parseErrorCode >= 0)
+        else if (response.code >= 0)
         {
             // Snapshot the table into a list first, because removing entries from the dictionary
             // while enumerating it directly would invalidate the enumerator.
-            List<KeyValuePair<Person, int>> additiveList = Model.personList.stagePermitTable.ToList();
+            List<KeyValuePair<Person, int>> additiveList = Model.userInfo.stagePermitTable.ToList();
             foreach (var pair in additiveList)
             {
                 // Only entries still at the fresh value (play count minus one) are dropped, so
                 // they are replaced by this response's users; entries already counted down by play
                 // are kept.
-                if (pair.Value == Model.gameSettingData.stagePermitPlayCount - 1)
+                if (pair.Value == GameData.StagePermitPlayCount - 1)
                 {
-                    Model.personList.stagePermitTable.Remove(pair.Key);
+                    Model.userInfo.stagePermitTable.Remove(pair.Key);
                 }
             }
 
-            foreach (var user in response.permittedUsers)
+            foreach (var user in response.Permitters)
             {
-                Person person = Model.personList.AddOrUpdatePerson(user, false);
+                Person person = Model.userInfo.AddOrUpdatePerson(user);
                 // A newly permitted user starts at one less than the configured play count; with a
                 // play count of 3, the stored value is 2.
-                Model.personList.stagePermitTable.AddOrUpdate(person, Model.gameSettingData.stagePermitPlayCount - 1);
+                Model.userInfo.stagePermitTable.AddOrUpdate(person, GameData.StagePermitPlayCount - 1);
                 // The ids are appended to the response's own list, which is then handed on in the
                 // message, so the message lists the server's ids plus these.
-                response.permittedUserIds.Add(person.userId);
+                response.AlreadyRequesteds.Add(person.Id);
             }
 
             var responseMsg = new StagePermitted
             {
                 isServerContactSucceeded = true,
                 stage = msg.startingStage,
-                permittedUsers = response.permittedUsers,
-                nextPermitDateTime = response.nextPermitTime,
-                nextPermitTermCloseDateTime = response.nextTermCloseTime,
-                permittedUserIds = response.permittedUserIds,
-                parseErrorCode = response.parseErrorCode
+                permittedUsers = response.Permitters,
+                nextPermitDateTime = response.ClearTime,
+                nextPermitTermCloseDateTime = response.NowTime,
+                permittedUserIds = response.AlreadyRequesteds,
+                permitPurchasedStage = response.PermitPurchasedStage,
+                parseErrorCode = response.code
             };
             GameSystem.Dispatch(responseMsg);
         }
-        else if(response.parseErrorCode == -1)
+        else if(response.code == -1)
         {
             var responseMsg = new StagePermitted
             {
@@ -1118,32 +1125,32 @@ public class ParseController : Module
     {
         // Any reply that reached the server pushes back the next automatic refresh, whatever its
         // error code.
-        if(response.isServerContactSucceeded)
+        if(!response.exception)
         {
-            Model.refreshStatusCtrl.UpdateRefreshStatusTime();
+            Model.serverInfo.UpdateRefreshStatusTime();
         }
     }
 
     [Handler]
     void Handler_Cloud_RegisterReferrer(Cloud.RegisterReferer.Response response)
     {
-        if (!response.isServerContactSucceeded ||
-            response.parseErrorCode < 0)
+        if (response.exception ||
+            response.code < 0)
         {
             return;
         }
 
-        Model.userData.SyncToServer(Model.userData.cash,
-            Model.userData.heartAmount, response.bonusHeartAmount);
+        SyncToServer(Model.gameInfo.cash,
+            Model.gameInfo.heartAmount, 0);
 
-        Model.currAppData.isReferrerRegistered = true;
+        Model.userInfo.Profile.parseUser["Referer"] = response.Request.referer;
         GameSystem.Dispatch(new StorageController.RequestSave());
     }
 
     [Handler]
     void Handler_SelectStageUIController_PrepareStartStage(SelectStageUIController.PrepareStartStage msg)
     {
-        if (Model.currAppData.isOnline == false)
+        if (Model.userInfo.IsOnline == false)
             return;
 
         IsOnline.CallAsync();
@@ -1153,9 +1160,18 @@ public class ParseController : Module
     void Handler_IsOnline(IsOnline.Response response)
     {
         // A failed online check resets the login type to NotYet.
-        if (response.isServerContactSucceeded == false)
+        if (response.exception)
         {
-            Model.currAppData.CurLoginType = UserInfo.Login.NotYet;
+            Model.userInfo.LoginState = UserInfo.Login.NotYet;
         }
+    }
+
+    /// <summary>
+    /// Takes the server's cash and hearts, plus hearts the reply granted.
+    /// </summary>
+    static void SyncToServer(int cash, int heart, int bonusHeart)
+    {
+        Model.gameInfo.cash = cash;
+        Model.gameInfo.heartAmount = heart + bonusHeart;
     }
 }

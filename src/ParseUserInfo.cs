@@ -46,9 +46,9 @@ public class ParseUserInfo : ParseClassBase
 	public string unescapedNickName {
 		get{
 			string nName = nickName;
-			// An empty or missing name falls back to WaterToss.Model.dsh.hbp; a stored name is
+			// An empty or missing name falls back to the default nickname; a stored name is
 			// unescaped before display.
-			string name = string.IsNullOrEmpty( nName ) ? WaterToss.Model.dsh.hbp : Helper.Unescape( nName );
+			string name = string.IsNullOrEmpty( nName ) ? WaterToss.Model.userInfo.DefaultNickname : Helper.Unescape( nName );
 			return name;
 		}
 	}

@@ -6,7 +6,6 @@ using Parse;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using Melvezo;
-using WaterToss.Model;
 
 /// <summary>
 /// Friend profile with a lazily fetched avatar. The built-in Nana profile uses a bundled portrait
@@ -69,7 +68,7 @@ public class Person
 			{
 				if (string.IsNullOrEmpty(Id) || 6 > Id.Length)
 				{
-					Name = ControllerProject.EMPTY_NAME_VIEW;
+					Name = Model.userInfo.DefaultNickname;
 				}
 				else
 				{

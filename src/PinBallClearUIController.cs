@@ -45,7 +45,7 @@ public class PinballClearUIController : SlidingPanelUIController
 	[Handler("PinballClearUI")]
 	private void Handler_PinballClearUI_Layer_Enabled(UIELayerManager.Showed e)
 	{
-		if(e.enable == true)
+		if(e.Visible == true)
 		{
 			BeginPanelInnerTween(false, true, 1500.0f);
 
@@ -63,18 +63,18 @@ public class PinballClearUIController : SlidingPanelUIController
 		// The panel slide and the screen fade start together. The fade out lasts 1.2 seconds.
 		BeginPanelOuterTween(true, 1500.0f);
 
-		GameSystem.Dispatch(new TransitionController.FadeInOutRequest(){fadeOutDuration = 1.2f});
+		GameSystem.Dispatch(new TransitionController.FadeInOutRequest(){FadeTime = 1.2f});
 	}
 
 	private void SetMyGoldLabel()
 	{
-		m_goldCountLabel.text = Helper.CommaString(WaterToss.Model.Wallet.gold);
+		m_goldCountLabel.text = Helper.CommaString(WaterToss.Model.stageInfo.PreviousHarvestedPoint);
 	}
 
 	private void SetMileageLabel()
 	{
         // The factor is shown as a whole percent. For example, 0.125 becomes 13%.
-        int mileageBuff = Mathf.RoundToInt(WaterToss.Model.Wallet.mileageWithGoldFactor * 100.0f);
+        int mileageBuff = Mathf.RoundToInt(WaterToss.Model.stageInfo.MileageRatio * 100.0f);
 
 		m_mileageBuffLabel.text = string.Format("{0}%", mileageBuff);
 		SetTotalMileageLabel();
@@ -82,12 +82,12 @@ public class PinballClearUIController : SlidingPanelUIController
 
 	private void SetTotalMileageLabel()
 	{
-        // The gained mileage is converted from the current gold total in the wallet. It is
-        // computed and shown separately from the total mileage read from UserProgress.
-        int gianedMileage = WaterToss.Model.Wallet.ConvertPointToMileage(WaterToss.Model.Wallet.gold);
+        // The gained mileage is converted from the gold this play harvested. It is computed and
+        // shown separately from the total mileage.
+        int gianedMileage = WaterToss.Model.stageInfo.ConvertPointToMileage(WaterToss.Model.stageInfo.PreviousHarvestedPoint);
 
 		m_gainedMileageLabel.text = string.Format("+{0}", gianedMileage);
 
-		m_totalMileageLabel.text = Helper.CommaString(WaterToss.Model.UserProgress.mileage);
+		m_totalMileageLabel.text = Helper.CommaString(WaterToss.Model.gameInfo.mileage);
 	}
 }

@@ -4,12 +4,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.GameInfo;
-using WaterToss.Localization;
-using WaterToss.Model;
-using WaterToss.Protocol;
-using ࢰ;
 
 /// <summary>
 /// Shows queued popups one at a time. Other modules ask for a popup by sending a message, and the
@@ -283,7 +277,7 @@ public class PopupController : Melvezo.Module
     {
         // In the title state the queue is not drained at all. Requests keep piling up and show
         // once that state is left.
-        ModeController.State state = this.modeController.ࣇ;
+        ModeController.State state = (ModeController.State)this.modeController.CurrentState;
         if (state == ModeController.State.Title)
         {
             return;
@@ -333,23 +327,23 @@ public class PopupController : Melvezo.Module
                     // covers AlertOk, AlertYesNo and AlertOkOpenCashShop.
                     if (message.Type == PopupController.PopupType.Ok || message.Type == PopupController.PopupType.YesNo)
                     {
-                        this.modalDescriptionLabel.ࠄ = message.Description;
+                        this.modalDescriptionLabel.text = message.Description;
                     }
                     else
                     {
                         if (message.Type == PopupController.PopupType.AskReviewEvent)
                         {
-                            this.askReviewEventDescriptionLabel.ࠄ = message.Description;
+                            this.askReviewEventDescriptionLabel.text = message.Description;
                         }
                         else
                         {
                             if (message.Type == PopupController.PopupType.Input)
                             {
-                                this.inputDescriptionLabel.ࠄ = message.Description;
+                                this.inputDescriptionLabel.text = message.Description;
                             }
                             else
                             {
-                                this.popupDescriptionLabel.ࠄ = message.Description;
+                                this.popupDescriptionLabel.text = message.Description;
                             }
                         }
                     }
@@ -364,10 +358,10 @@ public class PopupController : Melvezo.Module
         UIELayerManager.SetVisible("Popup", true);
         this.BeginPanelInnerTween();
         // Sent once the popup starts animating in, addressed with the sender's routing fields.
-        GameSystem.ࢍ.Enqueue(new OpenedPopupMessage
+        GameSystem.syncMessageQueue.Enqueue(new OpenedPopupMessage
         {
             Message = message
-        }, this.currentSender.ࡖ, this.currentSender.ࡼ);
+        }, this.currentSender.First, this.currentSender.Second);
     }
     /// <summary>
     /// The collection guide reuses the get-popup window. Every reward widget is hidden so that only
@@ -377,11 +371,11 @@ public class PopupController : Melvezo.Module
     {
         this.collectionGuide.gameObject.SetActive(true);
         this.getItemTitle.SetActive(false);
-        this.getDescriptionLabel.gms.SetActive(false);
-        this.getItemSprite.gms.SetActive(false);
-        this.getCollectionSprite.gms.SetActive(false);
-        this.getCostumeTexture.gms.SetActive(false);
-        this.getStampSprite.gms.SetActive(false);
+        this.getDescriptionLabel.cachedGameObject.SetActive(false);
+        this.getItemSprite.cachedGameObject.SetActive(false);
+        this.getCollectionSprite.cachedGameObject.SetActive(false);
+        this.getCostumeTexture.cachedGameObject.SetActive(false);
+        this.getStampSprite.cachedGameObject.SetActive(false);
         this.getCollectionDesc.SetActive(false);
         this.getCostumeDesc.SetActive(false);
     }
@@ -393,35 +387,35 @@ public class PopupController : Melvezo.Module
     {
         this.collectionGuide.gameObject.SetActive(false);
         this.getItemTitle.SetActive(true);
-        this.getItemTitleKoreanLabel.ࠄ = message.Title;
-        this.getItemTitleEnglishLabel.ࠄ = message.SubTitle;
+        this.getItemTitleKoreanLabel.text = message.Title;
+        this.getItemTitleEnglishLabel.text = message.SubTitle;
         // The title must be assigned before its size is read, so the width measured is that of the
         // new text.
-        Vector2 titleSize = this.getItemTitleKoreanLabel.ࠊ;
-        float x = this.getItemTitleKoreanLabel.gmt.localPosition.x;
-        Vector3 localPosition = this.getItemTitleEnglishLabel.gmt.localPosition;
+        Vector2 titleSize = this.getItemTitleKoreanLabel.printedSize;
+        float x = this.getItemTitleKoreanLabel.cachedTransform.localPosition.x;
+        Vector3 localPosition = this.getItemTitleEnglishLabel.cachedTransform.localPosition;
         // Places the English subtitle 4 units to the right of where the Korean title ends. For
         // example, a title at x = -100 that is 180 wide puts the subtitle at x = 84.
         localPosition.x = x + titleSize.x + 4f;
-        this.getItemTitleEnglishLabel.gmt.localPosition = localPosition;
-        this.getDescriptionLabel.gms.SetActive(true);
-        this.getDescriptionLabel.ࠄ = message.Description;
+        this.getItemTitleEnglishLabel.cachedTransform.localPosition = localPosition;
+        this.getDescriptionLabel.cachedGameObject.SetActive(true);
+        this.getDescriptionLabel.text = message.Description;
         WaterToss.GameData.RewardType rewardType = message.RewardType;
         // The generic item sprite is shown for NONE, Mileage and Cash. Mileage and Cash get fixed
         // icon names below.
-        this.getItemSprite.gms.SetActive(rewardType == WaterToss.GameData.RewardType.NONE || rewardType == WaterToss.GameData.RewardType.Mileage || rewardType == WaterToss.GameData.RewardType.Cash);
-        this.getCollectionSprite.gms.SetActive(rewardType == WaterToss.GameData.RewardType.Collection);
-        this.getCostumeTexture.gms.SetActive(rewardType == WaterToss.GameData.RewardType.Nana || rewardType == WaterToss.GameData.RewardType.NanaUnlock);
-        this.getStampSprite.gms.SetActive(rewardType == WaterToss.GameData.RewardType.Stamp);
+        this.getItemSprite.cachedGameObject.SetActive(rewardType == WaterToss.GameData.RewardType.NONE || rewardType == WaterToss.GameData.RewardType.Mileage || rewardType == WaterToss.GameData.RewardType.Cash);
+        this.getCollectionSprite.cachedGameObject.SetActive(rewardType == WaterToss.GameData.RewardType.Collection);
+        this.getCostumeTexture.cachedGameObject.SetActive(rewardType == WaterToss.GameData.RewardType.Nana || rewardType == WaterToss.GameData.RewardType.NanaUnlock);
+        this.getStampSprite.cachedGameObject.SetActive(rewardType == WaterToss.GameData.RewardType.Stamp);
         this.getCollectionDesc.SetActive(rewardType == WaterToss.GameData.RewardType.Collection);
         this.getCostumeDesc.SetActive(rewardType == WaterToss.GameData.RewardType.Nana || rewardType == WaterToss.GameData.RewardType.NanaUnlock);
         switch (rewardType)
         {
             case WaterToss.GameData.RewardType.Item:
-                this.getItemSprite.ࡻ = message.IconName;
+                this.getItemSprite.spriteName = message.IconName;
                 break;
             case WaterToss.GameData.RewardType.Collection:
-                this.getCollectionSprite.ࡻ = message.IconName;
+                this.getCollectionSprite.spriteName = message.IconName;
                 CollectionInfoUIController.FillCollectionDesc(CollectionInfoUIController.CollectionType.Souvenir, message.RewardId, this.getCollectionDesc);
                 break;
             case WaterToss.GameData.RewardType.Nana:
@@ -432,30 +426,30 @@ public class PopupController : Melvezo.Module
                 // showing an empty frame.
                 if (!costumeTexture)
                 {
-                    this.getCostumeTexture.gms.SetActive(false);
+                    this.getCostumeTexture.cachedGameObject.SetActive(false);
                 }
                 else
                 {
-                    this.getCostumeTexture.gnk = costumeTexture;
+                    this.getCostumeTexture.mainTexture = costumeTexture;
                 }
                 CollectionInfoUIController.FillCollectionDesc(CollectionInfoUIController.CollectionType.Costume, message.RewardId, this.getCostumeDesc);
                 // A plain costume reward is drawn untinted. An unlock reward uses
                 // LockedCostumeColor, which is white at alpha 100 out of 255.
                 if (rewardType == WaterToss.GameData.RewardType.Nana)
                 {
-                    this.getCostumeTexture.ࡌ = UnityEngine.Color.white;
+                    this.getCostumeTexture.color = UnityEngine.Color.white;
                 }
                 else
                 {
-                    this.getCostumeTexture.ࡌ = PopupController.LockedCostumeColor;
+                    this.getCostumeTexture.color = PopupController.LockedCostumeColor;
                 }
                 break;
             }
             case WaterToss.GameData.RewardType.Mileage:
-                this.getItemSprite.ࡻ = "ItemIcon_Mileage";
+                this.getItemSprite.spriteName = "ItemIcon_Mileage";
                 break;
             case WaterToss.GameData.RewardType.Cash:
-                this.getItemSprite.ࡻ = "gem1";
+                this.getItemSprite.spriteName = "gem1";
                 break;
             case WaterToss.GameData.RewardType.Stamp:
                 this.SetRandomStamp();
@@ -468,7 +462,7 @@ public class PopupController : Melvezo.Module
     /// </summary>
     private void SetDailyPopup(PopupController.DailyRewardPopupMessage message)
     {
-        this.SetDailyTitleLabel(WaterToss.Model.dsh.hbn.ࠃ);
+        this.SetDailyTitleLabel(WaterToss.Model.userInfo.Profile.accPlayDay);
         this.SetDailyComboReward(message.Welcome);
         this.SetVoucherGrade(message.Welcome);
         this.SetNextVoucherLabel(message.Welcome);
@@ -479,27 +473,27 @@ public class PopupController : Melvezo.Module
     /// </summary>
     private void SetVoucherGrade(DailyRewardController.ShowWelcomeMessage welcome)
     {
-        this.platinumIconSprite.gms.SetActive(false);
-        this.goldIconSprite.gms.SetActive(false);
-        this.silverIconSprite.gms.SetActive(false);
-        if (welcome.ࢵ != null)
+        this.platinumIconSprite.cachedGameObject.SetActive(false);
+        this.goldIconSprite.cachedGameObject.SetActive(false);
+        this.silverIconSprite.cachedGameObject.SetActive(false);
+        if (welcome.AcquiredVoucherReward != null)
         {
-            WaterToss.GameData.DailyRewardType drn = welcome.ࢵ.drn;
-            switch (drn)
+            WaterToss.GameData.DailyRewardType voucherType = welcome.AcquiredVoucherReward.rewardType;
+            switch (voucherType)
             {
                 case WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher:
-                    this.platinumIconSprite.gms.SetActive(true);
+                    this.platinumIconSprite.cachedGameObject.SetActive(true);
                     break;
                 default:
-                    if (drn == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher)
+                    if (voucherType == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher)
                     {
-                        this.goldIconSprite.gms.SetActive(true);
+                        this.goldIconSprite.cachedGameObject.SetActive(true);
                     }
                     else
                     {
-                        if (drn == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher)
+                        if (voucherType == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher)
                         {
-                            this.silverIconSprite.gms.SetActive(true);
+                            this.silverIconSprite.cachedGameObject.SetActive(true);
                         }
                     }
                     break;
@@ -508,26 +502,26 @@ public class PopupController : Melvezo.Module
         // The grade text stays empty when there is no voucher. The wording depends on whether the
         // count read below is zero.
         string text = string.Empty;
-        if (welcome.ࢵ != null)
+        if (welcome.AcquiredVoucherReward != null)
         {
-            if (welcome.cyd != 0)
+            if (welcome.ToNextComboCount != 0)
             {
-                WaterToss.GameData.DailyRewardType drn = welcome.ࢵ.drn;
-                switch (drn)
+                WaterToss.GameData.DailyRewardType voucherType = welcome.AcquiredVoucherReward.rewardType;
+                switch (voucherType)
                 {
                     case WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher:
-                        text = WaterToss.Model.dsn.Format(1113254523u, new object[0]);
+                        text = WaterToss.Model.strings.Format(1113254523u, new object[0]);
                         break;
                     default:
-                        if (drn == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher)
+                        if (voucherType == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher)
                         {
-                            text = WaterToss.Model.dsn.Format(1601678580u, new object[0]);
+                            text = WaterToss.Model.strings.Format(1601678580u, new object[0]);
                         }
                         else
                         {
-                            if (drn == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher)
+                            if (voucherType == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher)
                             {
-                                text = WaterToss.Model.dsn.Format(66526889u, new object[0]);
+                                text = WaterToss.Model.strings.Format(66526889u, new object[0]);
                             }
                         }
                         break;
@@ -535,67 +529,67 @@ public class PopupController : Melvezo.Module
             }
             else
             {
-                WaterToss.GameData.DailyRewardType drn = welcome.ࢵ.drn;
-                switch (drn)
+                WaterToss.GameData.DailyRewardType voucherType = welcome.AcquiredVoucherReward.rewardType;
+                switch (voucherType)
                 {
                     case WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher:
-                        text = WaterToss.Model.dsn.Format(4150240417u, new object[0]);
+                        text = WaterToss.Model.strings.Format(4150240417u, new object[0]);
                         break;
                     default:
-                        if (drn == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher)
+                        if (voucherType == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher)
                         {
-                            text = WaterToss.Model.dsn.Format(1041029225u, new object[0]);
+                            text = WaterToss.Model.strings.Format(1041029225u, new object[0]);
                         }
                         else
                         {
-                            if (drn == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher)
+                            if (voucherType == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher)
                             {
-                                text = WaterToss.Model.dsn.Format(985718000u, new object[0]);
+                                text = WaterToss.Model.strings.Format(985718000u, new object[0]);
                             }
                         }
                         break;
                 }
             }
         }
-        this.voucherCurrentGradeLabel.ࠄ = text;
+        this.voucherCurrentGradeLabel.text = text;
         // The next-grade text is left empty when the count is nonzero but there is nothing to show
         // for a next grade.
         string text2 = string.Empty;
-        if (welcome.cyd != 0)
+        if (welcome.ToNextComboCount != 0)
         {
-            if (welcome.cyb != null)
+            if (welcome.NextVoucherReward != null)
             {
-                text2 = WaterToss.Model.dsn.Format(2512807633u, new object[]
+                text2 = WaterToss.Model.strings.Format(2512807633u, new object[]
                 {
-                    welcome.cyc
+                    welcome.ToNextRequireExp
                 });
             }
         }
         else
         {
-            text2 = WaterToss.Model.dsn.Format(2513790443u, new object[0]);
+            text2 = WaterToss.Model.strings.Format(2513790443u, new object[0]);
         }
-        this.voucherNextGradeLabel.ࠄ = text2;
+        this.voucherNextGradeLabel.text = text2;
     }
     private void SetDailyComboReward(DailyRewardController.ShowWelcomeMessage welcome)
     {
-        this.comboConditionLabel.ࠄ = WaterToss.Model.dsn.Format(2078258812u, new object[]
+        this.comboConditionLabel.text = WaterToss.Model.strings.Format(2078258812u, new object[]
         {
-            welcome.ࡰ
+            welcome.ComboCount
         });
         // The combo reward label is hidden when there is no combo reward, so no earlier text stays
         // on screen.
-        if (welcome.cya != null)
+        if (welcome.NextComboReward != null)
         {
-            this.comboRewardLabel.ࠄ = WaterToss.Model.dsn.Format(2541885136u, new object[]
+            this.comboRewardLabel.text = WaterToss.Model.strings.Format(2541885136u, new object[]
             {
-                welcome.cya.drq
+                welcome.NextComboReward.mileage
             });
-            this.comboRewardLabel.gms.SetActive(true);
+            this.comboRewardLabel.cachedGameObject.SetActive(true);
         }
         else
         {
-            this.comboRewardLabel.gms.SetActive(false);
+            this.comboRewardLabel.cachedGameObject.SetActive(false);
         }
     }
     /// <summary>
@@ -604,23 +598,23 @@ public class PopupController : Melvezo.Module
     /// </summary>
     private void SetVoucherSpriteType(WaterToss.GameData.DailyRewardType type)
     {
-        this.platinumIconSprite.gms.SetActive(type == WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher);
-        this.goldIconSprite.gms.SetActive(type == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher);
-        this.silverIconSprite.gms.SetActive(type == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher);
+        this.platinumIconSprite.cachedGameObject.SetActive(type == WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher);
+        this.goldIconSprite.cachedGameObject.SetActive(type == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher);
+        this.silverIconSprite.cachedGameObject.SetActive(type == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher);
         if (type == WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher)
         {
-            this.voucherEnglishLabel.ࠄ = "PLATINUM VOUCHER";
-            this.voucherEnglishLabel.ࡌ = PopupController.PlatinumVoucherColor;
+            this.voucherEnglishLabel.text = "PLATINUM VOUCHER";
+            this.voucherEnglishLabel.color = PopupController.PlatinumVoucherColor;
         }
         if (type == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher)
         {
-            this.voucherEnglishLabel.ࠄ = "GOLD VOUCHER";
-            this.voucherEnglishLabel.ࡌ = PopupController.GoldVoucherColor;
+            this.voucherEnglishLabel.text = "GOLD VOUCHER";
+            this.voucherEnglishLabel.color = PopupController.GoldVoucherColor;
         }
         if (type == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher)
         {
-            this.voucherEnglishLabel.ࠄ = "SILVER VOUCHER";
-            this.voucherEnglishLabel.ࡌ = PopupController.SilverVoucherColor;
+            this.voucherEnglishLabel.text = "SILVER VOUCHER";
+            this.voucherEnglishLabel.color = PopupController.SilverVoucherColor;
         }
     }
     /// <summary>
@@ -635,52 +629,52 @@ public class PopupController : Melvezo.Module
             case WaterToss.GameData.RewardType.Item:
             {
                 WaterToss.GameData.Item item;
-                if (WaterToss.Model.dsg.dps.TryGetValue(id, out item))
+                if (WaterToss.Model.gameData.dictItem.TryGetValue(id, out item))
                 {
                     // Stays 0 for an item that is none of the four checked below, so the label
                     // reads "+0".
                     int num = 0;
-                    if (id == WaterToss.Model.dsg.ࡥ.ࢉ)
+                    if (id == WaterToss.Model.gameData.itemMagnet.id)
                     {
-                        num = dailyReward.ࣉ;
+                        num = dailyReward.item_magnet;
                     }
                     else
                     {
-                        if (id == WaterToss.Model.dsg.dpz.ࢉ)
+                        if (id == WaterToss.Model.gameData.itemVortex.id)
                         {
-                            num = dailyReward.ࠀ;
+                            num = dailyReward.item_vortex;
                         }
                         else
                         {
-                            if (id == WaterToss.Model.dsg.dqa.ࢉ)
+                            if (id == WaterToss.Model.gameData.itemTime.id)
                             {
-                                num = dailyReward.drs;
+                                num = dailyReward.item_clock;
                             }
                             else
                             {
-                                if (id == WaterToss.Model.dsg.dqb.ࢉ)
+                                if (id == WaterToss.Model.gameData.itemStarBonus.id)
                                 {
-                                    num = dailyReward.drt;
+                                    num = dailyReward.item_star2X;
                                 }
                             }
                         }
                     }
-                    label.ࠄ = string.Format("{0} +{1}", item.dqj, num);
+                    label.text = string.Format("{0} +{1}", item.name, num);
                 }
                 else
                 {
                     // This fallback exists only for an item id that is missing from the table. For
                     // a missing collection or costume, the label keeps its earlier text.
-                    label.ࠄ = "Unknown";
+                    label.text = "Unknown";
                 }
                 break;
             }
             case WaterToss.GameData.RewardType.Collection:
             {
                 WaterToss.GameData.Collection collection;
-                if (WaterToss.Model.dsg.ࢨ.TryGetValue(id, out collection))
+                if (WaterToss.Model.gameData.dictCollection.TryGetValue(id, out collection))
                 {
-                    label.ࠄ = string.Format("{0}", collection.ࢮ);
+                    label.text = string.Format("{0}", collection.name);
                 }
                 break;
             }
@@ -688,23 +682,23 @@ public class PopupController : Melvezo.Module
             case WaterToss.GameData.RewardType.NanaUnlock:
             {
                 WaterToss.GameData.Nana nana2;
-                if (WaterToss.Model.dsg.ࡖ.TryGetValue(id, out nana2))
+                if (WaterToss.Model.gameData.dictPlant.TryGetValue(id, out nana2))
                 {
-                    label.ࠄ = nana2.dqt;
+                    label.text = nana2.name;
                 }
                 break;
             }
             case WaterToss.GameData.RewardType.Mileage:
-                label.ࠄ = WaterToss.Model.dsn.Format(2541885136u, new object[]
+                label.text = WaterToss.Model.strings.Format(2541885136u, new object[]
                 {
-                    dailyReward.drq
+                    dailyReward.mileage
                 });
                 break;
         }
     }
     private void SetDailyTitleLabel(int day)
     {
-        this.dailyTitleLabel.ࠄ = WaterToss.Model.dsn.Format(3170721405u, new object[]
+        this.dailyTitleLabel.text = WaterToss.Model.strings.Format(3170721405u, new object[]
         {
             day
         });
@@ -715,25 +709,25 @@ public class PopupController : Melvezo.Module
     /// </summary>
     private void SetNextVoucherLabel(DailyRewardController.ShowWelcomeMessage welcome)
     {
-        if (welcome.cyd != 0)
+        if (welcome.ToNextComboCount != 0)
         {
-            this.dailyNextVoucherLabel.ࠄ = WaterToss.Model.dsn.Format(501997542u, new object[]
+            this.dailyNextVoucherLabel.text = WaterToss.Model.strings.Format(501997542u, new object[]
             {
-                welcome.cyd
+                welcome.ToNextComboCount
             });
         }
         else
         {
-            if (welcome.ࢵ != null)
+            if (welcome.AcquiredVoucherReward != null)
             {
-                this.dailyNextVoucherLabel.ࠄ = WaterToss.Model.dsn.Format(1180259482u, new object[]
+                this.dailyNextVoucherLabel.text = WaterToss.Model.strings.Format(1180259482u, new object[]
                 {
-                    welcome.ࢵ.ࠓ
+                    welcome.AcquiredVoucherReward.days
                 });
             }
             else
             {
-                this.dailyNextVoucherLabel.ࠄ = string.Empty;
+                this.dailyNextVoucherLabel.text = string.Empty;
             }
         }
     }
@@ -754,7 +748,7 @@ public class PopupController : Melvezo.Module
         MasterAudio.PlaySound("Notice", 1f, null, 0f, null);
         UIELayerManager.SetVisible("InputBlock", true);
         TweenScale tweenScale = TweenMaker.PopInner(this.currentWindow, 0.5f);
-        EventDelegate.Add(tweenScale.ࡺ, new EventDelegate.Callback(this.OnFinishPanelInnerTween), true);
+        EventDelegate.Add(tweenScale.onFinished, new EventDelegate.Callback(this.OnFinishPanelInnerTween), true);
         this.isTweening = true;
     }
     private void OnFinishPanelInnerTween()
@@ -770,12 +764,12 @@ public class PopupController : Melvezo.Module
     {
         UIELayerManager.SetVisible("InputBlock", true);
         TweenScale tweenScale = TweenMaker.PopOuter(this.currentWindow, 0.15f);
-        EventDelegate.Add(tweenScale.ࡺ, new EventDelegate.Callback(this.OnFinishPanelOuterTween), true);
+        EventDelegate.Add(tweenScale.onFinished, new EventDelegate.Callback(this.OnFinishPanelOuterTween), true);
         PopupController.ClosingPopupMessage closingMessage = new PopupController.ClosingPopupMessage
         {
             Accepted = this.closeResult
         };
-        GameSystem.ࢍ.Enqueue(closingMessage, this.currentSender.ࡖ, this.currentSender.ࡼ);
+        GameSystem.syncMessageQueue.Enqueue(closingMessage, this.currentSender.First, this.currentSender.Second);
         this.isTweening = true;
     }
     /// <summary>
@@ -790,14 +784,14 @@ public class PopupController : Melvezo.Module
         // "PopupUI" cache it came from.
         if (this.currentWindow == this.getPopupWindow)
         {
-            this.getCostumeTexture.gnk = null;
+            this.getCostumeTexture.mainTexture = null;
             this.backgroundController.RemoveCachedCostumes("PopupUI");
         }
         PopupController.ClosedPopupMessage closedMessage = new PopupController.ClosedPopupMessage
         {
             Accepted = this.closeResult
         };
-        GameSystem.ࢍ.Enqueue(closedMessage, this.currentSender.ࡖ, this.currentSender.ࡼ);
+        GameSystem.syncMessageQueue.Enqueue(closedMessage, this.currentSender.First, this.currentSender.Second);
         // Cleared after the Closed message has been sent, because that message is addressed
         // through it.
         this.currentSender = null;
@@ -874,8 +868,8 @@ public class PopupController : Melvezo.Module
     /// </summary>
     private void SetRandomStamp()
     {
-        this.getStampSprite.ࡻ = string.Format("Stamp_Immigration{0}", UnityEngine.Random.Range(0, 4) + 1);
-        RandomStampMaker.ࢻ.ApplyRandomStamp(this.getStampSprite);
+        this.getStampSprite.spriteName = string.Format("Stamp_Immigration{0}", UnityEngine.Random.Range(0, 4) + 1);
+        RandomStampMaker.Instance.ApplyRandomStamp(this.getStampSprite);
         // Resizes the widget to the new sprite's native size, since the four stamp sprites may
         // differ in size.
         this.getStampSprite.MakePixelPerfect();
@@ -915,14 +909,14 @@ public class PopupController : Melvezo.Module
     {
         // Empty input does nothing. Input made only of spaces is cleared and also does nothing.
         // Only ' ' is removed here, so tabs or other whitespace count as text.
-        string inputText = this.textInput.gpk;
+        string inputText = this.textInput.value;
         if (string.IsNullOrEmpty(inputText))
         {
             return;
         }
         if (inputText.Replace(" ", string.Empty).Length == 0)
         {
-            this.textInput.gpk = string.Empty;
+            this.textInput.value = string.Empty;
             return;
         }
         PopupController.InputPopupMessage inputMessage = new PopupController.InputPopupMessage
@@ -932,7 +926,7 @@ public class PopupController : Melvezo.Module
         MasterAudio.PlaySound("ButtonPressed", 1f, null, 0f, null);
         // The popup is not closed here. The sender decides what to do with the text, and closing
         // is done separately.
-        GameSystem.ࢍ.Enqueue(inputMessage, this.currentSender.ࡖ, this.currentSender.ࡼ);
+        GameSystem.syncMessageQueue.Enqueue(inputMessage, this.currentSender.First, this.currentSender.Second);
     }
     [Handler("Popup_Panel/Yes_Button")]
     private void Handler_YesButton(UIEEventDispatcher.Clicked clicked)
@@ -1040,92 +1034,92 @@ public class PopupController : Melvezo.Module
     [Handler]
     private void Handler_NotLoggedIn(PopupController.NotLoggedIn message)
     {
-        string text = WaterToss.Model.dsn.Format(3250219575u, new object[0]);
+        string text = WaterToss.Model.strings.Format(3250219575u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_Network_Failed(PopupController.NetworkFailed message)
     {
-        string text = WaterToss.Model.dsn.Format(695984240u, new object[0]);
+        string text = WaterToss.Model.strings.Format(695984240u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_Currently_Unavailable(PopupController.CurrenlyUnavailable message)
     {
-        string text = WaterToss.Model.dsn.Format(726927545u, new object[0]);
+        string text = WaterToss.Model.strings.Format(726927545u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_SendTicketUIController_SetMyNamePopup(SendTicketUIController.SetMyNamePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(2004142850u, new object[0]);
+        string text = WaterToss.Model.strings.Format(2004142850u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.Input, text, message);
     }
     [Handler]
     private void Handler_MapHudController(MapHudController.NickNameReminder message)
     {
-        string text = WaterToss.Model.dsn.Format(3802353709u, new object[0]);
+        string text = WaterToss.Model.strings.Format(3802353709u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.Ok, text, message);
     }
     [Handler]
     private void Handler_MapUIController_DisabledStageClied(MapUIController.DisabledStageClicked message)
     {
-        this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, message.ࠚ, message);
+        this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, message.text, message);
     }
     [Handler]
     private void Handler_FriendUIController_IsNullInputMyNamePopup(FriendUIController.IsNullInputMyNamePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(2648099520u, new object[0]);
+        string text = WaterToss.Model.strings.Format(2648099520u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_FriendUIController_NoFriendNamePopup(FriendUIController.NoFriendNamePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(714310291u, new object[0]);
+        string text = WaterToss.Model.strings.Format(714310291u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_FriendUIController_IsExistMyFriendPopup(FriendUIController.IsExistMyFriendPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(1221642093u, new object[]
+        string text = WaterToss.Model.strings.Format(1221642093u, new object[]
         {
-            message.egq
+            message.FriendCode
         });
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_FriendUIController_NoTicketCountPopup(FriendUIController.IsFriendNameIsMePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(1405782306u, new object[0]);
+        string text = WaterToss.Model.strings.Format(1405782306u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_TicketUIController_NoTicketCountPopup(MailUIController.NoMessagePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(1742773814u, new object[0]);
+        string text = WaterToss.Model.strings.Format(1742773814u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_TicketUIController_IsTakeMessagesPopup(MailUIController.IsTakeMessagesPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(1433530136u, new object[]
+        string text = WaterToss.Model.strings.Format(1433530136u, new object[]
         {
-            message.ekc
+            message.checkCount
         });
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertYesNo, text, message);
     }
     [Handler]
     private void Handler_MailUIController_UseMessageNetworkError(MailUIController.UseMessageNetworkError message)
     {
-        string text = WaterToss.Model.dsn.Format(695984240u, new object[0]);
+        string text = WaterToss.Model.strings.Format(695984240u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_FriendUIController_IsNotValidGiveTime(SendTicketUIController.IsNotValidGiveTimePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(2599444562u, new object[]
+        string text = WaterToss.Model.strings.Format(2599444562u, new object[]
         {
-            message.ࢊ
+            message.leftTime
         });
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
@@ -1133,14 +1127,14 @@ public class PopupController : Melvezo.Module
     private void Handler_PurchaseItemUIController_PurchaseItem(PurchaseItemUIController.IsPurchaseItemPopup message)
     {
         // Unknown shop keys produce no popup at all.
-        if (!WaterToss.Model.ࡧ.ࠑ.ContainsKey(message.ࡖ))
+        if (!WaterToss.Model.shopInfo.items.ContainsKey(message.itemId))
         {
             return;
         }
         else
         {
-            string dnm = WaterToss.Model.ࡧ.ࠑ[message.ࡖ].dnm;
-            string text = WaterToss.Model.dsn.Format(3338090930u, new object[]
+            string dnm = WaterToss.Model.shopInfo.items[message.itemId].Name;
+            string text = WaterToss.Model.strings.Format(3338090930u, new object[]
             {
                 dnm
             });
@@ -1155,11 +1149,11 @@ public class PopupController : Melvezo.Module
         PopupController.PopupType popupType = PopupController.PopupType.AlertOk;
         // Indexes the shop table directly, so a key that is missing throws KeyNotFoundException.
         // The purchase-prompt handler above checks the key first.
-        string dnm = WaterToss.Model.ࡧ.ࠑ[message.ࡳ].dnm;
-        switch (message.eti)
+        string dnm = WaterToss.Model.shopInfo.items[message.itemIdentifier].Name;
+        switch (message.failedCode)
         {
             case WaterToss.Protocol.PurchaseCode.Success:
-                format = WaterToss.Model.dsn.Format(1163528349u, new object[]
+                format = WaterToss.Model.strings.Format(1163528349u, new object[]
                 {
                     dnm
                 });
@@ -1168,17 +1162,17 @@ public class PopupController : Melvezo.Module
             // A duplicate receipt uses the Ok style like a success. PurchaseError and every other
             // code fall back to the alert style.
             case WaterToss.Protocol.PurchaseCode.DuplicateReceipt:
-                format = WaterToss.Model.dsn.Format(2855073042u, new object[0]);
+                format = WaterToss.Model.strings.Format(2855073042u, new object[0]);
                 popupType = PopupController.PopupType.Ok;
                 break;
             case WaterToss.Protocol.PurchaseCode.PurchaseError:
-                format = WaterToss.Model.dsn.Format(1404971595u, new object[]
+                format = WaterToss.Model.strings.Format(1404971595u, new object[]
                 {
                     dnm
                 });
                 break;
             default:
-                format = WaterToss.Model.dsn.Format(708414979u, new object[]
+                format = WaterToss.Model.strings.Format(708414979u, new object[]
                 {
                     dnm
                 });
@@ -1188,7 +1182,7 @@ public class PopupController : Melvezo.Module
         this.EnqueueDefaultPopup(popupType, format, message);
         // The success sound plays when the message is received. The popup itself may still be
         // waiting in the queue.
-        if (message.ࡱ)
+        if (message.success)
         {
             MasterAudio.PlaySound("Purchase_Success", 1f, null, 0f, null);
         }
@@ -1198,10 +1192,10 @@ public class PopupController : Melvezo.Module
     {
         string text;
         PopupController.PopupType popupType = PopupController.PopupType.AlertOk;
-        string dnm = WaterToss.Model.ࡧ.ࠑ[message.etk].dnm;
-        if (message.etj)
+        string dnm = WaterToss.Model.shopInfo.items[message.gachaSubject].Name;
+        if (message.HasSpace)
         {
-            text = WaterToss.Model.dsn.Format(1163528349u, new object[]
+            text = WaterToss.Model.strings.Format(1163528349u, new object[]
             {
                 dnm
             });
@@ -1209,34 +1203,34 @@ public class PopupController : Melvezo.Module
         }
         else
         {
-            if (message.ࡒ)
+            if (message.HaveAlready)
             {
                 // Not enough funds. The shortfall is the price minus what the player holds; for
                 // example, a price of 500 with 320 held shows 180.
-                ShopItemInfo shopItemInfo = WaterToss.Model.ࡧ.ࠑ[message.etk];
+                ShopItemInfo shopItemInfo = WaterToss.Model.shopInfo.items[message.gachaSubject];
                 // A mileage shortfall only alerts. Any other currency offers the cash shop button.
-                if (shopItemInfo.dnp == "mileage")
+                if (shopItemInfo.Purchase == "mileage")
                 {
-                    text = WaterToss.Model.dsn.Format(1687629945u, new object[]
+                    text = WaterToss.Model.strings.Format(1687629945u, new object[]
                     {
                         dnm,
-                        (int)shopItemInfo.dnq - WaterToss.Model.dsi.hab
+                        (int)shopItemInfo.Price - WaterToss.Model.gameInfo.mileage
                     });
                     popupType = PopupController.PopupType.AlertOk;
                 }
                 else
                 {
-                    text = WaterToss.Model.dsn.Format(760003034u, new object[]
+                    text = WaterToss.Model.strings.Format(760003034u, new object[]
                     {
                         dnm,
-                        (int)shopItemInfo.dnq - WaterToss.Model.dsi.dkq
+                        (int)shopItemInfo.Price - WaterToss.Model.gameInfo.cash
                     });
                     popupType = PopupController.PopupType.AlertOkOpenCashShop;
                 }
             }
             else
             {
-                text = WaterToss.Model.dsn.Format(708414979u, new object[]
+                text = WaterToss.Model.strings.Format(708414979u, new object[]
                 {
                     dnm
                 });
@@ -1245,11 +1239,11 @@ public class PopupController : Melvezo.Module
         }
         // A successful purchase whose key contains "gacha" gets no popup, but the success sound
         // below still plays.
-        if (!message.etj || !message.etk.Contains("gacha"))
+        if (!message.HasSpace || !message.gachaSubject.Contains("gacha"))
         {
             this.EnqueueDefaultPopup(popupType, text, message);
         }
-        if (message.etj)
+        if (message.HasSpace)
         {
             MasterAudio.PlaySound("Purchase_Success", 1f, null, 0f, null);
         }
@@ -1259,32 +1253,32 @@ public class PopupController : Melvezo.Module
     {
         string text = string.Empty;
         PopupController.PopupType popupType = PopupController.PopupType.AlertOk;
-        if (message.ࢉ)
+        if (message.HasSpace)
         {
-            text = WaterToss.Model.dsn.Format(3898970900u, new object[0]);
+            text = WaterToss.Model.strings.Format(3898970900u, new object[0]);
             popupType = PopupController.PopupType.Ok;
         }
         else
         {
-            if (message.etl)
+            if (message.HaveAlready)
             {
                 // The heart shortfall is worked out against the shop entry for the heart item, in
                 // the same way as for other items.
-                ShopItemInfo shopItemInfo = WaterToss.Model.ࡧ.ࠑ[WaterToss.Model.dsg.ࠂ.ࢳ];
-                text = WaterToss.Model.dsn.Format(1858874680u, new object[]
+                ShopItemInfo shopItemInfo = WaterToss.Model.shopInfo.items[WaterToss.Model.gameData.itemLifeBonus.nameForServer];
+                text = WaterToss.Model.strings.Format(1858874680u, new object[]
                 {
-                    (int)shopItemInfo.dnq - WaterToss.Model.dsi.dkq
+                    (int)shopItemInfo.Price - WaterToss.Model.gameInfo.cash
                 });
                 popupType = PopupController.PopupType.AlertOkOpenCashShop;
             }
             else
             {
-                text = WaterToss.Model.dsn.Format(2543158578u, new object[0]);
+                text = WaterToss.Model.strings.Format(2543158578u, new object[0]);
                 popupType = PopupController.PopupType.AlertOk;
             }
         }
         this.EnqueueDefaultPopup(popupType, text, message);
-        if (message.ࢉ)
+        if (message.HasSpace)
         {
             MasterAudio.PlaySound("Purchase_Success", 1f, null, 0f, null);
         }
@@ -1292,25 +1286,25 @@ public class PopupController : Melvezo.Module
     [Handler]
     private void Handler_SelectStageUIContrller_FailedUseItem(SelectStageUIController.FailedUseItemPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(987242212u, new object[0]);
+        string text = WaterToss.Model.strings.Format(987242212u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_MapUIController_FBLoginFailedPopup(MapHudController.FailedFBLoginPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(3328089955u, new object[0]);
+        string text = WaterToss.Model.strings.Format(3328089955u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_MapUIController_SetMyNamePopup(MapHudController.SetMyNamePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(3947408346u, new object[0]);
+        string text = WaterToss.Model.strings.Format(3947408346u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_ParseController_UnlinkFacebookInOtherDevice(ParseController.UnlinkFacebookInOtherDevicePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(1000741447u, new object[0]);
+        string text = WaterToss.Model.strings.Format(1000741447u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertYesNo, text, message);
     }
     [Handler]
@@ -1318,13 +1312,13 @@ public class PopupController : Melvezo.Module
     {
         // No exit prompt is queued while the popup panel is active, so repeated back presses do
         // not stack prompts.
-        if (this.popupPanel.gms.activeSelf)
+        if (this.popupPanel.cachedGameObject.activeSelf)
         {
             return;
         }
         else
         {
-            string text = WaterToss.Model.dsn.Format(136485655u, new object[0]);
+            string text = WaterToss.Model.strings.Format(136485655u, new object[0]);
             this.EnqueueDefaultPopup(PopupController.PopupType.AlertYesNo, text, message);
             return;
         }
@@ -1332,27 +1326,27 @@ public class PopupController : Melvezo.Module
     [Handler]
     private void Handler_AccountDeleted_Popup(AccountDropUIController.AccountDroppedPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(914394129u, new object[0]);
+        string text = WaterToss.Model.strings.Format(914394129u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_AccountNotDropped_Popup(AccountDropUIController.AccountNotDroppedPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(2887912229u, new object[0]);
+        string text = WaterToss.Model.strings.Format(2887912229u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_AccountBlocked_Popup(LoginController.AccountBlockedPopup message)
     {
-        string userId = WaterToss.Model.dsh.dos;
+        string userId = WaterToss.Model.userInfo.UserId;
         // Groups the first nine characters in threes, for example "123456789" becomes
         // "123,456,789". An id shorter than 9 characters throws ArgumentOutOfRangeException, and
         // characters after the ninth are not shown.
         string formattedId = userId.Substring(0, 3) + ',' + userId.Substring(3, 3) + ',' + userId.Substring(6, 3);
-        string text = WaterToss.Model.dsn.Format(1976641394u, new object[]
+        string text = WaterToss.Model.strings.Format(1976641394u, new object[]
         {
             formattedId,
-            message.ࠌ
+            message.reason
         });
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
@@ -1361,98 +1355,98 @@ public class PopupController : Melvezo.Module
     {
         // Only the Cheated sync error shows a popup here. Other sync results are ignored by this
         // handler.
-        if (response.cws == SyncController.SyncError.Cheated)
+        if (response.Error == SyncController.SyncError.Cheated)
         {
-            string text = WaterToss.Model.dsn.Format(2261633688u, new object[0]);
+            string text = WaterToss.Model.strings.Format(2261633688u, new object[0]);
             this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, response);
         }
     }
     [Handler]
     private void Handler_LowVersion_Popup(LoginController.LowVersion message)
     {
-        string text = WaterToss.Model.dsn.Format(4214721040u, new object[0]);
+        string text = WaterToss.Model.strings.Format(4214721040u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_AccountDropUI_WrongInputtedPopup(AccountDropUIController.WrongInputtedPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(4011245493u, new object[0]);
+        string text = WaterToss.Model.strings.Format(4011245493u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_AccountDropUI_WrongInputtedPopup(SettingUIController.AskDropOutAccountPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(3702389604u, new object[0]);
+        string text = WaterToss.Model.strings.Format(3702389604u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertYesNo, text, message);
     }
     [Handler]
     private void Handler_WaterTossController_AskRestartPopu(WaterTossController.AskRestartPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(3579065798u, new object[0]);
+        string text = WaterToss.Model.strings.Format(3579065798u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertYesNo, text, message);
     }
     [Handler]
     private void Handler_ParseController_ServerMaintenanced(LoginController.ServerMaintenanced message)
     {
-        string text = WaterToss.Model.dsn.Format(3572381052u, new object[0]);
+        string text = WaterToss.Model.strings.Format(3572381052u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_PurchaseItemUIController_CannotUseShopPopup(PurchaseItemUIController.CannotUseShopPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(596766675u, new object[0]);
+        string text = WaterToss.Model.strings.Format(596766675u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_ParseController_FacebookLinkFinished(ParseController.FacebookLinkedPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(2634413423u, new object[]
+        string text = WaterToss.Model.strings.Format(2634413423u, new object[]
         {
-            message.ࠐ
+            message.bonusCashAmount
         });
         this.EnqueueDefaultPopup(PopupController.PopupType.Ok, text, message);
     }
     [Handler]
     private void Handler_MapUIController_NotLoggedWhenTicketPopup(MapUIController.NotLoggedWhenTicketPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(1391884821u, new object[0]);
+        string text = WaterToss.Model.strings.Format(1391884821u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_ReviewEventController_AskReviewEventPopup(ReviewEventController.AskReviewEventPopup message)
     {
         string text;
-        if (LocaleConfig.dgd)
+        if (LocaleConfig.m_isEnglishLocale)
         {
-            text = WaterToss.Model.dsn.Format(2185990213u, new object[0]);
+            text = WaterToss.Model.strings.Format(2185990213u, new object[0]);
         }
         else
         {
-            text = WaterToss.Model.dsn.Format(1977608581u, new object[0]);
+            text = WaterToss.Model.strings.Format(1977608581u, new object[0]);
         }
         this.EnqueueDefaultPopup(PopupController.PopupType.AskReviewEvent, text, message);
     }
     [Handler]
     private void Handler_ReviewEventController_SuccessEventPopup(ReviewEventController.SuccessEventPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(652540945u, new object[]
+        string text = WaterToss.Model.strings.Format(652540945u, new object[]
         {
-            message.dxd
+            message.reward
         });
         this.EnqueueDefaultPopup(PopupController.PopupType.Ok, text, message);
     }
     [Handler]
     private void Handler_ReviewEventController_DuplicatedRewardPopup(ReviewEventController.DuplicatedRewardPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(3739634967u, new object[0]);
+        string text = WaterToss.Model.strings.Format(3739634967u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.Ok, text, message);
     }
     [Handler]
     private void Handler_FriendUIController_AskRemoveFriend(FriendUIController.AskRemoveFriendPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(2754099304u, new object[]
+        string text = WaterToss.Model.strings.Format(2754099304u, new object[]
         {
-            message.ࢊ.ࡦ
+            message.person.Name
         });
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertYesNo, text, message);
     }
@@ -1460,24 +1454,24 @@ public class PopupController : Melvezo.Module
     private void Handler_Cloud_AddFriend(Cloud.AddFriend.Response response)
     {
         // A successful response with a non-negative code needs no popup.
-        if (response.gxc && response.ࣇ >= 0)
+        if (!response.exception && response.code >= 0)
         {
             return;
         }
         string text = string.Empty;
-        switch (response.ࣇ)
+        switch ((Cloud.AddFriend.Code)response.code)
         {
             case Cloud.AddFriend.Code.GotoSNS:
-                text = WaterToss.Model.dsn.Format(1892285977u, new object[0]);
+                text = WaterToss.Model.strings.Format(1892285977u, new object[0]);
                 break;
             case Cloud.AddFriend.Code.AlreadyUseReferrerCode:
                 // This code deliberately produces no popup.
                 return;
             case Cloud.AddFriend.Code.AlreadyBecome:
-                text = WaterToss.Model.dsn.Format(210152940u, new object[0]);
+                text = WaterToss.Model.strings.Format(210152940u, new object[0]);
                 break;
             default:
-                text = WaterToss.Model.dsn.Format(1820482459u, new object[0]);
+                text = WaterToss.Model.strings.Format(1820482459u, new object[0]);
                 break;
         }
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, response);
@@ -1485,53 +1479,53 @@ public class PopupController : Melvezo.Module
     [Handler]
     private void Handler_Cloud_ChangeNickname(Cloud.ChangeNickname.Response response)
     {
-        if (response.gxc && response.ࣇ >= 0)
+        if (!response.exception && response.code >= 0)
         {
             return;
         }
         string text = string.Empty;
-        Cloud.ChangeNickname.Code code = response.ࣇ;
+        Cloud.ChangeNickname.Code code = (Cloud.ChangeNickname.Code)response.code;
         if (code == Cloud.ChangeNickname.Code.ImpossibleNickname)
         {
-            text = WaterToss.Model.dsn.Format(3063039954u, new object[0]);
+            text = WaterToss.Model.strings.Format(3063039954u, new object[0]);
         }
         else
         {
-            text = WaterToss.Model.dsn.Format(18384675u, new object[0]);
+            text = WaterToss.Model.strings.Format(18384675u, new object[0]);
         }
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, response);
     }
     [Handler]
     private void Handler_ReferrerUIController_NoFriendCodePopup(ReferrerUIController.NoFriendCodePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(714310291u, new object[0]);
+        string text = WaterToss.Model.strings.Format(714310291u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_ReferrerUIController_FriendCodeIsMePopup(ReferrerUIController.FriendCodeIsMePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(1375209782u, new object[0]);
+        string text = WaterToss.Model.strings.Format(1375209782u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     [Handler]
     private void Handler_ReferrerUIController_IsDontRegisterPopup(ReferrerUIController.IsDontRegisterPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(2234375794u, new object[0]);
+        string text = WaterToss.Model.strings.Format(2234375794u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertYesNo, text, message);
     }
     [Handler]
     private void Handler_ReferrerUIController_IsCorrectFriendCodePopup(ReferrerUIController.IsCorrectFriendCodePopup message)
     {
-        string text = WaterToss.Model.dsn.Format(1861029888u, new object[]
+        string text = WaterToss.Model.strings.Format(1861029888u, new object[]
         {
-            message.ets
+            message.inputText
         });
         this.EnqueueDefaultPopup(PopupController.PopupType.YesNo, text, message);
     }
     [Handler]
     private void Handler_ReferrerUIController_SuccessPopup(ReferrerUIController.SuccessPopup message)
     {
-        string text = WaterToss.Model.dsn.Format(4211252677u, new object[0]);
+        string text = WaterToss.Model.strings.Format(4211252677u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.Ok, text, message);
     }
     [Handler]
@@ -1540,19 +1534,19 @@ public class PopupController : Melvezo.Module
         string text = string.Empty;
         // -1 and -2 have their own messages. Any other value falls back to the network failure
         // text.
-        if (message.ࢶ == -1)
+        if (message.code == -1)
         {
-            text = WaterToss.Model.dsn.Format(4206394768u, new object[0]);
+            text = WaterToss.Model.strings.Format(4206394768u, new object[0]);
         }
         else
         {
-            if (message.ࢶ == -2)
+            if (message.code == -2)
             {
-                text = WaterToss.Model.dsn.Format(3063159715u, new object[0]);
+                text = WaterToss.Model.strings.Format(3063159715u, new object[0]);
             }
             else
             {
-                text = WaterToss.Model.dsn.Format(695984240u, new object[0]);
+                text = WaterToss.Model.strings.Format(695984240u, new object[0]);
             }
         }
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
@@ -1560,7 +1554,7 @@ public class PopupController : Melvezo.Module
     [Handler]
     private void Handler_NativeCall_CannotShareOnLowiOSVersion(NativeCall.CannotShareOnLowiOSVersion message)
     {
-        string text = WaterToss.Model.dsn.Format(2341126946u, new object[0]);
+        string text = WaterToss.Model.strings.Format(2341126946u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
     /// <summary>
@@ -1575,62 +1569,62 @@ public class PopupController : Melvezo.Module
         string iconName = string.Empty;
         string text3 = string.Empty;
         WaterToss.Localization.Tag tag = WaterToss.Localization.Tag.Subscript;
-        switch (unlocked.ࡁ)
+        switch (unlocked.rewardType)
         {
             case WaterToss.GameData.RewardType.Item:
             {
                 WaterToss.GameData.Item item;
-                if (WaterToss.Model.dsg.dps.TryGetValue(unlocked.crl.ࡌ, out item))
+                if (WaterToss.Model.gameData.dictItem.TryGetValue(unlocked.achievement.item, out item))
                 {
-                    iconName = item.ࡖ;
+                    iconName = item.spriteName;
                 }
                 // If the item lookup fails, item is null and none of the comparisons below match,
                 // so only empty texts are used.
-                if (item == WaterToss.Model.dsg.ࡥ)
+                if (item == WaterToss.Model.gameData.itemMagnet)
                 {
-                    text = WaterToss.Model.dsg.ࡥ.dqj;
-                    text2 = WaterToss.Model.dsn.Format(tag, 1684978514u, new object[0]);
+                    text = WaterToss.Model.gameData.itemMagnet.name;
+                    text2 = WaterToss.Model.strings.Format(tag, 1684978514u, new object[0]);
                     // SpecialStageValue (166) picks which of two description texts is used.
-                    if (WaterToss.Model.dsi.gzy == 166)
+                    if (WaterToss.Model.gameInfo.currentStage == 166)
                     {
-                        text3 = WaterToss.Model.dsn.Format(3206481284u, new object[0]);
+                        text3 = WaterToss.Model.strings.Format(3206481284u, new object[0]);
                     }
                     else
                     {
-                        text3 = WaterToss.Model.dsn.Format(2651668680u, new object[0]);
+                        text3 = WaterToss.Model.strings.Format(2651668680u, new object[0]);
                     }
                 }
                 else
                 {
-                    if (item == WaterToss.Model.dsg.dpz)
+                    if (item == WaterToss.Model.gameData.itemVortex)
                     {
-                        text = WaterToss.Model.dsg.dpz.dqj;
-                        text2 = WaterToss.Model.dsn.Format(tag, 483542251u, new object[0]);
-                        text3 = WaterToss.Model.dsn.Format(2281625573u, new object[0]);
+                        text = WaterToss.Model.gameData.itemVortex.name;
+                        text2 = WaterToss.Model.strings.Format(tag, 483542251u, new object[0]);
+                        text3 = WaterToss.Model.strings.Format(2281625573u, new object[0]);
                     }
                     else
                     {
-                        if (item == WaterToss.Model.dsg.dqa)
+                        if (item == WaterToss.Model.gameData.itemTime)
                         {
-                            text = WaterToss.Model.dsg.dqa.dqj;
-                            text2 = WaterToss.Model.dsn.Format(tag, 891498137u, new object[0]);
-                            text3 = WaterToss.Model.dsn.Format(1738734615u, new object[0]);
+                            text = WaterToss.Model.gameData.itemTime.name;
+                            text2 = WaterToss.Model.strings.Format(tag, 891498137u, new object[0]);
+                            text3 = WaterToss.Model.strings.Format(1738734615u, new object[0]);
                         }
                         else
                         {
-                            if (item == WaterToss.Model.dsg.dqb)
+                            if (item == WaterToss.Model.gameData.itemStarBonus)
                             {
-                                text = WaterToss.Model.dsg.dqb.dqj;
-                                text2 = WaterToss.Model.dsn.Format(tag, 1234281443u, new object[0]);
-                                text3 = WaterToss.Model.dsn.Format(1674681929u, new object[0]);
+                                text = WaterToss.Model.gameData.itemStarBonus.name;
+                                text2 = WaterToss.Model.strings.Format(tag, 1234281443u, new object[0]);
+                                text3 = WaterToss.Model.strings.Format(1674681929u, new object[0]);
                             }
                             else
                             {
-                                if (item == WaterToss.Model.dsg.ࠋ)
+                                if (item == WaterToss.Model.gameData.itemBomb)
                                 {
-                                    text = WaterToss.Model.dsg.ࠋ.dqj;
-                                    text2 = WaterToss.Model.dsn.Format(tag, 2155808379u, new object[0]);
-                                    text3 = WaterToss.Model.dsn.Format(2998675778u, new object[0]);
+                                    text = WaterToss.Model.gameData.itemBomb.name;
+                                    text2 = WaterToss.Model.strings.Format(tag, 2155808379u, new object[0]);
+                                    text3 = WaterToss.Model.strings.Format(2998675778u, new object[0]);
                                 }
                             }
                         }
@@ -1640,69 +1634,69 @@ public class PopupController : Melvezo.Module
             }
             case WaterToss.GameData.RewardType.Collection:
             {
-                text = WaterToss.Model.dsn.Format(2221691978u, new object[0]);
-                text2 = WaterToss.Model.dsn.Format(tag, 31294603u, new object[0]);
+                text = WaterToss.Model.strings.Format(2221691978u, new object[0]);
+                text2 = WaterToss.Model.strings.Format(tag, 31294603u, new object[0]);
                 WaterToss.GameData.Collection collection;
-                if (WaterToss.Model.dsg.ࢨ.TryGetValue(unlocked.crm, out collection))
+                if (WaterToss.Model.gameData.dictCollection.TryGetValue(unlocked.rewardId, out collection))
                 {
-                    iconName = collection.dqk;
-                    text3 = WaterToss.Model.dsn.Format(3722713247u, new object[]
+                    iconName = collection.spriteName;
+                    text3 = WaterToss.Model.strings.Format(3722713247u, new object[]
                     {
-                        collection.ࣉ,
-                        collection.ࢮ
+                        collection.id,
+                        collection.name
                     });
                     WaterToss.GameInfo.CollectionInfo collectionInfo;
-                    WaterToss.Model.dsi.ࡆ.TryGetValue(unlocked.crm, out collectionInfo);
+                    WaterToss.Model.gameInfo.collections.TryGetValue(unlocked.rewardId, out collectionInfo);
                     // A missing collection entry counts the same as a count below 2, so the extra
                     // line is appended in both cases.
-                    if (collectionInfo == null || collectionInfo.ࡱ < 2)
+                    if (collectionInfo == null || collectionInfo.Count < 2)
                     {
-                        text3 += WaterToss.Model.dsn.Format(1010131111u, new object[0]);
+                        text3 += WaterToss.Model.strings.Format(1010131111u, new object[0]);
                     }
                 }
                 break;
             }
             case WaterToss.GameData.RewardType.Nana:
             {
-                text = WaterToss.Model.dsn.Format(2176730376u, new object[0]);
-                text2 = WaterToss.Model.dsn.Format(tag, 1878049902u, new object[0]);
+                text = WaterToss.Model.strings.Format(2176730376u, new object[0]);
+                text2 = WaterToss.Model.strings.Format(tag, 1878049902u, new object[0]);
                 WaterToss.GameData.Nana nana;
-                if (WaterToss.Model.dsg.ࡖ.TryGetValue(unlocked.crl.dqg, out nana))
+                if (WaterToss.Model.gameData.dictPlant.TryGetValue(unlocked.achievement.costume, out nana))
                 {
-                    iconName = nana.dqu;
-                    text3 = WaterToss.Model.dsn.Format(664399647u, new object[]
+                    iconName = nana.resourceName;
+                    text3 = WaterToss.Model.strings.Format(664399647u, new object[]
                     {
-                        nana.dqt
+                        nana.name
                     });
                 }
                 break;
             }
             case WaterToss.GameData.RewardType.NanaUnlock:
             {
-                text = WaterToss.Model.dsn.Format(471481229u, new object[0]);
-                text2 = WaterToss.Model.dsn.Format(tag, 1878049902u, new object[0]);
+                text = WaterToss.Model.strings.Format(471481229u, new object[0]);
+                text2 = WaterToss.Model.strings.Format(tag, 1878049902u, new object[0]);
                 WaterToss.GameData.Nana nana;
-                if (WaterToss.Model.dsg.ࡖ.TryGetValue(unlocked.crl.dqh, out nana))
+                if (WaterToss.Model.gameData.dictPlant.TryGetValue(unlocked.achievement.costumeUnlock, out nana))
                 {
-                    iconName = nana.dqu;
-                    text3 = WaterToss.Model.dsn.Format(1373649722u, new object[]
+                    iconName = nana.resourceName;
+                    text3 = WaterToss.Model.strings.Format(1373649722u, new object[]
                     {
-                        nana.dqt
+                        nana.name
                     });
                 }
                 break;
             }
             case WaterToss.GameData.RewardType.Stamp:
             {
-                text = WaterToss.Model.dsn.Format(1624578130u, new object[0]);
-                text2 = WaterToss.Model.dsn.Format(tag, 2751900984u, new object[0]);
+                text = WaterToss.Model.strings.Format(1624578130u, new object[0]);
+                text2 = WaterToss.Model.strings.Format(tag, 2751900984u, new object[0]);
                 // Find returns null when no city matches, and then the description stays empty.
-                WaterToss.GameData.City city = WaterToss.Model.dsg.dpu.Find((WaterToss.GameData.City candidate) => candidate.drb == unlocked.crm);
+                WaterToss.GameData.City city = WaterToss.Model.gameData.cityList.Find((WaterToss.GameData.City candidate) => candidate.stage == unlocked.rewardId);
                 if (city != null)
                 {
-                    text3 += WaterToss.Model.dsn.Format(2023944923u, new object[]
+                    text3 += WaterToss.Model.strings.Format(2023944923u, new object[]
                     {
-                        city.ࢲ
+                        city.name
                     });
                 }
                 break;
@@ -1713,8 +1707,8 @@ public class PopupController : Melvezo.Module
             Description = text3,
             Type = PopupController.PopupType.Reward,
             Sender = unlocked,
-            RewardType = unlocked.ࡁ,
-            RewardId = unlocked.crm,
+            RewardType = unlocked.rewardType,
+            RewardId = unlocked.rewardId,
             Title = text,
             SubTitle = text2,
             IconName = iconName
@@ -1724,15 +1718,15 @@ public class PopupController : Melvezo.Module
     [Handler]
     private void Handler_AchievementController(AchievementController.CollectionSetAchieved message)
     {
-        string text = WaterToss.Model.dsn.Format(2738422670u, new object[]
+        string text = WaterToss.Model.strings.Format(2738422670u, new object[]
         {
-            message.ࡸ.dqp
+            message.collectionSet.name
         });
-        if (message.ࡸ.ࡊ != 0)
+        if (message.collectionSet.setEffect != 0)
         {
-            text += WaterToss.Model.dsn.Format(928128977u, new object[]
+            text += WaterToss.Model.strings.Format(928128977u, new object[]
             {
-                WaterToss.BuffEffect.Get(message.ࡸ.ࡊ).gww
+                WaterToss.BuffEffect.Get(message.collectionSet.setEffect).Description
             });
         }
         // Type is not set, so it keeps the enum default Ok and shows in the modal window with only
@@ -1762,37 +1756,37 @@ public class PopupController : Melvezo.Module
         string text2 = string.Empty;
         string iconName = string.Empty;
         // The message's own text is the default. Only a costume that is found replaces it.
-        string description = message.ࣅ;
+        string description = message.Message;
         WaterToss.Localization.Tag tag = WaterToss.Localization.Tag.Subscript;
-        switch (message.cye)
+        switch (message.Type)
         {
             case WaterToss.GameData.RewardType.Nana:
             {
-                text = WaterToss.Model.dsn.Format(2176730376u, new object[0]);
-                text2 = WaterToss.Model.dsn.Format(tag, 572528619u, new object[0]);
+                text = WaterToss.Model.strings.Format(2176730376u, new object[0]);
+                text2 = WaterToss.Model.strings.Format(tag, 572528619u, new object[0]);
                 WaterToss.GameData.Nana nana;
-                if (WaterToss.Model.dsg.ࡖ.TryGetValue(message.cyf, out nana))
+                if (WaterToss.Model.gameData.dictPlant.TryGetValue(message.RewardId, out nana))
                 {
-                    iconName = nana.dqu;
-                    description = WaterToss.Model.dsn.Format(664399647u, new object[]
+                    iconName = nana.resourceName;
+                    description = WaterToss.Model.strings.Format(664399647u, new object[]
                     {
-                        nana.dqt
+                        nana.name
                     });
                 }
                 break;
             }
             case WaterToss.GameData.RewardType.Mileage:
-                text = WaterToss.Model.dsn.Format(2647967174u, new object[0]);
-                text2 = WaterToss.Model.dsn.Format(tag, 3003121653u, new object[0]);
+                text = WaterToss.Model.strings.Format(2647967174u, new object[0]);
+                text2 = WaterToss.Model.strings.Format(tag, 3003121653u, new object[0]);
                 break;
             case WaterToss.GameData.RewardType.Collection:
             {
-                text = WaterToss.Model.dsn.Format(2221691978u, new object[0]);
-                text2 = WaterToss.Model.dsn.Format(tag, 31294603u, new object[0]);
+                text = WaterToss.Model.strings.Format(2221691978u, new object[0]);
+                text2 = WaterToss.Model.strings.Format(tag, 31294603u, new object[0]);
                 WaterToss.GameData.Collection collection;
-                if (WaterToss.Model.dsg.ࢨ.TryGetValue(message.cyf, out collection))
+                if (WaterToss.Model.gameData.dictCollection.TryGetValue(message.RewardId, out collection))
                 {
-                    iconName = collection.dqk;
+                    iconName = collection.spriteName;
                 }
                 break;
             }
@@ -1802,8 +1796,8 @@ public class PopupController : Melvezo.Module
             Description = description,
             Type = PopupController.PopupType.Reward,
             Sender = message,
-            RewardType = message.cye,
-            RewardId = message.cyf,
+            RewardType = message.Type,
+            RewardId = message.RewardId,
             Title = text,
             SubTitle = text2,
             IconName = iconName
@@ -1826,24 +1820,24 @@ public class PopupController : Melvezo.Module
         string text;
         // Zero is read as no costume selected and gets its own message. A nonzero id missing from
         // the table shows no popup.
-        if (WaterToss.Model.dsj.has != 0)
+        if (WaterToss.Model.optionInfo.selectedCostume != 0)
         {
             WaterToss.GameData.Nana nana;
-            if (!WaterToss.Model.dsg.ࡖ.TryGetValue(WaterToss.Model.dsj.has, out nana))
+            if (!WaterToss.Model.gameData.dictPlant.TryGetValue(WaterToss.Model.optionInfo.selectedCostume, out nana))
             {
                 return;
             }
             else
             {
-                text = WaterToss.Model.dsn.Format(793877509u, new object[]
+                text = WaterToss.Model.strings.Format(793877509u, new object[]
                 {
-                    nana.dqt
+                    nana.name
                 });
             }
         }
         else
         {
-            text = WaterToss.Model.dsn.Format(2354787388u, new object[0]);
+            text = WaterToss.Model.strings.Format(2354787388u, new object[0]);
         }
         this.EnqueueDefaultPopup(PopupController.PopupType.Ok, text, message);
     }
@@ -1851,18 +1845,18 @@ public class PopupController : Melvezo.Module
     private void Handler_TicketUIController_AutoResponse_Popup(MailUIController.TicketAutoResponsePopup message)
     {
         string text;
-        if (message.eke)
+        if (message.friend)
         {
-            text = WaterToss.Model.dsn.Format(2505986009u, new object[]
+            text = WaterToss.Model.strings.Format(2505986009u, new object[]
             {
-                message.ekd
+                message.name_facebook
             });
         }
         else
         {
-            text = WaterToss.Model.dsn.Format(3814496801u, new object[]
+            text = WaterToss.Model.strings.Format(3814496801u, new object[]
             {
-                message.ekd
+                message.name_facebook
             });
         }
         this.EnqueueDefaultPopup(PopupController.PopupType.YesNo, text, message);
@@ -1870,13 +1864,13 @@ public class PopupController : Melvezo.Module
     [Handler]
     private void Handler_ParseController_RecommendUpdatePopup(ParseController.RecommendUpdatePopup message)
     {
-        string[] array = WaterToss.Model.ࡷ.ࡤ.Split(new char[]
+        string[] array = WaterToss.Model.serverInfo.RecentAppVersion.Split(new char[]
         {
             '.'
         });
         string arg = string.Format("{0}.{1}.{2}", array[0], array[1], array[2]);
-        string updateText = WaterToss.Model.dsn.Format(4184638955u, new object[0]);
-        string text = WaterToss.Model.dsn.Format(1043189973u, new object[]
+        string updateText = WaterToss.Model.strings.Format(4184638955u, new object[0]);
+        string text = WaterToss.Model.strings.Format(1043189973u, new object[]
         {
             arg,
             updateText
@@ -1886,7 +1880,7 @@ public class PopupController : Melvezo.Module
     [Handler]
     private void Handler_SettingUIController_RegisterCoupon(SettingUIController.InvalidCoupon message)
     {
-        string text = WaterToss.Model.dsn.Format(2712499603u, new object[0]);
+        string text = WaterToss.Model.strings.Format(2712499603u, new object[0]);
         this.EnqueueDefaultPopup(PopupController.PopupType.AlertOk, text, message);
     }
 }

@@ -61,11 +61,11 @@ public class PumpButton {
 		isTutorialInteractable = true;
 		
 		ResetAirBlobs();
-		if (simType == WaterTank.SimulationType.Play) {
+		if (simType == WaterTank.SimulationType.Default) {
 			_emitterRateWithoutAnim = _origEmitterRate;
 			_emitter.Play();
 		} else {
-			// Outside Play simulation the emitter stays silent, because Push copies this rate into
+			// Outside Default simulation the emitter stays silent, because Push copies this rate into
 			// emissionRate.
 			_emitterRateWithoutAnim = 0f;
 		}

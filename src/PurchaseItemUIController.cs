@@ -3,9 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Melvezo;
-using WaterToss.Model;
-using WaterToss.GameData;
+using static WaterToss.Model;
+using static WaterToss.GameData;
 using WaterToss;
+using WaterToss.Protocol;
 
 /// <summary>
 /// Shop pop-up for one item: fills picture, name, description and up to four price options, then
@@ -187,7 +188,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
 	[Handler("PurchaseItemUI")]
 	void Handler_PurchaseItemUI_Layer_Enabled(UIELayerManager.Showed req)
 	{
-		if( req.visible )
+		if( req.Visible )
 		{
 			OpenPanel();
 		}
@@ -196,13 +197,13 @@ public class PurchaseItemUIController : SlidingPanelUIController
 			// Cleanup on hide applies only to costumes, because only costumes load a cached
 			// texture and may spawn the premium effect. targetInfo must be set before the layer
 			// hides.
-			if( targetInfo.type == "costume" )
+			if( targetInfo.Type == "costume" )
 			{
-				int nanaId = Convert.ToInt32(targetInfo.costume_uid);
-				if( WaterToss.Model.NanaData.Nanas.ContainsKey(nanaId) )
+				int nanaId = Convert.ToInt32(targetInfo.ImageKey);
+				if( Model.gameData.dictPlant.ContainsKey(nanaId) )
 				{
-					string spriteName = WaterToss.Model.NanaData.Nanas[nanaId].costumeName;
-					backgroundController.RemoveCachedCostume(spriteName, CostumeCacheKey);
+					string spriteName = Model.gameData.dictPlant[nanaId].resourceName;
+					backgroundController.RemoveCachedCostume(spriteName, "PurchaseItemUI");
 				}
 				
 				if( premiumEffect )
@@ -261,17 +262,17 @@ public class PurchaseItemUIController : SlidingPanelUIController
 	{
 		systemMessageController.ShowWaitingIndicator(false, false);
 		
-		if( message.success )
+		if( message.isSucceed )
 		{
 			BeginPanelOuterTween();
 		}
 		
 		FinishPurchaseCashPopup msg = new FinishPurchaseCashPopup();
-		msg.success = message.success;
-		msg.failedCode = message.resultCode;
+		msg.success = message.isSucceed;
+		msg.failedCode = message.code;
 		// Reports targetInfo, not purchaseInfo. Cash items always use the main button, so the two
 		// match.
-		msg.itemIdentifier = targetInfo.identifier;
+		msg.itemIdentifier = targetInfo.Id;
 		
 		GameSystem.Dispatch(msg);
 	}
@@ -281,26 +282,26 @@ public class PurchaseItemUIController : SlidingPanelUIController
 	{
 		systemMessageController.ShowWaitingIndicator(false, false);
 		
-		if( message.success )
+		if( message.isServerContactSucceeded )
 		{
 			BeginPanelOuterTween();
 		}
 		
-		if( message.isHeart )	// 하트
+		if( message.isHeartItem )	// 하트
 		{
 			FinishPurchaseHeartPopup msg = new FinishPurchaseHeartPopup();
-			msg.HasSpace = message.success;
+			msg.HasSpace = message.isServerContactSucceeded;
 			// Code -1 on failure is reported as already owned, and any other failure as no space.
-			msg.HaveAlready = !message.success && message.code == -1;
+			msg.HaveAlready = !message.isServerContactSucceeded && message.parseErrorCode == -1;
 
 			GameSystem.Dispatch(msg);
 		}
 		else
 		{
 			FinishPurchaseItemPopup msg = new FinishPurchaseItemPopup();
-			msg.HasSpace = message.success;
-			msg.HaveAlready = !message.success && message.code == -1;
-			msg.gachaSubject = message.gachaSubject;
+			msg.HasSpace = message.isServerContactSucceeded;
+			msg.HaveAlready = !message.isServerContactSucceeded && message.parseErrorCode == -1;
+			msg.gachaSubject = message.productId;
 
 			GameSystem.Dispatch(msg);
 		}
@@ -309,22 +310,22 @@ public class PurchaseItemUIController : SlidingPanelUIController
 	[Handler]
 	void Handler_IAPController_PurchaseResponse(IAPController.PurchaseResponse message)
 	{
-		// In the editor there is no store signature, so placeholder values are sent and the enable
+		// In the editor there is no store signature, so placeholder values are sent and the success
 		// flag is not checked.
 		if(Application.isEditor)
 		{
-			RequestPurchaseCash(message.receipt, "-", "-");
+			RequestPurchaseCash(message.productId, "-", "-");
 		}
 		else
 		{
-			// A disabled response ends the flow here, so only the indicator is cleared.
-			if( message.enable == false )
+			// A failed response ends the flow here, so only the indicator is cleared.
+			if( message.isSucceed == false )
 			{
 				systemMessageController.ShowWaitingIndicator(false, false);
 				return ;
 			}
 			
-			RequestPurchaseCash( message.receipt, message.signature, message.signedData );
+			RequestPurchaseCash( message.productId, message.signature, message.originalJson );
 		}
 	}
 	
@@ -345,7 +346,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
 		
 		// Without an item or a login, SetButtonWithItemInfo disables the button and shows a reason
 		// instead of a price.
-		if( targetInfo == null || LoginInfo.IsLoggedIn == false)
+		if( targetInfo == null || Model.userInfo.IsOnline == false)
 		{
 			ShowButtonWithItemCount(1);
 			SetButtonWithItemInfo(targetInfo, false, Purchase_Button_MoveObject, Purchase_Button_FormButton, PurchaseCount_Label, PurchasePrice_Label, Purchase_Gem_Sprite);
@@ -354,30 +355,30 @@ public class PurchaseItemUIController : SlidingPanelUIController
 		
 		// Gacha entries skip the price list and use only the main button. It is enabled from the
 		// gacha controller's state, and the count text is cleared because a draw has no quantity.
-		if( targetInfo.identifier.Contains("gacha") )
+		if( targetInfo.Id.Contains("gacha") )
 		{
 			ShowButtonWithItemCount(1);
 			SetButtonWithItemInfo(targetInfo, false, Purchase_Button_MoveObject, Purchase_Button_FormButton, PurchaseCount_Label, PurchasePrice_Label, Purchase_Gem_Sprite);
 			PurchaseCount_Label.text = string.Empty;
 			MoveButtonDescription(Purchase_Button_MoveObject, PurchaseCount_Label, PurchasePrice_Label, null);
 
-			if( targetInfo.identifier.Contains("gacha01") )
+			if( targetInfo.Id.Contains("gacha01") )
 			{
-				Purchase_Button_FormButton.isEnabled = gachaController.IsEnableNormalGacha;
+				Purchase_Button_FormButton.enabled = gachaController.IsEnableNormalGacha;
 			}
-			else if( targetInfo.identifier.Contains("gacha02") )
+			else if( targetInfo.Id.Contains("gacha02") )
 			{
-				Purchase_Button_FormButton.isEnabled = gachaController.IsEnableMileageGacha();
+				Purchase_Button_FormButton.enabled = gachaController.IsEnableMileageGacha();
 			}
 			return;
 		}
 		
-		shopItemInfoList = ShopData.GetItemList(targetInfo.type, targetInfo.category, targetInfo.costume_uid);
+		shopItemInfoList = Model.shopInfo.GetItemList(targetInfo.Type, targetInfo.Purchase, targetInfo.ImageKey);
 		int itemCount = shopItemInfoList.Count;
 		
 		// Cash items and single-entry lists use the main button only. The sub-button path also
 		// needs itemCount above 1 for the mapping in PurchaseItem to hold.
-		if( itemCount <= 1 || targetInfo.type == "cash")
+		if( itemCount <= 1 || targetInfo.Type == "cash")
 		{
 			ShowButtonWithItemCount(1);
 			SetButtonWithItemInfo(targetInfo, false, Purchase_Button_MoveObject, Purchase_Button_FormButton, PurchaseCount_Label, PurchasePrice_Label, Purchase_Gem_Sprite);
@@ -404,7 +405,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
 	private void RequestPurchaseCash(string receipt, string signature, string signedData)
 	{
 		QueryPurchaseCash msg = new QueryPurchaseCash();
-		msg.itemId = targetInfo.identifier;
+		msg.itemId = targetInfo.Id;
 		msg.request_id = receipt;
 		msg.signature = signature;
 		msg.signedData = signedData;
@@ -428,7 +429,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
 			Icon_Sprite.cachedGameObject.SetActive(false);
 			Costume_Texture.cachedGameObject.SetActive(true);
 			
-			Texture t = backgroundController.GetCostumeTexture(name, CostumeCacheKey);
+			Texture t = backgroundController.GetCostumeTexture(name, "PurchaseItemUI");
 			if( t == null )
 			{
 				SetSprite(isIcon, "null");
@@ -473,36 +474,36 @@ public class PurchaseItemUIController : SlidingPanelUIController
 	
 	private void SetPurchaseItemInfo(ShopItemInfo target)
 	{
-		Dictionary<string, ShopItemInfo> itemInfo = ShopData.Items;
+		Dictionary<string, ShopItemInfo> itemInfo = Model.shopInfo.items;
 		
 		// Unknown items get placeholder text and the fallback icon. The buff and limited-edition
 		// widgets are not updated on this path.
-		if( target == null|| itemInfo.ContainsKey(target.identifier) == false)
+		if( target == null|| itemInfo.ContainsKey(target.Id) == false)
 		{
-			ItemTitle_Label.text = WaterToss.Model.LocalizedText.Format(2044347955u);
-			ItemDescription_Label.text = WaterToss.Model.LocalizedText.Format(1826107001u);
+			ItemTitle_Label.text = Model.strings.Format(2044347955u);
+			ItemDescription_Label.text = Model.strings.Format(1826107001u);
 			
 			SetSprite(true, "null");
 			return ;
 		}
 
-		ItemTitle_Label.text = target.name;
-		ItemDescription_Label.text = target.description;
+		ItemTitle_Label.text = target.Name;
+		ItemDescription_Label.text = target.Description;
 		
 		Nana_Buff_Label.text = string.Empty;
 		IconBuffInfo.SetActive(false);
 
-		if( target.type == "costume")
+		if( target.Type == "costume")
 		{
-			int nanaID = Convert.ToInt32(target.costume_uid);
+			int nanaID = Convert.ToInt32(target.ImageKey);
 			
-			if( WaterToss.Model.NanaData.Nanas.ContainsKey(nanaID) )
+			if( Model.gameData.dictPlant.ContainsKey(nanaID) )
 			{
-				Nana targetNana = WaterToss.Model.NanaData.Nanas[nanaID];
-				string spriteName = targetNana.costumeName;
+				Nana targetNana = Model.gameData.dictPlant[nanaID];
+				string spriteName = targetNana.resourceName;
 				SetSprite(false, spriteName);
 
-				if( targetNana.classType == CostumeClassType.Premium )
+				if( targetNana.costumeClass == CostumeClassType.Premium )
 				{
 					GameObject obj = Helper.SpawnPooledPrefabObject("UI", "Nana_Premium_Effect_Prefab", "PurchaseItemUIController");
 					obj.transform.parent = Costume_Texture.cachedTransform;
@@ -516,26 +517,26 @@ public class PurchaseItemUIController : SlidingPanelUIController
 					premiumEffect.cachedGameObject.SetActive(true);
 				}
 
-				if( WaterToss.Model.UserData.OwnedNanas.ContainsKey(nanaID) == false )
+				if( IsCostumeAcquired(nanaID) == false )
 				{
 					Costume_Texture.color = kColorA;
 					// An unowned costume is drawn in the dark tint, and its title and description
-					// are replaced with localized text built from the price string.
-					ItemTitle_Label.text = WaterToss.Model.LocalizedText.Format(168138963u, targetInfo.price_string);
-					ItemDescription_Label.text = WaterToss.Model.LocalizedText.Format(1068180574u);
+					// are replaced with localized text built from the price.
+					ItemTitle_Label.text = Model.strings.Format(168138963u, targetInfo.Price);
+					ItemDescription_Label.text = Model.strings.Format(1068180574u);
 				}
 				else
 				{
 					Costume_Texture.color = kColorB;
 				}
 				
-				if( WaterToss.Model.NanaData.HasEffect(nanaID) )
+				if( Model.gameData.HasEffect(nanaID) )
 				{
 					StringBuilder builder = new StringBuilder();
 
-					foreach( BuffEffectType type in targetNana.buffEffects )
+					foreach( BuffEffectType type in targetNana.effect )
 					{
-						builder.AppendLine(BuffEffect.Get(type).description);
+						builder.AppendLine(BuffEffect.Get(type).Description);
 					}
 					Nana_Buff_Label.text = builder.ToString();
 
@@ -545,9 +546,9 @@ public class PurchaseItemUIController : SlidingPanelUIController
 		}
 		else
 		{
-			if( HaveSpriteName(Icon_Sprite, target.costume_uid ))
+			if( HaveSpriteName(Icon_Sprite, target.ImageKey ))
 			{
-				SetSprite(true, target.costume_uid);
+				SetSprite(true, target.ImageKey);
 			}
 			else
 			{
@@ -555,7 +556,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
 			}
 		}
 		
-		if( target.limited )
+		if( target.HasSalePeriod )
 		{
 			limitedTitle.SetActive(true);
 		}
@@ -563,6 +564,13 @@ public class PurchaseItemUIController : SlidingPanelUIController
 		{
 			limitedTitle.SetActive(false);
 		}
+	}
+
+	private bool IsCostumeAcquired(int costumeId)
+	{
+		GameInfo.CostumeInfo costumeInfo;
+		return Model.gameInfo.costumes.TryGetValue(costumeId, out costumeInfo)
+			&& costumeInfo.state == GameInfo.CostumeInfo.CostumeState.Acquired;
 	}
 
 	private bool HaveSpriteName(UISprite atlas, string name)
@@ -578,49 +586,49 @@ public class PurchaseItemUIController : SlidingPanelUIController
 	{
 		FailedReason_Label.cachedGameObject.SetActive(false);
 		gemSprite.cachedGameObject.SetActive(false);
-		button.isEnabled = true;
+		button.enabled = true;
 		
-		if( info ==  null || ShopData.Items.ContainsKey(info.identifier) == false)
+		if( info ==  null || Model.shopInfo.items.ContainsKey(info.Id) == false)
 		{
-			button.isEnabled = false;
+			button.enabled = false;
 			FailedReason_Label.cachedGameObject.SetActive(true);
-			FailedReason_Label.text = WaterToss.Model.LocalizedText.Format(4170508130u);
+			FailedReason_Label.text = Model.strings.Format(4170508130u);
 			itemCountLabel.text = string.Empty;
 			itemPriceLable.text = string.Empty;
 			MoveButtonDescription(moveTransform, itemCountLabel, itemPriceLable, null);
 			return ;
 		}
 		
-		if( LoginInfo.IsLoggedIn == false )
+		if( Model.userInfo.IsOnline == false )
 		{
-			button.isEnabled = false;
+			button.enabled = false;
 			FailedReason_Label.cachedGameObject.SetActive(true);
-			FailedReason_Label.text = WaterToss.Model.LocalizedText.Format(708657833u);
+			FailedReason_Label.text = Model.strings.Format(708657833u);
 			itemCountLabel.text = string.Empty;
 			itemPriceLable.text = string.Empty;
 			MoveButtonDescription(moveTransform, itemCountLabel, itemPriceLable, null);
 			return ;
 		}
 		
-		if( info.type == "costume")
+		if( info.Type == "costume")
 		{
-			int nanaID = Convert.ToInt32(info.costume_uid);
+			int nanaID = Convert.ToInt32(info.ImageKey);
 			// Costume options stay disabled until the costume is owned.
-			if( WaterToss.Model.UserData.OwnedNanas.ContainsKey(nanaID) == false)
+			if( IsCostumeAcquired(nanaID) == false)
 			{
-				button.isEnabled = false;
+				button.enabled = false;
 			}
 		}
 		
 		string purchaseIcon = null;
 		string count = null;
 		
-		if( info.category == "mileage" )
+		if( info.Purchase == "mileage" )
 		{
 			count = string.Empty;
-			purchaseIcon = WaterToss.Model.LocalizedText.Format(2331905640u);
+			purchaseIcon = Model.strings.Format(2331905640u);
 		}
-		else if( info.category == "cash" )
+		else if( info.Purchase == "cash" )
 		{
 			count = string.Empty;
 			purchaseIcon = string.Empty;
@@ -628,15 +636,15 @@ public class PurchaseItemUIController : SlidingPanelUIController
 		}
 		else 
 		{
-			count = WaterToss.Model.LocalizedText.PricePrefix;
+			count = Model.strings.PricePrefix;
 			purchaseIcon = string.Empty;
 		}
 		
-		float price = info.price;
-		if( info.type == "permit" )
+		float price = info.Price;
+		if( info.Type == "permit" )
 		{
-			// Permit price depends on the user's level. Level 1 reads index 0.
-			price = ShopData.GetPermitPrice(UserData.PermitLevel-1);
+			// Permit price depends on the ticket points up to the current stage.
+			price = Model.shopInfo.GetPermitPrice(Model.gameInfo.currentStage);
 		}
 		
 		string format = "{0}{1:n0}{2}";
@@ -646,21 +654,21 @@ public class PurchaseItemUIController : SlidingPanelUIController
 			format = "{0}{1}{2}";
 		}
 		
-		if( info.type.Contains("unlimit") )
+		if( info.Type.Contains("unlimit") )
 		{
-			itemCountLabel.text = WaterToss.Model.LocalizedText.Format(2410977946u);
+			itemCountLabel.text = Model.strings.Format(2410977946u);
 			itemPriceLable.text = string.Format(format, count, price, purchaseIcon);
 		}
 		else
 		{
-			if(info.count <= 0)
+			if(info.AddCount <= 0)
 			{
 				itemCountLabel.text = string.Empty;
 				itemPriceLable.text = string.Format(format, count, price, purchaseIcon);
 			}
 			else
 			{
-				itemCountLabel.text = WaterToss.Model.LocalizedText.Format(2102645470u, info.count);
+				itemCountLabel.text = Model.strings.Format(2102645470u, info.AddCount);
 				itemPriceLable.text = string.Format(format, count, price, purchaseIcon);
 			}
 		}
@@ -696,7 +704,7 @@ public class PurchaseItemUIController : SlidingPanelUIController
 	
 	private void PurchaseItem(int buttonNumber)
 	{
-		if( LoginInfo.IsLoggedIn == false)
+		if( Model.userInfo.IsOnline == false)
 		{
 			PopupController.NotLoggedIn req = new PopupController.NotLoggedIn();
 			GameSystem.Dispatch(req);
@@ -722,17 +730,17 @@ public class PurchaseItemUIController : SlidingPanelUIController
 		msg.info = this.purchaseInfo;
 		GameSystem.Dispatch(msg);
 		
-		// The purchase itself continues in the handler for the online check. pClassName routes
-		// that reply to this panel's "PurchaseItemUI" handler. The waiting indicator stays up
-		// until a result handler clears it.
+		// The purchase itself continues in the handler for the online check. The handler name
+		// routes that reply to this panel's "PurchaseItemUI" handler. The waiting indicator stays
+		// up until a result handler clears it.
 		Cloud.Call call = Cloud.IsOnline.CallAsync();
-		call.reservedField.pClassName = "PurchaseItemUI";
+		call.handler = "PurchaseItemUI";
 	}
 	
 	[Handler("PurchaseItemUI")]
 	void Handler_ParseController_PreparePurchaseChecked(Cloud.IsOnline.Response message)
 	{
-		if( message.success == false)
+		if( message.exception )
 		{
 			GameSystem.Dispatch(new CannotUseShopPopup());
 			systemMessageController.ShowWaitingIndicator(false, false);
@@ -741,25 +749,25 @@ public class PurchaseItemUIController : SlidingPanelUIController
 		
 		// purchaseInfo is set in PurchaseItem before the online check, so the reply acts on the
 		// option that was pressed.
-		if( purchaseInfo.identifier.Contains("gacha") )
+		if( purchaseInfo.Id.Contains("gacha") )
 		{
 			TryGacha msg = new TryGacha();
-			msg.identifier = purchaseInfo.identifier;
+			msg.identifier = purchaseInfo.Id;
 			GameSystem.Dispatch(msg);
 		}
 		else
 		{
 			// A store identifier means a real-money app-store purchase. Otherwise the item is
 			// bought on the server with in-game currency.
-			if ( string.IsNullOrEmpty( purchaseInfo.appleidentifier ) == false )
+			if ( string.IsNullOrEmpty( purchaseInfo.StoreId ) == false )
 			{
 				IAPController.PurchaseRequest message1 = new IAPController.PurchaseRequest();
-				message1.Identifier = purchaseInfo.appleidentifier;
+				message1.productId = purchaseInfo.StoreId;
 				GameSystem.Dispatch(message1);
 			}
 			else 
 			{
-				Cloud.PurchaseItem.CallAsync(purchaseInfo.identifier);
+				Cloud.PurchaseItem.CallAsync(purchaseInfo.Id);
 			}
 		}
 	}

@@ -28,10 +28,10 @@ public class RandomRecordPicker {
 	public List<StageConciseRecord> PickupRandomRecords(int stage, int numToPick = DEFAULT_PICK_COUNT) {
 		records.Clear();
 
-		if (Model.current.records.ContainsKey(stage)) {
-			var currentRecords = Model.current.records[stage];
+		if (Model.userInfo.friendsStageClear.ContainsKey(stage)) {
+			var currentRecords = Model.userInfo.friendsStageClear[stage];
 			// This sorts the model's own list in place by ascending score.
-			currentRecords.Sort((lhs, rhs) => lhs.score.CompareTo(rhs.score));
+			currentRecords.Sort((lhs, rhs) => lhs.Score.CompareTo(rhs.Score));
 
 			var count = currentRecords.Count;
 			var pickCount = Mathf.Min(count, numToPick);

@@ -1,7 +1,7 @@
 using Cloud;
 using Melvezo;
 using UnityEngine;
-using WaterToss.Model;
+using static WaterToss.Model;
 
 public class ReferrerUIController : SlidingPanelUIController
 {
@@ -58,7 +58,7 @@ public class ReferrerUIController : SlidingPanelUIController
     [Melvezo.Handler("ReferrerUI")]
     private void Handler_ReferrerUI_Layer_Enabled(UIELayerManager.Showed msg)
     {
-        if (msg.isVisible)
+        if (msg.Visible)
         {
             InitFriendCode();
             
@@ -78,7 +78,7 @@ public class ReferrerUIController : SlidingPanelUIController
         }
         // A player may not refer themselves; this check runs before any cloud call, so it never
         // reaches the server.
-        if (inputText == Me.friendCode)
+        if (inputText == userInfo.Profile.usrId)
         {
             var popup = new FriendCodeIsMePopup();
             Melvezo.GameSystem.Dispatch(popup);
@@ -95,7 +95,7 @@ public class ReferrerUIController : SlidingPanelUIController
     [Melvezo.Handler("ReferrerUI/IsCorrectFriendCodePopup")]
     private void Handler_ReferrerUI_Panel_IsCorrectFriendCodePopup(PopupController.ClosedPopupMessage msg)
     {
-        if (msg.isOkay)
+        if (msg.Accepted)
         {
             var inputText = input.value;
             // The request is asynchronous; Handler_Cloud_RegisterReferrer hides the waiting
@@ -115,11 +115,11 @@ public class ReferrerUIController : SlidingPanelUIController
     [Melvezo.Handler("ReferrerUI/IsDontRegisterPopup")]
     private void Handler_PopupController_IsDontRegisterPopupPopup(PopupController.ClosedPopupMessage msg)
     {
-        if (msg.isOkay)
+        if (msg.Accepted)
         {
             // Declining is recorded on the player before closing, so the choice sticks even though
             // no server call is made.
-            Me.isPassedReferrer = true;
+            userInfo.IsPassedReferrer = true;
             BeginPanelOuterTween();
             
             var dontNeed = new DontNeed();
@@ -146,10 +146,10 @@ public class ReferrerUIController : SlidingPanelUIController
         
         // A transport failure or a negative result both count as failure; the result code is
         // passed on to the failure popup, and the panel stays open so the player can retry.
-        if (!msg.isOkay || msg.result < 0)
+        if (msg.exception || msg.code < 0)
         {
             var failedPopup = new FailedPopup();
-            failedPopup.code = msg.result;
+            failedPopup.code = msg.code;
             GameSystem.Dispatch(failedPopup);
             return;
         }

@@ -14,17 +14,17 @@ public class ReviewEventController : Module {
 	#region GameSystemListener1
 	[Handler]
 	void Handler_RequestReviewEvent(RequestReviewEvent evt) {
-		// isReviewOpened is set before the popup is shown, so repeated requests do not open it
+		// IsReviewOpened is set before the popup is shown, so repeated requests do not open it
 		// twice.
-		if (!Model.current.isReviewEventEnabled) {
+		if (!Model.userInfo.CanEnableParticipates(UserInfo.Participate.Review)) {
 			return;
 		}
 		
-		if (Model.current.isReviewOpened) {
+		if (Model.userInfo.IsReviewOpened) {
 			return;
 		}
 
-		Model.current.isReviewOpened = true;
+		Model.userInfo.IsReviewOpened = true;
 		// The popup's close result comes back through the
 		// "ReviewEventController/AskReviewEventPopup" handler.
 		GameSystem.Dispatch(new AskReviewEventPopup(), "ReviewEventController/AskReviewEventPopup", this);
@@ -32,14 +32,14 @@ public class ReviewEventController : Module {
 	
 	[Handler("ReviewEventController/AskReviewEventPopup")]
 	void Handler_PopupController_AskReviewEventPopup(PopupController.ClosedPopupMessage message) {
-		if (message.isConfirmed) {
+		if (message.Accepted) {
 			Application.OpenURL(LocaleConfig.STORE_URL);
 			// In test mode the store opens but no reward request is sent.
 			if (!LocaleConfig.IS_TEST_MODE) {
-				GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator { enable = true });
+				GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator { IsBlocking = true });
 				var req = ParticipateEvent.CallAsync("Review");
 				// The response is routed by this method name to the "Review" handler.
-				req.identity.method = "Review";
+				req.handler = "Review";
 			}
 		} else {
 			GameSystem.Dispatch(new StorageController.RequestSave());
@@ -52,22 +52,22 @@ public class ReviewEventController : Module {
 		// A default ShowLoadingIndicator is sent to turn the indicator on before the request off.
 		GameSystem.Dispatch(new SystemMessageController.ShowLoadingIndicator());
 		
-		if (!response.isSucceeded) {
-			// A status of -1 is treated as an already-claimed reward, so isReviewOpened stays set.
-			if (response.networkStatus == -1) {
+		if (response.exception || response.code < 0) {
+			// A status of -1 is treated as an already-claimed reward, so IsReviewOpened stays set.
+			if (response.code == -1) {
 				GameSystem.Dispatch(new DuplicatedRewardPopup());
 			} else {
 				// Other failures clear the flag, so the user can be asked again.
-				Model.current.isReviewOpened = false;
+				Model.userInfo.IsReviewOpened = false;
 				GameSystem.Dispatch(new PopupController.NetworkFailed());
 			}
 		} else {
-			Model.currentProfile.gold += response.reward;
+			Model.gameInfo.cash += response.RewardGem;
 			var evt = new SuccessEventPopup();
-			evt.reward = response.reward;
+			evt.reward = response.RewardGem;
 			GameSystem.Dispatch(evt);
 			
-			// Delayed a little, so the money display refreshes after the gold change.
+			// Delayed a little, so the money display refreshes after the cash change.
 			GameSystem.ReserveDispatch(0.1f, new MapHudController.UpdateMoneyState());
 		}
 		

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Cloud;
 using Melvezo;
 using UnityEngine;
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// The controller, which handles the select stage panel
@@ -95,7 +94,7 @@ public class SelectPinballUIController : SlidingPanelUIController
         stageNo = msg.stageNo;
         
         // Side stages share one loaded state, so they are checked without a stage number.
-        if (Model.IsSideStageNumber(stageNo))
+        if (Model.gameData.IsSideStageNumber(stageNo))
             isStageLoaded = loadingController.IsSideStageLoaded();
         else
             isStageLoaded = loadingController.IsStageLoaded(stageNo);
@@ -121,7 +120,7 @@ public class SelectPinballUIController : SlidingPanelUIController
         if (!panel.gameObject.activeSelf)
             return;
         
-        if (this.stageNo == msg.stageNo)
+        if (this.stageNo == msg.m_Stage)
         {
             isStageLoaded = true;
             SetUIButtonState();
@@ -136,7 +135,7 @@ public class SelectPinballUIController : SlidingPanelUIController
     [Melvezo.Handler("SelectPinballUI")]
     private void Handler_SelectPinballUI_Layer_Enabled(UIELayerManager.Showed msg)
     {
-        if (msg.isVisible)
+        if (msg.Visible)
         {
             BeginPanelInnerTween();
             
@@ -171,7 +170,7 @@ public class SelectPinballUIController : SlidingPanelUIController
     {
         // SpendHeart returning false stops the start, so no sound, save or transition happens
         // without a heart.
-        if (!Me.SpendHeart())
+        if (!Model.gameInfo.SpendHeart())
             return;
         
         Vibration.Play(6);                
@@ -192,7 +191,7 @@ public class SelectPinballUIController : SlidingPanelUIController
     private void Handler_SelectStageUI_Panel_BuyHeartButton(UIEEventDispatcher.Clicked msg)
     {
         var requestMsg = new PurchaseItemUIController.RequestOpen();
-        requestMsg.itemSKU = Goods.SKU.INFINITE_HEART;
+        requestMsg.itemInfo = Model.shopInfo.HeartItem;
         
         MasterAudio.PlaySound("ButtonPressed");
         
@@ -212,12 +211,9 @@ public class SelectPinballUIController : SlidingPanelUIController
         if (!panel.gameObject.activeSelf)
             return;
         
-        if (!msg.isCompleted)
-            return;
-        
-        // Only a completed, successful purchase refreshes the buttons, so that a gained heart can
-        // swap Buy Heart for Start.
-        if (msg.isSuccess)
+        // Only a successful purchase refreshes the buttons, so that a gained heart can swap Buy
+        // Heart for Start.
+        if (msg.isServerContactSucceeded)
         {
             SetUIButtonState();
             return;
@@ -268,9 +264,9 @@ public class SelectPinballUIController : SlidingPanelUIController
         if (isOpenReady)
         {
             var message = new SelectStageUIController.StartStage();
-            message.stageNo = stageNo;
+            message.m_Stage = stageNo;
             // Stages start from this panel with an empty item list.
-            message.goodsSKUs = new List<GameItemType>();
+            message.m_CheckedItems = new List<GameItemType>();
             
             GameSystem.ReserveDispatch(DelayUntilOpenStageScene, message);
         }
@@ -307,7 +303,7 @@ public class SelectPinballUIController : SlidingPanelUIController
     /// </summary>
     void SetMyGoldLabel()
     {
-        myGoldLabel.text = Helper.CommaString(Me.gold);
+        myGoldLabel.text = Helper.CommaString(Model.gameInfo.mileage);
     }
     
     /// <summary>
@@ -317,7 +313,7 @@ public class SelectPinballUIController : SlidingPanelUIController
     {
         // Start and Buy Heart are never shown together, and neither shows until the stage has
         // loaded; the loading sprite shows in their place.
-        bool isHasHeart = Me.heart > 0;        
+        bool isHasHeart = Model.gameInfo.heartAmount > 0;        
         startButton.gameObject.SetActive(isHasHeart && isStageLoaded);
         buyHeartButton.gameObject.SetActive(!isHasHeart && isStageLoaded);
         
@@ -358,24 +354,24 @@ public class SelectPinballUIController : SlidingPanelUIController
         
         // Outside game mode the plain fade waits DelayUntilOpenStageScene seconds; already in game
         // mode it is sent at once together with the trivia fade.
-        if (modeController.CurrentState != ModeController.State.Game)
+        if (!modeController.CurrentState.Equals(ModeController.State.Game))
         {
             GameSystem.Dispatch(new TransitionController.TriviaFadeInOutRequest() { 
-                                    fadeTime = 1.2f,
-                                    stageNo = stageNo
+                                    FadeTime = 1.2f,
+                                    TableKey = stageNo
                                 });
             
             GameSystem.ReserveDispatch(DelayUntilOpenStageScene,
-                new TransitionController.FadeInOutRequest() { fadeTime = 1.2f});
+                new TransitionController.FadeInOutRequest() { FadeTime = 1.2f});
         }
         else
         {
             GameSystem.Dispatch(new TransitionController.TriviaFadeInOutRequest() {
-                                    fadeTime = 1.2f,
-                                    stageNo = stageNo
+                                    FadeTime = 1.2f,
+                                    TableKey = stageNo
                                 });
             
-            GameSystem.Dispatch(new TransitionController.FadeInOutRequest() { fadeTime = 1.2f});
+            GameSystem.Dispatch(new TransitionController.FadeInOutRequest() { FadeTime = 1.2f});
         }
     }
 }

@@ -145,19 +145,19 @@ public class SelectStageUIController : SlidingPanelUIController
             
             m_UIStageTitle.text = MapController.GetStageName(m_StageNumber);
             
-            Melvezo.ReadOnlyDictionary<int, StageRecord> stageRecordDic = WaterToss.Model.Instance.StageRecords;
+            Melvezo.ReadOnlyDictionary<int, StageRecord> stageRecordDic = WaterToss.Model.gameInfo.clearRecords;
             if(stageRecordDic.ContainsKey(value))
             {
                 StageRecord stageRecord = stageRecordDic[value];
                 
                 // ClearTime in seconds is split into whole minutes and seconds, e.g. 125.7 gives 2
                 // and 5, shown as "02m 05s".
-                int minute = Mathf.FloorToInt(stageRecord.ClearTime/60f);                
-                int second = Mathf.FloorToInt(stageRecord.ClearTime - (minute*60));
+                int minute = Mathf.FloorToInt(stageRecord.Score/60f);                
+                int second = Mathf.FloorToInt(stageRecord.Score - (minute*60));
                 
                 m_UIMyRecord.text = string.Format(TIME_FORMAT, minute, second);
                 
-                SetStarCount(stageRecord.SuccessRank);
+                SetStarCount(stageRecord.Star);
             }
             else
             {
@@ -178,7 +178,7 @@ public class SelectStageUIController : SlidingPanelUIController
         base.Update();
         
         // stage연관 이미지들을 로딩하고나서~ 로딩이 끝나면
-        if(!m_ObjectInitializer.Enabled)
+        if(!m_ObjectInitializer.Initialized)
         {
             m_ObjectInitializer.UpdatePanel(m_UIPanel.gameObject);
         }
@@ -186,7 +186,7 @@ public class SelectStageUIController : SlidingPanelUIController
         {
             m_ObjectInitializer.UpdateScrollView(m_RecordsScrollView, m_RecordsGrid, m_RecordsScrollPanel);
             
-            m_ClipChecker.m_ScrollPos = m_RecordsScrollView.transform.localPosition;
+            m_ClipChecker.LastPos = m_RecordsScrollView.transform.localPosition;
             
             UpdateClipArea();
         }
@@ -212,7 +212,7 @@ public class SelectStageUIController : SlidingPanelUIController
         
         // The default colors are cached here because activable major-city stages overwrite them
         // with ActiveStageBackgroundColor.
-        m_CachedInBackgroundColor = m_UITicketBackground.m_BackgroundColor;
+        m_CachedInBackgroundColor = m_UITicketBackground.Color;
         m_CachedOutBackgroundColor = m_UIItemBackgroundSprite.color;
         
         m_UITutorialBalloon.SetActive(false);
@@ -232,7 +232,7 @@ public class SelectStageUIController : SlidingPanelUIController
         
         // Side stages share one loaded state, so they are checked with IsSideStageLoaded and not
         // by stage number.
-        if( Model.Instance.MapSetup.IsSideStageNumber(StageNumber) )
+        if( Model.gameData.IsSideStageNumber(StageNumber) )
         {
             m_RequestedFlag = m_LoadingController.IsSideStageLoaded();
         }
@@ -251,7 +251,7 @@ public class SelectStageUIController : SlidingPanelUIController
         SetUIButtonState();
         
         m_UIPlus5SecondsBalloon.SetActive(e.m_bPlus5SecondIsOn);
-        m_UIPlus5SecondsBalloonLabel.text = Model.Instance.L10n.Format(5565379u, 3);
+        m_UIPlus5SecondsBalloonLabel.text = Model.strings.Format(5565379u, 3);
         
         UIELayerManager.SetVisible("SelectStageUI", true);
     }
@@ -275,12 +275,12 @@ public class SelectStageUIController : SlidingPanelUIController
     [Melvezo.Handler("SelectStageUI")]    
     void Handler_SelectStageUI_Layer_Enabled(UIELayerManager.Showed e)
     {        
-        if(e.IsVisible)
+        if(e.Visible)
         {
-            WaterToss.GameData.City city = Model.Instance.MajorCityData.Find( (a) => { return a.StageId == StageNumber; });
+            WaterToss.GameData.City city = Model.gameData.cityList.Find( (a) => { return a.stage == StageNumber && a.isMajorCity; });
             
             // 지도칸도 보여지고있고, 올바른 메이저 시티가 보여지는 조건일때만 메이저도시 연출
-            if(UIELayerManager.GetVisible("Map") && city != null && city.Activable == true)
+            if(UIELayerManager.GetVisible("Map") && city != null && city.hasCostume == true)
             {
                 m_Background.SetActive(false);
                 
@@ -299,7 +299,7 @@ public class SelectStageUIController : SlidingPanelUIController
             SetUIButtonState();            
             
             // 정보 갱신
-            if(Model.Instance.ProfileFBInfo.IsAuthenticated == false)
+            if(Model.userInfo.FacebookLoggedIn == false)
             {
                 InitStageRecordsResources();
             }
@@ -327,7 +327,7 @@ public class SelectStageUIController : SlidingPanelUIController
     {
         // SpendHeart decides whether the game starts; when no heart can be spent the click does
         // nothing, with no sound or vibration.
-        if(Model.Instance.GameInfo.SpendHeart() == false)
+        if(Model.gameInfo.SpendHeart() == false)
             return;
         
         Vibration.Play(6);
@@ -343,16 +343,16 @@ public class SelectStageUIController : SlidingPanelUIController
     [Melvezo.HandlerAttribute("SelectStageUI_Panel/BuyHeart_Button")]
     void Handler_SelectStageUI_Panel_BuyHeartButton(UIEEventDispatcher.Clicked e)
     {   
-        ShopItemInfo shopItem = Model.Instance.ShopInfo.m_HeartItem;
+        ShopItemInfo shopItem = Model.shopInfo.HeartItem;
         
-        if(Model.Instance.ShopInfo.CheckAvailableProduct(shopItem) == false)
+        if(Model.shopInfo.CheckAvailableProduct(shopItem) == false)
             return;
         
         MasterAudio.PlaySound("ButtonPressed");
         
         // 팝업띄우기
         PurchaseItemUIController.RequestOpen open = new PurchaseItemUIController.RequestOpen();
-        open.m_TargetItem = shopItem;
+        open.itemInfo = shopItem;
         
         GameSystem.Dispatch(open);
     }
@@ -371,7 +371,7 @@ public class SelectStageUIController : SlidingPanelUIController
     [Melvezo.HandlerAttribute("SelectStageUI_Panel/ItemAdd_Button")]
     void Handler_SelectStageUI_Panel_ItemButton(UIEEventDispatcher.Clicked e)
     {
-        UIEEventDispatcher button = e.m_Component as UIEEventDispatcher;
+        UIEEventDispatcher button = e.Second as UIEEventDispatcher;
         
         UISelectStageItemCell cell = Melvezo.ComponentExtMethod.FindParentComponent<UISelectStageItemCell>(button);
         
@@ -382,7 +382,7 @@ public class SelectStageUIController : SlidingPanelUIController
         
         // 팝업띄우기
         PurchaseItemUIController.RequestOpen open = new PurchaseItemUIController.RequestOpen();
-        open.m_TargetItem = cell.m_ShopItem;
+        open.itemInfo = cell.itemInfo;
         
         GameSystem.Dispatch(open);
     }
@@ -390,7 +390,7 @@ public class SelectStageUIController : SlidingPanelUIController
     [Melvezo.HandlerAttribute("SelectStageUI_Panel/Toggle_Button")]
     void Handler_SelectStageUI_Panel_ToggleButton(UIEEventDispatcher.StateChanged e)
     {
-        UIEEventDispatcher button = e.m_Component as UIEEventDispatcher;
+        UIEEventDispatcher button = e.Second as UIEEventDispatcher;
         
         UISelectStageItemCell cell = Melvezo.ComponentExtMethod.FindParentComponent<UISelectStageItemCheckCell>(button);
         
@@ -406,7 +406,7 @@ public class SelectStageUIController : SlidingPanelUIController
         
         // Results that arrive after the panel was hidden are dropped, but the loading indicator is
         // always turned off.
-        if(e.IsSuccess == true && m_UIPanel.gameObject.activeSelf == true)
+        if(e.isServerContactSucceeded == true && m_UIPanel.gameObject.activeSelf == true)
         {
             InitStageRecordsResources();
             
@@ -419,9 +419,9 @@ public class SelectStageUIController : SlidingPanelUIController
         if(m_UIPanel.gameObject.activeSelf == false)
             return;
         
-        if(e.IsSuccess)
+        if(e.isServerContactSucceeded)
         {
-            if(e.IsHeartItem)
+            if(e.isHeartItem)
             {
                 SetUIButtonState();
             }
@@ -438,9 +438,9 @@ public class SelectStageUIController : SlidingPanelUIController
         {
             WaterToss.UISelectStageRecordCustomCell cell = m_StageRecordCells[i];
             
-            if(cell.m_RecordInfo.FBUid == e.m_UidPerson.Uid)
+            if(cell.record.Id == e.Person.Id)
             {
-                cell.UpdateLoadedImage(e.m_UidPerson.GetProfileTexture());
+                cell.UpdateLoadedImage(e.Person.GetProfileTexture());
             }
         }
     }
@@ -454,7 +454,7 @@ public class SelectStageUIController : SlidingPanelUIController
     {
         // Reaching the PointBonus score achievement marks the tutorial balloon to show on the next
         // panel slide-in; after that it is cleared so it shows only once.
-        if(e.type == AchievementController.Group.Score && e.metaID == Model.Instance.PointBonus.MetaId)
+        if(e.rewardType == WaterToss.GameData.RewardType.Item && e.rewardId == Model.gameData.itemStarBonus.id)
         {
             m_bScoreAchieved = true;
         }
@@ -476,7 +476,7 @@ public class SelectStageUIController : SlidingPanelUIController
         startPos.y += 80;
         
         TweenMaker.TutorialPointInner(m_UITutorialBalloon, startPos);
-        var tween = TweenMaker.TutorialPointOuter(m_UITutorialBalloon);
+        var tween = TweenMaker.TutorialPointOuter(m_UITutorialBalloon, 3f);
         EventDelegate.Add(tween.onFinished, delegate {m_UITutorialBalloon.SetActive(false);}, true);
         
         m_UITutorialBalloonBackground.alpha = 1f;
@@ -486,20 +486,19 @@ public class SelectStageUIController : SlidingPanelUIController
     {
         base.BeginPanelInnerTween(setEnabled, affect3rdPosition, extraMoveY);
         
-        Model model = Model.Instance;
-        WaterToss.GameData.City city = model.MajorCityData.Find( (a) => { return a.StageId == StageNumber; });
+        WaterToss.GameData.City city = Model.gameData.cityList.Find( (a) => { return a.stage == StageNumber && a.isMajorCity; });
         
         // 컬러를 바꿀지 말지 여부를 정해야함~
-        if(city != null && city.Activable == true)
+        if(city != null && city.hasCostume == true)
         {
             // Activable major-city stages get the red ticket and item backgrounds; all others get
             // back the cached defaults.
-            m_UITicketBackground.m_BackgroundColor = ActiveStageBackgroundColor; 
+            m_UITicketBackground.Color = ActiveStageBackgroundColor; 
             m_UIItemBackgroundSprite.color = ActiveStageBackgroundColor;            
         }
         else
         {
-            m_UITicketBackground.m_BackgroundColor = m_CachedInBackgroundColor; 
+            m_UITicketBackground.Color = m_CachedInBackgroundColor; 
             m_UIItemBackgroundSprite.color = m_CachedOutBackgroundColor;
         }
         
@@ -585,9 +584,9 @@ public class SelectStageUIController : SlidingPanelUIController
     
     protected void InitStageRecordsResources()
     {
-        Dictionary<int, List<StageConciseRecord>> recordsDic = Model.Instance.FBRecords.RecordsDic;
+        Dictionary<int, List<StageConciseRecord>> recordsDic = Model.userInfo.friendsStageClear;
      
-        bool haveMyRecord = Model.Instance.StageRecords.ContainsKey(StageNumber);
+        bool haveMyRecord = Model.gameInfo.clearRecords.ContainsKey(StageNumber);
         bool haveFriendsRecord = recordsDic.ContainsKey(StageNumber);
         
         if(!haveFriendsRecord && !haveMyRecord)
@@ -606,7 +605,7 @@ public class SelectStageUIController : SlidingPanelUIController
         }
         if(haveMyRecord)
         {            
-            StageConciseRecord record = StageConciseRecord.From(Model.Instance.StageRecords[StageNumber]);
+            StageConciseRecord record = StageConciseRecord.From(Model.gameInfo.clearRecords[StageNumber]);
             allData.Add(record);
         }
         
@@ -618,10 +617,10 @@ public class SelectStageUIController : SlidingPanelUIController
         m_ClipChecker = new ClipAreaChecker();
         
         // 리스트 상자
-        m_ClipChecker.m_ScroseView = m_RecordsScrollView;
+        m_ClipChecker.ScrollView = m_RecordsScrollView;
         
         // 스크롤뷰그리드
-        m_ClipChecker.m_TableView = m_RecordsGrid;
+        m_ClipChecker.Grid = m_RecordsGrid;
         
         // 시작 위치 적용(스크롤 초기적용)
         Vector3 scrollPos = m_RecordsScrollView.transform.localPosition;
@@ -629,7 +628,7 @@ public class SelectStageUIController : SlidingPanelUIController
         // the left edge of the view.
         scrollPos.x = -m_RecordsScrollPanel.GetViewSize().x/ 2;
         
-        m_ClipChecker.m_ScrollPos = scrollPos;
+        m_ClipChecker.LastPos = scrollPos;
     }
     
     private void CreateTableViewCellsFromRecordsInfo(List<StageConciseRecord> records)
@@ -641,7 +640,7 @@ public class SelectStageUIController : SlidingPanelUIController
         Transform trs = m_RecordsGrid.transform;
         
         // 오름차순 정렬
-        records.Sort((x, y) => x.Rank.CompareTo(y.Rank));
+        records.Sort((x, y) => x.Score.CompareTo(y.Score));
         
         // At most five cells are made, ranked 1..5 by list position and not by the stored Rank
         // value. The four-digit suffix keeps the grid's name-sorted order the same as rank order,
@@ -666,8 +665,8 @@ public class SelectStageUIController : SlidingPanelUIController
             
             crr.gameObject.SetActive(true);
             
-            crr.m_RecordInfo = records[i];
-            crr.m_Rank = i + 1;
+            crr.record = records[i];
+            crr.rank = i + 1;
             crr.transform.name += string.Format("{0:0000}", i);
             
             m_StageRecordCells.Add(crr);
@@ -696,8 +695,8 @@ public class SelectStageUIController : SlidingPanelUIController
     
     private void LoadStageRecords()
     {        
-        bool haveFriends = Model.Instance.FBRecords.Friends.Count > 0;
-        bool haveMyRecord = Model.Instance.StageRecords.ContainsKey(StageNumber);
+        bool haveFriends = Model.userInfo.ActiveFriends.Count > 0;
+        bool haveMyRecord = Model.gameInfo.clearRecords.ContainsKey(StageNumber);
         
         // With no friends and no record of one's own there is nothing to query, so the empty label
         // shows and no loading indicator appears.
@@ -711,13 +710,13 @@ public class SelectStageUIController : SlidingPanelUIController
         ShowNoHaveLabel(false);
         m_UIStageRecordIndic.SetActive(true);
         
-        List<string> friendUids = Model.Instance.FBRecords.Friends.Select(b => b.Uid).ToList();
+        List<string> friendUids = Model.userInfo.ActiveFriends.Select(b => b.FacebookId).ToList();
         // When no friend uids remain, a successful GetStageRecords is dispatched locally so that
         // the same handler builds the list from the local record alone.
         if (friendUids.Count <= 0)
         {
             ParseController.GetStageRecords invalidParseMsg = new ParseController.GetStageRecords();
-            invalidParseMsg.IsSuccess = true;
+            invalidParseMsg.isServerContactSucceeded = true;
             
             GameSystem.Dispatch(invalidParseMsg);
         }
@@ -735,67 +734,62 @@ public class SelectStageUIController : SlidingPanelUIController
     private void UpdateItemInfoes()
     {
         // 현재스테이지에 등장하는 아이템은 아이템이 없으면 치명적인 상태다.!
-        if(Model.Instance.ShopInfo.m_Items == null)
+        if(Model.shopInfo.items.Count == 0)
         {
             for(int i =0 ; i < m_ItemCells.Count; i++)
             {    
                 UISelectStageItemCell cell = m_ItemCells[i];
                 
-                cell.m_bInvalid = true;
+                cell.UseIsLocked = true;
             }
             
             return;
         }        
-        
-        List<ShopItemInfo> itemInfos = Model.Instance.ShopInfo.m_Items;
         
         for(int i =0; i < m_ItemCells.Count; i++)
         {
             UISelectStageItemCell cell = m_ItemCells[i];
             WaterToss.GameData.Item item = null;
             
-            switch(cell.m_ItemType)
+            switch(cell.type)
             {
-            case GameItemType.Magnet: item = Model.Instance.Magnet; break;
-            case GameItemType.Vortex: item = Model.Instance.Vortex; break;
-            case GameItemType.TimeBonus: item = Model.Instance.TimeBonus; break;
-            case GameItemType.PointBonus: item = Model.Instance.PointBonus; break;                
+            case GameItemType.Magnet: item = Model.gameData.itemMagnet; break;
+            case GameItemType.Vortex: item = Model.gameData.itemVortex; break;
+            case GameItemType.TimeBonus: item = Model.gameData.itemTime; break;
+            case GameItemType.PointBonus: item = Model.gameData.itemStarBonus; break;                
             }
             
             if(item == null)
             {
-                cell.m_bInvalid = true;
+                cell.UseIsLocked = true;
                 continue;
             }
             
             // If an unlimited version of the item is held, its metadata is used to find the shop
             // entry and the count.
-            WaterToss.GameData.Item unlimitedItem = Model.Instance.GameInfo.GetUnlimitedItem(item);
+            WaterToss.GameData.Item unlimitedItem = Model.gameInfo.GetUnlimitedItem(item);
             
             if(unlimitedItem != null)
             {
                 item = unlimitedItem;
             }                
             
-            ShopItemInfo itemInfo = itemInfos.Find((a) =>
-                                                   {
-                return a.MetaId == item.MetaId;
-            });
+            ShopItemInfo itemInfo = Model.shopInfo.FindByType(item.nameForServer);
             
             // 이런 경우가 있어서는 안된다.
             if(itemInfo == null)
             {
-                cell.m_bInvalid = true;
+                cell.UseIsLocked = true;
                 continue;
             }                
             
             // 아이템 겟
-            cell.m_ShopItem = itemInfo;
-            cell.m_Item = item;
+            cell.itemInfo = itemInfo;
+            cell.inventoryItem = item;
             // A cell is valid only when its item is unlocked; when no shop entry or item is found,
             // it stays invalid.
-            cell.m_bInvalid = !Model.Instance.GameInfo.IsItemUnlocked(item);            
-            cell.SetItemCount(Model.Instance.GameInfo.GetItemCount(item));
+            cell.UseIsLocked = !Model.gameInfo.IsItemUnlocked(item);            
+            cell.ItemCount = Model.gameInfo.GetItemCount(item);
         }
     }
     
@@ -812,12 +806,12 @@ public class SelectStageUIController : SlidingPanelUIController
         
         // Outside game mode the fade is reserved for one second later and the map buttons are
         // locked meanwhile; in game mode both fades are dispatched at once and nothing is locked.
-        if(m_ModeController.ModeState != ModeController.State.Game)
+        if(!m_ModeController.CurrentState.Equals(ModeController.State.Game))
         {
-            GameSystem.Dispatch(new TransitionController.TriviaFadeInOutRequest(){m_Duration = 1.2f, m_TriviaStageID = StageNumber});
+            GameSystem.Dispatch(new TransitionController.TriviaFadeInOutRequest(){FadeTime = 1.2f, TableKey = StageNumber});
             
             TransitionController.FadeInOutRequest fadeEffect = new TransitionController.FadeInOutRequest();
-            fadeEffect.m_FadeDuration = 1.2f;
+            fadeEffect.FadeTime = 1.2f;
             
             GameSystem.ReserveDispatch(1f, fadeEffect);
             
@@ -825,12 +819,12 @@ public class SelectStageUIController : SlidingPanelUIController
             
             // The map stage buttons unlock after the reserved fade has ended plus a margin: 1s
             // delay + 1.2s fade + 0.5s = 2.7s after the start.
-            m_MapStageLockButton.Unlock(1f + fadeEffect.m_FadeDuration + 0.5f, "Game Start");
+            m_MapStageLockButton.Unlock(1f + fadeEffect.FadeTime + 0.5f, "Game Start");
         }
         else
         {
-            GameSystem.Dispatch(new TransitionController.TriviaFadeInOutRequest(){m_Duration = 1.2f, m_TriviaStageID = StageNumber});
-            GameSystem.Dispatch(new TransitionController.FadeInOutRequest(){m_FadeDuration = 1.2f});                         
+            GameSystem.Dispatch(new TransitionController.TriviaFadeInOutRequest(){FadeTime = 1.2f, TableKey = StageNumber});
+            GameSystem.Dispatch(new TransitionController.FadeInOutRequest(){FadeTime = 1.2f});                         
         }
         
         PrepareStartStage select = new PrepareStartStage();
@@ -865,7 +859,7 @@ public class SelectStageUIController : SlidingPanelUIController
     
     private void SetUIButtonState()
     {
-        bool haveHeart = Model.Instance.GameInfo.HeartCount > 0;
+        bool haveHeart = Model.gameInfo.heartAmount > 0;
         
         // The start and buy-heart buttons appear only once the stage has loaded, and exactly one
         // of them then shows, depending on whether at least one heart is left; until then only the
@@ -880,13 +874,13 @@ public class SelectStageUIController : SlidingPanelUIController
         {
             // Only Normal, Major and Pinball kinds set the start label; for any other kind the
             // label keeps its previous text.
-            if(a.m_Setup.Kind == MapStageSetup.StageKind.Normal || a.m_Setup.Kind == MapStageSetup.StageKind.Major)
+            if(a.stageSetup.stageKind == MapStageSetup.StageKind.Normal || a.stageSetup.stageKind == MapStageSetup.StageKind.Major)
             {
-                m_UIStartGameLabel.text = Model.Instance.L10n.Format(2001593419u);
+                m_UIStartGameLabel.text = Model.strings.Format(2001593419u);
             }
-            else if(a.m_Setup.Kind == MapStageSetup.StageKind.Pinball)
+            else if(a.stageSetup.stageKind == MapStageSetup.StageKind.Pinball)
             {
-                m_UIStartGameLabel.text = Model.Instance.L10n.Format(2062775928u);
+                m_UIStartGameLabel.text = Model.strings.Format(2062775928u);
             }
                   
             Bounds textSize = m_UIStartGameLabel.CalculateBounds();
@@ -1011,8 +1005,8 @@ public class SelectStageUIController : SlidingPanelUIController
             UISelectStageItemCheckCell cell = element as UISelectStageItemCheckCell;
             if(cell != null)
             {
-                if(cell.m_UIToggleButton.Checked)
-                    checkedItems.Add(cell.m_ItemType);
+                if(cell.useCheck.value)
+                    checkedItems.Add(cell.type);
             }
         }
         

@@ -112,7 +112,7 @@ public class SendTicketUIController : SlidingPanelUIController
         }
         else
         {
-            if (!_objectsInitializer.isInitReady)
+            if (!_objectsInitializer.Initialized)
             {
                 _objectsInitializer.UpdatePanel(_panel.gameObject);
                 return;
@@ -225,11 +225,11 @@ public class SendTicketUIController : SlidingPanelUIController
         ReadOnlyCollection<string> heartsData;
         if (mCurrentType == Type.Heart)
         {
-            heartsData = _delayedRequestController.requestedRelatedFriends;
+            heartsData = _delayedRequestController.PendingHearts;
         }
         else
         {
-            heartsData = _delayedRequestController.requestedRelatedFriends;
+            heartsData = _delayedRequestController.PendingHearts;
         }
 
         _sendTicketScrollView.SetData(items, heartsData, mCurrentType, _permitsData);
@@ -256,12 +256,12 @@ public class SendTicketUIController : SlidingPanelUIController
     /// </summary>
     bool CheckLoggedIn()
     {
-        if (!Model.social.isLoggedIn)
+        if (!Model.userInfo.IsOnline)
         {
             GameSystem.Dispatch(new PopupController.NotLoggedIn());
         }
 
-        return Model.social.isLoggedIn;
+        return Model.userInfo.IsOnline;
     }
     #endregion
 
@@ -286,19 +286,19 @@ public class SendTicketUIController : SlidingPanelUIController
 
     void SetMyFriendCode()
     {
-        if (Model.social.isMe == null)
+        if (Model.userInfo.Profile == null)
         {
             _myFriendCodeLabel.text = "---,---,---";
             return;
         }
 
-        if (string.IsNullOrEmpty(Model.social.isMe.customKey))
+        if (string.IsNullOrEmpty(Model.userInfo.Profile.usrId))
         {
             _myFriendCodeLabel.text = "---,---,---";
             return;
         }
 
-        string code = Model.social.isMe.customKey;
+        string code = Model.userInfo.Profile.usrId;
         // Commas are inserted from the right end first. Inserting at 3 first would shift the later
         // position by one. A nine-character key "123456789" becomes "123,456,789". A key shorter
         // than six characters makes Insert throw.
@@ -321,7 +321,7 @@ public class SendTicketUIController : SlidingPanelUIController
 
     void SetMyNickname()
     {
-        if (Model.social.isMe == null)
+        if (Model.userInfo.Profile == null)
         {
             _changeNicknameInput.value = string.Empty;
             return;
@@ -329,26 +329,26 @@ public class SendTicketUIController : SlidingPanelUIController
 
         // The nickname field is left blank only when the player is logged out and has no custom
         // name.
-        if (Model.social.isMe.hasCustomName == false && Model.social.isLoggedIn == false)
+        if (Model.userInfo.Profile.hasNickName == false && Model.userInfo.IsOnline == false)
         {
             _changeNicknameInput.value = string.Empty;
             return;
         }
         else
         {
-            _changeNicknameInput.value = Model.social.isMe.nickname;
+            _changeNicknameInput.value = Model.userInfo.Profile.nickName;
         }
     }
 
     private void SetFriendsList()
     {
-        if (Model.social.isMe == null)
+        if (Model.userInfo.Profile == null)
         {
             return;
         }
 
         // Friends already queued for removal are left out, so they don't appear as cells.
-        var relatedFriends = _delayedRequestController.ExcludeWillBeRemoved(Model.social.relatedFriends);
+        var relatedFriends = _delayedRequestController.ExcludeWillBeRemoved(Model.userInfo.ActiveFriends);
 
         UpdateScrollItems(relatedFriends);
         _objectsInitializer.InitReady(
@@ -358,7 +358,7 @@ public class SendTicketUIController : SlidingPanelUIController
         // A logged-in player without a custom name is prompted to set one. Closing that popup
         // other than with its close button also closes this panel, as handled in
         // Handler_PopupController_ClosePopupMessage.
-        if(Model.social.isMe.hasCustomName == false && Model.social.isLoggedIn)
+        if(Model.userInfo.Profile.hasNickName == false && Model.userInfo.IsOnline)
         {
             var message = new SetMyNamePopup();
             GameSystem.Dispatch(message, "SetMyNamePopup", this);
@@ -389,7 +389,7 @@ public class SendTicketUIController : SlidingPanelUIController
     [Handler("SendTicketUI")]
     void Handler_TicketUI_Layer_Enable(UIELayerManager.Showing message)
     {
-        if (message.visible)
+        if (message.Visible)
         {
             BeginPanelInnerTween_SendTicket();
         }
@@ -407,7 +407,7 @@ public class SendTicketUIController : SlidingPanelUIController
     [Handler("SendTicketUI")]
     void Handler_TicketUI_Layer_Enabled(UIELayerManager.Showed message)
     {
-        if (message.visible)
+        if (message.Visible)
         {
             SetMyNickname();
             SetFriendsList();
@@ -416,10 +416,10 @@ public class SendTicketUIController : SlidingPanelUIController
 
             // A status refresh runs only when the model allows a manual refresh; this throttles
             // server queries on every open.
-            if (Model.status.CanRefreshStatusManually())
+            if (Model.serverInfo.CanRefreshStatusManually())
             {
-                var job = Cloud.QueryStatusEx.CallAsync(Model.social.objectId, null, null);
-                job.argument.senderName = "SendTicketUI";
+                var job = Cloud.QueryStatusEx.CallAsync(Model.userInfo.ActiveFriends.Select(friend => friend.Id).ToList());
+                job.handler = "SendTicketUI";
             }
         }
     }
@@ -437,10 +437,10 @@ public class SendTicketUIController : SlidingPanelUIController
         // The share text splits friendCode into three fixed blocks of three. This needs at least
         // nine characters or Substring throws. isMe is dereferenced without the null check used
         // elsewhere.
-        string str_0 = Model.social.friendCode.Substring(0, 3);
-        string str_1 = Model.social.friendCode.Substring(3, 3);
-        string str_2 = Model.social.friendCode.Substring(6, 3);
-        string caption = Model.strings.Format(2390849998u, Model.social.isMe.nickname, str_0, str_1, str_2, Model.social.friendCode);
+        string str_0 = Model.userInfo.Profile.usrId.Substring(0, 3);
+        string str_1 = Model.userInfo.Profile.usrId.Substring(3, 3);
+        string str_2 = Model.userInfo.Profile.usrId.Substring(6, 3);
+        string caption = Model.strings.Format(2390849998u, Model.userInfo.Profile.nickName, str_0, str_1, str_2, Model.userInfo.Profile.usrId);
         NativeCall.Share(Model.strings.Format(3125318454u), Model.strings.Format(2347912760u), caption);
 
         GameSystem.Dispatch(new Shared());
@@ -455,7 +455,7 @@ public class SendTicketUIController : SlidingPanelUIController
         }
         MasterAudio.PlaySound("ButtonPressed");
 
-        var trans = message.sender as UIEEventDispatcher;
+        var trans = message.Second as UIEEventDispatcher;
         if (trans == null)
         {
             return;
@@ -467,21 +467,21 @@ public class SendTicketUIController : SlidingPanelUIController
             return;
         }
 
-        var sentTime = Model.social.GetHeartSentTime(cell.scrollItem.data);
+        var sentTime = Model.userInfo.GetHeartSentTime(cell.person.Id);
 
         if (sentTime.HasValue)
         { 
             // Cooldown check: whole minutes elapsed since the last heart to this friend are
-            // compared with Model.status.LimitMinutes. The cast truncates toward zero, so 29.9
-            // minutes counts as 29.
+            // compared with Model.serverInfo.HeartSendLimitMinutes. The cast truncates toward zero,
+            // so 29.9 minutes counts as 29.
             var timespan = DateTime.UtcNow.Subtract(sentTime.Value);
             int leftTime = (int)timespan.TotalMinutes;
 
-            if (leftTime < Model.status.LimitMinutes)
+            if (leftTime < Model.serverInfo.HeartSendLimitMinutes)
             {
-                // Minutes still to wait before another heart can go. Example: with LimitMinutes 60
+                // Minutes still to wait before another heart can go. Example: with HeartSendLimitMinutes 60
                 // and 25 minutes elapsed, the popup reports 35.
-                int delayLeftTime = Model.status.LimitMinutes - leftTime;
+                int delayLeftTime = Model.serverInfo.HeartSendLimitMinutes - leftTime;
                 var message2 = new IsNotValidGiveTimePopup() { leftTime = delayLeftTime };
                 GameSystem.Dispatch(message2);
             }
@@ -489,14 +489,14 @@ public class SendTicketUIController : SlidingPanelUIController
             {
                 MasterAudio.PlaySound("Stage_Stamp", 1.0f, null, 0.2f);
                 cell.PlayStampTween();
-                _delayedRequestController.AddHearts(cell.scrollItem.data);
+                _delayedRequestController.AddHearts(cell.person.Id);
             }
         }
         else
         {
             MasterAudio.PlaySound("Stage_Stamp", 1.0f, null, 0.2f);
             cell.PlayStampTween();
-            _delayedRequestController.AddHearts(cell.scrollItem.data);
+            _delayedRequestController.AddHearts(cell.person.Id);
         }
     }
 
@@ -510,14 +510,14 @@ public class SendTicketUIController : SlidingPanelUIController
 
         MasterAudio.PlaySound("ButtonPressed");
 
-        var trans = message.sender as UIEEventDispatcher;
+        var trans = message.Second as UIEEventDispatcher;
         if (trans == null)
         {
             return;
         }
 
         var cell = trans.transform.parent.GetComponent<UISendTicketListCustomCell>();
-        if (cell == null || cell.scrollItem == null)
+        if (cell == null || cell.person == null)
         {
             return;
         }
@@ -531,8 +531,8 @@ public class SendTicketUIController : SlidingPanelUIController
 
         // AddIfNotExist keeps a friend from being listed twice when the request button is pressed
         // more than once.
-        _permitsData.AddIfNotExist(cell.scrollItem.data);
-        _delayedRequestController.AddPermits(cell.scrollItem.data);
+        _permitsData.AddIfNotExist(cell.person.Id);
+        _delayedRequestController.AddPermits(cell.person.Id);
 
         MasterAudio.PlaySound("Stage_Stamp", 1.0f, null, 0.2f);
         cell.PlayStampTween();
@@ -549,16 +549,16 @@ public class SendTicketUIController : SlidingPanelUIController
     [Handler]
     void Handler_SendTicketUI_CustomCell_DownloadImage(Person.ProfileLoaded message)
     {
-        var items = _sendTicketScrollView.items;
+        var items = _sendTicketScrollView.Items;
         for(int i = 0; i < items.Count; ++i)
         {
             var sendTicketData = items[i] as UISendTicketScrollView.ScrollItem;
             // The profile image is applied only to items that currently have a cell; recycled-out
             // items get it when a cell is bound later.
-            if(sendTicketData.data == message.owner && sendTicketData.cell != null)
+            if(sendTicketData.friend == message.Person && sendTicketData.CellCustomComponent != null)
             {
-                var sendTicketCustomCell = sendTicketData.cell as UISendTicketListCustomCell;
-                sendTicketCustomCell.UpdateLoadedImage(message.owner.GetProfileTexture());
+                var sendTicketCustomCell = sendTicketData.CellCustomComponent as UISendTicketListCustomCell;
+                sendTicketCustomCell.UpdateLoadedImage(message.Person.GetProfileTexture());
             }
         }
     }
@@ -566,16 +566,16 @@ public class SendTicketUIController : SlidingPanelUIController
     [Handler]
     void Handler_ParseController_SentHeart(ParseController.HeartSent message)
     {
-        var items = _sendTicketScrollView.items;
+        var items = _sendTicketScrollView.Items;
         for (int i = 0; i < items.Count; ++i)
         {
             var sendTicketData = items[i] as UISendTicketScrollView.ScrollItem;
             // Only the first matching cell is updated, because the loop breaks after a match. On
             // failure the cell's send button comes back so the player can retry.
-            if (sendTicketData.data == message.objectId && sendTicketData.cell != null)
+            if (sendTicketData.friend == message.receiver && sendTicketData.CellCustomComponent != null)
             {
-                var sendTicketCustomCell = sendTicketData.cell as UISendTicketListCustomCell;
-                if (message.success)
+                var sendTicketCustomCell = sendTicketData.CellCustomComponent as UISendTicketListCustomCell;
+                if (message.isServerContactSucceeded)
                 {
                     MasterAudio.PlaySound("Stage_Stamp", 1.0f, null, 0.2f);
                     sendTicketCustomCell.PlayStampTween();
@@ -609,7 +609,7 @@ public class SendTicketUIController : SlidingPanelUIController
         }
 
         // An empty or unchanged nickname is not sent. The field is just restored.
-        if (string.IsNullOrEmpty(message.value) || message.value.Equals(Model.social.isMe.nickname))
+        if (string.IsNullOrEmpty(message.Text) || message.Text.Equals(Model.userInfo.Profile.nickName))
         {
             SetMyNickname();
             return;
@@ -617,7 +617,7 @@ public class SendTicketUIController : SlidingPanelUIController
 
         var queryChangeNickname = new ParseController.RequestQueryChangeNickname()
         {
-            nickname = message.value,
+            nickname = message.Text,
         };
 
         GameSystem.Dispatch(queryChangeNickname);
@@ -637,11 +637,11 @@ public class SendTicketUIController : SlidingPanelUIController
         _systemMessageController.ShowWaitingIndicator(false);
         // A success needs both a transport success and a non-negative result code. In every case
         // the input field is reset from the model.
-        if (message.responseSucceeded && message.resultCode >= 0)
+        if (!message.exception && message.code >= 0)
         {
             GameSystem.Dispatch(new PopupController.ClosePopupFromOutside()
             {
-                afterMessage = true
+                Accepted = true
             });
         }
         // Puts the input field back to the stored nickname, whether the change was accepted or
@@ -652,7 +652,7 @@ public class SendTicketUIController : SlidingPanelUIController
     [Handler("SetMyNamePopup")]
     void Handler_PopupController_ClosePopupMessage(PopupController.ClosedPopupMessage message)
     {
-        if (!message.useClosedBtn)
+        if (!message.Accepted)
         {
             ClosePanel();
         }
@@ -663,7 +663,7 @@ public class SendTicketUIController : SlidingPanelUIController
     {
         var queryChangeNickname = new ParseController.RequestQueryChangeNickname()
         {
-            nickname = message.inputStr,
+            nickname = message.Text,
         };
 
         GameSystem.Dispatch(queryChangeNickname, "SendTicketUIController", this);
@@ -678,19 +678,19 @@ public class SendTicketUIController : SlidingPanelUIController
     [Melvezo.Handler(HandlerPriority.Early)]
     void Handler_DelayedRequestController_RequestRelatedFriends(DelayedRequestController.RequestRelatedFriends message)
     {
-        _addFriend_Button.isEnabled = false;
+        _addFriend_Button.enabled = false;
     }
 
     [Melvezo.Handler(HandlerPriority.Early)]
     void Handler_DelayedRequestController_RequestRelatedFriends(DelayedRequestController.RequestPermits message)
     {
-        _addFriend_Button.isEnabled = false;
+        _addFriend_Button.enabled = false;
     }
 
     [Melvezo.Handler]
     void Handler_DelayedRequestController_Release(DelayedRequestController.CompletedAll message)
     {
-        _addFriend_Button.isEnabled = true;
+        _addFriend_Button.enabled = true;
     }
     #endregion
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Melvezo;
-using WaterToss.Model;
+using WaterToss;
 using System.Text;
 
 public class SettingUIController : SlidingPanelUIController
@@ -120,7 +120,7 @@ public class SettingUIController : SlidingPanelUIController
 	{
 		base.Update();
 
-		if (!m_UIObjectsInitializer.IsDone)
+		if (!m_UIObjectsInitializer.Initialized)
 		{
 			// Runs every frame until the initializer reports done, then stops touching the panel.
 			m_UIObjectsInitializer.UpdatePanel(m_SettingUI_Panel.cachedGameObject);
@@ -139,8 +139,8 @@ public class SettingUIController : SlidingPanelUIController
 
 		// Audio is applied from stored values at registration so mute state is correct before the
 		// panel is ever opened.
-		SetBGM(PlayerData.Instance.IsBGM, true);
-		SetEffect(PlayerData.Instance.IsEffect);
+		SetBGM(Model.optionInfo.bgm, true);
+		SetEffect(Model.optionInfo.effect);
 
 		if (LocaleConfig.IsKoreaServiceBuild)
 		{
@@ -156,7 +156,7 @@ public class SettingUIController : SlidingPanelUIController
 	{
 		// Closing is refused while the account deletion screen is visible, so settings are not
 		// saved or the panel dismissed underneath it.
-		if (UIELayerManager.GetVisible(SceneNames.AccountDropUI) == true)
+		if (UIELayerManager.GetVisible("AccountDropUI") == true)
 		{
 			return false;
 		}
@@ -168,18 +168,18 @@ public class SettingUIController : SlidingPanelUIController
 			return false;
 		}
 
-		PlayerData.Instance.IsBGM = m_BGM_Checkbox.value;
-		PlayerData.Instance.IsEffect = m_Effect_Checkbox.value;
+		Model.optionInfo.bgm = m_BGM_Checkbox.value;
+		Model.optionInfo.effect = m_Effect_Checkbox.value;
 		// Without vibration support the checkbox is forced off by DisableVibrate, so the stored
 		// vibration value is kept instead of being overwritten with false.
 		if (SystemInfo.supportsVibration == true)
 		{
-			PlayerData.Instance.IsVibration = m_Vibrate_Checkbox.value;
+			Model.optionInfo.vibration = m_Vibrate_Checkbox.value;
 		}
-		PlayerData.Instance.IsPushMessage = m_PushMessage_Checkbox.value;
+		Model.optionInfo.pushMessage = m_PushMessage_Checkbox.value;
 		// Save is requested once, after all four values are copied, so one save covers every
 		// change made while the panel was open.
-		GameSystem.Instance.Dispatch(new StorageController.RequestSave());
+		GameSystem.Dispatch(new StorageController.RequestSave());
 		return true;
 	}
 
@@ -204,15 +204,15 @@ public class SettingUIController : SlidingPanelUIController
 	private void InitTab1Objects()
 	{
 		// BGM 여부
-		m_BGM_Checkbox.value = PlayerData.Instance.IsBGM;
+		m_BGM_Checkbox.value = Model.optionInfo.bgm;
 
 		// Effect 여부
-		m_Effect_Checkbox.value = PlayerData.Instance.IsEffect;
+		m_Effect_Checkbox.value = Model.optionInfo.effect;
 
 		// Vibrate 여부
 		if (SystemInfo.supportsVibration == true)
 		{
-			m_Vibrate_Checkbox.value = PlayerData.Instance.IsVibration;
+			m_Vibrate_Checkbox.value = Model.optionInfo.vibration;
 		}
 		else
 		{
@@ -220,7 +220,7 @@ public class SettingUIController : SlidingPanelUIController
 		}
 
 		// Push Message 여부
-		m_PushMessage_Checkbox.value = PlayerData.Instance.IsPushMessage;
+		m_PushMessage_Checkbox.value = Model.optionInfo.pushMessage;
 
 		// 쿠폰 입력 필드 초기화
 		m_Coupon_Input.text = string.Empty;
@@ -236,7 +236,7 @@ public class SettingUIController : SlidingPanelUIController
 	{
 		// 3. ETC
 		// 3-2. 앱 버전 표시
-		m_AppVersion_Label.text = GameSystem.Instance.Config.GetOrDefault("Version");
+		m_AppVersion_Label.text = GameSystem.config["Version"];
 
 		// 3-4. Game Center
 		if (LocaleConfig.IsNXLiveServiceBuild && LocaleConfig.IsGlobalServiceBuild)
@@ -244,8 +244,8 @@ public class SettingUIController : SlidingPanelUIController
 			// Both buttons take the authentication state directly, matching the GameCenterLogged
 			// handler, which also sets them to true.
 			bool isAuthenticated = Social.localUser.authenticated;
-			m_EN_Achievements_Button.IsDeactivated = isAuthenticated;
-			m_EN_Leaderboards_Button.IsDeactivated = isAuthenticated;
+			m_EN_Achievements_Button.enabled = isAuthenticated;
+			m_EN_Leaderboards_Button.enabled = isAuthenticated;
 		}
 	}
 
@@ -285,21 +285,21 @@ public class SettingUIController : SlidingPanelUIController
 
     private void RefreshSNSLabels()
     {
-		string str = GameSystem.Instance.Localization.Format(2470559180, 1500);
+		string str = Model.strings.Format(2470559180, 1500);
 
 		// A missing player and an unlinked account show the same text; the Facebook name is read
 		// only when MyPlayer exists and is linked.
-		if (PlayersTable.Instance.MyPlayer == null)
+		if (Model.userInfo.Profile == null)
 		{
 			m_Facebook_Label.text = str;
 		}
-		else if (PlayersTable.Instance.MyPlayer.IsLinkedFacebook == false)
+		else if (string.IsNullOrEmpty(Model.userInfo.Profile.facebookId))
 		{
 			m_Facebook_Label.text = str;
 		}
 		else
 		{
-			m_Facebook_Label.text = PlayersTable.Instance.MyPlayer.FacebookName;
+			m_Facebook_Label.text = Model.userInfo.FacebookUserName;
 		}
 
 		// Google Play and Twitter always show the same placeholder text, whatever the link state.
@@ -337,7 +337,7 @@ public class SettingUIController : SlidingPanelUIController
 		bool active = LocaleConfig.IsGlobalServiceBuild;
 
 		// GameCenter
-		bool debugMenu = GameSystem.Instance.Config.GetBool("DebugMenu");
+		bool debugMenu = GameSystem.config.GetBool("DebugMenu");
 
 		m_GameCenter.SetActive(active);
 		if (!active)
@@ -363,7 +363,7 @@ public class SettingUIController : SlidingPanelUIController
 	{
 		if (message.Visible == true)
 		{
-			// Controls are reloaded from PlayerData on every show, discarding unsaved toggle
+			// Controls are reloaded from the saved options on every show, discarding unsaved toggle
 			// changes from a previous opening.
 			this.InitObjects();
 			this.BeginPanelInnerTween(true, true);
@@ -397,39 +397,39 @@ public class SettingUIController : SlidingPanelUIController
 	[Handler("SettingUI_Panel/BGM_Checkbox")]
 	private void Handler_SettingUI_Panel_BGM_CheckBox(UIEEventDispatcher.StateChanged message)
 	{
-		this.SetBGM(message.State, false);
+		this.SetBGM(message.Value, false);
 	}
 
 	[Handler("SettingUI_Panel/Effect_Checkbox")]
 	private void Handler_SettingUI_Panel_Effect_CheckBox(UIEEventDispatcher.StateChanged message)
 	{
-		this.SetEffect(message.State);
+		this.SetEffect(message.Value);
 	}
 
 	[Handler("SettingUI_Panel/ResetData_Button")]
 	private void Handler_SettingUI_Panel_ResetDataButton(UIEEventDispatcher.Clicked message)
 	{
-		if (PlayersTable.Instance.IsLogin == true)
+		if (Model.userInfo.LoginState == UserInfo.Login.Success)
 		{
-			GameSystem.Instance.Dispatch(new AskDropOutAccountPopup(), "SettingUI_Panel/AskDropOutAccountPopup", this);
+			GameSystem.Dispatch(new AskDropOutAccountPopup(), "SettingUI_Panel/AskDropOutAccountPopup", this);
 		}
 		else
 		{
-			GameSystem.Instance.Dispatch(new PopupController.NotLoggedIn());
+			GameSystem.Dispatch(new PopupController.NotLoggedIn());
 		}
 	}
 
 	[Handler("SettingUI_Panel/AskDropOutAccountPopup")]
 	private void Handler_SettingUI_Panel_AskDropOutAccountPopup(PopupController.ClosedPopupMessage message)
 	{
-		if (message.IsYes == false)
+		if (message.Accepted == false)
 			return;
 
 		// 계정 탈퇴창을 로딩
 		if (m_LoadingController.IsLoadCompleted_AccountDrop == true)
 		{
 			// 이미 로딩 됐으면 바로 열어주자
-			UIELayerManager.SetVisible(SceneNames.AccountDropUI, true);
+			UIELayerManager.SetVisible("AccountDropUI", true);
 		}
 		else
 		{
@@ -446,7 +446,7 @@ public class SettingUIController : SlidingPanelUIController
 		// visible.
 		m_SystemMessageController.ShowWaitingIndicator(false, false);
 
-		UIELayerManager.SetVisible(SceneNames.AccountDropUI, true);
+		UIELayerManager.SetVisible("AccountDropUI", true);
 	}
 
 	[Handler("AccountDeletedPopup")]
@@ -463,7 +463,7 @@ public class SettingUIController : SlidingPanelUIController
 		if (this.m_SettingUI_Panel.cachedGameObject.activeSelf == false)
 			return;
 
-		if (message.IsLinkSucceeded == false)
+		if (message.isServerContactSucceeded == false)
 			return;
 
 		this.RefreshSNSLabels();
@@ -472,7 +472,7 @@ public class SettingUIController : SlidingPanelUIController
 	[Handler("SettingUI_Panel/RegisterCoupon_Button")]
 	private void Handler_SettingUI_Panel_RegisterCoupon(UIEEventDispatcher.Clicked message)
 	{
-		GameSystem.Instance.Dispatch(new InvalidCoupon());
+		GameSystem.Dispatch(new InvalidCoupon());
 	}
 
 	[Handler]
@@ -488,7 +488,7 @@ public class SettingUIController : SlidingPanelUIController
 	{
 		MasterAudio.PlaySound("ButtonPressed");
 
-		Application.OpenURL(GameSystem.Instance.Localization.Format(4237212252));
+		Application.OpenURL(Model.strings.Format(4237212252));
 	}
 
 	[Handler("SettingUI_Panel/PrivatePolicy_Button")]
@@ -496,7 +496,7 @@ public class SettingUIController : SlidingPanelUIController
 	{
 		MasterAudio.PlaySound("ButtonPressed");
 
-		Application.OpenURL(GameSystem.Instance.Localization.Format(3134699273));
+		Application.OpenURL(Model.strings.Format(3134699273));
 	}
 
 	[Handler("SettingUI_Panel/Notice_Button")]
@@ -504,11 +504,11 @@ public class SettingUIController : SlidingPanelUIController
 	{
 		MasterAudio.PlaySound("ButtonPressed");
 
-		Application.OpenURL(GameSystem.Instance.Localization.Format(12004889));
+		Application.OpenURL(Model.strings.Format(12004889));
 
 		// With "DebugMenu" set, the notice button also refreshes the referral code after opening
 		// the page.
-		if (GameSystem.Instance.Config.GetBool("DebugMenu") == true)
+		if (GameSystem.config.GetBool("DebugMenu") == true)
 		{
 			// 추천인 코드 갱신
 			Cloud.IntroduceFriends.CallAsync();
@@ -520,9 +520,9 @@ public class SettingUIController : SlidingPanelUIController
 	{
 		MasterAudio.PlaySound("ButtonPressed");
 
-		Application.OpenURL(GameSystem.Instance.Localization.Format(893560130));
+		Application.OpenURL(Model.strings.Format(893560130));
 
-		if (GameSystem.Instance.Config.GetBool("DebugMenu") == true)
+		if (GameSystem.config.GetBool("DebugMenu") == true)
 		{
 			// 친구 많이 붙여넣기
 			Cloud.Dev_AddManyFriends.CallAsync();
@@ -532,10 +532,10 @@ public class SettingUIController : SlidingPanelUIController
 	[Handler]
 	public void Handler_Dev_AddManyFriends_Respose(Cloud.Dev_AddManyFriends.Respose message)
 	{
-		if (message.IsSucceeded == true && message.Result >= 0)
+		if (!message.exception && message.code >= 0)
 		{
 			// 서버 값으로 갱신
-			PlayersTable.Instance.MyPlayer.Guid = message.Guid;
+			Model.userInfo.Profile.friendList = message.friends;
 		}
 	}
 
@@ -549,17 +549,17 @@ public class SettingUIController : SlidingPanelUIController
 
 		// The literal "NOTREGISTED" is sent when not logged in, no player exists or the cloud id
 		// is empty, so P1 is never blank.
-		if (!PlayersTable.Instance.IsLogin || PlayersTable.Instance.MyPlayer == null || string.IsNullOrEmpty(PlayersTable.Instance.MyPlayer.CloundId))
+		if (Model.userInfo.LoginState != UserInfo.Login.Success || Model.userInfo.Profile == null || string.IsNullOrEmpty(Model.userInfo.UserId))
 		{
 			builder.Append("NOTREGISTED");
 		}
 		else
 		{
-			builder.Append(PlayersTable.Instance.MyPlayer.CloundId);
+			builder.Append(Model.userInfo.UserId);
 		}
 
 		builder.Append("&P2=");
-		builder.Append(GameSystem.Instance.Config["Version"]);
+		builder.Append(GameSystem.config["Version"]);
 
 		builder.Append("&P3=");
 		// Spaces are replaced by underscores and text is upper-cased, e.g. "Pixel 7" becomes
@@ -571,7 +571,7 @@ public class SettingUIController : SlidingPanelUIController
 
 		// The query string starts with "&", so the localized base address is expected to already
 		// contain a "?" and its first parameter.
-		UnityEngine.Application.OpenURL(GameSystem.Instance.Localization.Format(4242153774) + builder.ToString());
+		UnityEngine.Application.OpenURL(Model.strings.Format(4242153774) + builder.ToString());
 	}
 
 	[Handler("SettingUI_Panel/Melvezo_Button")]
@@ -580,12 +580,6 @@ public class SettingUIController : SlidingPanelUIController
 		MasterAudio.PlaySound("ButtonPressed");
 
 		UnityEngine.Application.OpenURL("http://credits.example/ringtoss/#ringtossCredit");
-		// With "DebugMenu" set, each press of the credits button adds 5 to the bonus gauge.
-		if (GameSystem.Instance.Config.GetBool("DebugMenu") == true)
-		{
-			var Gem = WaterToss.Model.PlayerData.Instance;
-			Gem.BonusGuage += 5;
-		}
 	}
 
 	[Handler("SettingUI_Panel/FanSite_Button")]
@@ -613,7 +607,7 @@ public class SettingUIController : SlidingPanelUIController
 		// is dispatched only in that build.
 		if (LocaleConfig.IsGlobalServiceBuild)
 		{
-			GameSystem.Instance.Dispatch(new PressedGCAchievement());
+			GameSystem.Dispatch(new PressedGCAchievement());
 		}
 	}
 
@@ -624,7 +618,7 @@ public class SettingUIController : SlidingPanelUIController
 
 		if (LocaleConfig.IsGlobalServiceBuild)
 		{
-			GameSystem.Instance.Dispatch(new PressedGCLeaderboard());
+			GameSystem.Dispatch(new PressedGCLeaderboard());
 		}
 	}
 
@@ -639,8 +633,8 @@ public class SettingUIController : SlidingPanelUIController
 	[Handler]
 	private void Handler_GameCenterController_GameCenterLogged(GameCenterController.GameCenterLogged message)
 	{
-		m_EN_Achievements_Button.IsDeactivated = true;
-		m_EN_Leaderboards_Button.IsDeactivated = true;
+		m_EN_Achievements_Button.enabled = true;
+		m_EN_Leaderboards_Button.enabled = true;
 	}
 
 	#endregion

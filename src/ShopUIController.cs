@@ -167,15 +167,15 @@ public class ShopUIController : SlidingPanelUIController
         {
             if (m_selectedTabID == 0)
             {
-                toggle_1.@bool = true;
+                toggle_1.value = true;
             }
             else if (m_selectedTabID == 1)
             {
-                toggle_2.@bool = true;
+                toggle_2.value = true;
             }
             else if (m_selectedTabID == 2)
             {
-                toggle_3.@bool = true;
+                toggle_3.value = true;
             }
         }        
     }
@@ -184,7 +184,7 @@ public class ShopUIController : SlidingPanelUIController
     [Handler("ShopUI")]
     void Handler_ShopUIController_Layer_Enabled(UIELayerManager.Showed _param)
     {
-        if (_param.isVisible)
+        if (_param.Visible)
         {            
             OpenShop(0);
             
@@ -197,7 +197,7 @@ public class ShopUIController : SlidingPanelUIController
 
             // Cached costumes are released on hide together with the cells, so they are only kept
             // while the shop is visible.
-            backgroundController.RemoveCachedCostumes(mSequence);    
+            backgroundController.RemoveCachedCostumes("ShopUI");    
         }
     }
 
@@ -205,7 +205,7 @@ public class ShopUIController : SlidingPanelUIController
     [Handler("Shop_Panel/Buy_Button")]
     void Handler_ShopUI_CashPanel_BuyButton_Pressed(UIEEventDispatcher.Pressed _eventData)
     {
-        UIEEventDispatcher currentSender = _eventData.sender as UIEEventDispatcher;
+        UIEEventDispatcher currentSender = _eventData.Second as UIEEventDispatcher;
         
         UIShopListCustomCell parentShopCell = currentSender.FindParentComponent<UIShopListCustomCell>();
         if (parentShopCell == null)
@@ -215,13 +215,13 @@ public class ShopUIController : SlidingPanelUIController
 
         // A press darkens the buy button and releasing it restores the default color; both colors
         // are set in code, not on the prefab.
-        if (_eventData.isPressed == true)
+        if (_eventData.Enabled == true)
         {
-            parentShopCell.purchaseButton.color = m_onPressedPurchaseBtnColor;
+            parentShopCell.Price.color = m_onPressedPurchaseBtnColor;
         }
         else
         {
-            parentShopCell.purchaseButton.color = m_defaultPurchaseBtnColor;
+            parentShopCell.Price.color = m_defaultPurchaseBtnColor;
         }
     }
 
@@ -231,7 +231,7 @@ public class ShopUIController : SlidingPanelUIController
     {   
         MasterAudio.PlaySound("ButtonPressed");
 
-        UIEEventDispatcher currentSender = eventData.sender as UIEEventDispatcher;
+        UIEEventDispatcher currentSender = eventData.Second as UIEEventDispatcher;
         
         UIShopListCustomCell parentShopCell = currentSender.FindParentComponent<UIShopListCustomCell>();
         if ( parentShopCell == null )
@@ -242,7 +242,7 @@ public class ShopUIController : SlidingPanelUIController
         PurchaseItemUIController.RequestOpen msg = new PurchaseItemUIController.RequestOpen();
         // The popup gets the item info cached on the cell, so the purchase uses the data the cell
         // was built from.
-        msg.shopItemInfo = parentShopCell.cachedShopItemInfo;
+        msg.itemInfo = parentShopCell.CellInfo;
         GameSystem.Dispatch(msg);
     }
     
@@ -257,25 +257,22 @@ public class ShopUIController : SlidingPanelUIController
     [Handler]
     void Handler_ParseController_PurchasedCash(ParseController.CashPurchased _msg)
     {
-        if (_msg.result == false)
+        if (_msg.isServerContactSucceeded == false)
         {
             return;
         }
         
         //
-        var parsedData = _msg.itemData;
+        var parsedData = _msg.productId;
 
         //
-        myGemCountText.text = Helper.CommaString( WaterToss.Model.userData.gem );
-        myMileageCountText.text = Helper.CommaString(WaterToss.Model.userData.mileage);
+        myGemCountText.text = Helper.CommaString( WaterToss.Model.gameInfo.cash );
+        myMileageCountText.text = Helper.CommaString(WaterToss.Model.gameInfo.mileage);
         
         //
         string productCodename = parsedData;
 
-        // For a cash purchase, cells are refreshed only if the product exists and is enabled; item
-        // purchases below check only that it exists.
-        if (WaterToss.Model.shopTable.dataByCodename.ContainsKey(productCodename) &&
-            WaterToss.Model.shopTable.dataByCodename[productCodename].enable == true)
+        if (WaterToss.Model.shopInfo.items.ContainsKey(productCodename))
         {
             UpdateCells(productCodename);
         }
@@ -285,22 +282,22 @@ public class ShopUIController : SlidingPanelUIController
     [Handler]
     void Handler_ParseController_PurchasedItem(ParseController.ItemPurchased _msg)
     {
-        if (_msg.result == false)
+        if (_msg.isServerContactSucceeded == false)
         {
             return;
         }
         
         //
-        var parsedData = _msg.itemData;
+        var parsedData = _msg.productId;
 
         //
-        myGemCountText.text = Helper.CommaString(WaterToss.Model.userData.gem);
-        myMileageCountText.text = Helper.CommaString(WaterToss.Model.userData.mileage);
+        myGemCountText.text = Helper.CommaString(WaterToss.Model.gameInfo.cash);
+        myMileageCountText.text = Helper.CommaString(WaterToss.Model.gameInfo.mileage);
         
         //
         string productCodename = parsedData;
 
-        if (WaterToss.Model.shopTable.dataByCodename.ContainsKey(productCodename))
+        if (WaterToss.Model.shopInfo.items.ContainsKey(productCodename))
         {
             UpdateCells(productCodename);
         }
@@ -316,7 +313,7 @@ public class ShopUIController : SlidingPanelUIController
         Transform r = grid_1.transform;
         // Category 0 items fill grid_1; the premium list fills grid_2 and category 2 fills grid_3,
         // matching scrollView_1 to 3 in Update.
-        List<ShopItemInfo> datas = WaterToss.Model.shopTable.GetItemListFromCategory(0) as List<ShopItemInfo>;
+        List<ShopItemInfo> datas = WaterToss.Model.shopInfo.GetItemListFromCategory(0) as List<ShopItemInfo>;
         this.CreateShopCells( this.m_shopContents_cash, r, datas );
         this.m_initializer.InitReady(scrollView_1);
     }
@@ -325,7 +322,7 @@ public class ShopUIController : SlidingPanelUIController
     void InitPremiumItem()
     {        
         Transform r = grid_2.transform;
-        List<ShopItemInfo> datas = WaterToss.Model.shopTable.premiumItemList;
+        List<ShopItemInfo> datas = WaterToss.Model.shopInfo.PaymentItemList;
         this.CreateShopCells( this.m_shopContents_premium, r, datas );
         this.m_initializer.InitReady(scrollView_2);
     }
@@ -334,7 +331,7 @@ public class ShopUIController : SlidingPanelUIController
     void InitMileageItem()
     {        
         Transform r = grid_3.transform;
-        List<ShopItemInfo> datas = WaterToss.Model.shopTable.GetItemListFromCategory(2) as List<ShopItemInfo>;
+        List<ShopItemInfo> datas = WaterToss.Model.shopInfo.GetItemListFromCategory(2) as List<ShopItemInfo>;
         this.CreateShopCells( this.m_shopContents_mileage, r, datas );
         this.m_initializer.InitReady(scrollView_3);
     }
@@ -344,7 +341,7 @@ public class ShopUIController : SlidingPanelUIController
     {
         int cnt = datas_im.Count;
         // One shared localized string is used as the initial name label for every cell.
-        string arg = WaterToss.Model.sTable.Format(1678130381u, new object[0]);
+        string arg = WaterToss.Model.strings.Format(1678130381u, new object[0]);
 
         for ( int i = 0 ; i < cnt ; i++ )
         {
@@ -369,10 +366,10 @@ public class ShopUIController : SlidingPanelUIController
             // The name is the 1-based index padded to four digits, e.g. the 12th item becomes
             // "0012", so it sorts the same way as the list.
             cell.name = string.Format("{0:0000}", (i+1) );
-            cell.itemName.text = arg;
+            cell.Title.text = arg;
             cellObject.SetActive(true);
 
-            cell.cachedShopItemInfo = data;
+            cell.CellInfo = data;
 
             _cachingContainer_cs.Add( cell );
         }
@@ -387,17 +384,17 @@ public class ShopUIController : SlidingPanelUIController
         // Which prefab is spawned is chosen from the item's category and currency, not from the
         // tab being filled. A category other than "mileage" or "cash" uses the KRW gem cell only
         // when the currency is exactly "KRW" and the dollar gem cell for any other currency.
-        if (_info.category == "mileage")
+        if (_info.Purchase == "mileage")
         {
             cell = Helper.SpawnPooledPrefabObject("UI", "ShopList_Mileage_Cell", "ShopUIController.InitMileageItem()");
         }
-        else if (_info.category == "cash")
+        else if (_info.Purchase == "cash")
         {
             cell = Helper.SpawnPooledPrefabObject("UI", "ShopList_Premium_Cell", "ShopUIController.InitPremiumItem()");
         }
         else
         {
-            if (_info.currency == "KRW")
+            if (_info.Currency == "KRW")
             {
                 cell = Helper.SpawnPooledPrefabObject("UI", "ShopList_Gem_Cell", "ShopUIController.InitCashItems()");
             }
@@ -454,7 +451,7 @@ public class ShopUIController : SlidingPanelUIController
         }
         else
         {
-            toggle_2.@bool = true;
+            toggle_2.value = true;
             // Toggling tab 2's contents off and on again makes it refresh even when it was already
             // active.
             scrollViewContents_3.SetActive(false);
@@ -486,13 +483,13 @@ public class ShopUIController : SlidingPanelUIController
         this.InitPremiumItem();
 
         //
-        myGemCountText.text = Helper.CommaString(WaterToss.Model.userData.gem);
-        myMileageCountText.text = Helper.CommaString(WaterToss.Model.userData.mileage);
+        myGemCountText.text = Helper.CommaString(WaterToss.Model.gameInfo.cash);
+        myMileageCountText.text = Helper.CommaString(WaterToss.Model.gameInfo.mileage);
         
         //
-        this.toggle_1.@bool = false;
-        this.toggle_2.@bool = false;
-        this.toggle_3.@bool = false;
+        this.toggle_1.value = false;
+        this.toggle_2.value = false;
+        this.toggle_3.value = false;
 
         //
         this.scrollView_3.GetComponent<global::UIPanel>().Refresh();
@@ -520,7 +517,7 @@ public class ShopUIController : SlidingPanelUIController
         string productCodename = _productCodename;
 
         // The three lists are merged so a product can be found whatever tab it sits on. Find
-        // returns only the first cell whose codename matches.
+        // returns only the first cell whose Id matches.
         List<UIShopListCustomCell> mergedCells = new List<UIShopListCustomCell>();
         mergedCells.AddRange(m_shopContents_premium);
         mergedCells.AddRange(m_shopContents_cash);
@@ -528,7 +525,7 @@ public class ShopUIController : SlidingPanelUIController
         
         UIShopListCustomCell targetCell = mergedCells.Find(
             delegate (UIShopListCustomCell eachCell) {
-                return (eachCell.cachedShopItemInfo.codename == productCodename);
+                return (eachCell.CellInfo.Id == productCodename);
             }
         );
         if (targetCell == null)
@@ -539,15 +536,15 @@ public class ShopUIController : SlidingPanelUIController
         targetCell.UpdateCellState();
 
 
-        // Buying an "unlimit" item also refreshes the other cells that share its base item
-        // codename. For example, "coin_unlimit" yields the base token "coin", and every cell whose
-        // itemCodename is exactly "coin" and whose priceTypecode is 0 or more gets refreshed.
-        if ( targetCell.cachedShopItemInfo.itemCodename.Contains("unlimit") == true )
+        // Buying an "unlimit" item also refreshes the other cells that share its base item type.
+        // For example, "coin_unlimit" yields the base token "coin", and every cell whose Type is
+        // exactly "coin" gets refreshed.
+        if ( targetCell.CellInfo.Type.Contains("unlimit") == true )
         {
-            string[] tokens = targetCell.cachedShopItemInfo.itemCodename.Split('_');
+            string[] tokens = targetCell.CellInfo.Type.Split('_');
             List<UIShopListCustomCell> clonedCells = mergedCells.FindAll(
                 delegate (UIShopListCustomCell eachCell) {
-                    return eachCell.cachedShopItemInfo.itemCodename == tokens[0] && eachCell.cachedShopItemInfo.priceTypecode >= 0;
+                    return eachCell.CellInfo.Type == tokens[0];
                 }
             );
             foreach (var eachCell in clonedCells)

@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 using Melvezo;
 using WaterToss;
-using WaterToss.Model;
+using static WaterToss.Model;
 
 using System.Collections.Generic;
 
@@ -88,7 +88,7 @@ public class StageClearUIController : SlidingPanelUIController
         // Once the scroll view is initialised only the panel is refreshed; before that, each frame
         // waits for it to be ready, then lays out the grid and re-checks which cells sit inside
         // the clip area.
-        if(!uiObjectsIniter.IsNotInited)
+        if(!uiObjectsIniter.Initialized)
         {
             uiObjectsIniter.UpdatePanel(panelController.gameObject);
         }
@@ -100,7 +100,7 @@ public class StageClearUIController : SlidingPanelUIController
 
                 // The checker compares cells against the scroll view's current local position, so
                 // it has to be copied every frame before the clip test.
-                clipChecker.clip_trans = scrollView.transform.localPosition;
+                clipChecker.LastPos = scrollView.transform.localPosition;
                 UpdateClipArea();
             }
         }
@@ -149,13 +149,12 @@ public class StageClearUIController : SlidingPanelUIController
 
         // Retry leaves ToSceneId equal to the current stage and reopens it; Next sets it to the
         // current stage plus one, which goes back to the map instead.
-        if(ToSceneId != UserData.CurrentStage)
+        if(ToSceneId != stageInfo.Id)
             mc.Switch(ModeController.State.Map);
         else
         {
             SelectStageUIController.SelectStage req = new SelectStageUIController.SelectStage();
-            req.StageId = ToSceneId;
-            req.UseOpenAni = true;
+            req.m_Stage = ToSceneId;
 
             GameSystem.Dispatch(req);
         }
@@ -168,7 +167,7 @@ public class StageClearUIController : SlidingPanelUIController
     [Handler("StageClearUI")]
     void Handler_StageClearUI_Layer_Enabled(UIELayerManager.Showed e)
     {
-        if(e.Sender)
+        if(e.Visible)
         {
             // Resources are filled after the slide-in begins; the scroll view is only marked for
             // init, and Update finishes the layout once it reports ready.
@@ -185,11 +184,11 @@ public class StageClearUIController : SlidingPanelUIController
         for(int i = 0; i < cells.Count; i++)
         {
             UISelectStageRecordCustomCell cell = cells[i];
-            // Profile pictures arrive asynchronously, so every cell for that Facebook id is
+            // Profile pictures arrive asynchronously, so every cell for that person is
             // updated; cells removed before the image arrives are simply not matched.
-            if(cell.data.FacebookId == e.user.FacebookId)
+            if(cell.record.Id == e.Person.Id)
             {
-                cell.UpdateLoadedImage(e.user.GetProfileTexture());
+                cell.UpdateLoadedImage(e.Person.GetProfileTexture());
             }
         }
     }
@@ -199,7 +198,7 @@ public class StageClearUIController : SlidingPanelUIController
     {
         MasterAudio.PlaySound("ButtonPressed");
 
-        ToSceneId = UserData.CurrentStage;
+        ToSceneId = stageInfo.Id;
         BeginPanelOuterTween();
     }
 
@@ -211,7 +210,7 @@ public class StageClearUIController : SlidingPanelUIController
 
         // Setting ToSceneId before the outer tween matters, because OnFinishPanelOuterTween reads
         // it to choose where to go.
-        ToSceneId = UserData.CurrentStage + 1;
+        ToSceneId = stageInfo.Id + 1;
         BeginPanelOuterTween();
 
         // The fade runs alongside the slide-out, and memory may be freed while the screen is
@@ -225,22 +224,22 @@ public class StageClearUIController : SlidingPanelUIController
     {
         clipChecker = new ClipAreaChecker();
 
-        clipChecker.clip_panel = scrollView;
-        clipChecker.clip_grid = grid;
-        clipChecker.clip_trans = scrollView.transform.localPosition;
+        clipChecker.ScrollView = scrollView;
+        clipChecker.Grid = grid;
+        clipChecker.LastPos = scrollView.transform.localPosition;
     }
 
     protected void InitStageClearResources()
     {
         // 1. 스테이지 타이틀
-        stageTitleLabel.text = GameResource.Format(3350449509u,
-            MapController.GetStageName(UserData.CurrentStage));
+        stageTitleLabel.text = strings.Format(3350449509u,
+            MapController.GetStageName(stageInfo.Id));
 
         // 2. 시간 기록 라벨
         UpdateRecordLabel();
 
         // 4. 별 랭크 점수 표시 부분
-        int starRank = UserData.CurrentStarScore;
+        int starRank = stageInfo.StarCount;
         // A star score above three shows all three stars; zero or a negative score hides them all.
         for(int starIdx = 0; starIdx < stars.Count; starIdx++)
         {
@@ -251,9 +250,9 @@ public class StageClearUIController : SlidingPanelUIController
         }
         
         // 5. 획득 물방울 수 표시 부분
-        waterRemainLabel.text = string.Format(WATER_REMAIN_FORMAT, Helper.CommaString(UserData.CurrentEarnedWater));
+        waterRemainLabel.text = string.Format(WATER_REMAIN_FORMAT, Helper.CommaString(stageInfo.PreviousHarvestedPoint));
         // Shows the player's total water, not only what this clear earned.
-        waterAccumulatedLabel.text = Helper.CommaString(PlayerInfo.Water);
+        waterAccumulatedLabel.text = Helper.CommaString(gameInfo.mileage);
 
         // 6. 레코드 셀 채우기
         CreateTableView();
@@ -262,31 +261,31 @@ public class StageClearUIController : SlidingPanelUIController
     #region 6. 주변국 기록 테이블 뷰
     private void CreateTableView()
     {
-        int stage = UserData.CurrentStage;
-        var stageConciseRecords = SocialInfo.CurrentConciseRecordsAll; // 로컬 기준 간략한 기록들
-        var hasMyRecord = PlayerInfo.StageRecords.ContainsKey(stage);
+        int stage = stageInfo.Id;
+        var stageConciseRecords = userInfo.friendsStageClear; // 로컬 기준 간략한 기록들
+        var hasMyRecord = gameInfo.clearRecords.ContainsKey(stage);
         // Friends' records and the player's own record are kept in separate stores and checked
         // separately for this stage.
         var hasOtherRecord = stageConciseRecords.ContainsKey(stage);
 
         List<StageConciseRecord> record_items = new List<StageConciseRecord>();
         if(hasOtherRecord) // 이미 높은 기록을 가진 유저가 5명 이상일 수 있으므로 -> item_count
-            record_items.AddRange(stageConciseRecords[UserData.CurrentStage]);
+            record_items.AddRange(stageConciseRecords[stageInfo.Id]);
 
         // The stored personal record is listed only when it is strictly faster than this run; on a
         // tie or a slower record, this run's time is listed under the player's own id.
         if(hasMyRecord
-            && PlayerInfo.StageRecords[stage].Score < UserData.CurrentLimitedTime)
+            && gameInfo.clearRecords[stage].Score < stageInfo.TimeUsed)
         {
-            var myPrevRecord = StageConciseRecord.From(PlayerInfo.StageRecords[stage]);
+            var myPrevRecord = StageConciseRecord.From(gameInfo.clearRecords[stage]);
             record_items.Add(myPrevRecord);
         }
         else
         {
             var myPrevRecord = new StageConciseRecord();
-            myPrevRecord.FacebookId = SocialInfo.SelfFacebookID;
-            myPrevRecord.StageNumber = UserData.CurrentStage;
-            myPrevRecord.Score = UserData.CurrentLimitedTime;
+            myPrevRecord.Id = userInfo.UserId;
+            myPrevRecord.Stage = stageInfo.Id;
+            myPrevRecord.Score = stageInfo.TimeUsed;
             record_items.Add(myPrevRecord);
         }
 
@@ -330,7 +329,7 @@ public class StageClearUIController : SlidingPanelUIController
             cell.gameObject.SetActive(true);
 
             // 2. 셀 세팅 (정보 관련)
-            cell.data = record;
+            cell.record = record;
             cell.rank = rankNum;
             // A zero-padded suffix, such as rank 3 giving "0003", so the cell names sort in rank
             // order.
@@ -347,8 +346,8 @@ public class StageClearUIController : SlidingPanelUIController
     {
         // Splits seconds into minutes and whole seconds; for example, 125.7 gives 2 and 5, shown
         // as "02m 05s".
-        int record_min = (int)(UserData.CurrentLimitedTime / 60);
-        int record_second = (int)(UserData.CurrentLimitedTime - (record_min * 60));
+        int record_min = (int)(stageInfo.TimeUsed / 60);
+        int record_second = (int)(stageInfo.TimeUsed - (record_min * 60));
 
         recordLabel.text = string.Format(LIMITED_TIME_FORMAT, record_min, record_second);
     }

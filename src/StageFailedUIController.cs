@@ -1,7 +1,7 @@
 using UnityEngine;
 using Melvezo;
 using WaterToss;
-using WaterToss.Model;
+using static WaterToss.Model;
 
 /// <summary>
 /// Result panel shown after a failed stage: the play time, a heart that stretches and then breaks,
@@ -131,10 +131,8 @@ public class StageFailedUIController : SlidingPanelUIController
         else
         {
             SelectStageUIController.SelectStage req = new SelectStageUIController.SelectStage();
-            req.StageId = UserData.CurrentStage;
-            // Always true in this branch, because this branch runs only when retry was clicked.
-            req.UseOpenAni = bIsRetryClicked;
-            req.IsRetry  = true;
+            req.m_Stage = stageInfo.Id;
+            req.m_bPlus5SecondIsOn = true;
 
             GameSystem.Dispatch(req);
         }
@@ -147,8 +145,8 @@ public class StageFailedUIController : SlidingPanelUIController
     protected void InitStageFailedResources()
     {
         // 1. 스테이지 타이틀
-        stageTitleLabel.text = GameResource.Format(3202273464u,
-            MapController.GetStageName(UserData.CurrentStage));
+        stageTitleLabel.text = strings.Format(3202273464u,
+            MapController.GetStageName(stageInfo.Id));
 
         // 2. 시간 기록 라벨
         UpdateRecordLabel();
@@ -164,13 +162,13 @@ public class StageFailedUIController : SlidingPanelUIController
 
         heartTween.from.x = heartTween.to.x = 0f;
 
-        heartTextBalloon.text = GameResource.Format(5565379u, 3);
+        heartTextBalloon.text = strings.Format(5565379u, 3);
     }
 
     void UpdateRecordLabel()
     {
-        int record_min = (int)(UserData.CurrentPlayTime / 60);
-        int record_second = (int)(UserData.CurrentPlayTime - (record_min * 60));
+        int record_min = (int)(stageInfo.TimeUsed / 60);
+        int record_second = (int)(stageInfo.TimeUsed - (record_min * 60));
 
         recordLabel.text = string.Format(LIMITED_TIME_FORMAT, record_min, record_second);
     }
@@ -179,14 +177,14 @@ public class StageFailedUIController : SlidingPanelUIController
     void Handler_WaterToss_StageFinished(WaterTossController.StageFinished e)
     {
         // Only failures open this panel; clears are handled elsewhere.
-        if(e.IsClear == false)
+        if(e.isStageCleared == false)
             UIELayerManager.SetVisible("StageFailedUI", true);
     }
 
     [Handler("StageFailedUI")]
     void Handler_StageClearUI_Layer_Enabled(UIELayerManager.Showed e)
     {
-        if(e.Sender)
+        if(e.Visible)
         {
             InitStageFailedResources();
 

@@ -54,6 +54,9 @@ public class StagePresentation : Module {
 	GameObject fxRoot;
 	
 	float _eatenApperanceTime;
+
+	// The pump-hole hint follows the first point token that appears in the session.
+	bool _isFirstPointTokenAppeared = true;
 	
 	bool _enableStageClear;
 	
@@ -88,15 +91,15 @@ public class StagePresentation : Module {
 	[Handler]
 	void Handler_WaterTank(WaterTossController.StageFinished evt) {
 		// A failed stage turns off the tutorial check and the fade until the next StageStarted.
-		_enableStageClear = evt.isSucceed;
-		if (evt.isSucceed) {
-			GameUnit.StartCoroutine(Coroutine_StageCleared());
+		_enableStageClear = evt.isStageCleared;
+		if (evt.isStageCleared) {
+			GameSystem.AllocateCoroutineProcessor().StartCoroutine(Coroutine_StageCleared());
 		}
 	}
 
 	[Handler]
 	void Handler_WaterTank(WaterTank.ComboChanged evt) {
-		switch( evt.combolevel ) {
+		switch( evt.comboLevel ) {
 		case WaterTank.ComboLevel.Perfect:
 			MasterAudio.PlaySound(VOICE_COMBO_PERFECT);
 			break;
@@ -121,7 +124,7 @@ public class StagePresentation : Module {
 	#region WaterTokenMessageHandlers
 	[Handler]
 	void Handler_WaterToken(WaterToken.GoalAchieved evt) {
-		var obj = evt.target as WaterToken;
+		var obj = evt.Second as WaterToken;
 		if (obj == null) {
 			return;
 		}
@@ -138,14 +141,14 @@ public class StagePresentation : Module {
 	
 	[Handler]
 	void Handler_WaterToken(WaterToken.Appeared evt) {
-		var token = evt.target as WaterToken;
+		var token = evt.Second as WaterToken;
 		if (token == null) {
 			return;
 		}
 
 		if (token.effectType != WaterToken.EffectType.Point) {
-			if (WaterToss.Model.tutorial.isFirstPointTokenAppeared) {
-				WaterToss.Model.tutorial.isFirstPointTokenAppeared = false;
+			if (_isFirstPointTokenAppeared) {
+				_isFirstPointTokenAppeared = false;
 
 				_tutorialPumpHoleAccumulatedByToken = true;
 				// A very distant end time keeps the hint up until the stage resets it.
@@ -156,7 +159,7 @@ public class StagePresentation : Module {
 
 	[Handler]
 	void Handler_WaterToken(WaterToken.Disappeared evt) {
-		var token = evt.target as WaterToken;
+		var token = evt.Second as WaterToken;
 		if (token == null) {
 			return;
 		}
@@ -175,10 +178,10 @@ public class StagePresentation : Module {
 				
 			case WaterToken.EffectType.Collection:
 				WaterToss.GameData.Collection col;
-				if (WaterToss.Model.collectionDatas.collections.TryGetValue(token.collectionID, out col)) {
+				if (WaterToss.Model.gameData.dictCollection.TryGetValue(token.collectionID, out col)) {
 					// Rarity 1 picks slot 0; values outside 1..4 fall back to the first or last
 					// slot.
-					var particle = _particleCollections[Mathf.Clamp(col.rare - 1, 0, _particleCollections.Length - 1)];
+					var particle = _particleCollections[Mathf.Clamp(col.dropLevel - 1, 0, _particleCollections.Length - 1)];
 					SpawnParticle(particle, token.transform.position);
 				} else {
 					Debug.LogWarning(string.Format("StagePresentation.Handler_WaterToken() : invalid collection id {0} of token {1}", token.collectionID, token.name));
@@ -209,7 +212,7 @@ public class StagePresentation : Module {
 	
 	[Handler]
 	void Handler_WaterToken(WaterToken.GoalCounterIncreased evt) {
-		var obj = evt.target as WaterToken;
+		var obj = evt.Second as WaterToken;
 		if (obj == null) {
 			return;
 		}
@@ -227,13 +230,13 @@ public class StagePresentation : Module {
 	
 	[Handler]
 	void Handler_WaterToken(WaterToken.Pinball_Multiplied evt) {
-		var token = evt.target as WaterToken;
+		var token = evt.Second as WaterToken;
 		if (token == null) {
 			return;
 		}
 
 		// Only 2x and 4x get feedback; other counts are ignored.
-		switch (evt.count) {
+		switch (evt.amount) {
 		case 2:
 			MasterAudio.PlaySound("Pinball_2x");
 			SpawnParticle(_particlePinball1, token.transform.position);
@@ -326,7 +329,7 @@ public class StagePresentation : Module {
 			return;
 		}
 		_tutorialPumpCheckTime = tm + 1;
-		var minLifeTime = WaterToss.Model.simulation.GetMinMovingTokenLife();
+		var minLifeTime = WaterToss.Model.waterTank.GetMinMovingTokenLife();
 		// The hint shows only while some moving token will expire within 5 seconds, and stays up 1
 		// second past that.
 		if (0f < minLifeTime && minLifeTime < LIMITED_DELAY_OF_FIREWORKS) {

@@ -18,6 +18,11 @@ public class StageRecord
 	public int StagePersonalRanking;
 	public DateTime ClearedTime;
 	public int TotalPoint;
+	// What the clear earned and how it went, filled by the clear's recorder.
+	public int Gold;
+	public int Mileage;
+	public bool ClearWithoutDie;
+	public int UsedItemCount;
 	public Dictionary<string, int> TotalPointRanking
 		= new Dictionary<string, int>();
 

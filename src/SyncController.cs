@@ -17,6 +17,13 @@ public class SyncController : Melvezo.Module
 
 	private bool _syncing = false;
 	private bool _stageStart = false;
+
+	// What the server was last sent, to tell what changed since. Kept in memory: after a restart
+	// everything is sent once again.
+	private Dictionary<string, bool> _sentAchievements = new Dictionary<string, bool>();
+	private Dictionary<string, int> _sentCollections = new Dictionary<string, int>();
+	private Dictionary<string, string> _sentCostumes = new Dictionary<string, string>();
+	private Dictionary<int, StageRecord> _sentRecords = new Dictionary<int, StageRecord>();
 	
 	public class RequestSync : Melvezo.MessageBase
 	{
@@ -46,14 +53,14 @@ public class SyncController : Melvezo.Module
 		// A second request during a sync is rejected with Syncing instead of being queued.
 		if(_syncing)
 		{
-			ResponseFailed(message.Sender, SyncError.Syncing);
+			ResponseFailed(message.First, SyncError.Syncing);
 			return;
 		}
 		
 		// Only a sender named "Login" may sync without Facebook authorization.
-		if(Convert.ToString(message.Sender) != "Login" && WaterToss.Model.facebook.Authorized == false)
+		if(Convert.ToString(message.First) != "Login" && WaterToss.Model.userInfo.FacebookLoggedIn == false)
         {
-            ResponseFailed(message.Sender, SyncError.Failed);
+            ResponseFailed(message.First, SyncError.Failed);
             return;
         }
 		
@@ -85,20 +92,20 @@ public class SyncController : Melvezo.Module
 	private void Handler_Cloud_RecordStageClear(Cloud.RecordStageClears.Response response)
 	{
         // The records are applied only when the response is authorized and Result is not negative.
-        if (response.Auth && response.Result >= 0)
+        if (!response.exception && response.code >= 0)
         {
             SuccessUploadRecords(response);
-            ResponseSuccess(response.Sender, true, response.TotalGem, response.TotalMileage);
+            ResponseSuccess(response.ut, true, response.gold, response.currentMileage);
         }
-        else if (response.Result == -1)
+        else if (response.code == -1)
         {
-			WaterToss.Model.player.FoundCheatRecord();
-			Melvezo.GameSystem.Dispatch(new StorageController.RequestSave { Immediate = true }, null, null);
-			ResponseFailed(response.Sender, SyncError.Cheated);
+			WaterToss.Model.gameInfo.cheated = true;
+			Melvezo.GameSystem.Dispatch(new StorageController.RequestSave { force = true }, null, null);
+			ResponseFailed(response.ut, SyncError.Cheated);
         }
-        else if (response.Failed == true)
+        else if (response.exception == true)
         {
-			ResponseFailed(response.Sender, SyncError.Failed);
+			ResponseFailed(response.ut, SyncError.Failed);
 		}
 	}
 	
@@ -112,7 +119,7 @@ public class SyncController : Melvezo.Module
 	public void Handler_WaterTossController_StageFinished(WaterTossController.StageFinished message)
 	{
 		// Only failed finishes sync here; successful clears arrive through StageClearRecord.
-		if (message.Success == false)
+		if (message.isStageCleared == false)
 		{
 			_stageStart = false;
 			Melvezo.GameSystem.Dispatch(new RequestSync(), "StageClearRecord", null);
@@ -136,85 +143,88 @@ public class SyncController : Melvezo.Module
 	[Melvezo.Handler]
 	public void Handler_AchievementUploaded(Cloud.UploadAchievement.Response response)
 	{
-        if(!response.Auth)
+        if(response.exception)
         {
-	        // Achievements are marked unsynced again so the next sync retries them.
-	        WaterToss.Model.player.UnsyncedAchievements();
-			ResponseFailed(response.Sender, SyncError.Failed);
+	        // Nothing is marked sent, so the next sync retries them.
+			ResponseFailed(response.ut, SyncError.Failed);
 			return;
 		}
 
-		WaterToss.Model.player.SyncedAchievements();		
+		SyncedAchievements(response.Request);
 		
 		// The synced state is saved before the next upload, so a crash cannot resend finished
 		// achievements.
-		Melvezo.GameSystem.Dispatch(new StorageController.RequestSave { Immediate = true }, null, null);
+		Melvezo.GameSystem.Dispatch(new StorageController.RequestSave { force = true }, null, null);
 		
 		//도전과제가 남았다면 원격함수 다시 호출
-        if (WaterToss.Model.player.NotSyncedCount > 0 )
+        if (NotSyncedCount > 0 )
 		{
-            UploadAchievements(response.Sender);
+            UploadAchievements(response.ut);
         }
         else 
 		{
-            UploadLocalRecord(response.Sender);
+            UploadLocalRecord(response.ut);
         }
 
 	}
 	
 	private void SuccessUploadRecords(Cloud.RecordStageClears.Response response)
 	{
-		WaterToss.Model.player.SyncToServer(WaterToss.Model.player.userID, response.TotalGem, response.TotalMileage);
-		WaterToss.Model.player.SetMinItemsFromParse(response.DiscoveredFriends.DiscoveredUsers);
-		WaterToss.Model.player.SyncedRecords(response.syncdRec);
+		// The profile keeps the server's balances.
+		var profile = WaterToss.Model.userInfo.Profile.parseUser;
+		profile["Gold"] = response.gold;
+		profile["Mileage"] = response.currentMileage;
+		if (response.items != null)
+		{
+			WaterToss.Model.gameInfo.SetItemsFromParse(response.items.dictionary);
+		}
+		SyncedRecords(response.Request.records, response.acceptCount);
 		
-		Melvezo.GameSystem.Dispatch(new StorageController.RequestSave { Immediate = true }, null, null);
+		Melvezo.GameSystem.Dispatch(new StorageController.RequestSave { force = true }, null, null);
 	}
 	
 	private void StartSync(RequestSync message)
 	{
-		UploadAchievements(message.Sender);
+		UploadAchievements(message.First);
 	}
 	
 	private void UploadAchievements(object sender)
 	{
 		// With no pending achievements, the sync skips straight to the stage records.
-		if(WaterToss.Model.player.NotSyncedCount == 0)
+		if(NotSyncedCount == 0)
 		{
 			UploadLocalRecord(sender);
 			return;
 		}
 		
-		var achievementDic = new Dictionary<string, bool>(WaterToss.Model.player.achievementDic.Dic);
-		var collectionDic = new Dictionary<string, int>(WaterToss.Model.player.collectionDic.Dic);
-        var costumeEquipDic = new Dictionary<string, string>(WaterToss.Model.player.costumeEquipDic.Dic);
+		var achievementDic = new Dictionary<string, bool>();
+		var collectionDic = new Dictionary<string, int>();
+        var costumeEquipDic = new Dictionary<string, string>();
 
-        foreach (var ac in WaterToss.Model.player.achievementDic)
+        foreach (var ac in WaterToss.Model.gameInfo.achievements)
 		{
 			achievementDic.Add(ac.Key.ToString(), true);
 		}
-		foreach (var col in WaterToss.Model.player.collectionDic)
+		foreach (var col in WaterToss.Model.gameInfo.collections)
 		{
-			collectionDic.Add(col.Key.ToString(), col.Value.cleared);
+			collectionDic.Add(col.Key.ToString(), col.Value.Count);
 		}
 
-        foreach (var costEquip in WaterToss.Model.player.costumeEquipDic)
+        foreach (var costEquip in WaterToss.Model.gameInfo.costumes)
         {
-            costumeEquipDic.Add(costEquip.Key.ToString(), costEquip.Value.currEquip.ToString());
+            costumeEquipDic.Add(costEquip.Key.ToString(), costEquip.Value.state.ToString());
         }
-        var recentUseCostumeId = WaterToss.Model.player.getLastChangedCostumeId;
 
-        var call = Cloud.UploadAchievement.CallAsync (achievementDic, collectionDic, costumeEquipDic, recentUseCostumeId);
+        var call = Cloud.UploadAchievement.CallAsync (achievementDic, collectionDic, costumeEquipDic, 0);
 		// Sender travels with the call so the response handler can answer the original requester.
-		call.HistoryBase.Sender = sender;
+		call.ut = sender;
 	}
 	
 	private void UploadLocalRecord(object sender)
 	{
-		var currentRecord = WaterToss.Model.player.revCurrentRecord;
-		var recordList = currentRecord.ToList();
+		var recordList = UnsyncedRecords();
 		// Records with stage ids of 5000 or more are never uploaded.
-		recordList.RemoveAll(r => r.stageId >= 5000);
+		recordList.RemoveAll(r => r.Stage >= 5000);
 		// While a stage is running, the last record is held back.
 		if(_stageStart == true)
 		{
@@ -228,7 +238,7 @@ public class SyncController : Melvezo.Module
 		}
 		
 		var call = Cloud.RecordStageClears.CallAsync (recordList);
-		call.HistoryBase.Sender = sender;
+		call.ut = sender;
 	}
 	
 	private bool RemainRequests()
@@ -236,7 +246,7 @@ public class SyncController : Melvezo.Module
 		// A running stage keeps one record locally, so one leftover record does not count as
 		// remaining work. For example, with a stage running and 1 record held, nothing remains.
 		var record = _stageStart ? 1 : 0;
-        if (WaterToss.Model.player.NotSyncedCount > 0 || WaterToss.Model.player.revCurrentRecord.Count > record)
+        if (NotSyncedCount > 0 || UnsyncedRecords().Count > record)
             return true;
 	    
 		return false;
@@ -269,7 +279,46 @@ public class SyncController : Melvezo.Module
 		message.Error = error;
 		Melvezo.GameSystem.Dispatch(message, sender, null);
 	}
-	
 
-	
+	/// <summary>
+	/// Achievements, collections and costumes that are new or changed since the last upload.
+	/// </summary>
+	private int NotSyncedCount
+	{
+		get
+		{
+			var gameInfo = WaterToss.Model.gameInfo;
+			return gameInfo.achievements.Count(p => !_sentAchievements.ContainsKey(p.Key.ToString()))
+				+ gameInfo.collections.Count(p => !_sentCollections.ContainsKey(p.Key.ToString()) || _sentCollections[p.Key.ToString()] != p.Value.Count)
+				+ gameInfo.costumes.Count(p => !_sentCostumes.ContainsKey(p.Key.ToString()) || _sentCostumes[p.Key.ToString()] != p.Value.state.ToString());
+		}
+	}
+
+	private void SyncedAchievements(Cloud.UploadAchievement.Request sent)
+	{
+		_sentAchievements = sent.achievements;
+		_sentCollections = sent.collections;
+		_sentCostumes = sent.costumes;
+	}
+
+	/// <summary>
+	/// Clear records that are new or better since the last upload, by stage.
+	/// </summary>
+	private List<StageRecord> UnsyncedRecords()
+	{
+		return WaterToss.Model.gameInfo.clearRecords.Values
+			.Where(r => !_sentRecords.ContainsKey(r.Stage) || _sentRecords[r.Stage].Score != r.Score || _sentRecords[r.Stage].Star != r.Star)
+			.OrderBy(r => r.Stage).ToList();
+	}
+
+	/// <summary>
+	/// The server took the first acceptCount of the records sent.
+	/// </summary>
+	private void SyncedRecords(List<StageRecord> sent, int acceptCount)
+	{
+		for (int i = 0; i < acceptCount && i < sent.Count; ++i)
+		{
+			_sentRecords[sent[i].Stage] = new StageRecord { Stage = sent[i].Stage, Score = sent[i].Score, Star = sent[i].Star };
+		}
+	}
 }

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Melvezo;
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// Shows login failure banners and a loading indicator that blocks the Escape key while it is
@@ -46,7 +46,7 @@ public class SystemMessageController : Module
 
         // Retail builds never show system message banners, though the loading indicator still
         // works.
-        if(GameSystem.Info.GetBool("Retail"))
+        if(GameSystem.config.GetBool("Retail"))
             DisplaySystemMessage = false;
     }
     #endregion
@@ -101,9 +101,9 @@ public class SystemMessageController : Module
     [Handler]
     public void Handler(LoginController.LoginFinished e)
     {
-        if(e.IsLoginSuccess == false)
+        if(e.Succeeded == false)
         {
-            string msg = GameResource.Format(1269094717u);
+            string msg = Model.strings.Format(1269094717u);
             
             ShowSystemMessage(msg);
         }
@@ -112,9 +112,9 @@ public class SystemMessageController : Module
     [Handler]
     public void Handler_DidFinishLogin(LoginController.LoginFinished e)
     {
-        if(e.IsLoginSuccess == false)
+        if(e.Succeeded == false)
         {
-            string msg = GameResource.Format(1287723315u);
+            string msg = Model.strings.Format(1287723315u);
 
             ShowSystemMessage(msg);
         }

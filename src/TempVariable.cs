@@ -91,6 +91,45 @@ public class TempVariable : MonoBehaviour {
 		}
 	}
 
+	// Item, token and gyro tuning values, read as TempVariable.Vortex.OffsetY and the like.
+	public class VortexSet {
+		public float OffsetY = 0.5f;
+		public float MaxGravity = 0.8f;
+	}
+
+	public class ItemUseExtraHeightSet {
+		public float zoomInHeight = 0.5f;
+		public float magnetMaxAcceleration = 0.8f;
+	}
+
+	public class SoundValueSet {
+		public float soundStartVelocityForCollision = 5f;
+	}
+
+	public class CommonValueSet {
+		public float coefficientRingForceOne = 0.02f;
+		public float coefficientRingForceAll = 0.05f;
+		public float coefficientForceRingAdditionalForce = 0.05f;
+	}
+
+	public class MotionSet {
+		public float LowPassFilterFactor = 0.8f;
+	}
+
+	// Debug choice of Nana's model and animation; -1 = random.
+	public class NanaSet {
+		public int specificModel = -1;
+		public int specificAnimation = -1;
+		public bool specificNanaController = false;
+	}
+
+	public static NanaSet s_nana = new NanaSet();
+	public static VortexSet Vortex = new VortexSet();
+	public static ItemUseExtraHeightSet ItemUseExtraHeight = new ItemUseExtraHeightSet();
+	public static SoundValueSet cg_SoundValue = new SoundValueSet();
+	public static CommonValueSet cg_CommonValue = new CommonValueSet();
+	public static MotionSet Motion = new MotionSet();
+
 	public static Set2 set2 = new Set2();
 	public static Set3 set3 = new Set3();
 	public static Set4 set4 = new Set4();

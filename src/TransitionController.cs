@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Melvezo;
 
-using WaterToss.Model;
+using WaterToss;
 
 /// <summary>
 /// Full-screen fades, plus a trivia backdrop overlay. While the screen is black, unused assets may

@@ -37,12 +37,12 @@ public class TutorialUIController : Module {
 	#region GameMessage Handlers
 	[Handler]
 	public void Handler_StageInfo_Setted(StageInfo.Setted evt) {
-		if (Model.currentStage.tutorialFocusLength > 0) {
-			var tutorialInfo = Model.currentStage;
-			var newTutorialPositionX = tutorialInfo.tutorialPosition.x;
-			var newTutorialPositionY = tutorialInfo.tutorialPosition.y;
+		var tutorialInfo = Model.gameData.FindCity(Model.stageInfo.Id);
+		if (tutorialInfo != null && tutorialInfo.tutorialFocusPointTime > 0) {
+			var newTutorialPositionX = tutorialInfo.tutorialFocusPoint.x;
+			var newTutorialPositionY = tutorialInfo.tutorialFocusPoint.y;
 			// This is a duration, passed on as the outer tween time.
-			var tutorialTargetName = tutorialInfo.tutorialFocusLength;
+			var tutorialTargetName = tutorialInfo.tutorialFocusPointTime;
 
 			SpawnTutorialFocusPoint(newTutorialPositionX, newTutorialPositionY, tutorialTargetName);
 		}

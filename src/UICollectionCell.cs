@@ -1,8 +1,8 @@
 using UnityEngine;
 
-using WaterToss.GameData;
-using WaterToss.Model;
-using WaterToss.GameInfo;
+using static WaterToss.GameData;
+using static WaterToss.Model;
+using static WaterToss.GameInfo;
 
 public class UICollectionCell : MonoBehaviour
 {

@@ -2,9 +2,9 @@ using UnityEngine;
 using System.Collections.Generic;
 using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.Model;
-using WaterToss.GameInfo;
+using static WaterToss.GameData;
+using static WaterToss.Model;
+using static WaterToss.GameInfo;
 
 public class UICollectionSetCell : MonoBehaviour
 {
@@ -26,7 +26,7 @@ public class UICollectionSetCell : MonoBehaviour
 		// collections, 4 cells and start 8, cells 0 and 1 show and cells 2 and 3 are hidden.
 		int normalCount = colCells.Length;
 		int allColCount = allCols.Count;
-		int threshold = Refrigerator.thresholdOfDeterminingUnknown;
+		int threshold = gameInfo.currentStage;
 		
 		for (int i=0; i<normalCount; i++)
 		{
@@ -42,13 +42,13 @@ public class UICollectionSetCell : MonoBehaviour
 				Collection col = allCols[i + start];
 				ChangeSprite(cell, col.spriteName);
 				
-				// Owned collections are fully lit. Unowned ones with conditionValue below the
-				// threshold are faint, and the rest are shaded dark.
-				if(Refrigerator.playerCollections.ContainsKey(col.id))
+				// Owned collections are fully lit. Unowned ones whose last drop stage is behind the
+				// current stage are faint, and the rest are shaded dark.
+				if(gameInfo.collections.ContainsKey(col.id))
 				{
 					cell.iconSprite.color = lightColor;
 				}
-				else if(col.conditionValue < threshold)
+				else if(col.dropEnd < threshold)
 				{
 					cell.iconSprite.color = darkColor;
 				}
@@ -68,19 +68,19 @@ public class UICollectionSetCell : MonoBehaviour
 		{
 			CollectionSetInfo setInfo;
 			// If the set has no entry, setInfo stays null and the buff shows as off.
-			Refrigerator.sets.TryGetValue(colSet.index, out setInfo);
+			gameInfo.collectionSets.TryGetValue(colSet.id, out setInfo);
 			
 			// Reward and buff are shown only on the row that reaches the end of allCols.
 			if(allCols.Count <= start + normalCount)
 			{
-				rewardCoinLabel.text = colSet.rewardCoin;
+				rewardCoinLabel.text = colSet.name;
 				rewardCoinLabel.gameObject.SetActive(true);
 				
-				if(colSet.buff != BuffIndex.None)
+				if(colSet.setEffect != BuffEffectType.None)
 				{
-					string buffStr = BuffEffect.Get(colSet.buff).description;
+					string buffStr = BuffEffect.Get(colSet.setEffect).Description;
 					// The buff is on only when every unlock collection of the set is counted.
-					if(setInfo !=  null && setInfo.unlockCollectionCount == colSet.unlockCollections.Count)
+					if(setInfo !=  null && setInfo.unlockCollectionCount == colSet.collectionList.Count)
 					{
 						buffLabel.text = buffStr + " [on]";
 						buffLabel.color = _buffActivatedColor;

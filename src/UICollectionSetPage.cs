@@ -4,8 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
-using PlatformSupport.Collections.ObjectModel;
+using static WaterToss.GameData;
 
 /// <summary>
 /// Packs collection sets onto pages by pixel height, then adds one extra final page listing
@@ -81,12 +80,12 @@ public class UICollectionSetPage : UIBasePage
 	#region CollectionPageIndices
 	private void MakeCollectionPageIndices()
 	{
-		var dict = Model.GameTable.CollectionSetTable;
+		var dict = Model.gameData.dictCollectionSet;
 
 		Func<KeyValuePair<int, CollectionSet>, CollectionSet> convertFunc = item => item.Value;
 		var sortedList = dict.Select(convertFunc).ToList();
 		// Subtraction comparer; it assumes keys are small enough not to overflow int.
-		Comparison<CollectionSet> comparer = (x, y) => {return x.Key - y.Key;};
+		Comparison<CollectionSet> comparer = (x, y) => {return x.id - y.id;};
 		sortedList.Sort(comparer);
 			
 
@@ -104,7 +103,7 @@ public class UICollectionSetPage : UIBasePage
 
 			// Rows of 5, rounded up: 1-5 IDs give 1 row, 6 gives 2. Zero IDs also give 1 row (-1/5
 			// truncates to 0).
-			int cnt = (elem.CollectionIDs.Count - 1) / 5 + 1;
+			int cnt = (elem.collectionList.Count - 1) / 5 + 1;
 			int height = GetCellHeight(cnt);
 
 			
@@ -136,17 +135,17 @@ public class UICollectionSetPage : UIBasePage
 	{
 		m_SortedCollection.Clear();
 
-		foreach(var c in Model.GameTable.CollectionTable)
+		foreach(var c in Model.gameData.dictCollection)
 		{
 			var coll = c.Value;
 
 			//獲得していないコレクションのインデックスを足す
 			bool exist = false;
-			// A collection with any nonzero amount is excluded; only all-zero collections are
+			// A collection in any set is excluded; only collections whose set ids are all zero are
 			// listed.
-			for(int i = 0 ; i < coll.Amounts.Length ; ++i)
+			for(int i = 0 ; i < coll.setId.Length ; ++i)
 			{
-				if(coll.Amounts[i] != 0)
+				if(coll.setId[i] != 0)
 				{
 					exist = true;
 					break;
@@ -171,7 +170,7 @@ public class UICollectionSetPage : UIBasePage
 			var setInfo = setList[n];
 
 			// One cell per row of 5 IDs; the cell receives the start index i and reads from there.
-			for(int i = 0 ; i < setInfo.CollectionIDs.Count ; i += 5)
+			for(int i = 0 ; i < setInfo.collectionList.Count ; i += 5)
 			{
 				var cell = CreateCellObject ("CollectionSet_Cell", "CollectionUIController.InitCollectionSets()");
 				if (cell == null)
@@ -189,7 +188,7 @@ public class UICollectionSetPage : UIBasePage
 				item.transform.name = string.Format ("{0:0000}_{1:0000}", n, i);
 
 				cell.SetActive(true);
-				item.SetCollectionSetInfo(setInfo, setInfo.CollectionIDs, i);
+				item.SetCollectionSetInfo(setInfo, setInfo.collectionList, i);
 
 				m_CurrentList.Add(item.gameObject);
 			}

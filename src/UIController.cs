@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Diagnostics;
 using Melvezo;
-using Vectrosity;
 using System.Collections.Generic;
 
 public class UIController : Module
@@ -284,19 +283,13 @@ public class UIController : Module
 
       this.UpdateTimeSlider();
       this.CheckFriendsRecord();
-
-      if (WaterToss.Model.stage.pumpType == PumpButton.Type.Hand)
-      {
-         // Turns the help arrow so its local down axis points along the pump direction.
-         this.pumpStartHelp.transform.localRotation = Quaternion.FromToRotation(new Vector3(0, -1, 0), WaterToss.Model.pumpButton.direction);
-      }
    }
 
    public override void OnRegistered()
    {
       DebugSystem.Log("Screen: " + Screen.width + "x" + Screen.height);
 
-      this.Button_Debug.SetActive(GameSystem.GameConfig.GetBool("DebugMenu"));
+      this.Button_Debug.SetActive(GameSystem.config.GetBool("DebugMenu"));
       this.InitFriendRecordThumbnails();
 
       this.pauseWindow.SetActive(false);
@@ -328,11 +321,11 @@ public class UIController : Module
    public void Handler_UIELayerManager_Enabled(UIELayerManager.Showed message)
    {
       // The 3D scene parts follow the UI layer's visibility. OnRegistered starts them hidden.
-      ActivateToyParts(message.isActive);
+      ActivateToyParts(message.Visible);
 
       this.Restart_Button.isEnabled = true;
       // Pinball stages have no time bar or friend records.
-      if (WaterToss.Model.mapController.simulationType == WaterTank.SimulationType.Pinball)
+      if (WaterToss.Model.stageInfo.Type == WaterTank.SimulationType.Pinball)
       {
          this.Slider_Time.gameObject.SetActive(false);
          this.FriendsImage.SetActive(false);
@@ -345,10 +338,10 @@ public class UIController : Module
 
       Judge.SetActive(false);
 
-      if (message.isActive)
+      if (message.Visible)
       {
-         // The pump hint only appears on hand-pump stages. The first push hides it.
-         pumpStartHelp.SetActive(WaterToss.Model.stage.pumpType == PumpButton.Type.Hand);
+         // The pump hint appears while the pump tutorial is on. The first push hides it.
+         pumpStartHelp.SetActive(WaterToss.Model.pumpButton.isTutorialInteractable);
       }
    }
 
@@ -360,7 +353,7 @@ public class UIController : Module
    [Handler(KeyCode.Escape, HandlerPriority.VeryEarly)]   // 27 = Escape Key
    public bool Handler_KeyPressed_Down_Escape(InputModule.KeyDowned message)
    {
-      if (controller.state != ModeController.State.Game)
+      if (!controller.CurrentState.Equals(ModeController.State.Game))
       {
          return false;
       }
@@ -402,9 +395,9 @@ public class UIController : Module
    {
       // Press and release must arrive in pairs, or the count drifts. Only the press triggers a
       // rearrangement click.
-      touchesCount += message.active ? 1 : -1;
+      touchesCount += message.Enabled ? 1 : -1;
 
-      if (message.active)
+      if (message.Enabled)
       {
          ProcessRearrangement();
       }
@@ -420,7 +413,7 @@ public class UIController : Module
    public void Handler_UIPanel_RearrangeComplete_Button_UIEEventDispatcher_Clicked(UIEEventDispatcher.Clicked message)
    {
       RearrangementMarker.gameObject.SetActive(false);
-      WaterToss.Model.tank.CompleteRearrangement();
+      WaterToss.Model.waterTank.CompleteRearrangement();
    }
 
    [Handler("UI_Panel/Continue_Button")]
@@ -457,7 +450,7 @@ public class UIController : Module
 
       // The fade starts together with the slide-out, with an extra 1.2 s wait.
       GameSystem.Dispatch(new TransitionController.FadeInOutRequest() {
-         waitMoreTime = 1.2f,
+         FadeTime = 1.2f,
       });
    }
    #endregion
@@ -480,13 +473,13 @@ public class UIController : Module
    [Handler]
    public void Handler_WaterTank_TokenMovingFailed(WaterTank.TokenRearrangementSucceeded message)
    {
-      RearrangementDescLabel.text = WaterToss.Model.text.Format("RearrangePhaseSucceeded");
+      RearrangementDescLabel.text = WaterToss.Model.strings.Format("RearrangePhaseSucceeded");
    }
 
    [Handler]
    public void Handler_WaterTank_TokenMovingFailed(WaterTank.TokenRearrangementFailed message)
    {
-      RearrangementDescLabel.text = WaterToss.Model.text.Format("RearrangePhaseFailed");
+      RearrangementDescLabel.text = WaterToss.Model.strings.Format("RearrangePhaseFailed");
    }
 
    [Handler]
@@ -504,7 +497,7 @@ public class UIController : Module
    [Handler("UI_Panel/Item_Magnet_Button", HandlerPriority.Early)]
    public void Handler_UI_Panel_Item_Magnet_Button(UIEEventDispatcher.Pressed message)
    {
-      if (message.active == false)
+      if (message.Enabled == false)
       {
          return;
       }
@@ -516,7 +509,7 @@ public class UIController : Module
    [Handler("UI_Panel/Item_Vortex_Button", HandlerPriority.Early)]
    public void Handler_UI_Panel_Item_Vortex_Button(UIEEventDispatcher.Pressed message)
    {
-      if (message.active == false)
+      if (message.Enabled == false)
       {
          return;
       }
@@ -527,7 +520,7 @@ public class UIController : Module
    [Handler("UI_Panel/Item_TimeBonus_Button", HandlerPriority.Early)]
    public void Handler_UI_Panel_Item_TimeBonus_Button(UIEEventDispatcher.Pressed message)
    {
-      if (message.active == false)
+      if (message.Enabled == false)
       {
          return;
       }
@@ -538,7 +531,7 @@ public class UIController : Module
    [Handler("UI_Panel/Item_BlueStaff_Button", HandlerPriority.Early)]
    public void Handler_UI_Panel_Item_BlueStaff_Button(UIEEventDispatcher.Pressed message)
    {
-      if (message.active == false)
+      if (message.Enabled == false)
       {
          return;
       }
@@ -553,8 +546,8 @@ public class UIController : Module
    public void Handler_StageInfo_Setted(WaterToss.StageInfo.Setted message)
    {
       // 3, 2성 표시 막대기
-      float starSplit_ThreeStarPoint = WaterToss.Model.mapController.totalDropCount / WaterToss.Model.mapController.maxTime * 600;
-      float starSplit_TwoStarPoint = WaterToss.Model.mapController.twoStarSplit / WaterToss.Model.mapController.maxTime * 600;
+      float starSplit_ThreeStarPoint = WaterToss.Model.stageInfo.ThreeStarTime / WaterToss.Model.stageInfo.MaxTime * 600;
+      float starSplit_TwoStarPoint = WaterToss.Model.stageInfo.MiddleStarTime / WaterToss.Model.stageInfo.MaxTime * 600;
 
       Star3Marker.localPosition = Star3Marker.localPosition.OverrideX(starSplit_ThreeStarPoint);
       Star2Marker.localPosition = Star2Marker.localPosition.OverrideX(starSplit_TwoStarPoint);
@@ -563,7 +556,7 @@ public class UIController : Module
       this.SetRandomRecords();
 
       // 스테이지 이름 표시
-      this.Stage_Label.text = MapController.GetStageName(WaterToss.Model.mapController.stageType);
+      this.Stage_Label.text = MapController.GetStageName(WaterToss.Model.stageInfo.Id);
 
       // 튜토리얼 표시
       TutorialMarker.gameObject.SetActive(false);
@@ -571,12 +564,13 @@ public class UIController : Module
       // a stage without one.
       TutorialMarker_UIWidget.alpha = 0f;
 
-      if(WaterToss.Model.mapController.stageInfo.IsNullOrEmpty() == false)
+      WaterToss.GameData.City city = WaterToss.Model.gameData.FindCity(WaterToss.Model.stageInfo.Id);
+      if(city != null && city.tutorialDesc.IsNullOrEmpty() == false)
       {
          TutorialMarker.gameObject.SetActive(true);
-         TutorialMarker_DescLabel.text = WaterToss.Model.mapController.stageInfo;
+         TutorialMarker_DescLabel.text = city.tutorialDesc;
          
-         TutorialMarker_ImageTexture.mainTexture = backgroundController.GetTutorialTexture(WaterToss.Model.mapController.tutorialType);
+         TutorialMarker_ImageTexture.mainTexture = backgroundController.GetTutorialTexture(city.tutorialImage);
          // The fixed size is applied after the texture is assigned, whatever the texture's own
          // size.
          TutorialMarker_ImageTexture.width = 400;
@@ -610,15 +604,15 @@ public class UIController : Module
       }
 
       // Gold
-      ItemAndGold.SetActive(WaterToss.Model.mapController.simulationType == WaterTank.SimulationType.Default);
+      ItemAndGold.SetActive(WaterToss.Model.stageInfo.Type == WaterTank.SimulationType.Default);
       // Gold shows the points harvested in this stage plus the running total. "{0:n0}" adds group
       // separators and drops decimals, e.g. 12345 becomes "12,345" in an English culture.
-      this.itemAndGold_Point.text = String.Format("{0:n0}", WaterToss.Model.stage.harvestedPoint + WaterToss.Model.mapController.totalGotPoint);
+      this.itemAndGold_Point.text = String.Format("{0:n0}", WaterToss.Model.stageInfo.HarvestedPoint + WaterToss.Model.gameInfo.mileage);
 
       // 핀볼
-      Pinball.SetActive(WaterToss.Model.mapController.simulationType == WaterTank.SimulationType.Pinball);
+      Pinball.SetActive(WaterToss.Model.stageInfo.Type == WaterTank.SimulationType.Pinball);
       // Pinball shows only the running total, without harvested points.
-      this.Pinball_Point.text = String.Format("{0:n0}", WaterToss.Model.mapController.totalGotPoint);
+      this.Pinball_Point.text = String.Format("{0:n0}", WaterToss.Model.gameInfo.mileage);
 
       Restart_Button.isEnabled = true;
    }
@@ -626,20 +620,20 @@ public class UIController : Module
    [Handler]
    public void Handler_StageInfo(WaterToss.StageInfo.HarvestedPointChanged message)
    {
-      if (WaterToss.Model.mapController.simulationType == WaterTank.SimulationType.Default)
+      if (WaterToss.Model.stageInfo.Type == WaterTank.SimulationType.Default)
       {
-         this.itemAndGold_Point.text = string.Format("{0:n0}", WaterToss.Model.stage.harvestedPoint + WaterToss.Model.mapController.totalGotPoint);
+         this.itemAndGold_Point.text = string.Format("{0:n0}", WaterToss.Model.stageInfo.HarvestedPoint + WaterToss.Model.gameInfo.mileage);
       }
-      else if (WaterToss.Model.mapController.simulationType == WaterTank.SimulationType.Pinball)
+      else if (WaterToss.Model.stageInfo.Type == WaterTank.SimulationType.Pinball)
       {
-         this.Pinball_Point.text = String.Format("{0:n0}", WaterToss.Model.mapController.totalGotPoint);
+         this.Pinball_Point.text = String.Format("{0:n0}", WaterToss.Model.gameInfo.mileage);
       }
    }
 
    [Handler]
    public void Handler_StageInfo(WaterTank.PinballBallCountChanged message)
    {
-      if (WaterToss.Model.mapController.simulationType == WaterTank.SimulationType.Pinball)
+      if (WaterToss.Model.stageInfo.Type == WaterTank.SimulationType.Pinball)
       {
          // The parent container is hidden when its count is zero. A count of zero is still written
          // to the label.
@@ -709,12 +703,12 @@ public class UIController : Module
       for (int i = 0; i < this.friendRecordThumbnails.Count; i++)
       {
          FriendRecordThumbnail thumnail = friendRecordThumbnails[i];
-         if (thumnail.friend != message.profile)
+         if (thumnail.friend != message.Person)
          {
             continue;
          }
 
-         thumnail.uiTexture.mainTexture = message.profile.GetProfileTexture();
+         thumnail.uiTexture.mainTexture = message.Person.GetProfileTexture();
          break;
       }
    }
@@ -730,7 +724,7 @@ public class UIController : Module
    [Handler]
    public void Handler_PurchaseItemUIController_Closed(PurchaseItemUIController.Closed handler)
    {
-      if (controller.state.Equals(ModeController.State.Game) == false)
+      if (controller.CurrentState.Equals(ModeController.State.Game) == false)
       {
          return;
       }
@@ -744,7 +738,7 @@ public class UIController : Module
    [Handler]
    public void Handler_ShopUIController_Closed(ShopUIController.Closed handler)
    {
-      if (controller.state.Equals(ModeController.State.Game) == false)
+      if (controller.CurrentState.Equals(ModeController.State.Game) == false)
       {
          return;
       }
@@ -756,17 +750,12 @@ public class UIController : Module
    }
 
    /// <summary>
-   /// Runs late, after other handlers for the same close. Only single-click closes can resume.
+   /// Runs late, after other handlers for the same close.
    /// </summary>
    [Handler(HandlerPriority.Late)]
    public void Handler_PopupController_Closed(PopupController.ClosedPopupMessage handler)
    {
-      if (controller.state.Equals(ModeController.State.Game) == false)
-      {
-         return;
-      }
-
-      if (handler.singleClick == false)
+      if (controller.CurrentState.Equals(ModeController.State.Game) == false)
       {
          return;
       }
@@ -780,20 +769,20 @@ public class UIController : Module
    [Handler]
    public void Handler_Parse_PurchasedItem(ParseController.ItemPurchased message)
    {
-      if (message.success == false)
+      if (message.isServerContactSucceeded == false)
       {
          return;
       }
       
-      if (controller.state.Equals(ModeController.State.Game) == false)
+      if (controller.CurrentState.Equals(ModeController.State.Game) == false)
       {
          return;
       }
 
       // Converts the purchased item's server name back to a type id so the item button can refresh
       // its count.
-      ShopItemInfo info = WaterToss.Model.shopItemInfoManager.FindByItemId(message.id);
-      int type = WaterToss.Model.itemTypeProvider.ItemServerNameToId(info.itemTypeString);
+      ShopItemInfo info = WaterToss.Model.shopInfo.FindByItemId(message.productId);
+      int type = WaterToss.Model.gameData.ItemServerNameToId(info.Type);
       GameSystem.Dispatch(new RefreshGameItem() {type = type});
    }
 
@@ -813,13 +802,13 @@ public class UIController : Module
 
       if (Input.touches.Length > 0)
       {
-         DebugUIController.touchesString.text = Input.touches[0].position.ToString();
+         DebugUIController.Debug01_Label.text = Input.touches[0].position.ToString();
       }
    }
 
    private void ProcessRearrangement()
    {
-      if (WaterToss.Model.mapController.isRearrangePhase == false)
+      if (WaterToss.Model.waterTank.IsRearrangePhase == false)
       {
          return;
       }
@@ -828,7 +817,7 @@ public class UIController : Module
       // dispatching the press.
       Vector2 screenPoint = UICamera.currentTouch.pos;
       Ray ray = this.PopupCamera.ScreenPointToRay(screenPoint);
-      WaterToss.Model.tank.RearrangeClick(ray);
+      WaterToss.Model.waterTank.RearrangeClick(ray);
    }
 
    #region Action - On Update
@@ -836,14 +825,14 @@ public class UIController : Module
    private void UpdateTimeSlider()
    {
       // The return on zero or negative maxTime guards the division below.
-      if (WaterToss.Model.mapController.maxTime <= 0.0f)
+      if (WaterToss.Model.stageInfo.MaxTime <= 0.0f)
       {
          return;
       }
 
       // Fraction of the stage time elapsed. It is not clamped here, so the progress time passing
       // maxTime gives a value above 1.
-      float percentage = WaterToss.Model.mapController.progressTimeSeconds / WaterToss.Model.mapController.maxTime;
+      float percentage = WaterToss.Model.stageInfo.TimeUsed / WaterToss.Model.stageInfo.MaxTime;
 
       // Bar length in screen pixels, scaled from a 720-wide layout. For example, a 1440-wide
       // screen and a 600-wide sprite give 1200.
@@ -907,15 +896,14 @@ public class UIController : Module
 
    private void CheckFriendsRecord()
    {
-      // Beginner and drag-regulation levels never show friend pop-ups. They also cannot open the
+      // Beginner stages never show friend pop-ups. They also cannot open the
       // pause window.
-      if (WaterToss.Model.mapController.isNoob == true ||
-         WaterToss.Model.mapController.isDragRegulationLevel == true)
+      if (this.IsBeginnerStage)
       {
          return;
       }
 
-      float myRecordTime = WaterToss.Model.mapController.progressTimeSeconds;
+      float myRecordTime = WaterToss.Model.stageInfo.TimeUsed;
       // Record i is paired with thumbnail slot i, so the record list must never hold more entries
       // than the three thumbnails. SetRandomRecords asks for exactly three.
       for (int i = 0; i < currentStageFriendsRecords.Count; i++) // 현재 스테이지
@@ -929,16 +917,16 @@ public class UIController : Module
          }
 
          // A record counts as passed once the elapsed time reaches the friend's time in seconds.
-         if (myRecordTime >= currentStageFriendsRecords[i].sec)
+         if (myRecordTime >= currentStageFriendsRecords[i].Score)
          {
             string myName = null;
             if (thumbnail.friend != null)
             {
-               myName = thumbnail.friend.nickname;
+               myName = thumbnail.friend.Name;
             }
             else
             {
-               myName = WaterToss.Model.friendsModel.someOne;
+               myName = WaterToss.Model.userInfo.DefaultNickname;
             }
 
             FriendRecordPassed message = new FriendRecordPassed
@@ -1004,7 +992,7 @@ public class UIController : Module
 
       // The three records are picked anew for every stage. All slots are hidden and re-armed
       // first, so nothing from the previous stage stays on screen.
-      this.currentStageFriendsRecords = randomRecordPicker.PickupRandomRecords(WaterToss.Model.mapController.stageType, 3);
+      this.currentStageFriendsRecords = randomRecordPicker.PickupRandomRecords(WaterToss.Model.stageInfo.Id, 3);
    }
 
    private void SetThumnailsFromIndex(int srcIndex, int destIndex)
@@ -1015,7 +1003,7 @@ public class UIController : Module
          return;
       }
 
-      Person friend = WaterToss.Model.friendsModel.FindFriend(this.currentStageFriendsRecords[srcIndex].objectId);
+      Person friend = WaterToss.Model.userInfo.FindFriend(this.currentStageFriendsRecords[srcIndex].Id);
       UITexture texture = this.friendRecordThumbnails[destIndex].uiTexture;
       GameObject thumbnail = this.friendRecordThumbnails[destIndex].gameObject;
 
@@ -1023,8 +1011,8 @@ public class UIController : Module
  
       // Splits seconds into minutes and whole seconds, truncating. For example, 125.7 gives 2 and
       // 5, shown as "2:05".
-      int min = (int)(this.currentStageFriendsRecords[srcIndex].sec / 60.0f);
-      int sec = (int)(this.currentStageFriendsRecords[srcIndex].sec - min * 60);
+      int min = (int)(this.currentStageFriendsRecords[srcIndex].Score / 60.0f);
+      int sec = (int)(this.currentStageFriendsRecords[srcIndex].Score - min * 60);
 
       this.friendRecordThumbnails[destIndex].recordTimeLabel.text = string.Format(UIController.TIME_STR_FORMAT, min, sec);
 
@@ -1033,12 +1021,12 @@ public class UIController : Module
       if (friend != null)
       {
          thumbnail.SetActive(true);
-         this.friendRecordThumbnails[destIndex].nickname.text = friend.nickname;
+         this.friendRecordThumbnails[destIndex].nickname.text = friend.Name;
          texture.mainTexture = friend.GetProfileTexture();
       }
       else
       {
-         this.friendRecordThumbnails[destIndex].nickname.text = WaterToss.Model.friendsModel.someOne;
+         this.friendRecordThumbnails[destIndex].nickname.text = WaterToss.Model.userInfo.DefaultNickname;
       }
    }
 
@@ -1105,11 +1093,11 @@ public class UIController : Module
       switch (nextState)
       {
          case PauseNextState.Retry:
-            if (WaterToss.Model.mapController.simulationType == WaterTank.SimulationType.Pinball)
+            if (WaterToss.Model.stageInfo.Type == WaterTank.SimulationType.Pinball)
             {
                SelectPinballUIController.SelectStage outMessage = new SelectPinballUIController.SelectStage()
                                                                {
-                                                                  stageType = WaterToss.Model.mapController.stageType
+                                                                  stageNo = WaterToss.Model.stageInfo.Id
                                                                };
 
                GameSystem.Dispatch(outMessage);
@@ -1118,8 +1106,8 @@ public class UIController : Module
             {
                SelectStageUIController.SelectStage outMessage = new SelectStageUIController.SelectStage()
                                                                 {
-                                                                   stageType = WaterToss.Model.mapController.stageType,
-                                                                   hasRule = true
+                                                                   m_Stage = WaterToss.Model.stageInfo.Id,
+                                                                   m_bPlus5SecondIsOn = true
                                                                 };
 
                GameSystem.Dispatch(outMessage);
@@ -1234,13 +1222,13 @@ public class UIController : Module
          // Any state without its own case falls back to the not-enough-life text, including
          // ZeroCount on beginner levels.
          default:
-            this.TextBalloon_Label.text = WaterToss.Model.text.Format("NotEnoughLifeMessage");
+            this.TextBalloon_Label.text = WaterToss.Model.strings.Format("NotEnoughLifeMessage");
             break;
          case GameItemState.OneTimeUsed:
-            this.TextBalloon_Label.text = WaterToss.Model.text.Format("OneTimeMessage");
+            this.TextBalloon_Label.text = WaterToss.Model.strings.Format("OneTimeMessage");
             break;
          case GameItemState.NoBlueWalls:
-            this.TextBalloon_Label.text = WaterToss.Model.text.Format("NoBlueWallMessage");
+            this.TextBalloon_Label.text = WaterToss.Model.strings.Format("NoBlueWallMessage");
             break;
          case GameItemState.Ok:
             // Ok never reaches here, because DoItemButtonEvent only shows a balloon for states
@@ -1267,14 +1255,24 @@ public class UIController : Module
    private bool CanShowPausePopup()
    {
       if (this.pauseWindow.activeSelf == false &&
-         WaterToss.Model.mapController.isNoob == false &&
-         WaterToss.Model.mapController.isDragRegulationLevel == false &&
+         this.IsBeginnerStage == false &&
          this.isAnimating == false)
       {
          return true;
       }
 
       return false;
+   }
+
+   // The tutorial stages (those with a tutorial hint) are the beginner stages: no pause, no friend
+   // records, and an item at zero shows a balloon instead of the shop.
+   private bool IsBeginnerStage
+   {
+      get
+      {
+         WaterToss.GameData.City city = WaterToss.Model.gameData.FindCity(WaterToss.Model.stageInfo.Id);
+         return city != null && city.tutorialDesc.IsNullOrEmpty() == false;
+      }
    }
 
    private bool CanClosePausePopup()
@@ -1294,25 +1292,25 @@ public class UIController : Module
 
       // Zero count outside beginner levels opens the purchase prompt instead of a balloon.
       // Beginner levels with zero count get a balloon.
-      if (WaterToss.Model.mapController.isNoob == false && state == GameItemState.ZeroCount)
+      if (this.IsBeginnerStage == false && state == GameItemState.ZeroCount)
       {
          int itemId = 0;
          switch (type)
          {
-            case GameItemType.Magnet: itemId = WaterToss.Model.itemTypeProvider.magnet.id; break;
-            case GameItemType.Vortex: itemId = WaterToss.Model.itemTypeProvider.vortex.id; break;
-            case GameItemType.TimeBonus: itemId = WaterToss.Model.itemTypeProvider.timeBonus.id; break;
-            case GameItemType.BlueStaff: itemId = WaterToss.Model.itemTypeProvider.blueStaff.id; break;
+            case GameItemType.Magnet: itemId = WaterToss.Model.gameData.itemMagnet.id; break;
+            case GameItemType.Vortex: itemId = WaterToss.Model.gameData.itemVortex.id; break;
+            case GameItemType.TimeBonus: itemId = WaterToss.Model.gameData.itemTime.id; break;
+            case GameItemType.BlueStaff: itemId = WaterToss.Model.gameData.itemBomb.id; break;
          }
          
-         string itemTypeString = WaterToss.Model.itemTypeProvider.ItemIdToServerName(itemId);
+         string itemTypeString = WaterToss.Model.gameData.ItemIdToServerName(itemId);
          // With no server name or no shop entry, the press does nothing: no prompt and no balloon.
          if (itemTypeString.IsNullOrEmpty())
          {
             return;
          }
          
-         ShopItemInfo info = WaterToss.Model.shopItemInfoManager.FindByType(itemTypeString);
+         ShopItemInfo info = WaterToss.Model.shopInfo.FindByType(itemTypeString);
          if (info == null)
          {
             return;
@@ -1332,7 +1330,7 @@ public class UIController : Module
    /// </summary>
    private bool CanResumeGame()
    {
-      foreach (UIELayer layer in UIELayerManager.Instance.Layers)
+      foreach (UIELayer layer in UIELayerManager.Instance.LayerList)
       {
          if (layer.gameObject.activeSelf == false)
          {

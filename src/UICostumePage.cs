@@ -2,8 +2,7 @@ using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
 using WaterToss;
-using WaterToss.GameData;
-using PlatformSupport.Collections.ObjectModel;
+using static WaterToss.GameData;
 
 /// <summary>
 /// Pages costumes in rows of three, sorted by ModelID; a page holds as many 175-high rows as fit
@@ -56,8 +55,8 @@ public class UICostumePage : UIBasePage
 
 	private void MakeCostumePageIndices()
 	{
-		List<Nana> sortedList = Model.GameTable.NanaTable.Select(item=>item.Value).ToList();
-		sortedList.Sort((x, y) => {return x.ModelID - y.ModelID;});
+		List<Nana> sortedList = Model.gameData.dictPlant.Select(item=>item.Value).ToList();
+		sortedList.Sort((x, y) => {return x.sorting - y.sorting;});
 
 		int setCount = sortedList.Count;
 		int pageCount = 1;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using WaterToss;
 
 /// <summary>
-/// Friends sorted by Sortmark ascending; call SetData before refreshing, since GetItemCount reads
+/// Friends sorted by Name ascending; call SetData before refreshing, since GetItemCount reads
 /// the list.
 /// </summary>
 public class UIFriendScrollView : UIBaseScrollView
@@ -17,7 +17,7 @@ public class UIFriendScrollView : UIBaseScrollView
 		int IComparer<BaseScrollItem>.Compare(BaseScrollItem _x, BaseScrollItem _y){
 			var x = _x as ScrollItem;
 			var y = _y as ScrollItem;
-			return x.Person.Sortmark.CompareTo (y.Person.Sortmark);
+			return x.Person.Name.CompareTo (y.Person.Name);
 		}
 	};
 
@@ -37,8 +37,8 @@ public class UIFriendScrollView : UIBaseScrollView
 		var customInfo = _item as ScrollItem;
 		if(item != null)
 		{
-			item.Friend = customInfo.Person;
-			item.Instruction.text = m_Instruction;
+			item.person = customInfo.Person;
+			item.instructionLabel.text = m_Instruction;
 			item.UpdateLoadedImage(customInfo.Person.GetProfileTexture());
 			// The separator line is hidden only for the first sorted item.
 			item.ShowSeperateCellLine(Items[0] != customInfo);
@@ -79,6 +79,6 @@ public class UIFriendScrollView : UIBaseScrollView
 	public void SetData(List<Person> friend)
 	{
 		m_Friend = friend;
-		m_Instruction = Model.StringTable.Format(1580303u, new object[0]);
+		m_Instruction = Model.strings.Format(1580303u, new object[0]);
 	}
 }

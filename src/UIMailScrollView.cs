@@ -101,11 +101,11 @@ public class UIMailScrollView : UIBaseScrollView
 			// マルチ選択（選択マスク）の表示反映
 			if( m_checkedMask.ContainsKey( mail ) )
 			{
-				item.DetailMail.IsCheckMask = true;	//	ON
+				item.heartToggler.value = true;	//	ON
 			}
 			else
 			{
-				item.DetailMail.IsCheckMask = false;	//	OFF
+				item.heartToggler.value = false;	//	OFF
 			}
 
 		}
@@ -124,7 +124,7 @@ public class UIMailScrollView : UIBaseScrollView
 
 	protected override void LinkScrollItems()
 	{
-		var list = Model.UserMail.Inbox;
+		var list = Model.userInfo.Mails;
 
 		for (int i = 0; i < Items.Count; ++i)
 		{
@@ -143,7 +143,7 @@ public class UIMailScrollView : UIBaseScrollView
 
 	protected override int GetItemCount()
 	{
-		var list = Model.UserMail.Inbox;
+		var list = Model.userInfo.Mails;
 		return list.Count;
 	}
 
@@ -160,7 +160,7 @@ public class UIMailScrollView : UIBaseScrollView
 		foreach (ScrollItem item in Items) {
 			UITicketListCustomCell cell = item.CellCustomComponent as UITicketListCustomCell;
 			if(cell != null){
-				cell.DetailMail.IsCheckMask = true;				
+				cell.heartToggler.value = true;				
 			}
 			Check (item.Mail, true);
 		}
@@ -170,7 +170,7 @@ public class UIMailScrollView : UIBaseScrollView
 		foreach (ScrollItem item in Items) {
 			UITicketListCustomCell cell = item.CellCustomComponent as UITicketListCustomCell;
 			if(cell != null){
-				cell.DetailMail.IsCheckMask = false;				
+				cell.heartToggler.value = false;				
 			}
 		}
 		m_checkedMask.Clear ();

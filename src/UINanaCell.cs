@@ -1,6 +1,6 @@
 using UnityEngine;
-using WaterToss.GameData;
-using WaterToss.Model;
+using static WaterToss.GameData;
+using static WaterToss.Model;
 using Melvezo;
 
 public class UINanaCell : MonoBehaviour

@@ -1,9 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Melvezo;
-using WaterToss.GameData;
-using WaterToss.Model;
-using WaterToss.GameInfo;
+using static WaterToss.GameData;
+using static WaterToss.Model;
+using static WaterToss.GameInfo;
 
 public class UINanaSetCell : MonoBehaviour
 {
@@ -42,7 +42,7 @@ public class UINanaSetCell : MonoBehaviour
 				nanaCell.nana = nana;
 				
 				nanaCell.numLabel.text = (cellIndex+i).ToString();
-				ChangeTexture(nanaCell, nana.dressName);
+				ChangeTexture(nanaCell, nana.resourceName);
 				// The premium effect is created before the colors are set, so the new effect
 				// sprite is tinted too.
 				SetPremiumEffect(nanaCell);
@@ -94,11 +94,11 @@ public class UINanaSetCell : MonoBehaviour
 	private void SetSpritesColor(UINanaCell nanaCell)
 	{
 		CostumeInfo info;
-		// Costumes missing from Refrigerator.costume are shaded dark with an unlit number.
-		if(!Refrigerator.costume.TryGetValue(nanaCell.nana.name, out info))
+		// Costumes the player has no entry for are shaded dark with an unlit number.
+		if(!gameInfo.costumes.TryGetValue(nanaCell.nana.id, out info))
 		{
 			//임시로 번역이안된 경우 삐또를 클릭할수있도록
-			if(GameSystem.dic["Locale"] == "EN")
+			if(GameSystem.config["Locale"] == "EN")
 			{
 				nanaCell.boxCollider.enabled = true;
 			}
@@ -150,7 +150,7 @@ public class UINanaSetCell : MonoBehaviour
 	
 	private void SetPremiumEffect(UINanaCell cell)
 	{
-		bool isPremiumEffectNeeded = (cell.nana.specialOptionType == CostumeClassType.Premium);
+		bool isPremiumEffectNeeded = (cell.nana.costumeClass == CostumeClassType.Premium);
 		// A sprite is spawned only if the cell has none and returned only if it has one, so reused
 		// cells never hold two. A destroyed sprite counts as missing.
 		if(isPremiumEffectNeeded && cell.premiumEffectSprite == false)

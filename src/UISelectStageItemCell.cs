@@ -1,8 +1,8 @@
 using Melvezo;
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
-using WaterToss.Model;
+using static WaterToss.GameData;
+using static WaterToss.Model;
 
 public class UISelectStageItemCell : MonoBehaviour
 {
@@ -39,10 +39,10 @@ public class UISelectStageItemCell : MonoBehaviour
 		// The count is hidden only when use is locked and no items are held.
 		itemCount.gameObject.SetActive(!_useIsLocked || 0 < _itemCount);
 
-		// A beginner pack shows localized text instead of a number and never shows the use button.
-		if(_inventoryItem != null && _inventoryItem.isBeginnerPack == true)
+		// An unlimited item shows localized text instead of a number and never shows the use button.
+		if(_inventoryItem != null && _inventoryItem.hasInfinity == true)
 		{
-			itemCount.text = LocalizeData.Format(2410977946);
+			itemCount.text = Model.strings.Format(2410977946u);
 			useBtn.gameObject.SetActive(false);
 		}
 		else

@@ -10,9 +10,9 @@ public class UISelectStageItemCheckCell : UISelectStageItemCell
 	{
 		base.UpdateUI();
 
-		// A beginner pack shows neither control. Otherwise, with use unlocked, the button shows at
+		// An unlimited item shows neither control. Otherwise, with use unlocked, the button shows at
 		// zero items and the toggle at one or more.
-		if (inventoryItem != null && inventoryItem.isBeginnerPack == true)
+		if (inventoryItem != null && inventoryItem.hasInfinity == true)
 		{
 			useCheck.gameObject.SetActive(false);
 		}

@@ -32,7 +32,7 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
 	public void SetPerson(Person p)
 	{
 		_person = p;
-		friendNameLabel.text = _person.RankName;
+		friendNameLabel.text = _person.Name;
 	    Texture2D tex = _person.GetProfileTexture();
 	    if (tex != null)
 	    {
@@ -54,7 +54,7 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
 			{
 				return;
 			}
-			friendNameLabel.text = _person.RankName;
+			friendNameLabel.text = _person.Name;
 		}
 	}
 
@@ -75,7 +75,7 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
 		// before the tween.
 		ShowState(State.Stamp, false);
 		stampTweens.ResetToBeginning();
-		RandomStampMaker.instance.ApplyRandomStamp(s_sentFriend, _person.Id.GetHashCode());
+		RandomStampMaker.Instance.ApplyRandomStamp(s_sentFriend, _person.Id.GetHashCode());
 		// The handler is one-shot, so replaying the tween does not stack callbacks.
 		EventDelegate.Add(stampTweens.onFinished, OnFinishStampTween, true);
 		stampTweens.PlayForward();
@@ -127,7 +127,7 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
 		}
 		
 		// 티켓버튼 처리
-		if (stampType == SendTicketUIController.Type.Ticket)
+		if (stampType == SendTicketUIController.Type.Heart)
 		{	// 하트 전송
 			sendTicketButton.gameObject.SetActive(bButtonState);
 		}
@@ -142,7 +142,7 @@ public class UISendTicketListCustomCell : UIImageBaseCustomCell
 		// The stamp look comes from the friend Id's hash. person must be set.
 		if(bStampState && bRandomStamp)
 		{
-			RandomStampMaker.instance.ApplyRandomStamp(s_sentFriend, person.Id.GetHashCode());
+			RandomStampMaker.Instance.ApplyRandomStamp(s_sentFriend, person.Id.GetHashCode());
 		}
 	}
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Melvezo;
 using WaterToss;
-using WaterToss.Model;
+using static WaterToss.Model;
 
 public class UISendTicketScrollView : UIBaseScrollView
 {
@@ -14,7 +14,7 @@ public class UISendTicketScrollView : UIBaseScrollView
 	}
 	
 	/// <summary>
-	/// Orders rows by RankName using the culture-sensitive string comparison. Both items must be
+	/// Orders rows by Name using the culture-sensitive string comparison. Both items must be
 	/// ScrollItem with a friend set.
 	/// </summary>
 	public class Comparer : IComparer<BaseScrollItem>
@@ -23,14 +23,14 @@ public class UISendTicketScrollView : UIBaseScrollView
 		{
 			ScrollItem item1 = obj1 as ScrollItem;
 			ScrollItem item2 = obj2 as ScrollItem;
-			return item1.friend.RankName.CompareTo(item2.friend.RankName);
+			return item1.friend.Name.CompareTo(item2.friend.Name);
 		}
 	}
 	
 	private List<Person> _friends;
 	
 	private ReadOnlyCollection<string> _sentFriendIds;
-	private SendTicketUIController.Type _stampType = SendTicketUIController.Type.Ticket;
+	private SendTicketUIController.Type _stampType = SendTicketUIController.Type.Heart;
 	private List<string> _usedPermitFriendIds;
 	
 	private string _ticketMessage = string.Empty;
@@ -38,7 +38,7 @@ public class UISendTicketScrollView : UIBaseScrollView
 	
 	protected override void ConfigureCell(UIBaseScrollView.BaseScrollItem baseItem)
 	{
-		var cell = baseItem.cell as UISendTicketListCustomCell;
+		var cell = baseItem.CellCustomComponent as UISendTicketListCustomCell;
 		var item = baseItem as UISendTicketScrollView.ScrollItem;
 	
 		if (cell != null)
@@ -61,9 +61,9 @@ public class UISendTicketScrollView : UIBaseScrollView
 			{
 				cell.ShowState(UISendTicketListCustomCell.State.Stamp);
 			}
-			else if (_stampType == SendTicketUIController.Type.Ticket)
+			else if (_stampType == SendTicketUIController.Type.Heart)
 			{
-				var sentTime = FriendData.GetHeartSentTime(cell.person.Id);
+				var sentTime = userInfo.GetHeartSentTime(cell.person.Id);
 				if (sentTime.HasValue == false)
 				{
 					cell.ShowState(UISendTicketListCustomCell.State.Button);
@@ -73,7 +73,7 @@ public class UISendTicketScrollView : UIBaseScrollView
 					// Minutes are truncated. A heart sent 59.9 minutes ago counts as 59, so with a
 					// delay of 60 the stamp still shows.
 					var elapsedMinute = (int)DateTime.UtcNow.Subtract(sentTime.Value).TotalMinutes;
-					if (elapsedMinute < RandomNoticeUnlockData.heartSendDelayTime)
+					if (elapsedMinute < serverInfo.HeartSendLimitMinutes)
 					{
 						cell.ShowState(UISendTicketListCustomCell.State.Stamp);
 					}
@@ -102,7 +102,7 @@ public class UISendTicketScrollView : UIBaseScrollView
 			}
 			
 			// Only the first used item hides its separator line.
-			cell.ShowSeperateCellLine(bsiUses[0] != item);
+			cell.ShowSeperateCellLine(Items[0] != item);
 		}
 	}
 	
@@ -118,13 +118,13 @@ public class UISendTicketScrollView : UIBaseScrollView
 
 	protected override void LinkScrollItems()
 	{
-		// Pairs the i-th used item with the i-th friend, so bsiUses must not be longer than
+		// Pairs the i-th used item with the i-th friend, so Items must not be longer than
 		// _friends.
-		for (var i = 0; i < bsiUses.Count; ++i)
+		for (var i = 0; i < Items.Count; ++i)
 		{
-			if (bsiUses[i] is ScrollItem == false)
+			if (Items[i] is ScrollItem == false)
 			    continue;
-			var item = (ScrollItem)bsiUses[i];
+			var item = (ScrollItem)Items[i];
 			item.friend = _friends[i];
 		}
 	}
@@ -146,14 +146,14 @@ public class UISendTicketScrollView : UIBaseScrollView
 		_stampType = stampType;
 		// Only the message for the chosen type is refreshed. The other message keeps its previous
 		// text.
-		if (stampType == SendTicketUIController.Type.Ticket)
+		if (stampType == SendTicketUIController.Type.Heart)
 		{
-			_ticketMessage = LocalizeData.Format(3269716198);
+			_ticketMessage = strings.Format(3269716198);
 			_usedPermitFriendIds = null;
 		}
 		else
 		{
-			_permitMessage = LocalizeData.Format(2860931561);
+			_permitMessage = strings.Format(2860931561);
 			_usedPermitFriendIds = usedPermitFriends;
 		}
 	}

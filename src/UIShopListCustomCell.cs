@@ -1,7 +1,8 @@
 using UnityEngine;
 using System;
+using Melvezo;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 /// <summary>
 /// Shop cell that shows one ShopItemInfo, switching between an atlas sprite for items and a texture
@@ -74,23 +75,23 @@ public class UIShopListCustomCell : UIBaseCustomCell
             if ( value == null)
             {
                 SetEnableBuyButton(false);
-                SetText(Model.StringMap.Format(726927545u));
+                SetText(Model.strings.Format(726927545u));
                 ExplainText.text = string.Empty;
                 SetSprite(true , "null");
                 return;
             }
 
             // 하트 아이템이고, 하트를 5개 이상 가지고 있을때는 AcquireButton을 비활성화 시킨다.
-            if (value.ItemIconType == "heart" && Model.UserData.CurrentHeart >= 5)
+            if (value.Type == "heart" && Model.gameInfo.heartAmount >= 5)
             {
                 SetEnableBuyButton(false);
-                SetText(value.ItemName);
-                ExplainText.text = Model.StringMap.Format(759065186u);
+                SetText(value.Name);
+                ExplainText.text = Model.strings.Format(759065186u);
                 SetPrice(Price);
                 
-                if (HaveSpriteName(ItemImage , value.ItemSpriteName))
+                if (HaveSpriteName(ItemImage , value.ImageKey))
                 {
-                    SetSprite(true , value.ItemSpriteName);
+                    SetSprite(true , value.ImageKey);
                 }
                 else
                 {
@@ -101,12 +102,12 @@ public class UIShopListCustomCell : UIBaseCustomCell
             else
             {
                 SetPrice(Price);
-                SetText(value.ItemName);
+                SetText(value.Name);
                 ExplainText.text = string.Empty;
                 
-                // Costume items name their costume id in ItemSpriteName and draw a texture, so
+                // Costume items name their costume id in ImageKey and draw a texture, so
                 // they take a separate setup path.
-                if(value.ItemIconType == "costume")
+                if(value.Type == "costume")
                 {
                     // Nana Skin 데이터는 UI를 따로 초기화 한다.
                     InitCellWhenCostume();
@@ -115,9 +116,9 @@ public class UIShopListCustomCell : UIBaseCustomCell
                 {
                     // Nana Skin 데이터가 아니라면.
                     SetEnableBuyButton(true);
-                    if (HaveSpriteName(ItemImage , value.ItemSpriteName))
+                    if (HaveSpriteName(ItemImage , value.ImageKey))
                     {
-                        SetSprite(true , value.ItemSpriteName);
+                        SetSprite(true , value.ImageKey);
                     }
                     else
                     {
@@ -126,13 +127,13 @@ public class UIShopListCustomCell : UIBaseCustomCell
                     
                     // The non-costume branch checks unique state here, and UpdateCellState checks
                     // it again below.
-                    if (value.isUnique)
+                    if (value.Unique)
                     {
                         UpdateUniqueState();
                     }
                 }
 
-                if (shopItemInfo.isPopularity)
+                if (shopItemInfo.HasSalePeriod)
                 {
                     Enled_Button.SetActive(true);
                 }
@@ -160,7 +161,7 @@ public class UIShopListCustomCell : UIBaseCustomCell
     /// </summary>
     public void Dispose()
     {
-        if(shopItemInfo.ItemIconType == "costume")
+        if(shopItemInfo.Type == "costume")
         {
             CostumeImage.mainTexture = null;
             if (NanaPremiumEffect_Sprite)
@@ -175,15 +176,15 @@ public class UIShopListCustomCell : UIBaseCustomCell
     // 현재 유니크 아이템이 구매되어 있으면 아이템 Cell에 SoldOut을 표시
     void UpdateUniqueState()
     {
-        if (shopItemInfo.isUnique == false) return;
-        // Without downloaded item data the id lookup cannot be trusted, so the sold-out state is
+        if (shopItemInfo.Unique == false) return;
+        // Without item data the id lookup cannot be trusted, so the sold-out state is
         // left as it is.
-        if (Model.ItemData.IsDownloadedItems == false) return;
+        if (Model.gameData.dictItem.Count == 0) return;
         
-        int itemId = Model.ItemData.ItemServerNameToId(shopItemInfo.ItemIconType);
+        int itemId = Model.gameData.ItemServerNameToId(shopItemInfo.Type);
         // Counts as sold out only when the item is held with a positive amount, not merely present
         // with zero.
-        if (Model.UserData.ItemInventory.ContainsKey(itemId) && Model.UserData.ItemInventory[itemId].Amount > 0)
+        if (Model.gameInfo.items.ContainsKey(itemId) && Model.gameInfo.items[itemId].Count > 0)
         {
             SetSoldOut(true);
         }
@@ -196,20 +197,20 @@ public class UIShopListCustomCell : UIBaseCustomCell
     // 언리미트 아이템이랑 연동하여 보여준다.
     void UpdateRelatedUnlimitState()
     {
-        int itemId = Model.ItemData.ItemServerNameToId(shopItemInfo.ItemIconType);
+        int itemId = Model.gameData.ItemServerNameToId(shopItemInfo.Type);
         // -1 is the not-found result of ItemServerNameToId; such items have no unlimited
         // counterpart.
         if (itemId == -1) return;
         
-        if (!Model.ItemData.Items.ContainsKey(itemId)) return;
-        var item = Model.ItemData.Items[itemId];
-        var unlimitedItem = Model.UserData.GetUnlimitedItem(item);
+        if (!Model.gameData.dictItem.ContainsKey(itemId)) return;
+        var item = Model.gameData.dictItem[itemId];
+        var unlimitedItem = Model.gameInfo.GetUnlimitedItem(item);
 
         if (unlimitedItem == null) return;
         
         // Owning the unlimited version of an item marks this finite version as sold out, whatever
         // its amount.
-        if (Model.UserData.ItemInventory.ContainsKey(unlimitedItem.ItemId))
+        if (Model.gameInfo.items.ContainsKey(unlimitedItem.id))
         {
             SetSoldOut(true);
         }
@@ -222,16 +223,16 @@ public class UIShopListCustomCell : UIBaseCustomCell
     // 현재 코스튬을 가지고 있으면 아이템 Cell에 SoldOut을 표시 
     void UpdateCostumeState()
     {
-        if (shopItemInfo.ItemIconType != "costume") return;
+        if (shopItemInfo.Type != "costume") return;
 
-        // Convert.ToInt32 throws for a non-numeric ItemSpriteName, so costume rows must carry a
+        // Convert.ToInt32 throws for a non-numeric ImageKey, so costume rows must carry a
         // numeric id there.
-        int id = Convert.ToInt32(CellInfo.ItemSpriteName);
+        int id = Convert.ToInt32(CellInfo.ImageKey);
         
         // Unowned costumes keep whatever button state InitCellWhenCostume set.
-        if (!Model.UserData.CostumeInventory.ContainsKey(id)) return;
+        if (!Model.gameInfo.costumes.ContainsKey(id)) return;
         
-        if (Model.UserData.CostumeInventory[id].CostumeStatus == GameInfo.CostumeInfo.CostumeState.Acquired)
+        if (Model.gameInfo.costumes[id].state == GameInfo.CostumeInfo.CostumeState.Acquired)
         {
             SetSoldOut(true);
         }
@@ -276,19 +277,19 @@ public class UIShopListCustomCell : UIBaseCustomCell
     
     void InitCellWhenCostume()
     {
-        int id = Convert.ToInt32(shopItemInfo.ItemSpriteName);
+        int id = Convert.ToInt32(shopItemInfo.ImageKey);
         
-        if (Model.ItemData.InventoryCostumeItems.ContainsKey(id))
+        if (Model.gameData.dictPlant.ContainsKey(id))
         {
-            Nana nanaData = Model.ItemData.InventoryCostumeItems[id];
+            Nana nanaData = Model.gameData.dictPlant[id];
             
-            string spriteName = Model.ItemData.InventoryCostumeItems[id].TextureName;
+            string spriteName = Model.gameData.dictPlant[id].resourceName;
             
             SetSprite(false,spriteName);
             
             // The premium effect is spawned once per cell and reused until Dispose, so reassigning
             // a cell does not stack effects.
-            if (nanaData.CostumeClassType == CostumeClassType.Premium && NanaPremiumEffect_Sprite == null)
+            if (nanaData.costumeClass == CostumeClassType.Premium && NanaPremiumEffect_Sprite == null)
             {
                 GameObject NanaPremiumEffect = Helper.SpawnPooledPrefabObject("UI" , "Nana_Premium_Effect_Prefab", "UIShopListCustomCell") as GameObject;
                 NanaPremiumEffect.transform.parent = CostumeImage.gameObject.transform;
@@ -300,7 +301,7 @@ public class UIShopListCustomCell : UIBaseCustomCell
             }
             
             // 코스츔 Cell에 색상조정
-            if ( (!Model.UserData.CostumeInventory.ContainsKey(id) ) == false)
+            if ( (!Model.gameInfo.costumes.ContainsKey(id) ) == false)
             {
                 CostumeImage.color = COSTUME_PREMIUM_EFFECT_COLOR;
                 
@@ -315,7 +316,7 @@ public class UIShopListCustomCell : UIBaseCustomCell
                 CostumeImage.color = COSTUME_TEXTURE_COLOR;
                 SetEnableBuyButton(true);
                 // An unowned costume replaces the title with a formatted dollar price string.
-                Title.text = Model.StringMap.Format(168138963u, CellInfo.DollarPrice);
+                Title.text = Model.strings.Format(168138963u, CellInfo.Price);
                
                if (NanaPremiumEffect_Sprite != null)
                {
@@ -413,7 +414,7 @@ public class UIShopListCustomCell : UIBaseCustomCell
     /// </summary>
     void SetPrice(UILabel priceLabel)
     {
-        string checkText = shopItemInfo.NowPrice.ToString();
+        string checkText = shopItemInfo.Price.ToString();
 
         string format = "{0:n0}";
 
@@ -422,16 +423,16 @@ public class UIShopListCustomCell : UIBaseCustomCell
             format = "{0}";
         }
 
-        priceLabel.text = string.Format(format,  shopItemInfo.NowPrice);
+        priceLabel.text = string.Format(format,  shopItemInfo.Price);
     }
     
     void SetText(string name)
     {
         // The "x count" suffix appears only for multi-count items that also have a discount, e.g.
         // "Coin x3".
-        if(shopItemInfo != null && shopItemInfo.itemCount > 1 && shopItemInfo.discountPercent != 0)
+        if(shopItemInfo != null && shopItemInfo.AddCount > 1 && shopItemInfo.DiscountPercent != 0)
         {
-            Title.text = String.Format("{0} x{1}" ,name , shopItemInfo.itemCount);
+            Title.text = String.Format("{0} x{1}" ,name , shopItemInfo.AddCount);
         }
         else
         {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using WaterToss;
-using WaterToss.GameData;
+using static WaterToss.GameData;
 
 /// <summary>
 /// Passport stamp for one stage, showing stage number, English city name and a stamp variant.
@@ -33,7 +33,7 @@ public class UIStampCell : MonoBehaviour {
     public void SetStampInfo(int stageId , City city , int unloadCount , bool isCurrentStamp)
     {
         stageLabel.text = stageId.ToString();
-        countryLabel.text = city.EngName;
+        countryLabel.text = city.name;
         imageSprite.gameObject.SetActive(isCurrentStamp);
 
         stageLabel.color = STAMP_TEXT_COLOR;

@@ -121,10 +121,10 @@ public class UIBasePage
 		bool firstPrev = !(page == 1);
 		bool lastPrev = page != m_MaxPage;
 
-		m_PreBtn.isEnabled = firstPrev;
-		m_FirstBtn.isEnabled = firstPrev;
-		m_NextBtn.isEnabled = lastPrev;
-		m_LastBtn.isEnabled = lastPrev;
+		m_PreBtn.enabled = firstPrev;
+		m_FirstBtn.enabled = firstPrev;
+		m_NextBtn.enabled = lastPrev;
+		m_LastBtn.enabled = lastPrev;
 
 		m_PageLabel.text = string.Format("{0}/{1}", page, m_MaxPage);
 	}

@@ -14,7 +14,7 @@ public class WaterTankHole : MonoBehaviour {
 		// Colliders without a token, including grandchildren, are ignored.
 		if(wtk != null)
 		{
-			WaterToss.Model.dsp.OnFalledIntoHole(wtk);
+			WaterToss.Model.waterTank.OnFalledIntoHole(wtk);
 		}
 	}
 }

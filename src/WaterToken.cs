@@ -61,6 +61,11 @@ public class WaterToken : MonoBehaviour
       public bool forcedDisappear;
       public bool overflow;
       public bool IsBreakAll;
+      public bool isPointGain;
+      public bool isWaterFxEnabled;
+      public bool isDisappear;
+      public bool isCrashed;
+      public bool isRefunded;
    }
 
    public class Pinball_Multiplied : MessageBase
@@ -121,6 +126,8 @@ public class WaterToken : MonoBehaviour
    public Vector3 pumpOffset;
    public float pump;
    public EffectType effectType = EffectType.None;
+   public int point = 10;
+   public int collectionID;
 
    public int effectID;
    public float lifeTime = 0;
@@ -133,6 +140,10 @@ public class WaterToken : MonoBehaviour
    public int hintSourceID;
    public float colliderFactor = 1.0f;
    public float assistFactor = 0.1f;
+   // Set while WaterTossController has frozen the body for a pause, with the velocities to restore.
+   public bool pausedPhysics;
+   public Vector3 pausedVel;
+   public Vector3 pausedAngVel;
 
    private List<WaterTokenArea> areaGoals = new List<WaterTokenArea> ();
    private List<WaterTokenArea> areaSequencedGoals = new List<WaterTokenArea> ();
@@ -176,6 +187,16 @@ public class WaterToken : MonoBehaviour
       {
          selectedTime = value;
       }
+   }
+
+   public bool isBB
+   {
+      get { return affected == FluidAffected.Ball; }
+   }
+
+   public bool isPole
+   {
+      get { return containsN; }
    }
 
    public bool isWaterMaterial
@@ -565,7 +586,7 @@ public class WaterToken : MonoBehaviour
          AddRelatedToken (token, col, area);
       }
 
-      WaterToss.Model.gameLogic.OnAreaTriggerEnter (area, token, col);
+      WaterToss.Model.waterTank.OnAreaTriggerEnter (area, token, col);
    }
 
    public void OnAreaTriggerExit (WaterTokenArea area, WaterToken token, Collider col)
@@ -574,7 +595,7 @@ public class WaterToken : MonoBehaviour
          RemoveRelatedToken (token, col, area);
       }
 
-      WaterToss.Model.gameLogic.OnAreaTriggerExit (area, token, col);
+      WaterToss.Model.waterTank.OnAreaTriggerExit (area, token, col);
    }
 
    public void TriggerGoalAction ()
@@ -690,7 +711,7 @@ public class WaterToken : MonoBehaviour
          WaterTokenArea area = child.GetComponent<WaterTokenArea> ();
 
          if (area != null) {
-            if (area.isSequenceArea) {
+            if (area.isSequenced) {
                areaSequencedGoals.Add (area);
             } else {
                areaGoals.Add (area);
@@ -699,13 +720,13 @@ public class WaterToken : MonoBehaviour
       }
 
       areaSequencedGoals.Sort ((lhs, rhs) => {
-         return lhs.id - rhs.id;
+         return lhs.zOrder - rhs.zOrder;
       });
 
       // Sequenced area ids must be exactly 1..n with no gaps or duplicates, because they are
       // indexed by id-1.
       for (int i = 0; i < areaSequencedGoals.Count; i++) {
-         if (areaSequencedGoals [i].id != i + 1) {
+         if (areaSequencedGoals [i].zOrder != i + 1) {
             Debug.LogError ("WaterToken.PrepareArea(): SequencedArea Incompleted");
          }
       }
@@ -1062,10 +1083,10 @@ public class WaterToken : MonoBehaviour
       CapsuleCollider cc = node.GetComponent<CapsuleCollider> ();
 
       if (cc != null && !cc.isTrigger) {
-         Vector3 begin = cc.GetBeginPoint ();
+         Vector3 begin = GetCapsulePoint (cc, -1);
          begin = node.TransformPoint (begin);
 
-         Vector3 e = cc.GetEndPoint ();
+         Vector3 e = GetCapsulePoint (cc, 1);
          e = node.TransformPoint (e);
 
          // The capsule radius is scaled by the y scale only, so non-uniform scaling changes the
@@ -1109,6 +1130,14 @@ public class WaterToken : MonoBehaviour
       }
 
       return false;
+   }
+
+   // The centre of the capsule's end sphere on one side (-1 begin, 1 end), in the collider's space.
+   private static Vector3 GetCapsulePoint (CapsuleCollider cc, int side)
+   {
+      Vector3 axis = cc.direction == 0 ? Vector3.right : cc.direction == 1 ? Vector3.up : Vector3.forward;
+      float half = Mathf.Max (0, cc.height * 0.5f - cc.radius);
+      return cc.center + axis * (half * side);
    }
 
    private void DebugOutputColliders (Transform node, Collider[] cs)

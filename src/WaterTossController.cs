@@ -116,6 +116,9 @@ public class WaterTossController : Module
     // 공이 골에 도달했는지 체크하기 위한 변수.
     bool isStageCleared;
 
+    // Whether the last clear beat the stage's record; read when the points are tallied.
+    bool isCurrentRecord;
+
     bool needRemainedTokenProcess;
     float needRemainedTokenProccessTime;
 
@@ -143,7 +146,7 @@ public class WaterTossController : Module
     public override void Update()
     {
         // Hearts update even while input is blocked, before the early return.
-        Model.userData.UpdateHeartCount();
+        Model.gameInfo.UpdateHeartCount();
         
         if (!remainInput)
             return;
@@ -154,7 +157,7 @@ public class WaterTossController : Module
         
         UpdateItem(Time.deltaTime);
 
-        UCHook.AdjustWaterSurfaceCollider(trnaformOfWaterSurface, gyro.probablyX, gyro.probablyZ);
+        UCHook.AdjustWaterSurfaceCollider(trnaformOfWaterSurface, gyro.Gravity.x, gyro.Gravity.z);
 
         CheckStageClear();
 
@@ -230,20 +233,20 @@ public class WaterTossController : Module
     {
         // This counts presses minus releases on the screen panel, so ProcessInput proceeds only
         // while at least one touch is down.
-        screenEventProccessableCount += _message.pressed ? 1 : -1;
+        screenEventProccessableCount += _message.Enabled ? 1 : -1;
         this.ProcessTouch(_message);
     }
 
     [Handler("StagesScene")]
     public void Handler_StageScene_Loaded(LoadedEntity.Loaded a)
     {
-        this.LoadStages(a.entity);
+        this.LoadStages(a.newObj);
     }
 
     [Handler("StageBasesScene")]
     public void Handler_StageBasesScene_Loaded(LoadedEntity.Loaded a)
     {
-        this.LoadStageBases(a.entity);
+        this.LoadStageBases(a.newObj);
     }
     /// <summary>
     /// 펌프 버튼이 눌려졌을 때 처리.
@@ -272,7 +275,7 @@ public class WaterTossController : Module
     [Handler]
     public void Handler_SelectStageUIController_StageStart(SelectStageUIController.StartStage message)
     {
-        SetupStage(message.stepIndex, message.buttonBuy, message.buttonPause, message.itemControl);
+        SetupStage(message.m_Stage, message.m_bBossStage, message.m_bCubeModeVortex, message.m_CheckedItems);
 
         GameSystem.Dispatch(
             new StageStarted()
@@ -307,7 +310,7 @@ public class WaterTossController : Module
     public void Handler_StageTimeOver(StageInfo.TimeOvering message)
     {
         // When the time-bonus item is owned unlimited, it is applied as time runs out.
-        GameData.Item consumableItem = Model.userData.GetUnlimitedItem(Model.gameData.timeBonusItemId);
+        GameData.Item consumableItem = Model.gameInfo.GetUnlimitedItem(Model.gameData.itemTime);
         if (consumableItem != null)
         {
             UseItem(GameItemType.TimeBonus);
@@ -317,6 +320,7 @@ public class WaterTossController : Module
     [Handler]
     public void Handler_StageTimeOver(StageInfo.TimeOvered _message)
     {
+        Debug.Log("WaterTossController: stage " + Model.stageInfo.Id + " time over");
         GameSystem.Dispatch(
             new StageFinished()
             {
@@ -330,16 +334,16 @@ public class WaterTossController : Module
     public void Handler_Map(UIELayerManager.Showed _shadowed)
     {
         // Play is blocked while the map layer is shown.
-        remainInput = !_shadowed.shown;
+        remainInput = !_shadowed.Visible;
     }
     
     [Handler]
     public void Handler_InitialExecution_Paused(Melvezo.InitialExecution.Paused _message)
     {
         // System pause only pauses the tank outside Game mode.
-        if (!modeController.currentState.Equals(ModeController.State.Game))
+        if (!modeController.CurrentState.Equals(ModeController.State.Game))
         {
-            if (_message.paused)
+            if (_message.IsPaused)
             {
                 waterTank.Pause();
             }
@@ -372,8 +376,8 @@ public class WaterTossController : Module
     [Handler]
     public void Handler_UIController_ClosedPauseWindow(UIController.ClosedPauseWindow _message)
     {
-        // The tank resumes only when the closing message's isGameStopped is true.
-        remainInput = _message.isGameStopped;
+        // The tank resumes only when the closing message's isResume is true.
+        remainInput = _message.isResume;
         if (remainInput)						// 진짜로 다시 긁을 수 있으면,
         {
             waterTank.Resume();
@@ -414,7 +418,7 @@ public class WaterTossController : Module
     private void Handler_SettingUI_Panel_AskRestartPopup_Closing(PopupController.ClosingPopupMessage _message)
     {
         // GameStopped triggers ProcessStageCleanUp before the stage is reselected on Closed.
-        if (_message.isOk)
+        if (_message.Accepted)
             GameSystem.Dispatch(new UIController.GameStopped(), null, null);
     }
 
@@ -423,16 +427,16 @@ public class WaterTossController : Module
     {
         // On OK the same stage is reselected through the controller that matches its simulation
         // type; on cancel everything paused by the restart button is resumed.
-        if (_message.isOk)
+        if (_message.Accepted)
         {
-            if (Model.stageInfo.SimulationType == WaterTank.SimulationType.Pinball)
+            if (Model.stageInfo.Type == WaterTank.SimulationType.Pinball)
             {
-                var selectedStage = new SelectPinballUIController.SelectStage() { stageIndex = Model.stageInfo.StageId };
+                var selectedStage = new SelectPinballUIController.SelectStage() { stageNo = Model.stageInfo.Id };
                 GameSystem.Dispatch(selectedStage, null, null);
             }
             else
             {
-                var selectedStage = new SelectStageUIController.SelectStage() { stageIndex = Model.stageInfo.StageId, isRestart = true };
+                var selectedStage = new SelectStageUIController.SelectStage() { m_Stage = Model.stageInfo.Id, m_bPlus5SecondIsOn = true };
                 GameSystem.Dispatch(selectedStage, null, null);
             }
         }
@@ -451,7 +455,7 @@ public class WaterTossController : Module
     [Handler("UI_Panel/Item_Magnet_Button")]
     public void Handler_UI_Panel_Item_Magnet_Button(UIEEventDispatcher.Pressed _message)
     {
-        if (!_message.pressed)
+        if (!_message.Enabled)
             return;
 
         UseItem(GameItemType.Magnet);
@@ -460,7 +464,7 @@ public class WaterTossController : Module
     [Handler("UI_Panel/Item_Vortex_Button")]
     public void Handler_UI_Panel_Item_Vortex_Button(UIEEventDispatcher.Pressed _message)
     {
-        if (!_message.pressed)
+        if (!_message.Enabled)
             return;
 
         UseItem(GameItemType.Vortex);
@@ -469,7 +473,7 @@ public class WaterTossController : Module
     [Handler("UI_Panel/Item_TimeBonus_Button")]
     public void Handler_UI_Panel_Item_TimeBonus_Button(UIEEventDispatcher.Pressed _message)
     {
-        if (!_message.pressed)
+        if (!_message.Enabled)
             return;
 
         UseItem(GameItemType.TimeBonus);
@@ -478,7 +482,7 @@ public class WaterTossController : Module
     [Handler("UI_Panel/Item_BlueStaff_Button")]
     public void Handler_UI_Panel_Item_BlueStaff_Button(UIEEventDispatcher.Pressed _message)
     {
-        if (!_message.pressed)
+        if (!_message.Enabled)
             return;
 
         UseItem(GameItemType.BlueStaff);
@@ -492,15 +496,15 @@ public class WaterTossController : Module
     public void Handler_WaterToken_Disappered(WaterToken.Disappeared _message)
     {
         // Only task token disappearances add score.
-        if (!_message.isTask)
+        if (!_message.isPointGain)
             return;
 
-        WaterToken waterToken = _message.waterToken as WaterToken;
+        WaterToken waterToken = _message.Second as WaterToken;
 
         if (waterToken != null)
         {
             // 사라질 때의 점수를 더한다.
-            Model.stageInfo.harvestedPoint += waterToken.point;
+            Model.stageInfo.HarvestedPoint += waterToken.point * waterTank.pointBonusMultiplier;
             GameSystem.Dispatch(new StageInfo.HarvestedPointChanged(), null, null);
         }
     }
@@ -508,14 +512,14 @@ public class WaterTossController : Module
     [Handler("StageClearUI")]
     public void Handler_StageClearUI_Enabled(UIELayerManager.Showed _message)
     {
-        if (!_message.shown)
+        if (!_message.Visible)
             ProcessStageCleanUp();
     }
 
     [Handler("StageFailedUI")]
     public void Handler_StageFailedUI_Enabled(UIELayerManager.Showed _message)
     {
-        if (!_message.shown)
+        if (!_message.Visible)
             ProcessStageCleanUp();
     }
 
@@ -528,7 +532,7 @@ public class WaterTossController : Module
     [Handler("UI")]
     public void Hander_UI(UIELayerManager.Showed _message)
     {
-        if (_message.shown)
+        if (_message.Visible)
         {
             foreach (var iter in gameItemMap)
             {
@@ -551,7 +555,7 @@ public class WaterTossController : Module
     {
         foreach (var iter in gameItemMap)
         {
-            if (iter.Value.ItemData.type == a.itemType)
+            if (iter.Value.ItemData.id == a.type)
             {
                 iter.Value.Reset();
             }
@@ -576,20 +580,20 @@ public class WaterTossController : Module
         bool isRayCastHit = Physics.Raycast(ray, out rayCastHit, 50.0f, this.touchRayCastMask);
         // Releasing a touch off every TouchInput collider still lets go of the pump, so it cannot
         // stay stuck pumping.
-        if (!isRayCastHit && pumpButton.IsPumping && !_message.pressed)
+        if (!isRayCastHit && pumpButton.isPressing && !_message.Enabled)
         {
             pumpButton.Release();
         }
 
         // An active item may consume the touch, even when the raycast missed, before the normal
         // frame and pump handling.
-        if (usedItem != null && !usedItem.IsExpired && usedItem.ProcessInput(waterTank, _message, rayCastHit))
+        if (usedItem != null && !usedItem.IsStarting && usedItem.ProcessInput(waterTank, _message, rayCastHit))
             return;
 
         if (isRayCastHit == false)
             return;
         
-        if (rayCastHit.collider.name == "FrameBoxInput" && _message.pressed)
+        if (rayCastHit.collider.name == "FrameBoxInput" && _message.Enabled)
         {
             Vibration.Play(95);
 
@@ -612,7 +616,7 @@ public class WaterTossController : Module
 
         if (rayCastHit.collider.name == "WaterRingTossButton")
         {
-            if (_message.pressed)
+            if (_message.Enabled)
             {
                 waterTank.IsAirBlobFlowHandling = pumpButton.Push();
             }
@@ -651,9 +655,9 @@ public class WaterTossController : Module
 
         // A base is optional; when parentStage is empty, or its child is not found,
         // trans_CurrentBase stays null and is passed on as null.
-        if (!info.parentStage.IsNullOrEmpty())
+        if (!info.simulationBase.IsNullOrEmpty())
         {
-            trans_CurrentBase = stageBaseRootTransform.FindChild(info.parentStage);
+            trans_CurrentBase = stageBaseRootTransform.FindChild(info.simulationBase);
 
             if (trans_CurrentBase != null)
             {
@@ -662,7 +666,7 @@ public class WaterTossController : Module
         }
 
 
-        GameObject instantiatedObject = Instantiate(stageTemplateTransform.gameObject) as GameObject;
+        GameObject instantiatedObject = UnityEngine.Object.Instantiate(stageTemplateTransform.gameObject) as GameObject;
         trans_CurrentStage = instantiatedObject.transform;
         trans_CurrentStage.parent = stageRootTransform;
         trans_CurrentStage.gameObject.SetActive(true);
@@ -685,12 +689,13 @@ public class WaterTossController : Module
             float pointMultiplierForBonus;
             MapController.GetPinballBonusMultiplier(a_stageIndex, out minComboForBonus, out randomEventPeriod, out pointMultiplierForBonus);
             // Only the point multiplier is used; the combo and event-period outputs are ignored.
-            Model.stageInfo.pinBallPointExponent = pointMultiplierForBonus;
+            Model.stageInfo.MileageRatio = pointMultiplierForBonus;
         }
         
-        Model.userData.SetupStage(a_stageIndex);
+        Model.gameInfo.SetupStage(a_stageIndex);
         pumpButton.PrepareStage(info.simulationType);
         waterTank.SetupStage(info.simulationType, trans_CurrentStage, trans_CurrentBase);
+        waterTank.unlimitedItemId = info.unlimitedItemId;
         waterTossRenderer.SetupStage(info);
         
         
@@ -752,14 +757,14 @@ public class WaterTossController : Module
     /// </summary>
     void CheckStageClear()
     {
-        if (Model.stageInfo.isStageCleared)
+        if (Model.stageInfo.StageClear)
             return;
 
-        if (Model.stageInfo.SimulationType == WaterTank.SimulationType.Default)
+        if (Model.stageInfo.Type == WaterTank.SimulationType.Default)
         {
             // A Default stage that has timed out can no longer be cleared here; the time-over
             // messages handle it instead.
-            if (Model.stageInfo.isTimeOver)
+            if (Model.stageInfo.StarCondition)
                 return;
 
 			// In Default stages a clear is only considered while point tokens exist; with an empty
@@ -790,7 +795,7 @@ public class WaterTossController : Module
     /// </summary>
     void ProcessRemainedTokens()
     {
-        if (!Model.stageInfo.isStageCleared ||
+        if (!Model.stageInfo.StageClear ||
             needRemainedTokenProcess == false)
         {
             return;
@@ -830,27 +835,28 @@ public class WaterTossController : Module
         needRemainedTokenProcess = true;
         needRemainedTokenProccessTime = Time.timeSinceLevelLoad;
 
-        Model.stageInfo.isStageCleared = true;
+        Model.stageInfo.StageClear = true;
+        Debug.Log(string.Format("WaterTossController: stage {0} cleared in {1:F1} s", Model.stageInfo.Id, Model.stageInfo.TimeUsed));
 
         // 처음으로 클리어되었는지, 기존 최고기록을 갱신했는지 체크한다.
         bool isCurrentRecord = false;
         bool isHighScore = false;
 
         float userTime = 0.0f;
-        if (Model.stageInfo.SimulationType == WaterTank.SimulationType.Pinball)
+        if (Model.stageInfo.Type == WaterTank.SimulationType.Pinball)
         {
             // Pinball stages have no clear time, so 999 is recorded as a fixed time value.
             userTime = 999;
         }
         else
         {
-            userTime = Model.stageInfo.clearTime;
+            userTime = Model.stageInfo.TimeUsed;
         }
         
-        Model.userData.SetStageClear(Model.stageInfo.StageId, userTime,
-            Model.stageInfo.StageCharacterValue, out isCurrentRecord, out isHighScore);
+        Model.gameInfo.SetStageClear(Model.stageInfo.Id, userTime,
+            Model.stageInfo.StarCount, out isCurrentRecord, out isHighScore);
 
-        Model.stageInfo.isCurrentRecord = isCurrentRecord;
+        this.isCurrentRecord = isCurrentRecord;
         StageFinished stageFinished = new StageFinished()
         {
             isStageCleared = true,
@@ -858,8 +864,8 @@ public class WaterTossController : Module
             isBestRecord = isHighScore
         };
         // The save is forced here so the clear record is stored before the result screen appears.
-        GameSystem.Dispatch(new StorageController.RequestSave() { Force = true }, null, null);
-        if (Model.stageInfo.SimulationType == WaterTank.SimulationType.Pinball)
+        GameSystem.Dispatch(new StorageController.RequestSave() { force = true }, null, null);
+        if (Model.stageInfo.Type == WaterTank.SimulationType.Pinball)
         {
             // In Pinball the result message is held back 5 s; Default stages report at once.
             GameSystem.ReserveDispatch(5, stageFinished, null, null);
@@ -930,7 +936,7 @@ public class WaterTossController : Module
         {
             return;
         }
-        if (Model.stageInfo.isStageFinished || Model.stageInfo.isTimeOver)
+        if (Model.stageInfo.Ending || Model.stageInfo.StarCondition)
         {
             return;
         }
@@ -959,7 +965,7 @@ public class WaterTossController : Module
         }
 
         GameItemState usable = item.IsUsable(waterTank);
-        if (usable != GameItemState.OK)
+        if (usable != GameItemState.Ok)
         {
             return;
         }
@@ -1005,7 +1011,7 @@ public class WaterTossController : Module
             // each frame.
             if (this.usedItem == item)
             {
-                if (usedItem.IsExpired == true)
+                if (usedItem.IsStarting == true)
                 {
                     this.usedItem.End(waterTank, false);
                     this.usedItem = null;
@@ -1030,7 +1036,7 @@ public class WaterTossController : Module
 
     public void PausePhysics()
     {
-        WaterToken[] waterTokens = FindObjectsOfType<WaterToken>();
+        WaterToken[] waterTokens = UnityEngine.Object.FindObjectsOfType<WaterToken>();
         for (int i = 0; i < waterTokens.Length; i++)
         {
             // Only moving, non-kinematic tokens not already paused are frozen. Their velocities
@@ -1050,7 +1056,7 @@ public class WaterTossController : Module
 
     public void ResumePhysics()
     {
-        WaterToken[] waterTokens = FindObjectsOfType<WaterToken>();
+        WaterToken[] waterTokens = UnityEngine.Object.FindObjectsOfType<WaterToken>();
         for (int i = 0; i < waterTokens.Length; i++)
         {
             // Only tokens frozen by PausePhysics are restored; tokens that were kinematic before
@@ -1070,23 +1076,22 @@ public class WaterTossController : Module
     void UpdatePointStats()
     {
         // top record를 먼저 저장.
-        Model.stageInfo.clearThanPoint = Model.stageInfo.harvestedPoint;
-        if (Model.stageInfo.SimulationType == WaterTank.SimulationType.Pinball)
+        Model.stageInfo.PreviousHarvestedPoint = Model.stageInfo.HarvestedPoint;
+        if (Model.stageInfo.Type == WaterTank.SimulationType.Pinball)
         {
-            Model.stageInfo.harvestedPoint = Model.stageInfo.ConvertPointToMileage(Model.stageInfo.harvestedPoint);
+            Model.stageInfo.HarvestedPoint = Model.stageInfo.ConvertPointToMileage(Model.stageInfo.HarvestedPoint);
         }
         
-        Model.userData.UpdatePointStats(Model.stageInfo.SimulationType, Model.stageInfo.harvestedPoint, Model.stageInfo.goodWeatherRatio, Model.stageInfo.isCurrentRecord);
+        Model.gameInfo.UpdatePointStats(Model.stageInfo.Type, Model.stageInfo.HarvestedPoint, this.isCurrentRecord);
 
         StageClearRecord stageClearRecord = new StageClearRecord()
         {
-            levelOfStage = Model.stageInfo.StageId,
-            characterValue = Model.stageInfo.StageCharacterValue,
-            pointCurrent = Model.stageInfo.SimulationType == WaterTank.SimulationType.Default ? Model.stageInfo.harvestedPoint : 0,
-            pointTotal = Model.stageInfo.SimulationType == WaterTank.SimulationType.Pinball ? Model.stageInfo.harvestedPoint : 0,
-            timeTotal = Model.stageInfo.SimulationType == WaterTank.SimulationType.Default ? Model.stageInfo.clearTime : 999,
-            postCountTotal = Model.userData.gameItems.usedCounts,
-            categoryOfField = Model.userData.levelEnv.fieldDict
+            levelOfStage = Model.stageInfo.Id,
+            characterValue = Model.stageInfo.StarCount,
+            pointCurrent = Model.stageInfo.Type == WaterTank.SimulationType.Default ? Model.stageInfo.HarvestedPoint : 0,
+            pointTotal = Model.stageInfo.Type == WaterTank.SimulationType.Pinball ? Model.stageInfo.HarvestedPoint : 0,
+            timeTotal = Model.stageInfo.Type == WaterTank.SimulationType.Default ? Model.stageInfo.TimeUsed : 999,
+            postCountTotal = waterTank.itemList.Count,
         };
 
 

@@ -5,6 +5,15 @@ namespace Cloud
 {
     public class AddFriend
     {
+        // The reply codes the server answers a refused pin with.
+        public enum Code
+        {
+            NotFound = -1,
+            AlreadyBecome = -2,
+            GotoSNS = -3,
+            AlreadyUseReferrerCode = -4,
+        }
+
         public class Request
         {
             public string pin;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Parse;
 using Melvezo;
-using Melvezo.GameSystem;
 
 namespace Cloud
 {
@@ -13,6 +12,20 @@ namespace Cloud
         public string function;
         public Response response;
         public Dictionary<string, object> param = new Dictionary<string, object>();
+
+        // The reply is dispatched under handler (its name) with ut (the caller's tag); callers set
+        // them on the Call CallAsync returns.
+        public object handler
+        {
+            get { return response.handler; }
+            set { response.handler = value; }
+        }
+
+        public object ut
+        {
+            get { return response.ut; }
+            set { response.ut = value; }
+        }
 
         public Call()
         {

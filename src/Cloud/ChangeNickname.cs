@@ -2,6 +2,12 @@ namespace Cloud
 {
     public class ChangeNickname
     {
+        // The reply code of a name the server refuses.
+        public enum Code
+        {
+            ImpossibleNickname = -1,
+        }
+
         public class Request
         {
             public string name;

@@ -10,7 +10,7 @@ namespace Cloud
 		
 		public static Call CallAsync()
 		{
-			// The call has no request and the response has no fields, so only Result matters.
+			// The call has no request and the response has no fields, so only code matters.
 			var call = Backbone.CreateCall<Response> ("IntroduceFriends");
 			return call.Execute ();		
 		}	

@@ -13,8 +13,8 @@ namespace Cloud
 			
 			public override void Serialize(Json json)
 			{
-				// On a negative Result RewardGem stays 0.
-				if (Result < 0) return;
+				// On a negative code RewardGem stays 0.
+				if (code < 0) return;
 				RewardGem = json.GetInt("RewardGem");
 			}
 		}	
@@ -25,8 +25,8 @@ namespace Cloud
 			request.EventId = eventId;
 
 			var call = Backbone.CreateCallEx<Request, Response>("ParticipateEvent", request);
-			// The event id is recorded in History with the call.
-			call.History.Add("EventId", eventId);
+			// The event id is sent as the call's only param.
+			call.param.Add("EventId", eventId);
 			return call.Execute ();		
 		}	
 	}

@@ -16,9 +16,9 @@ namespace Cloud
 
 			public override void Serialize(Json json)
 			{
-				// On a negative Result Permitters and AlreadyRequesteds stay null and the times
+				// On a negative code Permitters and AlreadyRequesteds stay null and the times
 				// keep their default values.
-				if (Result < 0) return;
+				if (code < 0) return;
 				
 				Permitters = json.GetList<ParseUser>("Permitters");
 				ClearTime = json.GetDateTime("ClearTime");

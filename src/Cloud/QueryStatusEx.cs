@@ -17,9 +17,9 @@ namespace Cloud
 			
 			public override void Serialize(Json json)
 			{
-				// Unlike the other calls, any nonzero Result skips parsing, including a positive
+				// Unlike the other calls, any nonzero code skips parsing, including a positive
 				// one. Mails and RelatedUsers then stay null.
-				if (Result != 0) return;
+				if (code != 0) return;
 				Mails = json.GetList<ParseObject> ("Mails");
 				RelatedUsers = json.GetList<ParseObject> ("RelatedUsers");
 			}
@@ -31,7 +31,7 @@ namespace Cloud
 			request.FacebookFriends = facebookFriends;
 
 			var call = Backbone.CreateCallEx<Request, Response>("QueryStatusEx", request);
-			call.History.Add("FacebookFriends", facebookFriends);
+			call.param.Add("FacebookFriends", facebookFriends);
 			return call.Execute ();
 		}	
 	}

@@ -48,14 +48,14 @@ namespace Cloud
 
                 var _param = new Dictionary<string, object>();
 
-                _param.Add("Stage", record.stage);
-                _param.Add("Time", record.time);
-                _param.Add("Star", record.star);
-                _param.Add("Gold", record.gold);
-                _param.Add("Mileage", record.mileage);
-                // The key is "TryUntilClear" while the value is isClearWithoutDie.
-                _param.Add("TryUntilClear", record.isClearWithoutDie);
-                _param.Add("UsedItems", record.usedItemCount);
+                _param.Add("Stage", record.Stage);
+                _param.Add("Time", record.Score);
+                _param.Add("Star", record.Star);
+                _param.Add("Gold", record.Gold);
+                _param.Add("Mileage", record.Mileage);
+                // The key is "TryUntilClear" while the value is ClearWithoutDie.
+                _param.Add("TryUntilClear", record.ClearWithoutDie);
+                _param.Add("UsedItems", record.UsedItemCount);
 
                 recordList.Add(_param);
             }

@@ -19,8 +19,8 @@ namespace Cloud
 			
 			public override void Serialize(Json json)
 			{
-				// On a negative Result all three lists stay null.
-				if (Result < 0) return;
+				// On a negative code all three lists stay null.
+				if (code < 0) return;
 				
 				SuccessIds = json.GetList<string>("SuccessIds");
 				AlreadyPermittedIds = json.GetList<string>("AlreadyPermittedIds");
@@ -34,10 +34,10 @@ namespace Cloud
 			request.ReceiverIds = receiverIds;
 			request.Stage = stage;
 			
-			// Stage goes to the server along with the receivers and is recorded in History too.
+			// Stage goes to the server along with the receivers.
 			var call = Backbone.CreateCallEx<Request, Response> ("RequestPermits", request);
-			call.History.Add("ReceiverIds", receiverIds);
-			call.History.Add("Stage", stage);
+			call.param.Add("ReceiverIds", receiverIds);
+			call.param.Add("Stage", stage);
 			return call.Execute ();		
 		}	
 	}

@@ -20,9 +20,9 @@ namespace Cloud
 			
 			public override void Serialize(Json json)
 			{
-				// A negative Result stops parsing, so the lists stay null and Time keeps its
-				// default. Callers must check Result before reading them.
-				if (Result < 0) return;
+				// A negative code stops parsing, so the lists stay null and Time keeps its
+				// default. Callers must check code before reading them.
+				if (code < 0) return;
 				
 				SuccessIds = json.GetList<string>("SuccessIds");
 				NotReceivedYetIds = json.GetList<string>("NotReceivedYetIds");
@@ -37,8 +37,8 @@ namespace Cloud
 			request.ReceiverIds = receiverIds;
 			// The server function name must match the cloud function exactly.
 			var call = Backbone.CreateCallEx<Request, Response> ("SendHearts", request);
-			// ReceiverIds is also recorded in History, which stays with the call.
-			call.History.Add ("ReceiverIds", receiverIds);
+			// ReceiverIds is kept on the request too.
+			call.param.Add ("ReceiverIds", receiverIds);
 			return call.Execute ();		
 		}	
 	}

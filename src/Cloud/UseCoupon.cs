@@ -15,8 +15,8 @@ namespace Cloud
 			
 			public override void Serialize(Json json)
 			{
-				// On a negative Result EventId and ItemType stay null and BundleCount stays 0.
-				if (Result < 0) return;
+				// On a negative code EventId and ItemType stay null and BundleCount stays 0.
+				if (code < 0) return;
 				EventId = json.GetString("EventId");
 				ItemType = json.GetString("ItemType");
 				BundleCount = json.GetInt("BundleCount");
@@ -29,8 +29,8 @@ namespace Cloud
 			request.Code = code;
 
 			var call = Backbone.CreateCallEx<Request, Response>("UseCoupon", request);
-			// The coupon code is recorded in History exactly as entered.
-			call.History.Add ("Code", code);
+			// The coupon code is sent exactly as entered.
+			call.param.Add ("Code", code);
 			return call.Execute ();		
 		}	
 	}

@@ -18,8 +18,8 @@ namespace Cloud
 			
 			public override void Serialize(Json json)
 			{
-				// On a negative Result the totals stay 0 and TotalItems stays null.
-				if (Result < 0) return;
+				// On a negative code the totals stay 0 and TotalItems stays null.
+				if (code < 0) return;
 				
 				TotalCash = json.GetInt("TotalCash");
 				TotalMileage = json.GetInt("TotalMileage");
@@ -33,8 +33,8 @@ namespace Cloud
 			request.MailIds = mailIds;
 			
 			var call = Backbone.CreateCallEx<Request, Response> ("UseMessages", request);
-			// MailIds is recorded in History alongside the request.
-			call.History.Add("MailIds", mailIds);
+			// MailIds is sent and kept on the request.
+			call.param.Add("MailIds", mailIds);
 			return call.Execute ();		
 		}	
 	}

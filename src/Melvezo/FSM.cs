@@ -141,6 +141,7 @@ namespace Melvezo
 				return;
 			}
 			m_isAwake = true;
+			Debug.Log(GetType().Name + ": " + m_currentState + " -> " + nextState);
 
 			// Leaving runs under the old state and Entered under the new one, so handlers on each
 			// side see their own CurrentState.
@@ -157,11 +158,8 @@ namespace Melvezo
 		private bool DispatchOutterMessage(MessageBase message)
 		{	// 메시지가 실행되는 곳은 항상 Current State
 			Dispatcher dispatcher = m_stateDispatcherTable.GetOrDefault(m_currentState);
-			if (dispatcher != null)
-			{
-				dispatcher.Dispatch(message, message.First, message.Second);
-			}
-			return false;
+			// A state that handles the message consumes it, so the handlers after the FSM's input skip it.
+			return dispatcher != null && dispatcher.Dispatch(message, message.First, message.Second);
 		}
 
 		private void RegisterFSMInput()

@@ -1,6 +1,6 @@
 namespace WaterToss
 {
-	public enum CollectionSetEffectType
+	public enum BuffEffectType
 	{
 		/// <summary>
 		/// Zero, so a default-initialized value means no bonus.

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using MiniJSON;
 using Melvezo;
-using Model;
 
 
 namespace WaterToss
@@ -19,6 +18,7 @@ namespace WaterToss
 			Stamp,			// 스탬프
 			Mileage,		// 적립금
 			Cash,			// 캐쉬 보상
+			NONE,			// no reward
 		}
 
 		public enum ShopSaleType
@@ -125,7 +125,7 @@ namespace WaterToss
 			public Item(Dictionary<string, object> dict)
 			{
 				id = ToInt32(dict["id"]);
-				name = Text.Format(Localization.Tag.Table, (string)dict["name"]);
+				name = Model.strings.Format(Localization.Tag.Table, (string)dict["name"]);
 				nameForServer = (string)dict["name_for_server"];
 				spriteName = (string)dict["sprite_name"];
 			}
@@ -152,7 +152,7 @@ namespace WaterToss
 			public Collection(Dictionary<string, object> dict)
 			{
 				id = ToInt32(dict["id"]);
-				name = Text.Format(Localization.Tag.Table, (string)dict["name"]);
+				name = Model.strings.Format(Localization.Tag.Table, (string)dict["name"]);
 				spriteName = (string)dict["sprite_name"];
 				description = (string)dict["description"];
 				dropBegin = ToInt32(dict["drop_begin"]);
@@ -176,7 +176,7 @@ namespace WaterToss
 			public CollectionSet(Dictionary<string, object> dict)
 			{
 				id = ToInt32(dict["id"]);
-				name = Text.Format(Localization.Tag.Table, (string)dict["name"]);
+				name = Model.strings.Format(Localization.Tag.Table, (string)dict["name"]);
 				difficulty = ToInt32(dict["difficulty"]);
 				sorting = ToInt32(dict["sort_index"]);
 				string strSetEffect = (string)dict["set_effect"];
@@ -204,7 +204,7 @@ namespace WaterToss
 			public Nana(Dictionary<string, object> dict)
 			{
 				id = ToInt32(dict["id"]);
-				name = Text.Format(Localization.Tag.Table, (string)dict["name"]);
+				name = Model.strings.Format(Localization.Tag.Table, (string)dict["name"]);
 				resourceName = (string)dict["resource_name"];
 				sorting = ToInt32(dict["sort_index"]);
 				exceptionLocale = (string)dict["exception_locale"];
@@ -259,14 +259,14 @@ namespace WaterToss
 			{
 				stage = ToInt32(dict["stageNum"]);
 				costumeId = ToInt32(dict["costumeId"]);
-				name = Text.Format(Localization.Tag.Table, (string)dict["name"]);
+				name = Model.strings.Format(Localization.Tag.Table, (string)dict["name"]);
 				isMajorCity = !string.IsNullOrEmpty((string)dict["majorCity"]);
 				hasTicketPoint = !string.IsNullOrEmpty((string)dict["ticketPoint"]);
 				sideStageNumber = ToInt32(dict["sideStageNumber"]);
 				introduceFriend = !string.IsNullOrEmpty((string)dict["introduceFriend"]);
-				country = Text.Format(Localization.Tag.Table, (string)dict["countryName"]);
-				trivia = Text.Format(Localization.Tag.Table, (string)dict["trivia"]);
-				tutorialDesc = Text.Format(Localization.Tag.Table, (string)dict["tutorialDesc"]);
+				country = Model.strings.Format(Localization.Tag.Table, (string)dict["countryName"]);
+				trivia = Model.strings.Format(Localization.Tag.Table, (string)dict["trivia"]);
+				tutorialDesc = Model.strings.Format(Localization.Tag.Table, (string)dict["tutorialDesc"]);
 				tutorialImage = ToInt32(dict["tutorialImage"]);
 				glassScratchImageName = (string)dict["glassScratchImageName"];
 				rank3Limit = ToInt32(dict["rank3Limit"]);
@@ -369,7 +369,7 @@ namespace WaterToss
 			public Region(Dictionary<string, object> dict)
 			{
 				id = ToInt32(dict["id"]);
-				name = Text.Format(Localization.Tag.Table, (string)dict["name"]);
+				name = Model.strings.Format(Localization.Tag.Table, (string)dict["name"]);
 				stageFrom = ToInt32(dict["stageFrom"]);
 				stageTo = ToInt32(dict["stageTo"]);
 			}
@@ -453,6 +453,8 @@ namespace WaterToss
 		private const float PinballWaterLevel = 1f;
 		public const int RandomItemMaxStage = 3;
 		public const int SideStageStart = 5000;
+		public const int MaxRelationCount = 50;	// friend cap
+		public const int StagePermitPlayCount = 3;	// plays a friend's stage permit allows
 		public const int ReviewPopupStage = 18;    // 평점 팝업을 표시하는 스테이지 번호.
 
 		private const int BaseItemid = 1000000;
@@ -487,7 +489,7 @@ namespace WaterToss
 
 		public void Load()
 		{
-			string locale = GameSystem.Setting["Locale"];
+			string locale = GameSystem.config["Locale"];
 			// "EN" is mapped to "US" here only for the exception_locale filters. The Game Center
 			// block below reads the raw setting again and still compares it against "EN".
 			if (locale == "EN")
@@ -581,7 +583,7 @@ namespace WaterToss
 
 			// When the SideStage setting is off, sideCityList and sideStageSetList stay empty.
 			// Side stage lookups then return null.
-			if (GameSystem.Setting.GetBool("SideStage"))
+			if (GameSystem.config.GetBool("SideStage"))
 			{
 				var sideCities = dict["sideCity"] as List<object>;
 				foreach (Dictionary<string, object> row in sideCities)
@@ -641,7 +643,7 @@ namespace WaterToss
 
 			// Game Center tables load only on iPhone with locale "EN". Elsewhere their
 			// dictionaries stay empty, including the by-type map.
-			if (GameSystem.Setting["Locale"] == "EN" && Application.platform == RuntimePlatform.IPhonePlayer)
+			if (GameSystem.config["Locale"] == "EN" && Application.platform == RuntimePlatform.IPhonePlayer)
 			{
 				var gameCenterLeaderboards = dict["gameCenterLeaderboards"] as List<object>;
 				foreach (Dictionary<string, object> row in gameCenterLeaderboards)
@@ -666,6 +668,9 @@ namespace WaterToss
 			}
 
 			PostLoad();
+
+			Debug.Log(string.Format("GameData.Load() : {0} achievements, {1} items, {2} collections, {3} collection sets, {4} costumes, {5} cities, {6} side cities, {7} regions, {8} daily rewards, {9} shop sales, {10} game center achievements",
+				dictAchievement.Count, dictItem.Count, dictCollection.Count, dictCollectionSet.Count, dictPlant.Count, cityList.Count, sideCityList.Count, dictRegion.Count, dictDailyReward.Count, dictShopSale.Count, dictGameCenterAchievement.Count));
 		}
 		/// <summary>
 		/// Side numbers (5000 and up) are searched by stage field. Main numbers index straight into

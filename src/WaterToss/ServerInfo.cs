@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Parse;
-using WaterToss.Model;
+using Melvezo;
 
 namespace WaterToss
 {
@@ -41,6 +41,7 @@ namespace WaterToss
         public string AppVersion;
         public string RecentAppVersion;
         public int NotificationPeriodMinute = 1440;    // one day
+        public int HeartSendLimitMinutes = 1440;       // before the same friend can get another heart
         public float RefreshStatusMinimumPeriod = 10.0f;
         public float QueryPermitMinimumPeriod = 10.0f;
         public float RefreshStatusPeriod = 900.0f;

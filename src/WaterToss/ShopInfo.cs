@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Parse;
-using WaterToss.Model;
+using Melvezo;
 
 /// <summary>
 /// One shop product as sent by Parse and cached in local storage.
@@ -21,6 +21,7 @@ public class ShopItemInfo
     public bool Unique;
     public int SortIndex;
     public int Category;
+    public int DiscountPercent;
     public string ImageKey
     {
         get
@@ -64,6 +65,7 @@ public class ShopItemInfo
             Unique = parseObject.GetOrDefault<bool>("Unique"),
             SortIndex = parseObject.GetOrDefault<int>("SortIndex"),
             Category = parseObject.GetOrDefault<int>("Category"),
+            DiscountPercent = parseObject.GetOrDefault<int>("DiscountPercent"),
             ImageKey = parseObject.GetOrDefault<string>("ImageKey"),
             SaleBegin = parseObject.GetOrDefault<DateTime>("SaleBegin"),
             SaleEnd = parseObject.GetOrDefault<DateTime>("SaleEnd"),
@@ -87,6 +89,7 @@ namespace WaterToss
 
         public const string ID_UNLIMIT_AVAILABLE = "unlimit";
         public const string ID_PERMIT = "permit";
+        public const string ID_HEART = "heart";
         public const string ID_GACHA_01 = "gacha01";
         public const string ID_GACHA_02 = "gacha02";
 
@@ -136,14 +139,17 @@ namespace WaterToss
 
         public ShopItemInfo UnlimitedAvailableItem
         {
-            // This looks up WaterTossModel's constant, not the ID_UNLIMIT_AVAILABLE defined in
-            // this class.
-            get { return items.GetOrDefault(WaterTossModel.ID_UNLIMIT_AVAILABLE); }
+            get { return items.GetOrDefault(ID_UNLIMIT_AVAILABLE); }
         }
 
         public ShopItemInfo PermitItem
         {
             get { return items.GetOrDefault(ID_PERMIT); }
+        }
+
+        public ShopItemInfo HeartItem
+        {
+            get { return items.GetOrDefault(ID_HEART); }
         }
 
         public ShopItemInfo Gacha01Item
@@ -272,7 +278,7 @@ namespace WaterToss
         public int GetPermitPrice(int previousPermitCount)
         {
             int startPrice = (int)PermitItem.Price;
-            int ticketPointCount = WaterTossModel.Instance.GetTicketPointCount(previousPermitCount);
+            int ticketPointCount = Model.gameData.GetTicketPointCount(previousPermitCount);
             if (1 == ticketPointCount)
             {
                 return 0;
@@ -334,7 +340,7 @@ namespace WaterToss
 
             // Dispatched even when the list is null-free but empty, so IAP setup still runs with
             // no products.
-            IAPController.RequestInit request = new IAPController.RequestInit{ productIdList = productIdList };
+            IAPController.RequestInit request = new IAPController.RequestInit{ productIds = productIdList };
             GameSystem.Dispatch(request);
         }
 
@@ -366,6 +372,7 @@ namespace WaterToss
                     subStream.AttributeOptional("Unique", ref shopItemInfo.Unique);
                     subStream.AttributeOptional("SortIndex", ref shopItemInfo.SortIndex);
                     subStream.AttributeOptional("Category", ref shopItemInfo.Category);
+                    subStream.AttributeOptional("DiscountPercent", ref shopItemInfo.DiscountPercent);
                     subStream.AttributeOptional("ImageKey", ref s);
                     shopItemInfo.ImageKey = s;
                     
@@ -403,7 +410,7 @@ namespace WaterToss
             {
                 if (display)
                 {
-                    if (! WaterTossModel.Instance.hasAccountId)
+                    if (! Model.userInfo.IsOnline)
                     {
                         GameSystem.Dispatch(new PopupController.NotLoggedIn());
                     }
@@ -443,6 +450,7 @@ namespace WaterToss
                 xmlOut.Attribute("Unique", shopItemInfo.Unique);
                 xmlOut.Attribute("SortIndex", shopItemInfo.SortIndex);
                 xmlOut.Attribute("Category", shopItemInfo.Category);
+                xmlOut.Attribute("DiscountPercent", shopItemInfo.DiscountPercent);
                 xmlOut.Attribute("ImageKey", shopItemInfo.ImageKey);
                 xmlOut.Attribute("SaleBegin", shopItemInfo.SaleBegin.ToBinary().ToString());
                 xmlOut.Attribute("SaleEnd", shopItemInfo.SaleEnd.ToBinary().ToString());

@@ -1,5 +1,5 @@
 using UnityEngine;
-using WaterToss;
+using Melvezo;
 
 namespace WaterToss
 {
@@ -129,7 +129,7 @@ namespace WaterToss
         }
 
         /// <summary>
-        /// Only Normal stages count down, and the clock pauses while time is expanding.
+        /// Only Default stages count down, and the clock pauses while time is expanding.
         /// </summary>
         public void Update(float delta)
         {
@@ -138,7 +138,7 @@ namespace WaterToss
                 return;
             }
 
-            if (WaterTank.SimulationType.Normal == this.Type && 0 < RemainTime && !TimeExpanding)
+            if (WaterTank.SimulationType.Default == this.Type && 0 < RemainTime && !TimeExpanding)
             {
                 RemainTime -= delta;
 
@@ -170,22 +170,22 @@ namespace WaterToss
         {
 			this.Id = stage;
 
-			this.Type = citySpec.type;
+			this.Type = citySpec.simulationType;
 
             // On restart the previous MaxTime is kept and extended by 3 s plus the buff offset, so
             // restarts add up.
             if (!restart)
             {
-                this.MaxTime = citySpec.time;
-                this.MaxTime += BuffEffectBuffer.Instance.timeUpSec;
+                this.MaxTime = citySpec.timeLimit;
+                this.MaxTime += BuffEffectBuffer.Instance.StageTimeLimit;
             }
             else
             {
                 this.MaxTime += 3f;
-                this.MaxTime += BuffEffectBuffer.Instance.restartTimeOffset;
+                this.MaxTime += BuffEffectBuffer.Instance.StageRetryTimeBonus;
             }
 
-            this.ThreeStarTime = citySpec.threeStarTime;
+            this.ThreeStarTime = citySpec.rank3Limit;
 
             // Pinball stages always get 45 s, overriding the restart and buff adjustments.
             if (Type == WaterTank.SimulationType.Pinball)
@@ -195,8 +195,7 @@ namespace WaterToss
 
             this.RemainTime = this.MaxTime;
 
-			this.Text = citySpec.text;
-			this.CoinCount = citySpec.coinCount;
+			this.Text = citySpec.name;
 
 
             this.NeedToMoveTankObject = false;
@@ -209,14 +208,10 @@ namespace WaterToss
             this.StarAchieved = false;
             this.Complete = false;
 
-			this.CloudType = citySpec.comp;
-			this.Dirty = WaterTossModel.Instance.hasDirty;
 
 
 			this.MileageRatio = 1.0f;
 			this.PreviousHarvestedPoint = 0;
-            this.MaxWindForce = citySpec.windVector;
-            this.MaxWindDuration = citySpec.windDuration;
 
             ClearPointStats();
 

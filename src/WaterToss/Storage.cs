@@ -1,11 +1,6 @@
 using UnityEngine;
-using WaterToss;
-using Parse;
 using System.IO;
-using System.Xml.Schema;
-using System.Xml.Serialization;
 using Melvezo;
-using WaterToss.Model;
 
 namespace WaterToss
 {
@@ -30,7 +25,7 @@ namespace WaterToss
         public override bool Save()
         {
             // Saving is skipped, returning false, whenever a DeviceId is registered.
-            if (! string.IsNullOrEmpty(GameSystem.Registry["DeviceId"]))
+            if (! string.IsNullOrEmpty(GameSystem.config["DeviceId"]))
             {
                 return false;
             }
@@ -54,26 +49,27 @@ namespace WaterToss
         }
 
         /// <summary>
-        /// Order matters: Deserialize reads the sections in this same order.
+        /// Order matters: Deserialize reads the sections in this same order. The buff totals are
+        /// not saved: GameInfo recounts them from the collections it loads.
         /// </summary>
         protected override void Serialize(XMLOutStream xmlOut)
         {
             xmlOut.Start("Storage");
             {
-                WaterTossModel.Instance.Serialize(xmlOut);
-                WaterTossModel.Instance.PlayStat.Serialize(xmlOut);
-                ShopController.Instance.shopInfo.Serialize(xmlOut);
-                BuffEffectBuffer.Instance.Serialize(xmlOut);
+                Model.userInfo.Serialize(xmlOut);
+                Model.gameInfo.Serialize(xmlOut);
+                Model.optionInfo.Serialize(xmlOut);
+                Model.shopInfo.Serialize(xmlOut);
             }
             xmlOut.End();
         }
 
         protected override void Deserialize(XMLInStream xmlIn)
         {
-            WaterTossModel.Instance.Deserialize(xmlIn);
-            WaterTossModel.Instance.PlayStat.Deserialize(xmlIn);
-            ShopController.Instance.shopInfo.Deserialize(xmlIn);
-            BuffEffectBuffer.Instance.Deserialize(xmlIn);
+            Model.userInfo.Deserialize(xmlIn);
+            Model.gameInfo.Deserialize(xmlIn);
+            Model.optionInfo.Deserialize(xmlIn);
+            Model.shopInfo.Deserialize(xmlIn);
         }
     }
 
@@ -91,14 +87,14 @@ namespace WaterToss
         {
             xmlOut.Start("Storage");
             {
-                WaterTossModel.Instance.IAPController.Serialize(xmlOut);
+                Model.iapInfo.Serialize(xmlOut);
             }
             xmlOut.End();
         }
 
         protected override void Deserialize(XMLInStream xmlIn)
         {
-            WaterTossModel.Instance.IAPController.Deserialize(xmlIn);
+            Model.iapInfo.Deserialize(xmlIn);
         }
     }
 }

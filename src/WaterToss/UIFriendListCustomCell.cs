@@ -11,6 +11,7 @@ namespace WaterToss
 		public UIImageButton profileMenuButton;
 		public GameObject seperateCellLine;
 		public UILabel rankLabel;
+		public UILabel instructionLabel;
 		
 		// 캐싱해서 사용
 		private Person _person;
@@ -26,7 +27,7 @@ namespace WaterToss
 				{
 					return;
 				}
-				friendNameLabel.text = _person.RankName;
+				friendNameLabel.text = _person.Name;
 			}
 		}
 		

@@ -22,21 +22,21 @@ namespace WaterToss
 			}
 			set
 			{
-				// The record must not be null. Players not found in FriendData get a blank name
+				// The record must not be null. Players not found among the friends get a blank name
 				// and no photo.
 				_record = value;
 
-				_person = Model.FriendData.FindPerson(_record.playerId);
+				_person = Model.userInfo.FindFriend(_record.Id);
 			
 				// 125.7 seconds gives min 2 and sec 5, shown as "02:05". Minutes past 99 print
 				// three digits.
-				int min = (int)(_record.totalSeconds/60);
-				int sec = (int)(_record.totalSeconds - (min * 60));
+				int min = (int)(_record.Score/60);
+				int sec = (int)(_record.Score - (min * 60));
 				recordLabel.text = string.Format("{0:00}:{1:00}", min, sec);
 				
 				if(_person != null)
 				{
-					friendNameLabel.text = (_person as Person).RankName;
+					friendNameLabel.text = (_person as Person).Name;
 				}
 				else
 				{

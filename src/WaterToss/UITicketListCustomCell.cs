@@ -37,7 +37,7 @@ namespace WaterToss
         {
             get
             {
-                return mail.Person;
+                return mail.Sender;
             }
         }
 
@@ -60,7 +60,7 @@ namespace WaterToss
 
         void Start()
         {
-            TweenAlpha checkTween = heartToggler.checkmark.GetComponent<TweenAlpha>();
+            TweenAlpha checkTween = heartToggler.activeSprite.GetComponent<TweenAlpha>();
             if (checkTween != null)
             {
                 checkTween.ResetToBeginning();
@@ -84,20 +84,20 @@ namespace WaterToss
         public void SetHeartMail(Mail mail)
         {
            this.mail = mail;
-           if (this.mail == null || this.mail.Person == null)
+           if (this.mail == null || this.mail.Sender == null)
            {
                titleLabel.text = string.Empty;
                ExplainLabel.text = string.Empty;
            }
-           else if (!Model.HeartData.HeartData.ContainsKey(this.mail.Person.UserId))
+           else if (!Model.userInfo.GetHeartSentTime(this.mail.Sender.Id).HasValue)
            {
-               titleLabel.text = Model.StringMap.Format(4146964944, this.mail.Person.Name);
-               ExplainLabel.text = Model.StringMap.Format(1337602348, this.mail.Person.Name);
+               titleLabel.text = Model.strings.Format(4146964944, this.mail.Sender.Name);
+               ExplainLabel.text = Model.strings.Format(1337602348, this.mail.Sender.Name);
            }
            else
            {
-               titleLabel.text = Model.StringMap.Format(1411406465, this.mail.Person.Name);
-               ExplainLabel.text = Model.StringMap.Format(3029748058, this.mail.Person.Name);
+               titleLabel.text = Model.strings.Format(1411406465, this.mail.Sender.Name);
+               ExplainLabel.text = Model.strings.Format(3029748058, this.mail.Sender.Name);
            }
            ChangeItemImage(HEART_TYPE);
         }
@@ -119,33 +119,22 @@ namespace WaterToss
         }
 
         /// <summary>
-        /// stage and its StageInfo.city must be non-null; the city name falls back to English when
-        /// empty.
+        /// stage and its city must be non-null.
         /// </summary>
         public void SetPermitRequestMail(PermitRequestMail mail , MapController.Stage stage)
         {
             this.mail = mail;
-            titleLabel.text = Model.StringMap.Format(2676459342);
+            titleLabel.text = Model.strings.Format(2676459342);
 
-            string cityName = null;
+            string cityName = stage.city.name;
 
-            if (!string.IsNullOrEmpty(stage.StageInfo.city.CityName))
-            {
-                cityName = stage.StageInfo.city.CityName;
-            }
-            else
-            {
-                // 영문 도시 이름을 추가한다.
-                cityName = stage.StageInfo.city.EngName;
-            }
-            
-            if (this.mail == null || mail.Person == null)
+            if (this.mail == null || mail.Sender == null)
             {
                 ExplainLabel.text = string.Empty;
             }
             else
             {
-                ExplainLabel.text = Model.StringMap.Format(968575032, this.mail.Person.Name, cityName);
+                ExplainLabel.text = Model.strings.Format(968575032, this.mail.Sender.Name, cityName);
             }
 
             ChangeItemImage(TICKET_TYPE);
@@ -275,47 +264,47 @@ namespace WaterToss
             int giftTypeCount = 0;
             if (messageMail.ValueCoin > 0)
             {
-                giftString.Append(Model.StringMap.Format(3407447406, Model.StringMap.Format(1548969), messageMail.ValueCoin));
+                giftString.Append(Model.strings.Format(3407447406, Model.strings.Format(1548969), messageMail.ValueCoin));
                 giftTypeCount += 1;
             }
 
             if (messageMail.ValueMileage > 0)
             {
                 giftString.Append(GetSeperator(giftTypeCount));
-                giftString.Append(Model.StringMap.Format(3407447406, Model.StringMap.Format(2647967174u), messageMail.ValueMileage));
+                giftString.Append(Model.strings.Format(3407447406, Model.strings.Format(2647967174u), messageMail.ValueMileage));
                 giftTypeCount += 1;
             }
 
             if (messageMail.ValueMagnet > 0)
             {
                 giftString.Append(GetSeperator(giftTypeCount));
-                giftString.Append(Model.StringMap.Format(3407447406, Model.ItemData.Magnet.DefaultName, messageMail.ValueMagnet));
+                giftString.Append(Model.strings.Format(3407447406, Model.gameData.itemMagnet.name, messageMail.ValueMagnet));
                 giftTypeCount += 1;
 
             }
             if (messageMail.ValueDrink > 0)
             {
                 giftString.Append(GetSeperator(giftTypeCount));
-                giftString.Append(Model.StringMap.Format(3407447406, Model.ItemData.Vortex.DefaultName, messageMail.ValueDrink));
+                giftString.Append(Model.strings.Format(3407447406, Model.gameData.itemVortex.name, messageMail.ValueDrink));
                 giftTypeCount += 1;
             }
             if (messageMail.ValueClock > 0)
             {
                 giftString.Append(GetSeperator(giftTypeCount));
-                giftString.Append(Model.StringMap.Format(3407447406, Model.ItemData.Clock.DefaultName, messageMail.ValueClock));
+                giftString.Append(Model.strings.Format(3407447406, Model.gameData.itemTime.name, messageMail.ValueClock));
                 giftTypeCount += 1;
             }
             if (messageMail.ValueStar > 0)
             {
                 giftString.Append(GetSeperator(giftTypeCount));
-                giftString.Append(Model.StringMap.Format(3407447406, Model.ItemData.Star.DefaultName, messageMail.ValueStar));
+                giftString.Append(Model.strings.Format(3407447406, Model.gameData.itemStarBonus.name, messageMail.ValueStar));
                 giftTypeCount += 1;
 
             }
             if (messageMail.ValueStaff > 0)
             {
                 giftString.Append(GetSeperator(giftTypeCount));
-                giftString.Append(Model.StringMap.Format(3407447406, Model.ItemData.Staff.DefaultName, messageMail.ValueStaff));
+                giftString.Append(Model.strings.Format(3407447406, Model.gameData.itemBomb.name, messageMail.ValueStaff));
                 giftTypeCount += 1;
 
             }

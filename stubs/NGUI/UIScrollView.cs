@@ -11,6 +11,9 @@ public class UIScrollView : MonoBehaviour
 
 	void Awake()
 	{
+		// NGUI's scroll view requires a panel beside it.
+		if (GetComponent<UIPanel>() == null)
+			gameObject.AddComponent<UIPanel>();
 		mHasStart = true;
 		mStart = transform.localPosition;
 	}

@@ -17,10 +17,12 @@ namespace UnityEngine
 		static float fixedAccumulator;
 
 		public static bool QuitRequested { get; private set; }
+		static bool inFrame, quitSent;
 
 		// Runs one frame of deltaTime seconds (unscaled).
 		public static void Frame(float deltaTime)
 		{
+			inFrame = true;
 			Time.BeginFrame(deltaTime);
 			RunStarts();
 			fixedAccumulator += Time.deltaTime;
@@ -43,12 +45,21 @@ namespace UnityEngine
 			ResumeCoroutines(Coroutine.Wait.EndOfFrame);
 			DestroyPending();
 			Input.EndFrame();
+			inFrame = false;
+			if (QuitRequested) SendQuit();
 		}
 
+		// As in Unity, a quit asked for during a frame takes effect when the frame ends.
 		public static void Quit()
 		{
-			if (QuitRequested) return;
 			QuitRequested = true;
+			if (!inFrame) SendQuit();
+		}
+
+		static void SendQuit()
+		{
+			if (quitSent) return;
+			quitSent = true;
 			Broadcast("OnApplicationQuit");
 		}
 		public static void SendApplicationPause(bool paused) { Broadcast("OnApplicationPause", paused); }
@@ -65,6 +76,7 @@ namespace UnityEngine
 			pendingDestroy.Clear();
 			fixedAccumulator = 0f;
 			QuitRequested = false;
+			inFrame = quitSent = false;
 			Time.Reset();
 			Input.Reset();
 			Physics.Reset();

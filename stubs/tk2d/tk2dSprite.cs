@@ -1,9 +1,16 @@
 // Stand-in for 2D Toolkit's tk2dBaseSprite/tk2dSprite: holds the name of the sprite set on it; draws nothing.
+// A sprite is drawn by the MeshRenderer beside it, which it requires, so it is added with it.
 using UnityEngine;
 
 public class tk2dBaseSprite : MonoBehaviour
 {
 	public string spriteName;
+
+	void Awake()
+	{
+		if (GetComponent<Renderer>() == null)
+			gameObject.AddComponent<MeshRenderer>();
+	}
 
 	public void SetSprite(string spriteName)
 	{

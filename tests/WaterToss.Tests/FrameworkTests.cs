@@ -61,6 +61,7 @@ namespace WaterToss.Tests
 		[Fact]
 		public void Modules_UpdateInPriorityOrder_AndTheLoopSurvivesRegisteringAndRemovingDuringUpdate()
 		{
+			Game.Reset();
 			OrderModule.log.Clear();
 			var late = new OrderModule { name = "late" };
 			var early = new OrderModule { name = "early" };
@@ -95,7 +96,7 @@ namespace WaterToss.Tests
 		[Fact]
 		public void SceneInjection_FindsThePathBelowTheFirstName_InactiveObjectsIncluded()
 		{
-			Engine.Reset();
+			Game.Reset();
 			var root = new GameObject("TestRoot");
 			var panel = new GameObject("Panel");
 			panel.transform.SetParent(root.transform, false);
@@ -169,7 +170,7 @@ namespace WaterToss.Tests
 		[Fact]
 		public void ReserveDispatch_SendsWhenDue_InDueOrder()
 		{
-			Engine.Reset();
+			Game.Reset();
 			var listener = new TickListener();
 			GameSystem.RegisterObject(listener);
 			try

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Melvezo;
+using UnityEngine;
+using Xunit;
+using static WaterToss.GameData;
+using static WaterToss.GameInfo;
+
+namespace WaterToss.Tests
+{
+	/// <summary>
+	/// Collections and costumes, achievements and Game Center: the collection screen, an item's info
+	/// and wearing a costume, achievements gained from a clear, and what reaches the Game Center
+	/// stand-in with its two screens.
+	/// </summary>
+	public class CollectionTests : IDisposable
+	{
+		class Witness
+		{
+			public List<MessageBase> seen = new List<MessageBase>();
+			[Handler] public void OnUnlocked(AchievementController.AchievementUnlocked m) { seen.Add(m); }
+			[Handler] public void OnPopup(PopupController.OpenedPopupMessage m) { seen.Add(m); }
+			[Handler] public void OnUploaded(Cloud.UploadAchievement.Response m) { seen.Add(m); }
+		}
+
+		readonly string dataDir = Path.Combine(Path.GetTempPath(), "CollectionTests_" + Guid.NewGuid().ToString("N"));
+		Witness witness;
+
+		public void Dispose()
+		{
+			if (witness != null)
+				GameSystem.UnregisterObject(witness);
+			if (Directory.Exists(dataDir))
+				Directory.Delete(dataDir, true);
+		}
+
+		/// <summary>Boots on the saved files of the test's folder and runs on to the map.</summary>
+		void Boot()
+		{
+			if (witness != null)
+				GameSystem.UnregisterObject(witness);
+			if (!File.Exists(Path.Combine(dataDir, "WaterTossStorage.xml")))
+			{
+				// A first start stops at the EULA (tested elsewhere): it is saved as accepted.
+				Game.Boot(dataDir);
+				Model.userInfo.EulaAcceptTime = DateTime.UtcNow;
+				Model.storage.Save();
+			}
+			Game.Boot(dataDir);
+			witness = new Witness();
+			GameSystem.RegisterObject(witness);
+			for (float t = 0; t < 15f && !ModeController.State.Map.Equals(GameSystem.FindModule<ModeController>().CurrentState); t += 0.5f)
+				Program.Wait(0.5f);
+			// The log-in's own popups (daily reward) are closed.
+			for (int i = 0; i < 4; i++)
+			{
+				Program.Wait(0.5f);
+				GameSystem.Dispatch(new PopupController.ClosePopupFromOutside { ClearQueue = true });
+			}
+			Program.Wait(1f);
+			witness.seen.Clear();
+		}
+
+		static void WaitFor(Func<bool> condition)
+		{
+			var clock = Stopwatch.StartNew();
+			while (!condition() && clock.Elapsed.TotalSeconds < 10)
+			{
+				Program.Wait(Program.FrameTime);
+				Thread.Sleep(1);
+			}
+			Assert.True(condition());
+		}
+
+		static string Output(Action action)
+		{
+			TextWriter stdout = Console.Out;
+			var captured = new StringWriter();
+			Console.SetOut(captured);
+			try { action(); }
+			finally { Console.SetOut(stdout); }
+			return captured.ToString();
+		}
+
+		[Fact]
+		public void CollectionScreen_ListsTheSets_WithTheEffectOfTheCompleteOne()
+		{
+			Boot();
+			Model.gameInfo.AddOrUpdate(1, new CollectionInfo(1));
+			Model.gameInfo.AddOrUpdate(2, new CollectionInfo(1));
+			Model.gameInfo.UpdateAchievements();
+
+			UIELayerManager.SetVisible("CollectionUI", true);
+			Program.Wait(1f);
+
+			List<string> labels = Program.Show("UIRoot/CollectionUI_Panel");
+			Assert.Contains("Page_Label: 1/1", labels);
+			// Set 1 (collections 1 and 2) is complete, set 2 is not.
+			Assert.Contains(labels, l => l.EndsWith(BuffEffect.Get(BuffEffectType.AirplaneSpeed).Description + " [on]"));
+			Assert.Contains(labels, l => l.EndsWith(BuffEffect.Get(BuffEffectType.MagnetDuration).Description + " [off]"));
+		}
+
+		[Fact]
+		public void ItemInfo_ShowsTheCount_AndAWornCostume_IsStillWornAfterARestart()
+		{
+			Boot();
+			Model.gameInfo.AddOrUpdate(2, new CollectionInfo(3));
+			Model.gameInfo.AddOrUpdate(3, new CostumeInfo(CostumeInfo.CostumeState.Acquired));
+
+			GameSystem.Dispatch(new CollectionInfoUIController.RequestCollectionInfoUI { collectionType = CollectionInfoUIController.CollectionType.Souvenir, collection = Model.gameData.dictCollection[2] });
+			Program.Wait(1f);
+			Assert.Contains("Collection_Count_Label: x3", Program.Show("UIRoot/CollectionInfoUI_Panel"));
+			Program.Execute("click CollectionInfoUI_Panel/Collection_Close_Button");
+			Program.Wait(1f);
+
+			Nana diver = Model.gameData.dictPlant[3];
+			GameSystem.Dispatch(new CollectionInfoUIController.RequestCollectionInfoUI { collectionType = CollectionInfoUIController.CollectionType.Costume, nana = diver });
+			Program.Wait(1f);
+			Assert.Contains("Nana_Name_Label: " + diver.name, Program.Show("UIRoot/CollectionInfoUI_Panel"));
+
+			Program.Execute("click CollectionInfoUI_Panel/Nana_Costume_Button");
+			Assert.Equal(3, Model.optionInfo.selectedCostume);
+			Program.Wait(2f);
+
+			Boot();
+			Assert.Equal(3, Model.optionInfo.selectedCostume);
+		}
+
+		[Fact]
+		public void FirstClear_GainsTheStageClearedAchievement_ShowsItsReward_SavesIt_AndTheLoginUploadsIt()
+		{
+			Boot();
+			Achievement goal = Model.gameData.dictAchievementByType[AchievementType.StageCleared].Find(a => a.param[0] == "1");
+			int mileage = Model.gameInfo.mileage;
+			Model.stageInfo.Id = 1;
+			bool first, best;
+			Model.gameInfo.SetStageClear(1, 20f, 3, out first, out best);
+			GameSystem.Dispatch(new WaterTossController.StageFinished { isStageCleared = true, isCurrentRecord = first, isBestRecord = best });
+			Program.Wait(0.5f);
+
+			Assert.True(Model.gameInfo.achievements.ContainsKey(goal.id));
+			Assert.Equal(mileage + goal.mileage, Model.gameInfo.mileage);
+			WaitFor(() => witness.seen.Exists(m => m is PopupController.OpenedPopupMessage && ((PopupController.OpenedPopupMessage)m).Message.Sender is AchievementController.AchievementUnlocked));
+
+			// Without Facebook the progress goes up with the login's sync.
+			GameSystem.Dispatch(new LoginController.RequestLogin());
+			WaitFor(() => witness.seen.Exists(m => m is Cloud.UploadAchievement.Response));
+			var uploaded = (Dictionary<string, object>)GameServer.FindUser(Model.userInfo.UserId)["Achievement"];
+			Assert.True(uploaded.ContainsKey(goal.id.ToString()));
+
+			Boot();
+			Assert.True(Model.gameInfo.achievements.ContainsKey(goal.id));
+		}
+
+		[Fact]
+		public void GameCenter_GetsTheLeaderboardsOfANewRecord_AndACostumeAchievement_AndOpensItsScreens()
+		{
+			// The Game Center tables load on the iPhone only.
+			Application.platform = RuntimePlatform.IPhonePlayer;
+			try
+			{
+				Boot();
+				Program.Wait(0.5f);
+				Assert.True(Social.localUser.authenticated);
+
+				Model.gameInfo.AddOrUpdate(1, new StageRecord { Stage = 1, Star = 3 });
+				GameSystem.Dispatch(new WaterTossController.StageFinished { isStageCleared = true, isCurrentRecord = true });
+				GameSystem.Dispatch(new WaterTossController.StageClearRecord { levelOfStage = 1 });
+				Model.gameInfo.AddOrUpdate(2, new CostumeInfo(CostumeInfo.CostumeState.Acquired));
+				GameSystem.Dispatch(new AchievementController.AchievementUnlocked { achievement = new Achievement(), rewardType = RewardType.Nana, rewardId = 2 });
+				Program.Wait(0.5f);
+
+				Assert.Contains(Social.ReportedScores, s => s.leaderboardID == "local.ringtoss.cleared" && s.value == 1);
+				Assert.Contains(Social.ReportedScores, s => s.leaderboardID == "local.ringtoss.totalstars" && s.value == 3);
+				Assert.Contains(Social.ReportedAchievements, a => a.id == "local.ringtoss.costume1" && a.completed);
+
+				UIELayerManager.SetVisible("SettingUI", true);
+				Program.Wait(1f);
+				string log = Output(() =>
+				{
+					Program.Execute("click SettingUI_Panel/EN_Achievements_Button");
+					Program.Execute("click SettingUI_Panel/EN_Leaderboards_Button");
+				});
+				Assert.Contains("Social.ShowAchievementsUI", log);
+				Assert.Contains("Social.ShowLeaderboardUI", log);
+			}
+			finally
+			{
+				Application.platform = RuntimePlatform.WindowsPlayer;
+			}
+		}
+	}
+}
