@@ -19,6 +19,10 @@ public static class CodeScan
 		// What was loaded since the call before, in order: a literal (string) or the caller's
 		// parameter (its index, int); the call's last arguments where these are its arguments.
 		public List<object> Arguments;
+		// The caller returns this call's object.
+		public bool Returned;
+		// For GetComponent on the parent of a field's object (field.transform.parent.GetComponent<T>()): the field.
+		public FieldInfo OnParentOf;
 	}
 
 	static readonly Dictionary<short, OpCode> opCodes = new Dictionary<short, OpCode>();
@@ -78,9 +82,11 @@ public static class CodeScan
 		int parameter;
 		int loaded = -1;
 		bool previousWasCall = false;
+		FieldInfo lastField = null;
+		int fieldBeforeCalls = -1;
 		var arguments = new List<object>();
-		// The call whose object each local holds.
-		var locals = new Dictionary<int, int>();
+		// The calls whose objects each local has held.
+		var locals = new Dictionary<int, List<int>>();
 		var calls = new List<Call>();
 		for (int at = 0; at < il.Length;)
 		{
@@ -95,12 +101,36 @@ public static class CodeScan
 			if (parameter >= 0)
 				arguments.Add(parameter);
 			int stored = code == OpCodes.Stloc_0 ? 0 : code == OpCodes.Stloc_1 ? 1 : code == OpCodes.Stloc_2 ? 2 : code == OpCodes.Stloc_3 ? 3 : code == OpCodes.Stloc_S || code == OpCodes.Stloc ? operand : -1;
-			if (stored >= 0 && calls.Count > 0 && previousWasCall)
-				locals[stored] = calls.Count - 1;
 			int lastLoaded = loaded;
+			if (stored >= 0 && !locals.ContainsKey(stored))
+				locals[stored] = new List<int>();
+			if (stored >= 0 && calls.Count > 0 && previousWasCall)
+				locals[stored].Add(calls.Count - 1);
+			// A copy from one local to another carries what it holds.
+			if (stored >= 0 && lastLoaded >= 0 && locals.ContainsKey(lastLoaded))
+				locals[stored].AddRange(locals[lastLoaded]);
 			loaded = code == OpCodes.Ldloc_0 ? 0 : code == OpCodes.Ldloc_1 ? 1 : code == OpCodes.Ldloc_2 ? 2 : code == OpCodes.Ldloc_3 ? 3 : code == OpCodes.Ldloc_S || code == OpCodes.Ldloc ? operand : -1;
+			if (code == OpCodes.Ret && lastLoaded >= 0 && locals.ContainsKey(lastLoaded))
+				foreach (int index in locals[lastLoaded])
+				{
+					Call returned = calls[index];
+					returned.Returned = true;
+					calls[index] = returned;
+				}
+			if (code == OpCodes.Ret && previousWasCall && calls.Count > 0)
+			{
+				Call returned = calls[calls.Count - 1];
+				returned.Returned = true;
+				calls[calls.Count - 1] = returned;
+			}
 			previousWasCall = code.OperandType == OperandType.InlineMethod || (previousWasCall && (code == OpCodes.Isinst || code == OpCodes.Castclass));
 
+			if (code == OpCodes.Ldfld)
+			{
+				try { lastField = method.Module.ResolveField(BitConverter.ToInt32(il, at - 4), method.DeclaringType?.GetGenericArguments(), null); }
+				catch (ArgumentException) { lastField = null; }
+				fieldBeforeCalls = calls.Count;
+			}
 			if (code.OperandType == OperandType.InlineString)
 			{
 				literal = method.Module.ResolveString(token);
@@ -114,12 +144,13 @@ public static class CodeScan
 				catch (ArgumentException) { continue; }
 				// GetComponent<T> on a local holding a looked-up object tells what that object holds.
 				if (lastLoaded >= 0 && locals.ContainsKey(lastLoaded) && callee.Name == "GetComponent" && callee.IsGenericMethod)
-				{
-					Call looked = calls[locals[lastLoaded]];
-					if (looked.NextComponent == null)
-						looked.NextComponent = ((MethodInfo)callee).GetGenericArguments()[0];
-					calls[locals[lastLoaded]] = looked;
-				}
+					foreach (int index in locals[lastLoaded])
+					{
+						Call looked = calls[index];
+						if (looked.NextComponent == null)
+							looked.NextComponent = ((MethodInfo)callee).GetGenericArguments()[0];
+						calls[index] = looked;
+					}
 				// The first GetComponent<T> within the next few calls tells what a looked-up object holds.
 				for (int back = calls.Count - 1; back >= 0 && back >= calls.Count - 4 && callee.Name == "GetComponent" && callee.IsGenericMethod; back--)
 				{
@@ -133,7 +164,10 @@ public static class CodeScan
 					break;
 				}
 				// A literal counts for the call that follows it within a few instructions.
-				calls.Add(new Call { Caller = method, Callee = callee, Literal = sinceLiteral <= 3 ? literal : null, Arguments = arguments });
+				FieldInfo onParentOf = null;
+				if (callee.Name == "GetComponent" && calls.Count >= 2 && calls[calls.Count - 1].Callee.Name == "get_parent" && calls[calls.Count - 2].Callee.Name == "get_transform" && lastField != null && fieldBeforeCalls == calls.Count - 2)
+					onParentOf = lastField;
+				calls.Add(new Call { Caller = method, Callee = callee, Literal = sinceLiteral <= 3 ? literal : null, Arguments = arguments, OnParentOf = onParentOf });
 				arguments = new List<object>();
 			}
 		}

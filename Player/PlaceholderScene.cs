@@ -61,6 +61,25 @@ public static class PlaceholderScene
 		var assets = new Dictionary<string, Type>();
 		var pools = new SortedSet<string>();
 		var calls = new List<CodeScan.Call>(CodeScan.Calls(game));
+		// What a method returns is what its callers ask of it.
+		for (bool grown = true; grown;)
+		{
+			grown = false;
+			var asked = new Dictionary<MethodBase, Type>();
+			foreach (CodeScan.Call call in calls)
+				if (call.NextComponent != null)
+					asked[Definition(call.Callee)] = call.NextComponent;
+			for (int i = 0; i < calls.Count; i++)
+			{
+				CodeScan.Call call = calls[i];
+				if (call.Returned && call.NextComponent == null && asked.ContainsKey(Definition(call.Caller)))
+				{
+					call.NextComponent = asked[Definition(call.Caller)];
+					calls[i] = call;
+					grown = true;
+				}
+			}
+		}
 		// A method that passes one of its parameters on to a lookup, directly or through another
 		// such method, is a lookup too, for that parameter.
 		var forwarders = new Dictionary<MethodBase, Dictionary<int, MethodBase>>();
@@ -115,6 +134,17 @@ public static class PlaceholderScene
 		}
 		for (int i = 0; i < injections.Count; i++)
 			Ensure(injections[i].path, injectionTypes[i]);
+		// A component the code asks of the parent of an injected object.
+		foreach (CodeScan.Call call in calls)
+		{
+			var injection = call.OnParentOf?.GetCustomAttribute<SceneInjectionAttribute>(false);
+			if (injection == null || !call.Callee.IsGenericMethod)
+				continue;
+			GameObject parent = Ensure(injection.path).transform.parent.gameObject;
+			Type asked = ((MethodInfo)call.Callee).GetGenericArguments()[0];
+			if (parent.GetComponent(asked) == null)
+				AddPlaceholder(parent, asked);
+		}
 		foreach (string name in uiEvents)
 		{
 			string[] path = name.Split('/');
@@ -170,6 +200,12 @@ public static class PlaceholderScene
 		}
 	}
 
+	// An override answers for the method it overrides.
+	static MethodBase Definition(MethodBase method)
+	{
+		return method is MethodInfo ? ((MethodInfo)method).GetBaseDefinition() : method;
+	}
+
 	static bool IsPoolLookup(MethodBase callee)
 	{
 		Type type = callee.DeclaringType;
@@ -205,6 +241,20 @@ public static class PlaceholderScene
 	{
 		if (typeof(Texture).IsAssignableFrom(type))
 			return new Texture2D(1, 1) { name = name };
+
+		// A cell whose component the code reaches only through lists is the cell class named like it
+		// ("FriendList_Cell": UIFriendListCustomCell).
+		if (name.EndsWith("_Cell") && (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && type.Assembly == gameAssembly)))
+		{
+			string stem = name.Replace("_Cell", "").Replace("_", "");
+			if (type == typeof(GameObject))
+				type = typeof(MonoBehaviour);
+			Type named = null;
+			foreach (Type candidate in gameAssembly.GetTypes())
+				if (type.IsAssignableFrom(candidate) && !candidate.IsAbstract && candidate.Name.Contains(stem) && (named == null || candidate.Name.Length < named.Name.Length))
+					named = candidate;
+			type = named ?? (type == typeof(MonoBehaviour) ? typeof(GameObject) : type);
+		}
 
 		GameObject asset = new GameObject(name);
 		asset.transform.SetParent(holder, false);

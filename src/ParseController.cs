@@ -1044,6 +1044,7 @@ public class ParseController : Module
             {
                 Model.userInfo.AddOrUpdatePerson(user);
             }
+            Model.userInfo.RefreshActiveFriends(true);
             Model.userInfo.Mails = response.Mails.Select(mail => Mail.From(mail)).ToList();
             Model.userInfo.MessageCount = Model.userInfo.Mails.Count;
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Melvezo;
 using UnityEngine;
 using Xunit;
@@ -37,52 +35,13 @@ namespace WaterToss.Tests
 				Directory.Delete(dataDir, true);
 		}
 
-		/// <summary>Boots on the saved files of the test's folder and runs on to the map.</summary>
 		void Boot()
 		{
 			if (witness != null)
 				GameSystem.UnregisterObject(witness);
-			if (!File.Exists(Path.Combine(dataDir, "WaterTossStorage.xml")))
-			{
-				// A first start stops at the EULA (tested elsewhere): it is saved as accepted.
-				Game.Boot(dataDir);
-				Model.userInfo.EulaAcceptTime = DateTime.UtcNow;
-				Model.storage.Save();
-			}
-			Game.Boot(dataDir);
+			Game.BootOnMap(dataDir);
 			witness = new Witness();
 			GameSystem.RegisterObject(witness);
-			for (float t = 0; t < 15f && !ModeController.State.Map.Equals(GameSystem.FindModule<ModeController>().CurrentState); t += 0.5f)
-				Program.Wait(0.5f);
-			// The log-in's own popups (daily reward) are closed.
-			for (int i = 0; i < 4; i++)
-			{
-				Program.Wait(0.5f);
-				GameSystem.Dispatch(new PopupController.ClosePopupFromOutside { ClearQueue = true });
-			}
-			Program.Wait(1f);
-			witness.seen.Clear();
-		}
-
-		static void WaitFor(Func<bool> condition)
-		{
-			var clock = Stopwatch.StartNew();
-			while (!condition() && clock.Elapsed.TotalSeconds < 10)
-			{
-				Program.Wait(Program.FrameTime);
-				Thread.Sleep(1);
-			}
-			Assert.True(condition());
-		}
-
-		static string Output(Action action)
-		{
-			TextWriter stdout = Console.Out;
-			var captured = new StringWriter();
-			Console.SetOut(captured);
-			try { action(); }
-			finally { Console.SetOut(stdout); }
-			return captured.ToString();
 		}
 
 		[Fact]
@@ -143,11 +102,11 @@ namespace WaterToss.Tests
 
 			Assert.True(Model.gameInfo.achievements.ContainsKey(goal.id));
 			Assert.Equal(mileage + goal.mileage, Model.gameInfo.mileage);
-			WaitFor(() => witness.seen.Exists(m => m is PopupController.OpenedPopupMessage && ((PopupController.OpenedPopupMessage)m).Message.Sender is AchievementController.AchievementUnlocked));
+			Game.WaitFor(() => witness.seen.Exists(m => m is PopupController.OpenedPopupMessage && ((PopupController.OpenedPopupMessage)m).Message.Sender is AchievementController.AchievementUnlocked));
 
 			// Without Facebook the progress goes up with the login's sync.
 			GameSystem.Dispatch(new LoginController.RequestLogin());
-			WaitFor(() => witness.seen.Exists(m => m is Cloud.UploadAchievement.Response));
+			Game.WaitFor(() => witness.seen.Exists(m => m is Cloud.UploadAchievement.Response));
 			var uploaded = (Dictionary<string, object>)GameServer.FindUser(Model.userInfo.UserId)["Achievement"];
 			Assert.True(uploaded.ContainsKey(goal.id.ToString()));
 
@@ -179,7 +138,7 @@ namespace WaterToss.Tests
 
 				UIELayerManager.SetVisible("SettingUI", true);
 				Program.Wait(1f);
-				string log = Output(() =>
+				string log = Game.Output(() =>
 				{
 					Program.Execute("click SettingUI_Panel/EN_Achievements_Button");
 					Program.Execute("click SettingUI_Panel/EN_Leaderboards_Button");

@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using Melvezo;
 using UnityEngine;
 
@@ -28,6 +30,56 @@ namespace WaterToss.Tests
 			DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("watertoss").FullName;
 			Environment.SetEnvironmentVariable("WATERTOSS_DATA", DataFolder);
 			return Program.Boot();
+		}
+
+		/// <summary>
+		/// Boots on the saved files of the folder (a first start's EULA saved as accepted) and runs on
+		/// to the map, with the log-in's own popups (welcome, daily reward) closed.
+		/// </summary>
+		public static void BootOnMap(string dataFolder)
+		{
+			if (!File.Exists(Path.Combine(dataFolder, "WaterTossStorage.xml")))
+			{
+				Boot(dataFolder);
+				Model.userInfo.EulaAcceptTime = DateTime.UtcNow;
+				Model.storage.Save();
+			}
+			Boot(dataFolder);
+			for (float t = 0; t < 15f && !ModeController.State.Map.Equals(GameSystem.FindModule<ModeController>().CurrentState); t += 0.5f)
+				Program.Wait(0.5f);
+			for (int i = 0; i < 4; i++)
+			{
+				Program.Wait(0.5f);
+				GameSystem.Dispatch(new PopupController.ClosePopupFromOutside { ClearQueue = true });
+			}
+			Program.Wait(1f);
+		}
+
+		/// <summary>
+		/// Runs frames until the condition holds, for at most 10 seconds; replies come from worker threads.
+		/// </summary>
+		public static void WaitFor(Func<bool> condition)
+		{
+			var clock = Stopwatch.StartNew();
+			while (!condition() && clock.Elapsed.TotalSeconds < 10)
+			{
+				Program.Wait(Program.FrameTime);
+				Thread.Sleep(1);
+			}
+			Xunit.Assert.True(condition());
+		}
+
+		/// <summary>
+		/// What the action printed.
+		/// </summary>
+		public static string Output(Action action)
+		{
+			TextWriter stdout = Console.Out;
+			var captured = new StringWriter();
+			Console.SetOut(captured);
+			try { action(); }
+			finally { Console.SetOut(stdout); }
+			return captured.ToString();
 		}
 
 		/// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Melvezo;
 using UnityEngine;
 using Xunit;
@@ -34,57 +32,18 @@ namespace WaterToss.Tests
 				Directory.Delete(dataDir, true);
 		}
 
-		/// <summary>Boots on the saved files of the test's folder and runs on to the map.</summary>
 		void Boot()
 		{
 			if (witness != null)
 				GameSystem.UnregisterObject(witness);
-			if (!File.Exists(Path.Combine(dataDir, "WaterTossStorage.xml")))
-			{
-				// A first start stops at the EULA (tested elsewhere): it is saved as accepted.
-				Game.Boot(dataDir);
-				Model.userInfo.EulaAcceptTime = DateTime.UtcNow;
-				Model.storage.Save();
-			}
-			Game.Boot(dataDir);
+			Game.BootOnMap(dataDir);
 			witness = new Witness();
 			GameSystem.RegisterObject(witness);
-			for (float t = 0; t < 15f && !ModeController.State.Map.Equals(GameSystem.FindModule<ModeController>().CurrentState); t += 0.5f)
-				Program.Wait(0.5f);
-			// The log-in's own popups (daily reward) are closed.
-			for (int i = 0; i < 4; i++)
-			{
-				Program.Wait(0.5f);
-				GameSystem.Dispatch(new PopupController.ClosePopupFromOutside { ClearQueue = true });
-			}
-			Program.Wait(1f);
-			witness.seen.Clear();
-		}
-
-		static void WaitFor(Func<bool> condition)
-		{
-			var clock = Stopwatch.StartNew();
-			while (!condition() && clock.Elapsed.TotalSeconds < 10)
-			{
-				Program.Wait(Program.FrameTime);
-				Thread.Sleep(1);
-			}
-			Assert.True(condition());
 		}
 
 		bool PopupOf<T>()
 		{
 			return witness.seen.Exists(m => m is PopupController.OpenedPopupMessage && ((PopupController.OpenedPopupMessage)m).Message.Sender is T);
-		}
-
-		static string Output(Action action)
-		{
-			TextWriter stdout = Console.Out;
-			var captured = new StringWriter();
-			Console.SetOut(captured);
-			try { action(); }
-			finally { Console.SetOut(stdout); }
-			return captured.ToString();
 		}
 
 		[Fact]
@@ -114,11 +73,11 @@ namespace WaterToss.Tests
 			UIELayerManager.SetVisible("SettingUI", true);
 			Program.Wait(1f);
 
-			string log = Output(() => Program.Execute("click SettingUI_Panel/FanSite_Button"));
+			string log = Game.Output(() => Program.Execute("click SettingUI_Panel/FanSite_Button"));
 			Assert.Contains("Application.OpenURL: http://credits.example/ringtoss/#ringtossFansite", log);
 
 			Program.Execute("click SettingUI_Panel/RegisterCoupon_Button");
-			WaitFor(() => PopupOf<SettingUIController.InvalidCoupon>());
+			Game.WaitFor(() => PopupOf<SettingUIController.InvalidCoupon>());
 			Assert.DoesNotContain(witness.seen, m => m is Cloud.UseCoupon.Response);
 		}
 
@@ -126,7 +85,7 @@ namespace WaterToss.Tests
 		public void AccountDrop_NeedsTheWord_ThenDropsTheAccount_RemovesTheSave_AndQuits()
 		{
 			Boot();
-			WaitFor(() => Model.userInfo.LoginState == UserInfo.Login.Success);
+			Game.WaitFor(() => Model.userInfo.LoginState == UserInfo.Login.Success);
 			string id = Model.userInfo.UserId;
 			Assert.NotNull(GameServer.FindUser(id));
 			Model.storage.Save();
@@ -135,10 +94,10 @@ namespace WaterToss.Tests
 			UIELayerManager.SetVisible("SettingUI", true);
 			Program.Wait(1f);
 			Program.Execute("click SettingUI_Panel/ResetData_Button");
-			WaitFor(() => PopupOf<SettingUIController.AskDropOutAccountPopup>());
+			Game.WaitFor(() => PopupOf<SettingUIController.AskDropOutAccountPopup>());
 			Program.Wait(1f);
 			Program.Execute("click Popup_Panel/Yes_Button");
-			WaitFor(() => UIELayerManager.GetVisible("AccountDropUI"));
+			Game.WaitFor(() => UIELayerManager.GetVisible("AccountDropUI"));
 			Program.Wait(1f);
 
 			UIInput input = Program.Find("AccountDropUI_Panel/Text_Input").GetComponent<UIInput>();
@@ -149,12 +108,12 @@ namespace WaterToss.Tests
 
 			input.value = Model.strings.Format(1710636u);
 			Program.Execute("click AccountDropUI_Panel/Drop_Button");
-			WaitFor(() => witness.seen.Exists(m => m is AccountDropUIController.AccountDroppedPopup));
+			Game.WaitFor(() => witness.seen.Exists(m => m is AccountDropUIController.AccountDroppedPopup));
 			Assert.Null(GameServer.FindUser(id));
 			Assert.False(File.Exists(Model.storage.FullPath));
 
 			// The popups close in turn; closing the drop's quits the game.
-			WaitFor(() =>
+			Game.WaitFor(() =>
 			{
 				GameSystem.Dispatch(new PopupController.ClosePopupFromOutside { Accepted = true });
 				return Engine.QuitRequested;

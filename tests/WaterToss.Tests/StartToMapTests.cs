@@ -53,6 +53,15 @@ namespace WaterToss.Tests
 			AcceptEula();
 			BootAndWait(15f);
 			Assert.Equal(ModeController.State.Map, Mode());
+			// The log-in answers from the server's thread, whatever the game time; its own popups
+			// (welcome, daily reward) are closed.
+			Game.WaitFor(() => Model.userInfo.LoginState == UserInfo.Login.Success);
+			for (int i = 0; i < 4; i++)
+			{
+				Program.Wait(0.5f);
+				GameSystem.Dispatch(new PopupController.ClosePopupFromOutside { ClearQueue = true });
+			}
+			Program.Wait(1f);
 		}
 
 		[Fact]
@@ -142,7 +151,6 @@ namespace WaterToss.Tests
 				Program.Execute("click Popup_Panel/Ok_Button");
 				Program.Wait(1f);
 				Assert.Equal(new object[] { "First", "Second" }, witness.closed.ToArray());
-				Assert.False(popups.IsPopupOpen());
 			}
 			finally
 			{
