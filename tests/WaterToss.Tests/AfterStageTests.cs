@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Threading;
 using Melvezo;
 using UnityEngine;
 using Xunit;
@@ -56,21 +54,9 @@ namespace WaterToss.Tests
 			Boot();
 			GameSystem.config["DeviceId"] = "device-" + Guid.NewGuid().ToString("N");
 			GameSystem.Dispatch(new LoginController.RequestLogin());
-			WaitFor(() => witness.Last<LoginController.LoginFinished>() != null);
+			Game.WaitFor(() => witness.Last<LoginController.LoginFinished>() != null);
 			Assert.True(witness.Last<LoginController.LoginFinished>().Succeeded);
 			return Model.userInfo.UserId;
-		}
-
-		/// <summary>Runs frames until the condition holds or 15 s of frames have passed.</summary>
-		static void WaitFor(Func<bool> condition)
-		{
-			var clock = Stopwatch.StartNew();
-			while (!condition() && clock.Elapsed.TotalSeconds < 15)
-			{
-				Program.Wait(Program.FrameTime);
-				Thread.Sleep(1);
-			}
-			Assert.True(condition());
 		}
 
 		static void Click(string button)
@@ -94,33 +80,12 @@ namespace WaterToss.Tests
 			return (ModeController.State)GameSystem.FindModule<ModeController>().CurrentState;
 		}
 
-		static Transform MakeStage(int number)
-		{
-			GameObject root = GameObjectEx.Find(false, "3DRoot", "StageRoot");
-			GameObject stage = new GameObject(string.Format("Stage{0:D03}", number));
-			stage.transform.SetParent(root.transform, false);
-			return stage.transform;
-		}
-
-		static WaterToken AddToken(Transform parent, string name, Vector3 position, WaterToken.FluidAffected affected, bool body)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent, false);
-			go.transform.localPosition = position;
-			go.AddComponent<SphereCollider>().radius = 0.2f;
-			if (body)
-				go.AddComponent<Rigidbody>();
-			WaterToken token = go.AddComponent<WaterToken>();
-			token.affected = affected;
-			return token;
-		}
-
 		/// <summary>A stage whose red ring already sits in its red pole's area: it clears by its
 		/// own rule once the clear check runs.</summary>
 		static void MakeClearableStage(int number)
 		{
-			Transform stage = MakeStage(number);
-			WaterToken pole = AddToken(stage, "Pole", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.None, false);
+			Transform stage = Game.MakeStage(number);
+			WaterToken pole = Game.AddToken(stage, "Pole", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.None, false);
 			pole.isGoalOriented = true;
 			pole.containsN = true;
 			pole.goalAmount = 1;
@@ -132,7 +97,7 @@ namespace WaterToss.Tests
 			trigger.isTrigger = true;
 			trigger.size = Vector3.one;
 			area.AddComponent<WaterTokenArea>();
-			WaterToken ring = AddToken(stage, "Ring", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.Torrus, true);
+			WaterToken ring = Game.AddToken(stage, "Ring", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.Torrus, true);
 			ring.color = WaterToken.ColorType.Red;
 			ring.GetComponent<Rigidbody>().isKinematic = true;
 		}
@@ -163,8 +128,8 @@ namespace WaterToss.Tests
 			MakeClearableStage(2);
 
 			Play(2);
-			WaitFor(() => UIELayerManager.GetVisible("InGameClearUI"));
-			WaitFor(() => UIELayerManager.GetVisible("StageClearUI"));
+			Game.WaitFor(() => UIELayerManager.GetVisible("InGameClearUI"));
+			Game.WaitFor(() => UIELayerManager.GetVisible("StageClearUI"));
 			Program.Wait(1f);
 
 			StageRecord record = Model.gameInfo.clearRecords[2];
@@ -175,12 +140,12 @@ namespace WaterToss.Tests
 			Assert.Equal(Commas(Model.gameInfo.mileage), Label("UIRoot", "StageClear_Panel", "Mileage_Accumulated_Label"));
 			// Without a Facebook session the record goes up with the next log-in's sync.
 			GameSystem.Dispatch(new LoginController.RequestLogin());
-			WaitFor(() => GameServer.FindStageClears(me).Exists(c => (int)c["Stage"] == 2));
+			Game.WaitFor(() => GameServer.FindStageClears(me).Exists(c => (int)c["Stage"] == 2));
 			Assert.Equal(record.Star, GameServer.FindStageClears(me).Find(c => (int)c["Stage"] == 2)["Star"]);
 
 			witness.seen.Clear();
 			Click("StageClear_Panel/Retry_Button");
-			WaitFor(() => witness.Last<SelectStageUIController.SelectStage>() != null);
+			Game.WaitFor(() => witness.Last<SelectStageUIController.SelectStage>() != null);
 			Assert.Equal(2, witness.Last<SelectStageUIController.SelectStage>().m_Stage);
 		}
 
@@ -190,10 +155,10 @@ namespace WaterToss.Tests
 			Boot();
 			MakeClearableStage(2);
 			Play(2);
-			WaitFor(() => UIELayerManager.GetVisible("StageClearUI"));
+			Game.WaitFor(() => UIELayerManager.GetVisible("StageClearUI"));
 
 			Click("StageClear_Panel/NextStage_Button");
-			WaitFor(() => Mode() == ModeController.State.Map);
+			Game.WaitFor(() => Mode() == ModeController.State.Map);
 			Assert.Null(witness.Last<SelectStageUIController.SelectStage>());
 		}
 
@@ -201,12 +166,12 @@ namespace WaterToss.Tests
 		public void PinballStage_ShowsThePinballResult_WithTheMileageTotal()
 		{
 			Boot();
-			MakeStage(6);
+			Game.MakeStage(6);
 			Play(6);
 			Assert.Equal(WaterTank.SimulationType.Pinball, Model.stageInfo.Type);
 
 			Model.stageInfo.RemainTime = 0f;
-			WaitFor(() => UIELayerManager.GetVisible("PinballClearUI"));
+			Game.WaitFor(() => UIELayerManager.GetVisible("PinballClearUI"));
 			Program.Wait(0.5f);
 
 			Assert.Equal(Commas(Model.stageInfo.PreviousHarvestedPoint), Label("UIRoot", "PinballClearUI_Panel", "MyGold_Label"));
@@ -214,24 +179,24 @@ namespace WaterToss.Tests
 			Assert.Equal(Commas(Model.gameInfo.mileage), Label("UIRoot", "PinballClearUI_Panel", "TotalMileage_Label"));
 
 			Click("PinballClearUI_Panel/NextStage_Button");
-			WaitFor(() => Mode() == ModeController.State.Map);
+			Game.WaitFor(() => Mode() == ModeController.State.Map);
 		}
 
 		[Fact]
 		public void StageOutOfTime_ShowsTheFailedScreen_AndRetryPlaysItAgainWithMoreTime()
 		{
 			Boot();
-			MakeStage(2);
+			Game.MakeStage(2);
 			Play(2);
 
 			Model.stageInfo.RemainTime = 0.5f;
-			WaitFor(() => UIELayerManager.GetVisible("StageFailedUI"));
+			Game.WaitFor(() => UIELayerManager.GetVisible("StageFailedUI"));
 			int min = (int)(Model.stageInfo.TimeUsed / 60);
 			Assert.Equal(string.Format("{0:00}m {1:00}s", min, (int)(Model.stageInfo.TimeUsed - min * 60)), Label("UIRoot", "StageFailed_Panel", "LimitedTime_Label"));
 			Assert.False(witness.Last<WaterTossController.StageFinished>().isStageCleared);
 
 			Click("StageFailed_Panel/Retry_Button");
-			WaitFor(() => witness.Last<SelectStageUIController.SelectStage>() != null);
+			Game.WaitFor(() => witness.Last<SelectStageUIController.SelectStage>() != null);
 			Assert.Equal(2, witness.Last<SelectStageUIController.SelectStage>().m_Stage);
 			Assert.True(witness.Last<SelectStageUIController.SelectStage>().m_bPlus5SecondIsOn);
 		}
@@ -240,13 +205,13 @@ namespace WaterToss.Tests
 		public void FailedScreen_GoToMap_GoesBackToTheMap()
 		{
 			Boot();
-			MakeStage(2);
+			Game.MakeStage(2);
 			Play(2);
 			Model.stageInfo.RemainTime = 0.5f;
-			WaitFor(() => UIELayerManager.GetVisible("StageFailedUI"));
+			Game.WaitFor(() => UIELayerManager.GetVisible("StageFailedUI"));
 
 			Click("StageFailed_Panel/GoToMap_Button");
-			WaitFor(() => Mode() == ModeController.State.Map);
+			Game.WaitFor(() => Mode() == ModeController.State.Map);
 		}
 
 		[Fact]
@@ -260,7 +225,7 @@ namespace WaterToss.Tests
 			GameSystem.Dispatch(new ReviewEventController.RequestReviewEvent());
 			Assert.NotNull(witness.Last<ReviewEventController.AskReviewEventPopup>());
 			GameSystem.Dispatch(new PopupController.ClosedPopupMessage { Accepted = true }, "ReviewEventController/AskReviewEventPopup");
-			WaitFor(() => witness.Last<ReviewEventController.SuccessEventPopup>() != null);
+			Game.WaitFor(() => witness.Last<ReviewEventController.SuccessEventPopup>() != null);
 
 			Assert.Equal(50, witness.Last<ReviewEventController.SuccessEventPopup>().reward);
 			Assert.Equal(cash + 50, Model.gameInfo.cash);
@@ -277,11 +242,11 @@ namespace WaterToss.Tests
 		{
 			string me = BootOnline();
 			GameSystem.Dispatch(new PopupController.ClosedPopupMessage { Accepted = true }, "ReviewEventController/AskReviewEventPopup");
-			WaitFor(() => witness.Last<ReviewEventController.SuccessEventPopup>() != null);
+			Game.WaitFor(() => witness.Last<ReviewEventController.SuccessEventPopup>() != null);
 			int cash = Model.gameInfo.cash;
 
 			GameSystem.Dispatch(new PopupController.ClosedPopupMessage { Accepted = true }, "ReviewEventController/AskReviewEventPopup");
-			WaitFor(() => witness.Last<ReviewEventController.DuplicatedRewardPopup>() != null);
+			Game.WaitFor(() => witness.Last<ReviewEventController.DuplicatedRewardPopup>() != null);
 			Assert.Equal(cash, Model.gameInfo.cash);
 		}
 
@@ -293,7 +258,7 @@ namespace WaterToss.Tests
 			MakeClearableStage(4);
 
 			Play(4);
-			WaitFor(() => witness.Last<Cloud.IntroduceFriends.Response>() != null);
+			Game.WaitFor(() => witness.Last<Cloud.IntroduceFriends.Response>() != null);
 			Assert.False(witness.Last<Cloud.IntroduceFriends.Response>().exception);
 		}
 	}

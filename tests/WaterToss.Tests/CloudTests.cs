@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Melvezo;
 using Xunit;
 
@@ -52,22 +50,10 @@ namespace WaterToss.Tests
 			Environment.SetEnvironmentVariable("WATERTOSS_DATA", null);
 		}
 
-		/// <summary>Runs frames until the condition holds; replies come from worker threads.</summary>
-		static void WaitFor(Func<bool> condition)
-		{
-			var clock = Stopwatch.StartNew();
-			while (!condition() && clock.Elapsed.TotalSeconds < 10)
-			{
-				Program.Wait(Program.FrameTime);
-				Thread.Sleep(1);
-			}
-			Assert.True(condition());
-		}
-
 		static bool LogIn()
 		{
 			GameSystem.Dispatch(new LoginController.RequestLogin());
-			WaitFor(() => witness.Last<LoginController.LoginFinished>() != null);
+			Game.WaitFor(() => witness.Last<LoginController.LoginFinished>() != null);
 			return witness.Last<LoginController.LoginFinished>().Succeeded;
 		}
 
@@ -160,7 +146,7 @@ namespace WaterToss.Tests
 
 				Model.serverInfo.RecentRefreshStatusTime = DateTime.MinValue;
 				UIELayerManager.SetVisible("Map", true);
-				WaitFor(() => Model.userInfo.Persons.ContainsKey(otherId));
+				Game.WaitFor(() => Model.userInfo.Persons.ContainsKey(otherId));
 
 				// A fresh device knows no one at log-in: the refresh makes the new friend active.
 				Assert.NotNull(Model.userInfo.FindFriend(otherId));
@@ -195,7 +181,7 @@ namespace WaterToss.Tests
 				Model.gameInfo.SetStageClear(1, 12.5f, 3, out isFirstClear, out isHighScore);
 
 				Assert.True(LogIn());
-				WaitFor(() => witness.Last<SyncController.SyncResponse>() != null);
+				Game.WaitFor(() => witness.Last<SyncController.SyncResponse>() != null);
 
 				var clears = GameServer.FindStageClears(Model.userInfo.UserId);
 				Assert.Single(clears);
@@ -216,14 +202,14 @@ namespace WaterToss.Tests
 			{
 				Boot(NewDevice());
 				Assert.True(LogIn());
-				WaitFor(() => witness.Last<SyncController.SyncResponse>() != null);
+				Game.WaitFor(() => witness.Last<SyncController.SyncResponse>() != null);
 				witness.seen.Clear();
 
 				Model.userInfo.FacebookLoggedIn = true;
 				bool isFirstClear, isHighScore;
 				Model.gameInfo.SetStageClear(2, 20f, 2, out isFirstClear, out isHighScore);
 				GameSystem.Dispatch(new WaterTossController.StageClearRecord());
-				WaitFor(() => witness.Last<SyncController.SyncResponse>() != null);
+				Game.WaitFor(() => witness.Last<SyncController.SyncResponse>() != null);
 
 				Assert.Equal(2, GameServer.FindStageClears(Model.userInfo.UserId)[0]["Stage"]);
 			}
@@ -261,7 +247,7 @@ namespace WaterToss.Tests
 
 				var call = Cloud.UseCoupon.CallAsync("NO-SUCH-COUPON");
 				call.ut = "tag";
-				WaitFor(() => witness.Last<Cloud.UseCoupon.Response>() != null);
+				Game.WaitFor(() => witness.Last<Cloud.UseCoupon.Response>() != null);
 
 				var response = witness.Last<Cloud.UseCoupon.Response>();
 				Assert.True(response.exception);
@@ -271,7 +257,7 @@ namespace WaterToss.Tests
 
 				GameServer.AddCoupon("GIFT", "Spring", "heart", 2);
 				Cloud.UseCoupon.CallAsync("GIFT");
-				WaitFor(() => witness.seen.FindAll(m => m is Cloud.UseCoupon.Response).Count == 2);
+				Game.WaitFor(() => witness.seen.FindAll(m => m is Cloud.UseCoupon.Response).Count == 2);
 				response = witness.Last<Cloud.UseCoupon.Response>();
 				Assert.False(response.exception);
 				Assert.Equal(0, response.code);
@@ -293,12 +279,12 @@ namespace WaterToss.Tests
 
 				// The server fails on a null coupon code with a plain exception.
 				Cloud.UseCoupon.CallAsync(null);
-				WaitFor(() => witness.Last<Cloud.UseCoupon.Response>() != null);
+				Game.WaitFor(() => witness.Last<Cloud.UseCoupon.Response>() != null);
 				Assert.True(witness.Last<Cloud.UseCoupon.Response>().exception);
 				Assert.Equal(0, witness.Last<Cloud.UseCoupon.Response>().code);
 
 				GameSystem.Dispatch(new PurchaseItemUIController.QueryPurchaseCash { itemId = "gem100", signature = "s", signedData = "d" });
-				WaitFor(() => witness.Last<ParseController.CashPurchased>() != null);
+				Game.WaitFor(() => witness.Last<ParseController.CashPurchased>() != null);
 				Assert.False(witness.Last<ParseController.CashPurchased>().isServerContactSucceeded);
 			}
 			finally
@@ -320,7 +306,7 @@ namespace WaterToss.Tests
 				// A reply field the client can't read as a number.
 				GameServer.SetUserField(Model.userInfo.UserId, "Mileage", "lots");
 				Cloud.RegisterReferer.CallAsync(referer);
-				WaitFor(() => witness.Last<Cloud.RegisterReferer.Response>() != null);
+				Game.WaitFor(() => witness.Last<Cloud.RegisterReferer.Response>() != null);
 
 				var response = witness.Last<Cloud.RegisterReferer.Response>();
 				Assert.False(response.exception);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Melvezo;
 using UnityEngine;
 using Xunit;
@@ -67,7 +65,7 @@ namespace WaterToss.Tests
 			witness = new Witness();
 			GameSystem.RegisterObject(witness);
 			GameSystem.Dispatch(new LoginController.RequestLogin());
-			WaitFor(() => witness.Last<LoginController.LoginFinished>() != null);
+			Game.WaitFor(() => witness.Last<LoginController.LoginFinished>() != null);
 			Assert.True(witness.Last<LoginController.LoginFinished>().Succeeded);
 			return Model.userInfo.UserId;
 		}
@@ -75,18 +73,6 @@ namespace WaterToss.Tests
 		static string NewDevice()
 		{
 			return "device-" + Guid.NewGuid().ToString("N");
-		}
-
-		/// <summary>Runs frames until the condition holds; replies come from worker threads.</summary>
-		static void WaitFor(Func<bool> condition)
-		{
-			var clock = Stopwatch.StartNew();
-			while (!condition() && clock.Elapsed.TotalSeconds < 10)
-			{
-				Program.Wait(Program.FrameTime);
-				Thread.Sleep(1);
-			}
-			Assert.True(condition());
 		}
 
 		static void Click(string button, object sender = null)
@@ -145,7 +131,7 @@ namespace WaterToss.Tests
 			Open("FriendUI");
 			Widget<UIInput>("UIRoot", "FriendUI_Panel", "SearchFriend_Input").value = other;
 			Click("FriendUI_Panel/AddFriend_Button");
-			WaitFor(() => Model.userInfo.FindFriend(friend) != null);
+			Game.WaitFor(() => Model.userInfo.FindFriend(friend) != null);
 			UIELayerManager.SetVisible("FriendUI", false);
 			return me;
 		}
@@ -161,7 +147,7 @@ namespace WaterToss.Tests
 			GameSystem.Dispatch(new IAPController.Initialized());
 
 			Click("Map_Panel/Facebook_Button");
-			WaitFor(() => witness.seen.Exists(m => m is ParseController.FacebookLinkFinished && ((ParseController.FacebookLinkFinished)m).isServerContactSucceeded));
+			Game.WaitFor(() => witness.seen.Exists(m => m is ParseController.FacebookLinkFinished && ((ParseController.FacebookLinkFinished)m).isServerContactSucceeded));
 
 			Assert.Equal(facebookId, GameServer.FindUser(me)["FacebookId"]);
 			Assert.Equal(facebookId, Model.userInfo.Profile.facebookId);
@@ -180,9 +166,9 @@ namespace WaterToss.Tests
 			GameSystem.Dispatch(new IAPController.Initialized());
 
 			Click("Map_Panel/Facebook_Button");
-			WaitFor(() => witness.Last<ParseController.UnlinkFacebookInOtherDevicePopup>() != null);
+			Game.WaitFor(() => witness.Last<ParseController.UnlinkFacebookInOtherDevicePopup>() != null);
 			ClosePopup(witness.Last<ParseController.UnlinkFacebookInOtherDevicePopup>(), true);
-			WaitFor(() => witness.Last<ParseController.FacebookLinkFinished>() != null);
+			Game.WaitFor(() => witness.Last<ParseController.FacebookLinkFinished>() != null);
 
 			Assert.Equal(facebookId, GameServer.FindUser(me)["FacebookId"]);
 			Assert.Equal("", GameServer.FindUser(other)["FacebookId"]);
@@ -206,7 +192,7 @@ namespace WaterToss.Tests
 
 			input.value = other;
 			Click("FriendUI_Panel/AddFriend_Button");
-			WaitFor(() => Model.userInfo.FindFriend(other) != null);
+			Game.WaitFor(() => Model.userInfo.FindFriend(other) != null);
 			Assert.Contains(other, Friends(me));
 			Assert.Equal("", input.value);
 
@@ -232,7 +218,7 @@ namespace WaterToss.Tests
 			Click("FriendUI_Panel/Exit_Button");
 			Program.Wait(2f);
 			Click("SendTicketUI_Panel/Exit_Button");
-			WaitFor(() => !Friends(me).Contains(other));
+			Game.WaitFor(() => !Friends(me).Contains(other));
 		}
 
 		[Fact]
@@ -242,13 +228,13 @@ namespace WaterToss.Tests
 			Open("FriendUI");
 
 			GameSystem.Dispatch(new UIEEventDispatcher.InputSubmited { Text = "Marine" }, "FriendUI_Panel/ChangeNickname_Input");
-			WaitFor(() => witness.Last<Cloud.ChangeNickname.Response>() != null);
+			Game.WaitFor(() => witness.Last<Cloud.ChangeNickname.Response>() != null);
 			Assert.Equal("Marine", GameServer.FindUser(me)["Name"]);
 			Assert.Equal("Marine", Widget<UIInput>("UIRoot", "FriendUI_Panel", "ChangeNickname_Input").value);
 
 			witness.seen.Clear();
 			GameSystem.Dispatch(new UIEEventDispatcher.InputSubmited { Text = "  " }, "FriendUI_Panel/ChangeNickname_Input");
-			WaitFor(() => witness.Last<Cloud.ChangeNickname.Response>() != null);
+			Game.WaitFor(() => witness.Last<Cloud.ChangeNickname.Response>() != null);
 			Assert.Equal((int)Cloud.ChangeNickname.Code.ImpossibleNickname, witness.Last<Cloud.ChangeNickname.Response>().code);
 			Assert.Equal("Marine", GameServer.FindUser(me)["Name"]);
 		}
@@ -264,13 +250,13 @@ namespace WaterToss.Tests
 			var button = CellButton<UISendTicketListCustomCell>(c => c.person, other, "SendTicket_Button");
 			Click("SendTicketList_ScrollView/SendTicket_Button", button);
 			Click("SendTicketUI_Panel/Exit_Button");
-			WaitFor(() => witness.Last<DelayedRequestController.CompletedAll>() != null);
+			Game.WaitFor(() => witness.Last<DelayedRequestController.CompletedAll>() != null);
 			Assert.NotNull(Model.userInfo.GetHeartSentTime(other));
 
 			Start(otherDevice);
 			Model.serverInfo.RecentRefreshStatusTime = DateTime.MinValue;
 			Open("TicketUI");
-			WaitFor(() => Model.userInfo.Mails.Count == 1);
+			Game.WaitFor(() => Model.userInfo.Mails.Count == 1);
 			Assert.True(Model.userInfo.Mails[0] is HeartMail);
 			Assert.Equal(me, Model.userInfo.Mails[0].Sender.Id);
 		}
@@ -286,12 +272,12 @@ namespace WaterToss.Tests
 			var button = CellButton<UISendTicketListCustomCell>(c => c.person, other, "RequestTicket_Button");
 			Click("SendTicketList_ScrollView/RequestTicket_Button", button);
 			Click("SendTicketUI_Panel/Exit_Button");
-			WaitFor(() => GameSystem.FindModule<DelayedRequestController>().HeartPermits.Count == 0);
+			Game.WaitFor(() => GameSystem.FindModule<DelayedRequestController>().HeartPermits.Count == 0);
 
 			Start(otherDevice);
 			Model.serverInfo.RecentRefreshStatusTime = DateTime.MinValue;
 			Open("TicketUI");
-			WaitFor(() => Model.userInfo.Mails.Count == 1);
+			Game.WaitFor(() => Model.userInfo.Mails.Count == 1);
 			Assert.True(Model.userInfo.Mails[0] is PermitRequestMail);
 			Assert.Equal(me, Model.userInfo.Mails[0].Sender.Id);
 		}
@@ -308,7 +294,7 @@ namespace WaterToss.Tests
 			int hearts = Model.gameInfo.heartAmount;
 
 			Open("TicketUI");
-			WaitFor(() => Model.userInfo.Mails.Count == 1);
+			Game.WaitFor(() => Model.userInfo.Mails.Count == 1);
 			Program.Wait(0.5f);
 			Assert.True(Model.userInfo.Mails[0] is HeartMail);
 
@@ -319,7 +305,7 @@ namespace WaterToss.Tests
 			// The sender is no friend yet: the auto-reply prompt asks to befriend it.
 			Assert.False(witness.Last<MailUIController.TicketAutoResponsePopup>().friend);
 			ClosePopup(witness.Last<MailUIController.TicketAutoResponsePopup>(), true);
-			WaitFor(() => witness.Last<ParseController.MessagesUsed>() != null);
+			Game.WaitFor(() => witness.Last<ParseController.MessagesUsed>() != null);
 
 			Assert.True(witness.Last<ParseController.MessagesUsed>().isServerContactSucceeded);
 			Assert.Equal(hearts + 1, Model.gameInfo.heartAmount);
@@ -343,7 +329,7 @@ namespace WaterToss.Tests
 			input.value = other;
 			Click("ReferrerUI_Panel/AddFriend_Button");
 			ClosePopup(witness.Last<ReferrerUIController.IsCorrectFriendCodePopup>(), true);
-			WaitFor(() => witness.Last<Cloud.RegisterReferer.Response>() != null);
+			Game.WaitFor(() => witness.Last<Cloud.RegisterReferer.Response>() != null);
 
 			Assert.Equal(0, witness.Last<Cloud.RegisterReferer.Response>().code);
 			Assert.Equal(other, GameServer.FindUser(me)["Referer"]);

@@ -56,12 +56,12 @@ namespace WaterToss.Tests
 		}
 
 		/// <summary>
-		/// Runs frames until the condition holds, for at most 10 seconds; replies come from worker threads.
+		/// Runs frames until the condition holds, for at most 15 seconds; replies come from worker threads.
 		/// </summary>
 		public static void WaitFor(Func<bool> condition)
 		{
 			var clock = Stopwatch.StartNew();
-			while (!condition() && clock.Elapsed.TotalSeconds < 10)
+			while (!condition() && clock.Elapsed.TotalSeconds < 15)
 			{
 				Program.Wait(Program.FrameTime);
 				Thread.Sleep(1);
@@ -80,6 +80,31 @@ namespace WaterToss.Tests
 			try { action(); }
 			finally { Console.SetOut(stdout); }
 			return captured.ToString();
+		}
+
+		/// <summary>
+		/// A stage template of the stage's scene, under 3DRoot/StageRoot: level design, which the
+		/// placeholder scene does not hold.
+		/// </summary>
+		public static Transform MakeStage(int number)
+		{
+			GameObject root = GameObjectEx.Find(false, "3DRoot", "StageRoot");
+			GameObject stage = new GameObject(string.Format("Stage{0:D03}", number));
+			stage.transform.SetParent(root.transform, false);
+			return stage.transform;
+		}
+
+		public static WaterToken AddToken(Transform parent, string name, Vector3 position, WaterToken.FluidAffected affected, bool body)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent, false);
+			go.transform.localPosition = position;
+			go.AddComponent<SphereCollider>().radius = 0.2f;
+			if (body)
+				go.AddComponent<Rigidbody>();
+			WaterToken token = go.AddComponent<WaterToken>();
+			token.affected = affected;
+			return token;
 		}
 
 		/// <summary>

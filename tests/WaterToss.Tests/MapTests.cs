@@ -24,6 +24,7 @@ namespace WaterToss.Tests
 			[Handler(HandlerPriority.VeryEarly)] public void OnDisabled(MapUIController.DisabledStageClicked m) { seen.Add(m); }
 			[Handler(HandlerPriority.VeryEarly)] public void OnPinball(SelectPinballUIController.SelectStage m) { seen.Add(m); }
 			[Handler(HandlerPriority.VeryEarly)] public void OnNotLogged(MapUIController.NotLoggedWhenTicketPopup m) { seen.Add(m); }
+			[Handler(HandlerPriority.VeryEarly)] public void OnPermitted(ParseController.StagePermitted m) { seen.Add(m); }
 		}
 
 		static Witness witness;
@@ -164,6 +165,10 @@ namespace WaterToss.Tests
 				Assert.True(map.vehicle.destinationLocate.ticketPoint);
 				Assert.False(map.IsStageOpened(gate + 1));
 				Assert.Contains(witness.seen, m => m is ParseController.QueryStagePermit && ((ParseController.QueryStagePermit)m).startingStage == gate);
+
+				// The server's own answer (no permit) comes first, from its thread.
+				Game.WaitFor(() => witness.seen.Exists(m => m is ParseController.StagePermitted));
+				Program.Wait(1f);
 
 				// The answer ParseController gives for the QueryStagePermitted reply opens the gate
 				// window; with the permit bought for this stage, Continue lets the player through.

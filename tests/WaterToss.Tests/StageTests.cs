@@ -57,27 +57,6 @@ namespace WaterToss.Tests
 			return child.AddComponent<T>();
 		}
 
-		static Transform MakeStage(int number)
-		{
-			GameObject root = GameObjectEx.Find(false, "3DRoot", "StageRoot");
-			GameObject stage = new GameObject(string.Format("Stage{0:D03}", number));
-			stage.transform.SetParent(root.transform, false);
-			return stage.transform;
-		}
-
-		static WaterToken AddToken(Transform parent, string name, Vector3 position, WaterToken.FluidAffected affected, bool body)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent, false);
-			go.transform.localPosition = position;
-			go.AddComponent<SphereCollider>().radius = 0.2f;
-			if (body)
-				go.AddComponent<Rigidbody>();
-			WaterToken token = go.AddComponent<WaterToken>();
-			token.affected = affected;
-			return token;
-		}
-
 		// Templates wait inactive, as the stage scenes leave them.
 		static void HideTemplates()
 		{
@@ -110,7 +89,7 @@ namespace WaterToss.Tests
 		public void SelectStage_ThenStart_SpendsAHeart_AndLoadsTheStage()
 		{
 			Boot();
-			MakeStage(2);
+			Game.MakeStage(2);
 			HideTemplates();
 			AddButtonOffset("SelectStageUI_Panel");
 			EnsureRecordCell();
@@ -140,7 +119,7 @@ namespace WaterToss.Tests
 		public void WithoutAHeart_StartDoesNothing()
 		{
 			Boot();
-			MakeStage(2);
+			Game.MakeStage(2);
 			HideTemplates();
 			AddButtonOffset("SelectStageUI_Panel");
 			while (Model.gameInfo.heartAmount > 0)
@@ -160,7 +139,7 @@ namespace WaterToss.Tests
 		public void SelectPinballStage_StartsAPinballRound_ThatEndsCleared()
 		{
 			Boot();
-			MakeStage(6);
+			Game.MakeStage(6);
 			HideTemplates();
 			AddButtonOffset("SelectPinballUI_Panel");
 
@@ -180,8 +159,8 @@ namespace WaterToss.Tests
 		public void TouchOnThePump_PushesTheWater_AndTheRingRises()
 		{
 			Boot();
-			Transform stage = MakeStage(2);
-			AddToken(stage, "Ring", new Vector3(0f, 0.5f, 0f), WaterToken.FluidAffected.Torrus, true);
+			Transform stage = Game.MakeStage(2);
+			Game.AddToken(stage, "Ring", new Vector3(0f, 0.5f, 0f), WaterToken.FluidAffected.Torrus, true);
 			// The pump button is a TouchInput collider in front of the main camera.
 			GameObjectEx.Find(false, "3DRoot", "Main Camera").transform.position = new Vector3(0f, 0f, -10f);
 			GameObject pump = GameObjectEx.Find(false, "3DRoot", PumpButton.NAME);
@@ -206,7 +185,7 @@ namespace WaterToss.Tests
 		public void TimeOver_FailsTheStage()
 		{
 			Boot();
-			MakeStage(2);
+			Game.MakeStage(2);
 			Start(2);
 			float remain = Model.stageInfo.RemainTime;
 
@@ -224,8 +203,8 @@ namespace WaterToss.Tests
 		public void RingStayingOnItsPole_ClearsTheStage_AndRecordsIt()
 		{
 			Boot();
-			Transform stage = MakeStage(2);
-			WaterToken pole = AddToken(stage, "Pole", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.None, false);
+			Transform stage = Game.MakeStage(2);
+			WaterToken pole = Game.AddToken(stage, "Pole", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.None, false);
 			pole.isGoalOriented = true;
 			pole.containsN = true;
 			pole.goalAmount = 1;
@@ -237,7 +216,7 @@ namespace WaterToss.Tests
 			trigger.isTrigger = true;
 			trigger.size = Vector3.one;
 			area.AddComponent<WaterTokenArea>();
-			WaterToken ring = AddToken(stage, "Ring", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.Torrus, true);
+			WaterToken ring = Game.AddToken(stage, "Ring", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.Torrus, true);
 			ring.color = WaterToken.ColorType.Red;
 			ring.GetComponent<Rigidbody>().isKinematic = true;
 
@@ -253,8 +232,8 @@ namespace WaterToss.Tests
 		public void Pause_FreezesTheTank_AndContinueResumesIt()
 		{
 			Boot();
-			Transform stage = MakeStage(2);
-			AddToken(stage, "Ring", new Vector3(0f, 4f, 0f), WaterToken.FluidAffected.Torrus, true);
+			Transform stage = Game.MakeStage(2);
+			Game.AddToken(stage, "Ring", new Vector3(0f, 4f, 0f), WaterToken.FluidAffected.Torrus, true);
 			Input.acceleration = new Vector3(0f, -1f, 0f);
 			Start(2);
 			Transform ring = PlayedToken(2, "Ring");
@@ -276,7 +255,7 @@ namespace WaterToss.Tests
 		public void PauseWindow_Retry_ReopensTheStage_AndBackToMap_LeavesThePlay()
 		{
 			Boot();
-			MakeStage(2);
+			Game.MakeStage(2);
 			AddButtonOffset("SelectStageUI_Panel");
 			Start(2);
 
@@ -303,8 +282,8 @@ namespace WaterToss.Tests
 		public void BlueStaff_MovesTheBlueWalls_AndSpendsTheItem()
 		{
 			Boot();
-			Transform stage = MakeStage(2);
-			WaterToken wall = AddToken(stage, "BlueWall", new Vector3(-1f, 2f, 0f), WaterToken.FluidAffected.None, false);
+			Transform stage = Game.MakeStage(2);
+			WaterToken wall = Game.AddToken(stage, "BlueWall", new Vector3(-1f, 2f, 0f), WaterToken.FluidAffected.None, false);
 			wall.color = WaterToken.ColorType.Blue;
 			wall.pumpOffset = new Vector3(1f, 0f, 0f);
 			GameData.Item staff = Model.gameData.itemBomb;
@@ -326,7 +305,7 @@ namespace WaterToss.Tests
 		public void FirstStage_ShowsItsTutorialHint()
 		{
 			Boot();
-			MakeStage(1);
+			Game.MakeStage(1);
 			Start(1);
 
 			GameData.City city = Model.gameData.FindCity(1);

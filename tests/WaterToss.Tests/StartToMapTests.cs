@@ -105,7 +105,14 @@ namespace WaterToss.Tests
 		[Fact]
 		public void EscapeOnTheMap_OpensTheExitPopup_AndItsYesQuits()
 		{
+			// No daily gift to offer (another test may have stocked the server): Escape then means exit.
+			GameServer.ShopItems.Clear();
 			StartOnMap();
+			// Only the map is open: the panels the idle queue shows meanwhile (intro notice) are closed.
+			foreach (UIELayer layer in UIELayerManager.Instance.LayerList.ToArray())
+				if (layer.gameObject.activeSelf && layer.Name != "Map" && layer.Name != "DebugUI" && layer.Name != "SystemMessage" && layer.Name != "Transition")
+					UIELayerManager.SetVisible(layer.Name, false);
+			Program.Wait(1f);
 			var witness = new Witness();
 			GameSystem.RegisterObject(witness);
 			try
