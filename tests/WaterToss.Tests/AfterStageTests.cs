@@ -80,28 +80,6 @@ namespace WaterToss.Tests
 			return (ModeController.State)GameSystem.FindModule<ModeController>().CurrentState;
 		}
 
-		/// <summary>A stage whose red ring already sits in its red pole's area: it clears by its
-		/// own rule once the clear check runs.</summary>
-		static void MakeClearableStage(int number)
-		{
-			Transform stage = Game.MakeStage(number);
-			WaterToken pole = Game.AddToken(stage, "Pole", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.None, false);
-			pole.isGoalOriented = true;
-			pole.containsN = true;
-			pole.goalAmount = 1;
-			pole.hasAreas = true;
-			pole.color = WaterToken.ColorType.Red;
-			GameObject area = new GameObject("Area");
-			area.transform.SetParent(pole.transform, false);
-			BoxCollider trigger = area.AddComponent<BoxCollider>();
-			trigger.isTrigger = true;
-			trigger.size = Vector3.one;
-			area.AddComponent<WaterTokenArea>();
-			WaterToken ring = Game.AddToken(stage, "Ring", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.Torrus, true);
-			ring.color = WaterToken.ColorType.Red;
-			ring.GetComponent<Rigidbody>().isKinematic = true;
-		}
-
 		static void Play(int stage)
 		{
 			Transform root = GameObjectEx.Find(false, "3DRoot", "StageRoot").transform;
@@ -125,7 +103,7 @@ namespace WaterToss.Tests
 		{
 			string me = BootOnline();
 			int mileage = Model.gameInfo.mileage;
-			MakeClearableStage(2);
+			Game.MakeClearableStage(2);
 
 			Play(2);
 			Game.WaitFor(() => UIELayerManager.GetVisible("InGameClearUI"));
@@ -153,7 +131,7 @@ namespace WaterToss.Tests
 		public void ClearResult_NextStage_GoesBackToTheMap()
 		{
 			Boot();
-			MakeClearableStage(2);
+			Game.MakeClearableStage(2);
 			Play(2);
 			Game.WaitFor(() => UIELayerManager.GetVisible("StageClearUI"));
 
@@ -255,7 +233,7 @@ namespace WaterToss.Tests
 		{
 			BootOnline();
 			Assert.True(Model.gameData.IsIntroducingFriendStage(4));
-			MakeClearableStage(4);
+			Game.MakeClearableStage(4);
 
 			Play(4);
 			Game.WaitFor(() => witness.Last<Cloud.IntroduceFriends.Response>() != null);

@@ -107,6 +107,28 @@ namespace WaterToss.Tests
 			return token;
 		}
 
+		/// <summary>A stage whose red ring already sits in its red pole's area: it clears by its
+		/// own rule once the clear check runs.</summary>
+		public static void MakeClearableStage(int number)
+		{
+			Transform stage = MakeStage(number);
+			WaterToken pole = AddToken(stage, "Pole", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.None, false);
+			pole.isGoalOriented = true;
+			pole.containsN = true;
+			pole.goalAmount = 1;
+			pole.hasAreas = true;
+			pole.color = WaterToken.ColorType.Red;
+			GameObject area = new GameObject("Area");
+			area.transform.SetParent(pole.transform, false);
+			BoxCollider trigger = area.AddComponent<BoxCollider>();
+			trigger.isTrigger = true;
+			trigger.size = Vector3.one;
+			area.AddComponent<WaterTokenArea>();
+			WaterToken ring = AddToken(stage, "Ring", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.Torrus, true);
+			ring.color = WaterToken.ColorType.Red;
+			ring.GetComponent<Rigidbody>().isKinematic = true;
+		}
+
 		/// <summary>
 		/// No module, no scene, no queued message and no billing listener of an earlier boot.
 		/// </summary>

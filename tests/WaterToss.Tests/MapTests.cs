@@ -24,7 +24,9 @@ namespace WaterToss.Tests
 			[Handler(HandlerPriority.VeryEarly)] public void OnDisabled(MapUIController.DisabledStageClicked m) { seen.Add(m); }
 			[Handler(HandlerPriority.VeryEarly)] public void OnPinball(SelectPinballUIController.SelectStage m) { seen.Add(m); }
 			[Handler(HandlerPriority.VeryEarly)] public void OnNotLogged(MapUIController.NotLoggedWhenTicketPopup m) { seen.Add(m); }
-			[Handler(HandlerPriority.VeryEarly)] public void OnPermitted(ParseController.StagePermitted m) { seen.Add(m); }
+			// The server's own answer is held back; the test feeds the one it needs.
+			public bool feeding;
+			[Handler(HandlerPriority.VeryEarly)] public bool OnPermitted(ParseController.StagePermitted m) { seen.Add(m); return !feeding; }
 		}
 
 		static Witness witness;
@@ -166,12 +168,13 @@ namespace WaterToss.Tests
 				Assert.False(map.IsStageOpened(gate + 1));
 				Assert.Contains(witness.seen, m => m is ParseController.QueryStagePermit && ((ParseController.QueryStagePermit)m).startingStage == gate);
 
-				// The server's own answer (no permit) comes first, from its thread.
+				// The server's own answer (no permit) comes first, from its thread, and is held back.
 				Game.WaitFor(() => witness.seen.Exists(m => m is ParseController.StagePermitted));
 				Program.Wait(1f);
 
 				// The answer ParseController gives for the QueryStagePermitted reply opens the gate
 				// window; with the permit bought for this stage, Continue lets the player through.
+				witness.feeding = true;
 				GameSystem.Dispatch(new ParseController.StagePermitted
 				{
 					isServerContactSucceeded = true,

@@ -203,22 +203,7 @@ namespace WaterToss.Tests
 		public void RingStayingOnItsPole_ClearsTheStage_AndRecordsIt()
 		{
 			Boot();
-			Transform stage = Game.MakeStage(2);
-			WaterToken pole = Game.AddToken(stage, "Pole", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.None, false);
-			pole.isGoalOriented = true;
-			pole.containsN = true;
-			pole.goalAmount = 1;
-			pole.hasAreas = true;
-			pole.color = WaterToken.ColorType.Red;
-			GameObject area = new GameObject("Area");
-			area.transform.SetParent(pole.transform, false);
-			BoxCollider trigger = area.AddComponent<BoxCollider>();
-			trigger.isTrigger = true;
-			trigger.size = Vector3.one;
-			area.AddComponent<WaterTokenArea>();
-			WaterToken ring = Game.AddToken(stage, "Ring", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.Torrus, true);
-			ring.color = WaterToken.ColorType.Red;
-			ring.GetComponent<Rigidbody>().isKinematic = true;
+			Game.MakeClearableStage(2);
 
 			Start(2);
 			Program.Wait(4f);
