@@ -632,7 +632,7 @@ namespace WaterToss
             return count;
         }
 
-        static DateTime ReadTime(XMLInStream xmlIn, string name, DateTime defaultValue)
+        internal static DateTime ReadTime(XMLInStream xmlIn, string name, DateTime defaultValue)
         {
             string text = string.Empty;
             xmlIn.AttributeOptional(name, ref text);

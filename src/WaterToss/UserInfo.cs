@@ -212,13 +212,7 @@ namespace WaterToss
 
             xmlIn.Start("User");
             xmlIn.AttributeOptional("UserId", ref UserId);
-            string eula = string.Empty;
-            xmlIn.AttributeOptional("EulaAcceptTime", ref eula);
-            long binary;
-            if (long.TryParse(eula, out binary))
-            {
-                EulaAcceptTime = DateTime.FromBinary(binary);
-            }
+            EulaAcceptTime = GameInfo.ReadTime(xmlIn, "EulaAcceptTime", EulaAcceptTime);
             xmlIn.AttributeOptional("TicketCount", ref TicketCount);
             xmlIn.AttributeOptional("IsFirstLaunch", ref IsFirstLaunch);
             xmlIn.AttributeOptional("FacebookUserName", ref FacebookUserName);
