@@ -74,6 +74,7 @@ public class GachaController : Melvezo.Module
                 HasDailyGacha = false;
 
             GameInfo gameInfo = Model.gameInfo;
+            gameInfo.usedMileage += System.Math.Max(0, gameInfo.mileage - response.mileage);
             gameInfo.mileage = response.mileage;
             gameInfo.cash = response.cash;
             GainPrize(response.type, response.id, response.count);
@@ -108,7 +109,9 @@ public class GachaController : Melvezo.Module
             CollectionInfo prev;
             gameInfo.collections.TryGetValue(collectionId, out prev);
             gameInfo.AddOrUpdate(collectionId, new CollectionInfo((prev != null ? prev.Count : 0) + count));
-            gameInfo.UpdateAchievements();
+            GameData.Collection collection;
+            if (Model.gameData.dictCollection.TryGetValue(collectionId, out collection))
+                GameSystem.Dispatch(new WaterTank.CollectionAchieved { collection = collection });
         }
         else if (type == "item")
         {

@@ -296,6 +296,7 @@ public class GameStartUIController:Module
 		
 		
 		_progressBar.value = fixedViewProgress;
+		_percentLabel.text = string.Format(sf_PercentFormat, fixedViewProgress * 100f);
 	}
 	
 	/// <summary>

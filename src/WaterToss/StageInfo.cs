@@ -200,6 +200,7 @@ namespace WaterToss
 
             this.NeedToMoveTankObject = false;
             this.Ending = false;
+            this.StageClear = false;
             this.SoldMileage = false;
             // Resets per-stage flags. SoldMileagePoint starts at 2 on every setup.
             this.SoldMileagePoint = 2;

@@ -216,6 +216,23 @@ namespace WaterToss.Tests
 		}
 
 		[Fact]
+		public void ClearingTheReviewStage_AsksForAReview_BackOnTheMap()
+		{
+			BootOnline();
+			Game.MakeClearableStage(GameData.ReviewPopupStage);
+			Play(GameData.ReviewPopupStage);
+			Game.WaitFor(() => UIELayerManager.GetVisible("StageClearUI"));
+
+			Click("StageClear_Panel/NextStage_Button");
+			// The clear's achievement notices come first, each closed in turn.
+			Game.WaitFor(() =>
+			{
+				GameSystem.Dispatch(new PopupController.ClosePopupFromOutside());
+				return witness.Last<ReviewEventController.AskReviewEventPopup>() != null;
+			});
+		}
+
+		[Fact]
 		public void ReviewEvent_AlreadyRewardedOnTheServer_ShowsTheDuplicatePopup()
 		{
 			string me = BootOnline();

@@ -51,7 +51,7 @@ namespace WaterToss.Tests
 		{
 			Game.Boot();
 			string dir = Game.DataFolder;
-			Assert.Equal(8, Model.gameData.cityList.Count);
+			Assert.Equal(18, Model.gameData.cityList.Count);
 			Model.gameInfo.mileage = 1234;
 			Model.gameInfo.AddOrUpdate(2, new CollectionInfo(1));
 			Model.optionInfo.vibration = false;
@@ -78,14 +78,14 @@ namespace WaterToss.Tests
 				InitializeModel();
 				var data = Model.gameData;
 
-				Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8 }, data.cityList.ConvertAll(c => c.stage).ToArray());
+				Assert.Equal(System.Linq.Enumerable.Range(1, 18), data.cityList.ConvertAll(c => c.stage));
 				Assert.Equal("Tokyo", data.FindCity(3).name);
 				Assert.Null(data.FindCity(0));
-				Assert.Null(data.FindCity(9));
+				Assert.Null(data.FindCity(19));
 				Assert.Equal(1, data.GetTicketPointCount(8));
 				Assert.Equal(3, data.itemMagnet.id);
 				Assert.Equal("Magnet", data.itemMagnet.name);
-				Assert.Equal(2, data.dictRegion.Count);
+				Assert.Equal(4, data.dictRegion.Count);
 				Assert.Equal(3, data.dictDailyRewardByType[DailyRewardType.DailyCombo].Count);
 				// The side stage setting is off, so the sideCity rows stay unread.
 				Assert.Empty(data.sideCityList);
@@ -109,7 +109,7 @@ namespace WaterToss.Tests
 				Assert.Equal("PinballStageBase001", data.FindCity(6).simulationBase);
 				Assert.Equal(1f, data.FindCity(6).waterLevel);
 				Assert.Equal(0.9f, data.FindCity(7).waterLevel);
-				Assert.Equal(new Vector2(0.5f, 0.5f), data.FindCity(1).tutorialFocusPoint);
+				Assert.Equal(new Vector2(360f, 640f), data.FindCity(1).tutorialFocusPoint);
 				Assert.False(data.FindCity(1).hasCostume);
 				Assert.True(data.FindCity(4).hasCostume);
 

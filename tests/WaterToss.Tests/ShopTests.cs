@@ -149,6 +149,7 @@ namespace WaterToss.Tests
 			Assert.Equal(20, Model.gameInfo.mileage);
 			Assert.Equal(3, Model.gameInfo.GetItemCount(Model.gameData.itemMagnet));
 			Assert.Equal("20", Label("UIRoot/ShopUI_Panel", "MyMileageCount_Label"));
+			Assert.Contains("UsedMileage=\"100\"", System.IO.File.ReadAllText(System.IO.Path.Combine(Game.DataFolder, "WaterTossStorage.xml")));
 			Assert.False(UIELayerManager.GetVisible("PurchaseItemUI"));
 
 			OpenFromShop("magnet3");
@@ -159,10 +160,11 @@ namespace WaterToss.Tests
 		}
 
 		[Fact]
-		public void AMileageGacha_ShowsTheCollectionTheServerPicked_AndAddsIt()
+		public void AMileageGacha_ShowsTheCollectionTheServerPicked_AndAddsIt_WithTheAchievementsItCompletes()
 		{
 			BootToMap();
 			CloseLogInPopups(120);
+			Model.gameInfo.AddOrUpdate(1, new GameInfo.CollectionInfo(1));
 			Program.Wait(0.5f);
 			Program.Execute("click Map_Panel/Gacha_Button");
 			Program.Wait(1f);
@@ -172,7 +174,10 @@ namespace WaterToss.Tests
 
 			Assert.Equal(Model.gameData.dictCollection[2].name, Label("UIRoot/GachaUI_Panel", "Collection_Name_Label"));
 			Assert.Equal(1, Model.gameInfo.collections[2].Count);
-			Assert.Equal(70, Model.gameInfo.mileage);
+			Assert.Equal(50, Model.gameInfo.usedMileage);
+			// Two kinds of collections: the achievement's 50 mileage on top of the 70 left.
+			Assert.True(Model.gameInfo.achievements.ContainsKey(4));
+			Assert.Equal(120, Model.gameInfo.mileage);
 		}
 
 		[Fact]

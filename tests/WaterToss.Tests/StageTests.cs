@@ -211,6 +211,13 @@ namespace WaterToss.Tests
 			Assert.True(Model.stageInfo.StageClear);
 			Assert.True(witness.finished.Exists(f => f.isStageCleared));
 			Assert.True(Model.gameInfo.clearRecords.ContainsKey(2));
+
+			// The next stage starts afresh: its clock runs and it clears too.
+			Game.MakeClearableStage(3);
+			Start(3);
+			Assert.True(Model.stageInfo.RemainTime < Model.stageInfo.MaxTime);
+			Program.Wait(4f);
+			Assert.True(Model.gameInfo.clearRecords.ContainsKey(3));
 		}
 
 		[Fact]

@@ -70,6 +70,7 @@ namespace WaterToss.Tests
 			BootAndWait(3f);
 			Assert.Equal(ModeController.State.Title, Mode());
 			Assert.True(UIELayerManager.GetVisible("EULA"));
+			Assert.EndsWith("%", GameObjectEx.Find(false, "UIRoot", "GameStartUI_Panel", "Percent_Label").GetComponent<UILabel>().text);
 
 			Program.Execute("click EULA_Panel/PrivacyPolicyAgree_Button");
 			Program.Wait(1f);
