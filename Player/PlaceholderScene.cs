@@ -157,6 +157,22 @@ public static class PlaceholderScene
 				if (target.name == path[1] && target.GetComponent<UIEEventDispatcher>() == null)
 					AddPlaceholder(target.gameObject, typeof(UIEEventDispatcher));
 		}
+		// A slider a handler takes SliderChanged of gets a UISlider; its dispatcher logs the changes.
+		foreach (Type type in game.GetTypes())
+			foreach (MethodInfo method in type.GetMethods(Members))
+			{
+				var handler = method.GetCustomAttribute<HandlerAttribute>(false);
+				string[] path = (handler?.Name as string)?.Split('/');
+				if (path == null || path.Length != 2 || method.GetParameters().Length != 1 || method.GetParameters()[0].ParameterType != typeof(UIEEventDispatcher.SliderChanged))
+					continue;
+				foreach (UIEEventDispatcher target in GameObjectEx.Find(false, path[0]).GetComponentsInChildren<UIEEventDispatcher>(true))
+					if (target.name == path[1])
+					{
+						if (target.GetComponent<UISlider>() == null)
+							AddPlaceholder(target.gameObject, typeof(UISlider));
+						target.DebugLogEnabled = true;
+					}
+			}
 
 		foreach (string pool in pools)
 			Ensure(new[] { "Pools", pool }, typeof(SpawnPool));

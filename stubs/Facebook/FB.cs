@@ -1,6 +1,10 @@
 // Stand-in for the Facebook SDK's FB: init and log-in succeed at once for a local user whose id is the setting
-// WATERTOSS_FACEBOOK_ID (name: WATERTOSS_FACEBOOK_NAME); the friend list is empty. Callbacks run inside the call.
+// WATERTOSS_FACEBOOK_ID (name: WATERTOSS_FACEBOOK_NAME); the friends are the setting WATERTOSS_FACEBOOK_FRIENDS
+// ("id:name,id:name"). The sign-in is kept on the device (a file in its data folder) as the SDK keeps its token,
+// so the device's next start begins signed in. Callbacks run inside the call.
 using System;
+using System.Collections.Generic;
+using System.IO;
 
 public delegate void FacebookDelegate(FBResult result);
 
@@ -29,9 +33,13 @@ public static class FB
 		return string.IsNullOrEmpty(value) ? fallback : value;
 	}
 
+	static string SessionFile { get { return Path.Combine(UnityEngine.Application.persistentDataPath, "facebook-session"); } }
+
 	public static void Init(Action onInitComplete)
 	{
 		IsInitialized = true;
+		UserId = File.Exists(SessionFile) ? File.ReadAllText(SessionFile).Trim() : null;
+		IsLoggedIn = !string.IsNullOrEmpty(UserId);
 		if (onInitComplete != null)
 			onInitComplete();
 	}
@@ -46,6 +54,7 @@ public static class FB
 		}
 		IsLoggedIn = true;
 		UserId = Setting("WATERTOSS_FACEBOOK_ID", "100000000000001");
+		File.WriteAllText(SessionFile, UserId);
 		if (callback != null)
 			callback(new FBResult(MiniJSON.Json.Serialize(new System.Collections.Generic.Dictionary<string, object>
 			{
@@ -57,16 +66,25 @@ public static class FB
 	{
 		IsLoggedIn = false;
 		UserId = null;
+		File.Delete(SessionFile);
 	}
 
-	// Graph API: "me" answers the local user's id and name, "me/friends" an empty list.
+	// Graph API: "me" answers the local user's id and name, "me/friends" the friends of the setting.
 	public static void API(string query, FacebookDelegate callback)
 	{
 		FBResult result;
 		if (!IsLoggedIn)
 			result = new FBResult(null, "not logged in");
 		else if (query.Contains("friends"))
-			result = new FBResult("{\"data\":[]}");
+		{
+			var friends = new List<object>();
+			foreach (string friend in Setting("WATERTOSS_FACEBOOK_FRIENDS", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				string[] idName = friend.Split(new[] { ':' }, 2);
+				friends.Add(new Dictionary<string, object> { { "id", idName[0].Trim() }, { "name", idName.Length > 1 ? idName[1].Trim() : "" } });
+			}
+			result = new FBResult(MiniJSON.Json.Serialize(new Dictionary<string, object> { { "data", friends } }));
+		}
 		else
 			result = new FBResult(MiniJSON.Json.Serialize(new System.Collections.Generic.Dictionary<string, object>
 			{

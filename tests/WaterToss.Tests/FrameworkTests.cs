@@ -61,7 +61,7 @@ namespace WaterToss.Tests
 		[Fact]
 		public void Modules_UpdateInPriorityOrder_AndTheLoopSurvivesRegisteringAndRemovingDuringUpdate()
 		{
-			Game.Reset();
+			Program.Reset();
 			OrderModule.log.Clear();
 			var late = new OrderModule { name = "late" };
 			var early = new OrderModule { name = "early" };
@@ -96,7 +96,7 @@ namespace WaterToss.Tests
 		[Fact]
 		public void SceneInjection_FindsThePathBelowTheFirstName_InactiveObjectsIncluded()
 		{
-			Game.Reset();
+			Program.Reset();
 			var root = new GameObject("TestRoot");
 			var panel = new GameObject("Panel");
 			panel.transform.SetParent(root.transform, false);
@@ -170,7 +170,7 @@ namespace WaterToss.Tests
 		[Fact]
 		public void ReserveDispatch_SendsWhenDue_InDueOrder()
 		{
-			Game.Reset();
+			Program.Reset();
 			var listener = new TickListener();
 			GameSystem.RegisterObject(listener);
 			try

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using Melvezo;
 using UnityEngine;
@@ -14,22 +13,12 @@ namespace WaterToss.Tests
 	/// </summary>
 	public static class Game
 	{
-		class Purge : Melvezo.Module
-		{
-			public override void Update() { GameSystem.UnregisterModule(this); }
-		}
-
 		public static string DataFolder { get; private set; }
 
 		public static GameObject Boot(string dataFolder = null)
 		{
-			Reset();
-			foreach (FieldInfo field in typeof(Model).GetFields(BindingFlags.Public | BindingFlags.Static))
-				field.SetValue(null, field.FieldType.GetConstructor(Type.EmptyTypes) == null ? null : Activator.CreateInstance(field.FieldType));
-
 			DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("watertoss").FullName;
-			Environment.SetEnvironmentVariable("WATERTOSS_DATA", DataFolder);
-			return Program.Boot();
+			return Program.Restart(DataFolder);
 		}
 
 		/// <summary>
@@ -127,23 +116,6 @@ namespace WaterToss.Tests
 			WaterToken ring = AddToken(stage, "Ring", new Vector3(1f, 1f, 0f), WaterToken.FluidAffected.Torrus, true);
 			ring.color = WaterToken.ColorType.Red;
 			ring.GetComponent<Rigidbody>().isKinematic = true;
-		}
-
-		/// <summary>
-		/// No module, no scene, no queued message and no billing listener of an earlier boot.
-		/// </summary>
-		public static void Reset()
-		{
-			GameSystem.UnregisterAllModules();
-			// Unregistered modules leave the list only when an update loop sees a change.
-			GameSystem.RegisterModule(new Purge());
-			GameSystem.Update();
-			Engine.Reset();
-			GameSystem.config = new Config();
-			GameSystem.syncMessageQueue = new SyncMessageQueue();
-			GameSystem.delayedMessageQueue = new DelayedMessageQueue();
-			foreach (FieldInfo field in typeof(GoogleIABManager).GetFields(BindingFlags.Public | BindingFlags.Static))
-				field.SetValue(null, null);
 		}
 	}
 }
