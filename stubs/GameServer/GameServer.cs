@@ -1,9 +1,12 @@
 // Stand-in for the game's Parse server: keeps in memory what the cloud calls send (players,
 // friends, mails, hearts, permits, records, items, coupons) and answers each cloud function of
-// src/Cloud from what it holds. It has no game rules of its own.
+// src/Cloud from what it holds. Its catalogue, gacha prizes and events come from GameServerData.json
+// beside the binaries; the mileage of a day's log-in and of achievements follows the game's rules and
+// its data table (Resources/WaterTossTable_retail.json). It has no game rules of its own.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 public static class GameServer
@@ -31,6 +34,7 @@ public static class GameServer
 	public static readonly List<Dictionary<string, object>> GachaPrizes = new List<Dictionary<string, object>>();
 
 	static readonly object sync = new object();
+	static Dictionary<string, object> table;
 	static readonly List<Dictionary<string, object>> users = new List<Dictionary<string, object>>();
 	static readonly List<Dictionary<string, object>> mails = new List<Dictionary<string, object>>();
 	static readonly List<Dictionary<string, object>> clears = new List<Dictionary<string, object>>();
@@ -40,6 +44,38 @@ public static class GameServer
 	static int nextUserId = 100000001;
 	static int nextMailId = 1;
 	static readonly Random random = new Random();
+
+	static GameServer()
+	{
+		LoadData();
+	}
+
+	/// <summary>
+	/// Sets the catalogue, the gacha prizes and the events back to those of GameServerData.json.
+	/// </summary>
+	public static void LoadData()
+	{
+		var data = ReadJson("GameServerData.json");
+		lock (sync)
+		{
+			ShopItems.Clear();
+			ShopItems.AddRange(Rows(data, "ShopItems"));
+			GachaPrizes.Clear();
+			GachaPrizes.AddRange(Rows(data, "GachaPrizes"));
+			Events.Clear();
+			Events.AddRange(Rows(data, "Events"));
+		}
+	}
+
+	static IEnumerable<Dictionary<string, object>> Rows(Dictionary<string, object> data, string key)
+	{
+		return ((List<object>)data[key]).Cast<Dictionary<string, object>>();
+	}
+
+	static Dictionary<string, object> ReadJson(string path)
+	{
+		return (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, path)));
+	}
 
 	public static void AddCoupon(string code, string eventId, string itemType, int bundleCount)
 	{
@@ -137,7 +173,7 @@ public static class GameServer
 					{ "Referer", string.IsNullOrEmpty(referer) ? "-" : referer }, { "Name", "" }, { "FacebookId", "" },
 					{ "Friends", new List<object>() }, { "IgnoredFriends", new List<object>() },
 					{ "HeartSentTime", new Dictionary<string, object>() }, { "Items", new Dictionary<string, object>() },
-					{ "Cash", 0 }, { "Gold", 0 }, { "Mileage", 0 }, { "AccMileage", 0 }, { "DailyCombo", 0 }, { "AccPlayDay", 0 },
+					{ "Cash", 0 }, { "Gold", 0 }, { "Mileage", 0 }, { "UsedMileage", 0 }, { "AccMileage", 0 }, { "DailyCombo", 0 }, { "AccPlayDay", 0 },
 					{ "LastLogin", DateTime.MinValue }, { "MaxStage", new Dictionary<string, object> { { "Stage", 0 } } },
 					{ "Achievement", new Dictionary<string, object>() }, { "Collection", new Dictionary<string, object>() },
 					{ "Costume", new Dictionary<string, object>() }, { "Misc", new Dictionary<string, object>() },
@@ -174,6 +210,8 @@ public static class GameServer
 				{
 					me["AccPlayDay"] = (int)me["AccPlayDay"] + 1;
 					me["DailyCombo"] = last == now.Date.AddDays(-1) ? (int)me["DailyCombo"] + 1 : 1;
+					me["Mileage"] = (int)me["Mileage"] + DailyComboMileage((int)me["DailyCombo"]);
+					me["Mileage"] = (int)me["Mileage"] + VoucherMileage((int)me["AccPlayDay"], (int)me["Mileage"] + 2 * (int)me["UsedMileage"]);
 				}
 				me["LastLogin"] = now;
 				me["Version"] = p["Version"];
@@ -431,6 +469,12 @@ public static class GameServer
 				return;
 			}
 			case "UploadAchievement":
+				// A newly reported achievement gives its mileage, as the device's rule does.
+				foreach (string id in ((Dictionary<string, object>)p["Achievement"]).Keys)
+				{
+					if (!((Dictionary<string, object>)me["Achievement"]).ContainsKey(id))
+						me["Mileage"] = (int)me["Mileage"] + TableRows("achievements").Where(a => (string)a["id"] == id).Sum(a => TableInt(a, "mileage"));
+				}
 				foreach (string key in new[] { "Achievement", "Collection", "Costume", "Misc" })
 				{
 					var kept = (Dictionary<string, object>)me[key];
@@ -538,7 +582,9 @@ public static class GameServer
 				}
 				joined.Add(eventId);
 				var held = Events.Find(e => (string)e["Id"] == eventId);
-				r["RewardGem"] = held != null && held.ContainsKey("RewardGem") ? held["RewardGem"] : 0;
+				int reward = held != null && held.ContainsKey("RewardGem") ? Convert.ToInt32(held["RewardGem"]) : 0;
+				me["Cash"] = (int)me["Cash"] + reward;
+				r["RewardGem"] = reward;
 				return;
 			}
 			case "IntroduceFriends":
@@ -601,8 +647,52 @@ public static class GameServer
 	{
 		if (!CanPay(user, item))
 			return false;
-		user[Balance(item)] = (int)user[Balance(item)] - Convert.ToInt32(item.ContainsKey("Price") ? item["Price"] : 0);
+		int price = Convert.ToInt32(item.ContainsKey("Price") ? item["Price"] : 0);
+		user[Balance(item)] = (int)user[Balance(item)] - price;
+		if (Balance(item) == "Mileage")
+			user["UsedMileage"] = (int)user["UsedMileage"] + price;
 		return true;
+	}
+
+	static IEnumerable<Dictionary<string, object>> TableRows(string key)
+	{
+		if (table == null)
+			table = ReadJson(Path.Combine("Resources", "WaterTossTable_retail.json"));
+		return Rows(table, key);
+	}
+
+	// A number of the data table, which holds them as text; an empty one is 0.
+	static int TableInt(Dictionary<string, object> row, string key)
+	{
+		int value;
+		return int.TryParse(row[key] as string, out value) ? value : 0;
+	}
+
+	// The daily combo row of that many days in a row (the last row once past it), as the device picks it.
+	static int DailyComboMileage(int combo)
+	{
+		var rows = TableRows("voucher").Where(v => (string)v["type"] == "DailyCombo").ToList();
+		if (rows.Count == 0)
+			return 0;
+		var row = combo <= TableInt(rows[rows.Count - 1], "days") ? rows.Find(v => TableInt(v, "days") == combo) : rows[rows.Count - 1];
+		return row == null ? 0 : TableInt(row, "mileage");
+	}
+
+	// On the day a voucher falls due, the best tier whose condition the score meets, as the device picks it.
+	static int VoucherMileage(int playDays, int score)
+	{
+		var platinum = TableRows("voucher").Where(v => (string)v["type"] == "AccPlayDay_PlatinumVoucher").ToList();
+		var gold = TableRows("voucher").Where(v => (string)v["type"] == "AccPlayDay_GoldVoucher").ToList();
+		var silver = TableRows("voucher").Where(v => (string)v["type"] == "AccPlayDay_SilverVoucher").ToList();
+		int i = platinum.FindIndex(v => playDays <= TableInt(v, "days"));
+		if (i < 0 || TableInt(platinum[i], "days") != playDays)
+			return 0;
+		foreach (var tier in new[] { platinum[i], gold[i], silver[i] })
+		{
+			if (TableInt(tier, "reward_condition") <= score)
+				return TableInt(tier, "mileage");
+		}
+		return 0;
 	}
 
 	static void AddItems(Dictionary<string, object> user, string id, int count)

@@ -207,6 +207,7 @@ namespace WaterToss.Tests
 
 			Assert.Equal(50, witness.Last<ReviewEventController.SuccessEventPopup>().reward);
 			Assert.Equal(cash + 50, Model.gameInfo.cash);
+			Assert.Equal(cash + 50, (int)GameServer.FindUser(me)["Cash"]);
 			Assert.Contains("Review", (List<object>)GameServer.FindUser(me)["Events"]);
 
 			// Asked once only.

@@ -109,6 +109,8 @@ namespace WaterToss.Tests
 			Game.WaitFor(() => witness.seen.Exists(m => m is Cloud.UploadAchievement.Response));
 			var uploaded = (Dictionary<string, object>)GameServer.FindUser(Model.userInfo.UserId)["Achievement"];
 			Assert.True(uploaded.ContainsKey(goal.id.ToString()));
+			// The server credits the achievement's mileage as the device did.
+			Assert.Equal(Model.gameInfo.mileage, (int)GameServer.FindUser(Model.userInfo.UserId)["Mileage"]);
 
 			Boot();
 			Assert.True(Model.gameInfo.achievements.ContainsKey(goal.id));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Melvezo;
 using UnityEngine;
@@ -41,6 +42,7 @@ namespace WaterToss.Tests
 		public void Dispose()
 		{
 			GameSystem.UnregisterObject(witness);
+			GameServer.LoadData();
 		}
 
 		static Dictionary<string, object> Item(string id, string type, string purchase, string currency, float price, int category, int count)
@@ -67,8 +69,8 @@ namespace WaterToss.Tests
 			Program.Wait(1f);
 		}
 
-		/// <summary>Closes the log-in popups (welcome, daily reward); the server and the model then hold this mileage.</summary>
-		static void CloseLogInPopups(int mileage)
+		/// <summary>Closes the log-in popups (welcome, daily reward); the server and the model then hold this mileage, if one is given.</summary>
+		static void CloseLogInPopups(int mileage = -1)
 		{
 			for (int i = 0; i < 4 && UIELayerManager.GetVisible("Popup"); i++)
 			{
@@ -80,8 +82,15 @@ namespace WaterToss.Tests
 				}
 				Program.Wait(1f);
 			}
+			if (mileage < 0)
+				return;
 			GameServer.SetUserField(Model.userInfo.UserId, "Mileage", mileage);
 			Model.gameInfo.mileage = mileage;
+		}
+
+		static int ServerMileage()
+		{
+			return (int)GameServer.FindUser(Model.userInfo.UserId)["Mileage"];
 		}
 
 		static ModeController.State Mode()
@@ -173,6 +182,67 @@ namespace WaterToss.Tests
 			Assert.Equal(Model.gameData.dictCollection[2].name, Label("UIRoot/GachaUI_Panel", "Collection_Name_Label"));
 			Assert.Equal(1, Model.gameInfo.collections[2].Count);
 			Assert.Equal(70, Model.gameInfo.mileage);
+		}
+
+		[Fact]
+		public void TheServersCatalogue_IsListed_AndTheFirstDaysMileage_BuysOneItemAndOneDraw_AndNoMore()
+		{
+			GameServer.LoadData();
+			BootToMap();
+			CloseLogInPopups();
+			int mileage = Model.gameInfo.mileage;
+			Assert.Equal(mileage, ServerMileage());
+			OpenFromShop("magnet1");
+			var listed = new List<string>();
+			foreach (UIShopListCustomCell cell in UnityEngine.Object.FindObjectsOfType<UIShopListCustomCell>())
+				if (cell.CellInfo != null)
+					listed.Add(cell.CellInfo.Id);
+			listed.Sort();
+			Assert.Equal(new[] { "clock1", "gem10", "gem55", "heart", "magnet1", "unlimit", "vortex3" }, listed);
+
+			Buy();
+			mileage -= (int)Model.shopInfo.items["magnet1"].Price;
+			Assert.Equal(1, Model.gameInfo.GetItemCount(Model.gameData.itemMagnet));
+			Assert.Equal(mileage, Model.gameInfo.mileage);
+			Program.Execute("click Popup_Panel/Ok_Button");
+			OpenFromShop("clock1");
+			Buy();
+			Assert.True(UIELayerManager.GetVisible("Popup"));
+			Assert.Equal(0, Model.gameInfo.GetItemCount(Model.gameData.dictItem[Model.gameData.ItemServerNameToId("clock")]));
+			Assert.Equal(mileage, Model.gameInfo.mileage);
+			Assert.Equal(mileage, ServerMileage());
+
+			Program.Execute("click Popup_Panel/Ok_Button");
+			Program.Execute("click ShopUI_Panel/Exit_Button");
+			Program.Wait(1f);
+			int held = Model.gameInfo.collections.Values.Sum(c => c.Count) + Model.gameInfo.GetItemCount(Model.gameData.itemMagnet);
+			Program.Execute("click Map_Panel/Gacha_Button");
+			Program.Wait(1f);
+			Buy();
+			Assert.True(UIELayerManager.GetVisible("GachaUI"));
+			Assert.Equal(held + 1, Model.gameInfo.collections.Values.Sum(c => c.Count) + Model.gameInfo.GetItemCount(Model.gameData.itemMagnet));
+			Assert.Equal(mileage - (int)Model.shopInfo.Gacha02Item.Price, Model.gameInfo.mileage);
+			Assert.Equal(Model.gameInfo.mileage, ServerMileage());
+			Assert.False(GameSystem.FindModule<GachaController>().HasMileageGacha());
+		}
+
+		[Fact]
+		public void AHeartPurchase_FillsTheHearts_AndChargesItsPrice()
+		{
+			GameServer.LoadData();
+			BootToMap();
+			CloseLogInPopups();
+			int price = (int)Model.shopInfo.HeartItem.Price;
+			GameServer.SetUserField(Model.userInfo.UserId, "Cash", price);
+			Model.gameInfo.cash = price;
+			Model.gameInfo.heartAmount = 2;
+			GameSystem.Dispatch(new PurchaseItemUIController.RequestOpen { itemInfo = Model.shopInfo.HeartItem });
+			Program.Wait(1f);
+			Buy();
+
+			Assert.Equal(5, Model.gameInfo.heartAmount);
+			Assert.Equal(0, Model.gameInfo.cash);
+			Assert.Equal(0, (int)GameServer.FindUser(Model.userInfo.UserId)["Cash"]);
 		}
 
 		[Fact]
