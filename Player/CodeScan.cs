@@ -23,6 +23,13 @@ public static class CodeScan
 		public bool Returned;
 		// For GetComponent on the parent of a field's object (field.transform.parent.GetComponent<T>()): the field.
 		public FieldInfo OnParentOf;
+		// The receiver, as first loaded since the call before: the caller's own object, a field of it,
+		// and the first local loaded, holding the objects of earlier calls of the same method (their indices).
+		public bool OnThis;
+		public FieldInfo OnField;
+		public List<int> OnCalls;
+		// The call's place among its method's calls.
+		public int Index;
 	}
 
 	static readonly Dictionary<short, OpCode> opCodes = new Dictionary<short, OpCode>();
@@ -88,6 +95,9 @@ public static class CodeScan
 		// The calls whose objects each local has held.
 		var locals = new Dictionary<int, List<int>>();
 		var calls = new List<Call>();
+		int firstLoaded = -2;
+		int firstLocal = -1;
+		FieldInfo fieldSinceCall = null;
 		for (int at = 0; at < il.Length;)
 		{
 			OpCode code = il[at] == 0xFE ? opCodes[(short)(0xFE00 | il[at + 1])] : opCodes[il[at]];
@@ -110,6 +120,10 @@ public static class CodeScan
 			if (stored >= 0 && lastLoaded >= 0 && locals.ContainsKey(lastLoaded))
 				locals[stored].AddRange(locals[lastLoaded]);
 			loaded = code == OpCodes.Ldloc_0 ? 0 : code == OpCodes.Ldloc_1 ? 1 : code == OpCodes.Ldloc_2 ? 2 : code == OpCodes.Ldloc_3 ? 3 : code == OpCodes.Ldloc_S || code == OpCodes.Ldloc ? operand : -1;
+			if (firstLocal == -1 && loaded >= 0)
+				firstLocal = loaded;
+			if (firstLoaded == -2 && (loaded >= 0 || argument == 0))
+				firstLoaded = argument == 0 && !method.IsStatic ? -1 : loaded;
 			if (code == OpCodes.Ret && lastLoaded >= 0 && locals.ContainsKey(lastLoaded))
 				foreach (int index in locals[lastLoaded])
 				{
@@ -124,12 +138,20 @@ public static class CodeScan
 				calls[calls.Count - 1] = returned;
 			}
 			previousWasCall = code.OperandType == OperandType.InlineMethod || (previousWasCall && (code == OpCodes.Isinst || code == OpCodes.Castclass));
+			// A statement's end (a store, a branch, a pop) starts a new receiver.
+			if (stored >= 0 || code == OpCodes.Stfld || code == OpCodes.Pop || code.FlowControl == FlowControl.Branch || code.FlowControl == FlowControl.Cond_Branch)
+			{
+				firstLoaded = -2;
+				firstLocal = -1;
+				fieldSinceCall = null;
+			}
 
 			if (code == OpCodes.Ldfld)
 			{
 				try { lastField = method.Module.ResolveField(BitConverter.ToInt32(il, at - 4), method.DeclaringType?.GetGenericArguments(), null); }
 				catch (ArgumentException) { lastField = null; }
 				fieldBeforeCalls = calls.Count;
+				fieldSinceCall = fieldSinceCall ?? lastField;
 			}
 			if (code.OperandType == OperandType.InlineString)
 			{
@@ -167,8 +189,13 @@ public static class CodeScan
 				FieldInfo onParentOf = null;
 				if (callee.Name == "GetComponent" && calls.Count >= 2 && calls[calls.Count - 1].Callee.Name == "get_parent" && calls[calls.Count - 2].Callee.Name == "get_transform" && lastField != null && fieldBeforeCalls == calls.Count - 2)
 					onParentOf = lastField;
-				calls.Add(new Call { Caller = method, Callee = callee, Literal = sinceLiteral <= 3 ? literal : null, Arguments = arguments, OnParentOf = onParentOf });
+				calls.Add(new Call { Caller = method, Callee = callee, Literal = sinceLiteral <= 3 ? literal : null, Arguments = arguments, OnParentOf = onParentOf,
+					OnThis = firstLoaded == -1 && fieldSinceCall == null, OnField = firstLoaded == -1 ? fieldSinceCall : null,
+					OnCalls = firstLocal >= 0 && locals.ContainsKey(firstLocal) ? new List<int>(locals[firstLocal]) : null, Index = calls.Count });
 				arguments = new List<object>();
+				firstLoaded = -2;
+				firstLocal = -1;
+				fieldSinceCall = null;
 			}
 		}
 		foreach (Call call in calls)

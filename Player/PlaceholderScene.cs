@@ -120,6 +120,10 @@ public static class PlaceholderScene
 							assets[literal] = asset;
 		}
 
+		// A name built at run time: Person.CatTexture's stock pictures "Cat_{0:D2}", keys 1 to 10.
+		for (int key = 1; key <= 10; key++)
+			assets[string.Format("Cat_{0:D2}", key)] = typeof(Texture2D);
+
 		GameObject uiRoot = Ensure(new[] { "UIRoot" }, typeof(UIELayerManager));
 		Ensure(new[] { "UIRoot", "Camera" }, typeof(UICamera));
 		foreach (string layer in layers)
@@ -132,8 +136,43 @@ public static class PlaceholderScene
 			// Layers start hidden; the game shows them.
 			panel.SetActive(false);
 		}
+		// A class's own panel, named apart from the one layer it handles, sits under that layer's
+		// object, so it hides with it ("StageFailed_Panel" under "StageFailedUI_Panel").
+		foreach (Type type in game.GetTypes())
+		{
+			var handled = new HashSet<string>();
+			foreach (MethodInfo method in type.GetMethods(Members))
+			{
+				var handler = method.GetCustomAttribute<HandlerAttribute>(false);
+				ParameterInfo[] parameters = method.GetParameters();
+				if (handler != null && handler.Name is string && parameters.Length == 1 && (parameters[0].ParameterType == typeof(UIELayerManager.Showed) || parameters[0].ParameterType == typeof(UIELayerManager.Showing)))
+					handled.Add((string)handler.Name);
+			}
+			if (handled.Count != 1)
+				continue;
+			foreach (string layer in handled)
+				foreach (FieldInfo field in type.GetFields(Members))
+				{
+					string[] path = field.GetCustomAttribute<SceneInjectionAttribute>(false)?.path;
+					if (path != null && path.Length > 2 && path[0] == "UIRoot" && path[1].EndsWith("_Panel") && !layers.Contains(path[1].Substring(0, path[1].Length - 6)))
+						Ensure(new[] { "UIRoot", layer + "_Panel", path[1] }, typeof(UIPanel));
+				}
+		}
 		for (int i = 0; i < injections.Count; i++)
 			Ensure(injections[i].path, injectionTypes[i]);
+		// Unity tags the scene's "Main Camera" MainCamera, which Camera.main looks for.
+		GameObject mainCamera = calls.Exists(c => c.Callee.DeclaringType == typeof(Camera) && c.Callee.Name == "get_main") ? GameObjectEx.Find(false, "Main Camera") : null;
+		if (mainCamera != null && mainCamera.GetComponent<Camera>() != null)
+			mainCamera.tag = "MainCamera";
+		AddTouchColliders(calls, mainCamera);
+		// The review window asks yes or no (its close is Accepted or not); the code names no button
+		// of its own there, so it has the popup panel's Yes_Button and No_Button.
+		GameObject review = GameObjectEx.Find(false, "Popup_Panel", "AskReviewEvent_Window");
+		if (review != null && uiEvents.Contains("Popup_Panel/Yes_Button") && uiEvents.Contains("Popup_Panel/No_Button"))
+		{
+			Ensure(new[] { "Popup_Panel", "AskReviewEvent_Window", "Yes_Button" });
+			Ensure(new[] { "Popup_Panel", "AskReviewEvent_Window", "No_Button" });
+		}
 		// A component the code asks of the parent of an injected object.
 		foreach (CodeScan.Call call in calls)
 		{
@@ -171,9 +210,223 @@ public static class PlaceholderScene
 			if (GameObjectEx.Find(false, asset.Key) == null)
 				repository.resources.Add(MakeAsset(asset.Key, asset.Value, holder.transform));
 
+		AddLookedUpChildren(calls);
+
 		foreach (GameObject root in roots)
 			root.SetActive(true);
 		roots.Clear();
+		Application.LevelLoader = LoadLevel;
+	}
+
+	static bool IsChildLookup(MethodBase callee)
+	{
+		return (callee.Name == "GetChildByName" || callee.Name == "FindChildByName" || callee.Name == "FindChild" || (callee.Name == "Find" && callee.DeclaringType == typeof(Transform)))
+			&& callee.GetParameters()[callee.GetParameters().Length - 1].ParameterType == typeof(string);
+	}
+
+	/// <summary>
+	/// What the code finds on or under the objects of its own components: the children a class looks
+	/// up by name on its own object (and under those), with the component asked of them; the sender
+	/// of a "PANEL/OBJECT" handler that asks the sender (or its parent) for a component, as an object
+	/// OBJECT with a UIEEventDispatcher on (or under) every object holding that component; the button
+	/// a class asks of its own object; and, for a plain class that finds a component by a name its
+	/// subclasses give (GameItemBase's buttons), that component on those named objects with the
+	/// children looked up on it. Applied to every object of the scene and every asset.
+	/// </summary>
+	static void AddLookedUpChildren(List<CodeScan.Call> calls)
+	{
+		var methods = new Dictionary<MethodBase, List<CodeScan.Call>>();
+		foreach (CodeScan.Call call in calls)
+		{
+			if (!methods.ContainsKey(call.Caller))
+				methods[call.Caller] = new List<CodeScan.Call>();
+			methods[call.Caller].Add(call);
+		}
+		// On the objects of a type (or of a field's type in a plain class): a child path, its component (or null).
+		var children = new List<Tuple<object, string[], Type, string>>();
+		var parts = new List<Tuple<Type, Type>>();
+		foreach (var body in methods)
+		{
+			List<CodeScan.Call> list = body.Value;
+			var paths = new Dictionary<int, string[]>();
+			var owners = new Dictionary<int, object>();
+			foreach (CodeScan.Call call in list)
+			{
+				CodeScan.Call previous = call.Index > 0 ? list[call.Index - 1] : default(CodeScan.Call);
+				bool onOwnObject = previous.Callee != null && (previous.Callee.Name == "get_gameObject" || previous.Callee.Name == "get_transform") && previous.OnThis;
+				if (call.Callee.Name == "GetComponent" && call.Callee.IsGenericMethod && (onOwnObject || call.OnThis) && typeof(Component).IsAssignableFrom(call.Caller.DeclaringType))
+					parts.Add(Tuple.Create(call.Caller.DeclaringType, ((MethodInfo)call.Callee).GetGenericArguments()[0]));
+				if (!IsChildLookup(call.Callee) || !(call.Arguments.Count == 1 && call.Arguments[0] is string))
+					continue;
+				string name = (string)call.Arguments[0];
+				object owner = null;
+				string[] path = null;
+				if (onOwnObject && typeof(Component).IsAssignableFrom(call.Caller.DeclaringType))
+				{
+					owner = call.Caller.DeclaringType;
+					path = new[] { name };
+				}
+				else if (previous.Callee != null && previous.Callee.Name == "get_transform" && previous.OnField != null && typeof(Component).IsAssignableFrom(previous.OnField.FieldType))
+				{
+					owner = previous.OnField;
+					path = new[] { name };
+				}
+				else if (previous.Callee != null && previous.Callee.Name == "get_transform" && call.Index > 1 && list[call.Index - 2].OnThis && list[call.Index - 2].Callee.Name.StartsWith("get_")
+					&& typeof(Component).IsAssignableFrom(((MethodInfo)list[call.Index - 2].Callee).ReturnType))
+				{
+					owner = list[call.Index - 2].Callee;
+					path = new[] { name };
+				}
+				else if (call.OnCalls != null)
+					foreach (int earlier in call.OnCalls)
+						if (paths.ContainsKey(earlier))
+						{
+							owner = owners[earlier];
+							path = new List<string>(paths[earlier]) { name }.ToArray();
+						}
+				if (owner == null)
+					continue;
+				paths[call.Index] = path;
+				owners[call.Index] = owner;
+				children.Add(Tuple.Create(owner, path, call.NextComponent, (string)null));
+			}
+
+			var handler = body.Key.GetCustomAttribute<HandlerAttribute>(false);
+			ParameterInfo[] parameters = body.Key.GetParameters();
+			if (handler == null || !(handler.Name is string) || !((string)handler.Name).Contains("/") || parameters.Length != 1 || parameters[0].ParameterType.DeclaringType != typeof(UIEEventDispatcher))
+				continue;
+			for (int i = 0; i < list.Count; i++)
+			{
+				MethodBase callee = list[i].Callee;
+				if (!((callee.Name == "GetComponent" || callee.Name == "FindParentComponent") && callee.IsGenericMethod))
+					continue;
+				Type cell = ((MethodInfo)callee).GetGenericArguments()[0];
+				if (cell.Assembly != gameAssembly)
+					continue;
+				bool under = callee.Name == "FindParentComponent" || (i > 0 && list[i - 1].Callee.Name == "get_parent");
+				string[] address = ((string)handler.Name).Split('/');
+				children.Add(Tuple.Create((object)cell, under ? new[] { address[1] } : new string[0],
+					parameters[0].ParameterType == typeof(UIEEventDispatcher.StateChanged) ? typeof(UIToggle) : null, (string)null));
+				children.Add(Tuple.Create((object)cell, under ? new[] { address[1] } : new string[0], typeof(UIEEventDispatcher), (string)handler.Name));
+				break;
+			}
+		}
+
+		// A plain class's component field or property, found by a name its subclasses hold: those named objects.
+		var named = new Dictionary<MemberInfo, List<GameObject>>();
+		foreach (var child in children)
+		{
+			MemberInfo member = child.Item1 as MemberInfo;
+			if (member == null || member is Type || named.ContainsKey(member))
+				continue;
+			Type asked = member is FieldInfo ? ((FieldInfo)member).FieldType : ((MethodInfo)member).ReturnType;
+			named[member] = new List<GameObject>();
+			foreach (Type owner in gameAssembly.GetTypes())
+				if (member.DeclaringType.IsAssignableFrom(owner) && owner != member.DeclaringType && !typeof(Component).IsAssignableFrom(owner))
+					foreach (string literal in CodeScan.Literals(owner))
+					{
+						GameObject found = GameObjectEx.Find(false, literal);
+						if (found != null && !named[member].Contains(found))
+						{
+							named[member].Add(found);
+							if (found.GetComponent(asked) == null)
+								AddPlaceholder(found, asked);
+						}
+					}
+		}
+
+		var everything = new List<Component>();
+		foreach (GameObject root in roots)
+			everything.AddRange(root.GetComponentsInChildren<Component>(true));
+		foreach (Component component in everything)
+			foreach (var part in parts)
+				if (part.Item1.IsInstanceOfType(component) && component.GetComponent(part.Item2) == null
+					&& (part.Item2 == typeof(UIImageButton) || typeof(UIButton).IsAssignableFrom(part.Item2)))
+					AddPlaceholder(component.gameObject, part.Item2);
+		foreach (var child in children)
+		{
+			var targets = new List<GameObject>();
+			if (!(child.Item1 is Type))
+				targets.AddRange(named[(MemberInfo)child.Item1]);
+			else
+				foreach (Component component in everything)
+					if (((Type)child.Item1).IsInstanceOfType(component))
+						targets.Add(component.gameObject);
+			foreach (GameObject target in targets)
+			{
+				GameObject at = target;
+				foreach (string name in child.Item2)
+				{
+					Transform found = at.transform.Find(name);
+					if (found == null)
+					{
+						found = new GameObject(name).transform;
+						found.SetParent(at.transform, false);
+					}
+					at = found.gameObject;
+				}
+				if (child.Item3 == null || at.GetComponent(child.Item3) != null)
+					continue;
+				AddPlaceholder(at, child.Item3);
+				if (child.Item3 == typeof(UIEEventDispatcher))
+				{
+					UIEEventDispatcher dispatcher = at.GetComponent<UIEEventDispatcher>();
+					dispatcher.Base = child.Item4;
+					dispatcher.PrependPanelPathEnabled = false;
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// A stage scene "StageNNN" (LoadingController.LoadStage) holds the stage's template, which
+	/// WaterTossController.FindStageTemplate finds by that name under its [SceneInjection] stage
+	/// root: the scene's root is a blank, inactive object there. Its content is not rebuilt.
+	/// </summary>
+	public static void LoadLevel(string name)
+	{
+		if (!System.Text.RegularExpressions.Regex.IsMatch(name, "^Stage[0-9]{3}$"))
+			return;
+		FieldInfo field = gameAssembly.GetType("WaterTossController").GetField("stageRootTransform", Members);
+		GameObject root = GameObjectEx.Find(false, field.GetCustomAttribute<SceneInjectionAttribute>(false).path);
+		if (root == null || root.transform.FindChildByName(name) != null)
+			return;
+		GameObject stage = new GameObject(name);
+		stage.SetActive(false);
+		stage.transform.SetParent(root.transform, false);
+	}
+
+	/// <summary>
+	/// Every name the code compares with a raycast hit's collider ("WaterRingTossButton",
+	/// "FrameBoxInput") is a collider on the layer its class raycasts on (LayerMask.NameToLayer), in
+	/// front of the main camera: an injected one (a button) in the middle of the view, any other (an
+	/// input frame) filling the view behind it.
+	/// </summary>
+	static void AddTouchColliders(List<CodeScan.Call> calls, GameObject mainCamera)
+	{
+		var layers = new Dictionary<Type, string>();
+		foreach (CodeScan.Call call in calls)
+			if (call.Callee.DeclaringType == typeof(LayerMask) && call.Callee.Name == "NameToLayer" && call.Literal != null)
+				layers[call.Caller.DeclaringType] = layers.ContainsKey(call.Caller.DeclaringType) ? null : call.Literal;
+		var names = new Dictionary<string, string>();
+		for (int i = 2; i < calls.Count; i++)
+			if (calls[i].Callee.Name == "op_Equality" && calls[i].Literal != null && calls[i - 1].Callee.Name == "get_name" && calls[i - 2].Callee.Name == "get_collider")
+				if (!names.ContainsKey(calls[i].Literal) || names[calls[i].Literal] == null)
+					names[calls[i].Literal] = layers.ContainsKey(calls[i].Caller.DeclaringType) ? layers[calls[i].Caller.DeclaringType] : null;
+		if (mainCamera == null || names.Count == 0)
+			return;
+		// A camera at z -10, as GameItem_BlueStaff's depth comment takes it.
+		mainCamera.transform.position = new Vector3(0f, 0f, -10f);
+		foreach (var name in names)
+		{
+			GameObject target = GameObjectEx.Find(false, mainCamera.transform.parent.name, name.Key);
+			bool injected = target != null;
+			target = target ?? Ensure(new[] { mainCamera.transform.parent.name, name.Key });
+			target.layer = name.Value == null ? 0 : LayerMask.NameToLayer(name.Value);
+			BoxCollider box = target.GetComponent<BoxCollider>() ?? target.AddComponent<BoxCollider>();
+			box.size = injected ? new Vector3(4f, 4f, 1f) : new Vector3(40f, 24f, 1f);
+			target.transform.position = injected ? Vector3.zero : new Vector3(0f, 0f, 1f);
+		}
 	}
 
 	/// <summary>
@@ -306,6 +559,13 @@ public static class PlaceholderScene
 		if ((type == typeof(UIEEventDispatcher) || typeof(UIButton).IsAssignableFrom(type) || type == typeof(UIImageButton) || type == typeof(UIToggle)
 			|| type == typeof(UIInput) || typeof(UIProgressBar).IsAssignableFrom(type)) && target.GetComponent<Collider>() == null)
 			target.AddComponent<BoxCollider>();
+		// The code reads a toggle's checkmark (UIToggle.activeSprite).
+		if (type == typeof(UIToggle) && component.GetComponent<UIToggle>().activeSprite == null)
+		{
+			GameObject checkmark = new GameObject("Checkmark");
+			checkmark.transform.SetParent(target.transform, false);
+			((UIToggle)component).activeSprite = checkmark.AddComponent<UISprite>();
+		}
 		if (type.Assembly != gameAssembly || depth > 1)
 			return;
 		foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))

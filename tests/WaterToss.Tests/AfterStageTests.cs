@@ -48,14 +48,29 @@ namespace WaterToss.Tests
 			GameSystem.RegisterObject(witness);
 		}
 
-		/// <summary>Boots as a new device and logs it in; the player's id.</summary>
-		static string BootOnline()
+		/// <summary>Boots as a new device and logs it in (on the map, where popups open, with the
+		/// log-in's own popups closed); the player's id.</summary>
+		static string BootOnline(bool onMap = false)
 		{
-			Boot();
+			if (onMap)
+			{
+				if (witness != null)
+					GameSystem.UnregisterObject(witness);
+				Game.BootOnMap(System.IO.Directory.CreateTempSubdirectory("watertoss").FullName);
+				witness = new Witness();
+				GameSystem.RegisterObject(witness);
+			}
+			else
+				Boot();
 			GameSystem.config["DeviceId"] = "device-" + Guid.NewGuid().ToString("N");
 			GameSystem.Dispatch(new LoginController.RequestLogin());
 			Game.WaitFor(() => witness.Last<LoginController.LoginFinished>() != null);
 			Assert.True(witness.Last<LoginController.LoginFinished>().Succeeded);
+			for (int i = 0; onMap && i < 4; i++)
+			{
+				Program.Wait(0.5f);
+				GameSystem.Dispatch(new PopupController.ClosePopupFromOutside { ClearQueue = true });
+			}
 			return Model.userInfo.UserId;
 		}
 
@@ -82,9 +97,6 @@ namespace WaterToss.Tests
 
 		static void Play(int stage)
 		{
-			Transform root = GameObjectEx.Find(false, "3DRoot", "StageRoot").transform;
-			for (int i = 0; i < root.childCount; ++i)
-				root.GetChild(i).gameObject.SetActive(false);
 			GameSystem.Dispatch(new SelectStageUIController.StartStage() { m_Stage = stage, m_CheckedItems = new List<GameItemType>() });
 			Program.Wait(0.5f);
 		}
@@ -197,12 +209,13 @@ namespace WaterToss.Tests
 		{
 			if (!GameServer.Events.Exists(e => (string)e["Id"] == "Review"))
 				GameServer.Events.Add(new Dictionary<string, object> { { "Id", "Review" }, { "RewardGem", 50 } });
-			string me = BootOnline();
+			string me = BootOnline(true);
 			int cash = Model.gameInfo.cash;
 
 			GameSystem.Dispatch(new ReviewEventController.RequestReviewEvent());
 			Assert.NotNull(witness.Last<ReviewEventController.AskReviewEventPopup>());
-			GameSystem.Dispatch(new PopupController.ClosedPopupMessage { Accepted = true }, "ReviewEventController/AskReviewEventPopup");
+			Program.Wait(1f);
+			Program.Execute("click Popup_Panel/AskReviewEvent_Window/Yes_Button");
 			Game.WaitFor(() => witness.Last<ReviewEventController.SuccessEventPopup>() != null);
 
 			Assert.Equal(50, witness.Last<ReviewEventController.SuccessEventPopup>().reward);

@@ -62,6 +62,14 @@ namespace WaterToss.Tests
 			Assert.Contains(labels, l => l.EndsWith(BuffEffect.Get(BuffEffectType.MagnetDuration).Description + " [off]"));
 		}
 
+		// The shown cell of the collection screen, clicked.
+		static void ClickCell<T>(Func<T, bool> match) where T : Component
+		{
+			T shown = Array.Find(UnityEngine.Object.FindObjectsOfType<T>(), c => match(c) && c.gameObject.activeInHierarchy);
+			Assert.True(UICamera.Click(shown.gameObject));
+			Program.Wait(1f);
+		}
+
 		[Fact]
 		public void ItemInfo_ShowsTheCount_AndAWornCostume_IsStillWornAfterARestart()
 		{
@@ -69,15 +77,17 @@ namespace WaterToss.Tests
 			Model.gameInfo.AddOrUpdate(2, new CollectionInfo(3));
 			Model.gameInfo.AddOrUpdate(3, new CostumeInfo(CostumeInfo.CostumeState.Acquired));
 
-			GameSystem.Dispatch(new CollectionInfoUIController.RequestCollectionInfoUI { collectionType = CollectionInfoUIController.CollectionType.Souvenir, collection = Model.gameData.dictCollection[2] });
+			UIELayerManager.SetVisible("CollectionUI", true);
 			Program.Wait(1f);
+			ClickCell<UICollectionCell>(c => c.col == Model.gameData.dictCollection[2]);
 			Assert.Contains("Collection_Count_Label: x3", Program.Show("UIRoot/CollectionInfoUI_Panel"));
 			Program.Execute("click CollectionInfoUI_Panel/Collection_Close_Button");
 			Program.Wait(1f);
 
 			Nana diver = Model.gameData.dictPlant[3];
-			GameSystem.Dispatch(new CollectionInfoUIController.RequestCollectionInfoUI { collectionType = CollectionInfoUIController.CollectionType.Costume, nana = diver });
+			Program.Execute("click CollectionUI_Panel/Toggle2_Nana");
 			Program.Wait(1f);
+			ClickCell<UINanaCell>(c => c.nana == diver);
 			Assert.Contains("Nana_Name_Label: " + diver.name, Program.Show("UIRoot/CollectionInfoUI_Panel"));
 
 			Program.Execute("click CollectionInfoUI_Panel/Nana_Costume_Button");

@@ -114,10 +114,7 @@ namespace WaterToss.Tests
 			{
 				if (person(cell) == null || person(cell).Id != friendId || !cell.gameObject.activeInHierarchy)
 					continue;
-				Transform found = cell.transform.FindChildByName(button);
-				GameObject go = found != null ? found.gameObject : new GameObject(button);
-				go.transform.SetParent(cell.transform, false);
-				return go.GetComponent<UIEEventDispatcher>() ?? go.AddComponent<UIEEventDispatcher>();
+				return cell.transform.FindChildByName(button).GetComponent<UIEEventDispatcher>();
 			}
 			throw new InvalidOperationException("no cell for " + friendId);
 		}

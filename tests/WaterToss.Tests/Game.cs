@@ -83,15 +83,13 @@ namespace WaterToss.Tests
 		}
 
 		/// <summary>
-		/// A stage template of the stage's scene, under 3DRoot/StageRoot: level design, which the
-		/// placeholder scene does not hold.
+		/// The stage's scene, loaded as the engine loads it (without a first start's EULA wait): its root under 3DRoot/StageRoot, to which a test adds
+		/// the level design that the placeholder scene does not hold.
 		/// </summary>
 		public static Transform MakeStage(int number)
 		{
-			GameObject root = GameObjectEx.Find(false, "3DRoot", "StageRoot");
-			GameObject stage = new GameObject(string.Format("Stage{0:D03}", number));
-			stage.transform.SetParent(root.transform, false);
-			return stage.transform;
+			Application.LoadLevelAdditive(string.Format("Stage{0:D03}", number));
+			return GameObjectEx.Find(false, "3DRoot", "StageRoot", string.Format("Stage{0:D03}", number)).transform;
 		}
 
 		public static WaterToken AddToken(Transform parent, string name, Vector3 position, WaterToken.FluidAffected affected, bool body)

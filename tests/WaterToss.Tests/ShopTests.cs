@@ -104,31 +104,8 @@ namespace WaterToss.Tests
 			return null;
 		}
 
-		/// <summary>
-		/// The shop cells' content (scene assets): the buy button the cell looks up by name, with its
-		/// two icons, sending as the shop's "Shop_Panel/Buy_Button".
-		/// </summary>
-		static void EnsureBuyButtons()
-		{
-			foreach (string name in new[] { "ShopList_Mileage_Cell", "ShopList_Premium_Cell", "ShopList_Gem_Cell", "ShopList_Gem_Dollar_Cell" })
-			{
-				GameObject cell = Repository.Find<GameObject>(name);
-				if (cell.GetChildByName("Buy_Button") != null)
-					continue;
-				GameObject button = new GameObject("Buy_Button");
-				button.transform.SetParent(cell.transform, false);
-				button.AddComponent<BoxCollider>();
-				UIEEventDispatcher dispatcher = button.AddComponent<UIEEventDispatcher>();
-				dispatcher.Base = "Shop_Panel/Buy_Button";
-				dispatcher.PrependPanelPathEnabled = false;
-				new GameObject("EnableIcon_Sprite").transform.SetParent(button.transform, false);
-				new GameObject("DisableIcon_Sprite").transform.SetParent(button.transform, false);
-			}
-		}
-
 		static void OpenFromShop(string id)
 		{
-			EnsureBuyButtons();
 			Program.Execute("click Map_Panel/Shop_Button");
 			Program.Wait(1f);
 			foreach (UIShopListCustomCell cell in UnityEngine.Object.FindObjectsOfType<UIShopListCustomCell>())

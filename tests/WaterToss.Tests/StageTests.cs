@@ -57,14 +57,6 @@ namespace WaterToss.Tests
 			return child.AddComponent<T>();
 		}
 
-		// Templates wait inactive, as the stage scenes leave them.
-		static void HideTemplates()
-		{
-			Transform root = GameObjectEx.Find(false, "3DRoot", "StageRoot").transform;
-			for (int i = 0; i < root.childCount; ++i)
-				root.GetChild(i).gameObject.SetActive(false);
-		}
-
 		static void Click(string button)
 		{
 			GameSystem.Dispatch(new UIEEventDispatcher.Clicked(), button, null);
@@ -73,7 +65,6 @@ namespace WaterToss.Tests
 
 		static void Start(int stage)
 		{
-			HideTemplates();
 			GameSystem.Dispatch(new SelectStageUIController.StartStage() { m_Stage = stage, m_CheckedItems = new List<GameItemType>() });
 			Program.Wait(0.5f);
 		}
@@ -90,7 +81,6 @@ namespace WaterToss.Tests
 		{
 			Boot();
 			Game.MakeStage(2);
-			HideTemplates();
 			AddButtonOffset("SelectStageUI_Panel");
 			EnsureRecordCell();
 			int hearts = Model.gameInfo.heartAmount;
@@ -120,7 +110,6 @@ namespace WaterToss.Tests
 		{
 			Boot();
 			Game.MakeStage(2);
-			HideTemplates();
 			AddButtonOffset("SelectStageUI_Panel");
 			while (Model.gameInfo.heartAmount > 0)
 				Model.gameInfo.SpendHeart();
@@ -140,7 +129,6 @@ namespace WaterToss.Tests
 		{
 			Boot();
 			Game.MakeStage(6);
-			HideTemplates();
 			AddButtonOffset("SelectPinballUI_Panel");
 
 			GameSystem.Dispatch(new SelectPinballUIController.SelectStage() { stageNo = 6 });
@@ -161,11 +149,6 @@ namespace WaterToss.Tests
 			Boot();
 			Transform stage = Game.MakeStage(2);
 			Game.AddToken(stage, "Ring", new Vector3(0f, 0.5f, 0f), WaterToken.FluidAffected.Torrus, true);
-			// The pump button is a TouchInput collider in front of the main camera.
-			GameObjectEx.Find(false, "3DRoot", "Main Camera").transform.position = new Vector3(0f, 0f, -10f);
-			GameObject pump = GameObjectEx.Find(false, "3DRoot", PumpButton.NAME);
-			pump.layer = LayerMask.NameToLayer("TouchInput");
-			pump.AddComponent<BoxCollider>().size = new Vector3(4f, 4f, 1f);
 			Start(2);
 			Transform ring = PlayedToken(2, "Ring");
 			Program.Wait(1f);
@@ -274,7 +257,6 @@ namespace WaterToss.Tests
 			GameData.Item staff = Model.gameData.itemBomb;
 			Model.gameInfo.UnlockItem(staff);
 			Model.gameInfo.AddOrUpdate(staff.id, new GameInfo.ItemInfo(2));
-			GameObjectEx.Find(false, "3DRoot", "Main Camera").tag = "MainCamera";
 			Start(2);
 			Transform played = PlayedToken(2, "BlueWall");
 			float before = played.localPosition.x;
@@ -284,6 +266,30 @@ namespace WaterToss.Tests
 
 			Assert.Equal(1, Model.gameInfo.GetItemCount(staff));
 			Assert.True(played.localPosition.x > before + 0.9f);
+		}
+
+		[Fact]
+		public void TimeBonus_StopsTheClock_OnceAStage()
+		{
+			Boot();
+			Game.MakeStage(2);
+			GameData.Item clock = Model.gameData.itemTime;
+			Model.gameInfo.UnlockItem(clock);
+			Model.gameInfo.AddOrUpdate(clock.id, new GameInfo.ItemInfo(2));
+			Start(2);
+			Program.Wait(3f);
+
+			Program.Execute("click UI_Panel/Item_TimeBonus_Button");
+			float remain = Model.stageInfo.RemainTime;
+			Program.Wait(2f);
+			Assert.Equal(remain, Model.stageInfo.RemainTime);
+			Assert.Equal(1, Model.gameInfo.GetItemCount(clock));
+
+			// Once its gauge has run out the clock goes on, and the bonus is not taken again.
+			Program.Wait(15f);
+			Assert.True(Model.stageInfo.RemainTime < remain);
+			Program.Execute("click UI_Panel/Item_TimeBonus_Button");
+			Assert.Equal(1, Model.gameInfo.GetItemCount(clock));
 		}
 
 		[Fact]
