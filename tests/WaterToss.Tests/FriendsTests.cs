@@ -295,7 +295,9 @@ namespace WaterToss.Tests
 			Program.Wait(0.5f);
 			Assert.True(Model.userInfo.Mails[0] is HeartMail);
 
-			Click("TicketUI_Panel/TakeAll_Button");
+			// The heart's cell is ticked.
+			Assert.True(UICamera.Click(CellButton<WaterToss.UITicketListCustomCell>(c => c.mail.Sender, other, "Select_Toggle").gameObject));
+			Program.Wait(0.2f);
 			Click("TicketUI_Panel/Accept_Button");
 			Assert.Equal(1, witness.Last<MailUIController.IsTakeMessagesPopup>().checkCount);
 			ClosePopup(witness.Last<MailUIController.IsTakeMessagesPopup>(), true);
