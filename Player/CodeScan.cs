@@ -123,7 +123,7 @@ public static class CodeScan
 			if (firstLocal == -1 && loaded >= 0)
 				firstLocal = loaded;
 			if (firstLoaded == -2 && (loaded >= 0 || argument == 0))
-				firstLoaded = argument == 0 && !method.IsStatic ? -1 : loaded;
+				firstLoaded = argument == 0 && !method.IsStatic ? -1 : loaded >= 0 ? loaded : -3;
 			if (code == OpCodes.Ret && lastLoaded >= 0 && locals.ContainsKey(lastLoaded))
 				foreach (int index in locals[lastLoaded])
 				{

@@ -11,7 +11,9 @@ using UnityEngine;
 /// every layer name the code shows, hides or handles Showing/Showed for; an object with a
 /// UIEEventDispatcher under a UIPanel for every "PANEL/OBJECT" name of a UI-event handler; the scene's
 /// single components; and in the Repository a blank placeholder for every asset name the code looks
-/// up there. Engine scenes are not rebuilt; nothing here draws.
+/// up there. Besides, what the code finds at run time: children and senders it looks up by name,
+/// the colliders its raycasts look for, the main camera by tag, and a loaded stage scene's root.
+/// Engine scenes are not rebuilt; nothing here draws.
 /// </summary>
 public static class PlaceholderScene
 {

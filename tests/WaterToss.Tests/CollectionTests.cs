@@ -76,6 +76,7 @@ namespace WaterToss.Tests
 			Boot();
 			Model.gameInfo.AddOrUpdate(2, new CollectionInfo(3));
 			Model.gameInfo.AddOrUpdate(3, new CostumeInfo(CostumeInfo.CostumeState.Acquired));
+			Model.gameInfo.AddOrUpdate(4, new CostumeInfo(CostumeInfo.CostumeState.Known));
 
 			UIELayerManager.SetVisible("CollectionUI", true);
 			Program.Wait(1f);
@@ -86,6 +87,12 @@ namespace WaterToss.Tests
 
 			Nana diver = Model.gameData.dictPlant[3];
 			Program.Execute("click CollectionUI_Panel/Toggle2_Nana");
+			Program.Wait(1f);
+			// A costume only known is not worn: its button takes no click.
+			ClickCell<UINanaCell>(c => c.nana == Model.gameData.dictPlant[4]);
+			Program.Execute("click CollectionInfoUI_Panel/Nana_Costume_Button");
+			Assert.NotEqual(4, Model.optionInfo.selectedCostume);
+			Program.Execute("click CollectionInfoUI_Panel/Nana_Ok_Button");
 			Program.Wait(1f);
 			ClickCell<UINanaCell>(c => c.nana == diver);
 			Assert.Contains("Nana_Name_Label: " + diver.name, Program.Show("UIRoot/CollectionInfoUI_Panel"));
