@@ -114,10 +114,7 @@ namespace WaterToss.Tests
 			{
 				if (person(cell) == null || person(cell).Id != friendId || !cell.gameObject.activeInHierarchy)
 					continue;
-				Transform found = cell.transform.FindChildByName(button);
-				GameObject go = found != null ? found.gameObject : new GameObject(button);
-				go.transform.SetParent(cell.transform, false);
-				return go.GetComponent<UIEEventDispatcher>() ?? go.AddComponent<UIEEventDispatcher>();
+				return cell.transform.FindChildByName(button).GetComponent<UIEEventDispatcher>();
 			}
 			throw new InvalidOperationException("no cell for " + friendId);
 		}
@@ -298,7 +295,9 @@ namespace WaterToss.Tests
 			Program.Wait(0.5f);
 			Assert.True(Model.userInfo.Mails[0] is HeartMail);
 
-			Click("TicketUI_Panel/TakeAll_Button");
+			// The heart's cell is ticked.
+			Assert.True(UICamera.Click(CellButton<WaterToss.UITicketListCustomCell>(c => c.mail.Sender, other, "Select_Toggle").gameObject));
+			Program.Wait(0.2f);
 			Click("TicketUI_Panel/Accept_Button");
 			Assert.Equal(1, witness.Last<MailUIController.IsTakeMessagesPopup>().checkCount);
 			ClosePopup(witness.Last<MailUIController.IsTakeMessagesPopup>(), true);
