@@ -72,8 +72,8 @@ namespace WaterToss.Tests
 		}
 
 		/// <summary>
-		/// The stage's scene, loaded as the engine loads it (without a first start's EULA wait): its root under 3DRoot/StageRoot, to which a test adds
-		/// the level design that the placeholder scene does not hold.
+		/// The stage's scene, loaded as the engine loads it: its root under 3DRoot/StageRoot, to which
+		/// a test adds the level design that the placeholder scene does not hold.
 		/// </summary>
 		public static Transform MakeStage(int number)
 		{
