@@ -12,7 +12,8 @@ using UnityEngine;
 /// UIEEventDispatcher under a UIPanel for every "PANEL/OBJECT" name of a UI-event handler; the scene's
 /// single components; and in the Repository a blank placeholder for every asset name the code looks
 /// up there. Besides, what the code finds at run time: children and senders it looks up by name,
-/// the colliders its raycasts look for, the main camera by tag, and a loaded stage scene's root.
+/// the colliders its raycasts look for, the main camera by tag, a loaded stage scene's root, and
+/// Nana's blank clips, costume list and default model.
 /// Engine scenes are not rebuilt; nothing here draws.
 /// </summary>
 public static class PlaceholderScene
@@ -162,6 +163,7 @@ public static class PlaceholderScene
 		}
 		for (int i = 0; i < injections.Count; i++)
 			Ensure(injections[i].path, injectionTypes[i]);
+		AddNanaClips();
 		// Unity tags the scene's "Main Camera" MainCamera, which Camera.main looks for.
 		GameObject mainCamera = calls.Exists(c => c.Callee.DeclaringType == typeof(Camera) && c.Callee.Name == "get_main") ? GameObjectEx.Find(false, "Main Camera") : null;
 		if (mainCamera != null && mainCamera.GetComponent<Camera>() != null)
@@ -229,6 +231,8 @@ public static class PlaceholderScene
 				repository.resources.Add(MakeAsset(asset.Key, asset.Value, holder.transform));
 
 		AddLookedUpChildren(calls);
+		// After the looked-up children: NanaModel.Awake looks up its "Model" child only to remove it.
+		AddListedModels(calls, holder.transform);
 
 		foreach (GameObject root in roots)
 			root.SetActive(true);
@@ -412,6 +416,58 @@ public static class PlaceholderScene
 		GameObject stage = new GameObject(name);
 		stage.SetActive(false);
 		stage.transform.SetParent(root.transform, false);
+	}
+
+	/// <summary>
+	/// NanaController.LoadClips finds under its base (its injected nanaBase) a child named after each
+	/// AnimationType value, whose children's Animations hold one clip each: there, one blank clip per
+	/// type, named after it.
+	/// </summary>
+	static void AddNanaClips()
+	{
+		Type nana = gameAssembly.GetType("NanaController");
+		GameObject nanaBase = GameObjectEx.Find(false, nana.GetField("nanaBase", Members).GetCustomAttribute<SceneInjectionAttribute>(false).path);
+		foreach (string name in Enum.GetNames(nana.GetNestedType("AnimationType")))
+			if (nanaBase.transform.Find(name) == null)
+				nanaBase.CreateChild(name).CreateChild(name).AddComponent<Animation>().AddClip(new AnimationClip { name = name }, name);
+	}
+
+	/// <summary>
+	/// A list of names (StringList) loaded from Resources by a literal name (NanaCostumeList) lists
+	/// the models its class then loads from Resources by those names: the literal names the class
+	/// hands its own methods (its default model). Each is registered as a blank model with the
+	/// component the class takes from it (NanaModel), its fields wired to blanks.
+	/// </summary>
+	static void AddListedModels(List<CodeScan.Call> calls, Transform holder)
+	{
+		foreach (CodeScan.Call list in calls)
+		{
+			if (!IsResourcesLoad(list.Callee, typeof(StringList)) || list.Literal == null)
+				continue;
+			Type owner = list.Caller.DeclaringType;
+			Type model = typeof(GameObject);
+			foreach (CodeScan.Call load in calls)
+				if (IsResourcesLoad(load.Callee, typeof(GameObject)) && load.Caller.DeclaringType == owner)
+					foreach (CodeScan.Call asked in calls)
+						if (asked.Caller == load.Caller && asked.Callee.Name == "GetComponent" && asked.Callee.IsGenericMethod
+							&& ((MethodInfo)asked.Callee).GetGenericArguments()[0].Assembly == gameAssembly)
+							model = ((MethodInfo)asked.Callee).GetGenericArguments()[0];
+			StringList names = ScriptableObject.CreateInstance<StringList>();
+			names.name = list.Literal;
+			foreach (CodeScan.Call call in calls)
+				if (call.Caller.DeclaringType == owner && call.Callee.DeclaringType == owner && call.Literal != null && call.Arguments.Contains(call.Literal)
+					&& !names.strList.Contains(call.Literal))
+				{
+					names.strList.Add(call.Literal);
+					Resources.Register(call.Literal, MakeAsset(call.Literal, model, holder));
+				}
+			Resources.Register(list.Literal, names);
+		}
+	}
+
+	static bool IsResourcesLoad(MethodBase callee, Type asset)
+	{
+		return callee.DeclaringType == typeof(Resources) && callee.Name == "Load" && callee.IsGenericMethod && ((MethodInfo)callee).GetGenericArguments()[0] == asset;
 	}
 
 	/// <summary>

@@ -107,6 +107,13 @@ public class NanaController : MonoBehaviour
     }
 
 
+    void Start()
+    {
+        // The clips and the default costume, once Awake has made the persistent base.
+        LoadResources(nanaBase);
+    }
+
+
 
 
 

@@ -252,5 +252,25 @@ namespace WaterToss.Tests
 			}
 			finally { End(); }
 		}
+
+		[Fact]
+		public void MajorCityStage_Selected_NanaWalksInAndWaits()
+		{
+			try
+			{
+				Boot();
+				// Beijing, a major city with its costume.
+				const int city = 4;
+				Model.gameInfo.permittedStage = city;
+				ShowMap(city, 1, 2, 3);
+				Program.Wait(8f);
+
+				string log = Game.Output(() => { Program.Execute(string.Format("click MapRoot/Stage{0:D3}", city)); Program.Wait(8f); });
+				Assert.DoesNotContain("Exception", log);
+				Animation nana = Program.Find("NanaRoot/NanaLocation/PersistModel").GetComponent<Animation>();
+				Assert.True(nana["Start0"] != null && nana["Idle0"].enabled);
+			}
+			finally { End(); }
+		}
 	}
 }
