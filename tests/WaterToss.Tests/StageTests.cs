@@ -29,34 +29,6 @@ namespace WaterToss.Tests
 			return witness;
 		}
 
-		// The heart icon's button offset is set on the panel in the scene.
-		static void AddButtonOffset(string panel)
-		{
-			GameObjectEx.Find(false, "UIRoot", panel).AddComponent<UIButtonOffset2>();
-		}
-
-		// A record row of the stage panel (a scene asset): the cell with its labels.
-		static void EnsureRecordCell()
-		{
-			GameObject cell = Repository.Find("StageRecord_Cell") as GameObject;
-			if (cell.GetComponent<UISelectStageRecordCustomCell>() != null)
-				return;
-			UISelectStageRecordCustomCell row = cell.AddComponent<UISelectStageRecordCustomCell>();
-			row.rankLabel = Child<UILabel>(cell, "Rank_Label");
-			row.recordLabel = Child<UILabel>(cell, "Record_Label");
-			row.friendNameLabel = Child<UILabel>(cell, "Name_Label");
-			row.border = Child<UISprite>(cell, "Border_Sprite");
-			row.imageFake = Child<UITexture>(cell, "Image_Texture");
-			row.imageLoadingIndicator = Child<UISprite>(cell, "Loading_Sprite").gameObject;
-		}
-
-		static T Child<T>(GameObject parent, string name) where T : Component
-		{
-			GameObject child = new GameObject(name);
-			child.transform.SetParent(parent.transform, false);
-			return child.AddComponent<T>();
-		}
-
 		static void Click(string button)
 		{
 			GameSystem.Dispatch(new UIEEventDispatcher.Clicked(), button, null);
@@ -81,8 +53,6 @@ namespace WaterToss.Tests
 		{
 			Boot();
 			Game.MakeStage(2);
-			AddButtonOffset("SelectStageUI_Panel");
-			EnsureRecordCell();
 			int hearts = Model.gameInfo.heartAmount;
 			Model.gameInfo.AddOrUpdate(2, new StageRecord() { Id = "me", Stage = 2, Score = 40f, Star = 2 });
 			Model.userInfo.friendsStageClear[2] = new List<StageConciseRecord>() { new StageConciseRecord() { Id = "friend", Stage = 2, Score = 30f } };
@@ -110,7 +80,6 @@ namespace WaterToss.Tests
 		{
 			Boot();
 			Game.MakeStage(2);
-			AddButtonOffset("SelectStageUI_Panel");
 			while (Model.gameInfo.heartAmount > 0)
 				Model.gameInfo.SpendHeart();
 
@@ -129,7 +98,6 @@ namespace WaterToss.Tests
 		{
 			Boot();
 			Game.MakeStage(6);
-			AddButtonOffset("SelectPinballUI_Panel");
 
 			GameSystem.Dispatch(new SelectPinballUIController.SelectStage() { stageNo = 6 });
 			Program.Wait(2f);
@@ -231,7 +199,6 @@ namespace WaterToss.Tests
 		{
 			Boot();
 			Game.MakeStage(2);
-			AddButtonOffset("SelectStageUI_Panel");
 			Start(2);
 
 			Click("UI_Panel/Pause_Button");
