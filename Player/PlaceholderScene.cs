@@ -34,6 +34,9 @@ public static class PlaceholderScene
 		roots.Clear();
 		var layers = new SortedSet<string>();
 		var uiEvents = new SortedSet<string>();
+		var sliders = new SortedSet<string>();
+		// The layers each class handles.
+		var handledLayers = new Dictionary<Type, HashSet<string>>();
 		var injections = new List<SceneInjectionAttribute>();
 		var injectionTypes = new List<Type>();
 		foreach (Type type in game.GetTypes())
@@ -55,9 +58,18 @@ public static class PlaceholderScene
 					continue;
 				Type message = parameters[0].ParameterType;
 				if (message == typeof(UIELayerManager.Showed) || message == typeof(UIELayerManager.Showing))
+				{
 					layers.Add((string)handler.Name);
+					if (!handledLayers.ContainsKey(type))
+						handledLayers[type] = new HashSet<string>();
+					handledLayers[type].Add((string)handler.Name);
+				}
 				else if (message.DeclaringType == typeof(UIEEventDispatcher) && ((string)handler.Name).Contains("/"))
+				{
 					uiEvents.Add((string)handler.Name);
+					if (message == typeof(UIEEventDispatcher.SliderChanged) && ((string)handler.Name).Split('/').Length == 2)
+						sliders.Add((string)handler.Name);
+				}
 			}
 		}
 
@@ -141,20 +153,12 @@ public static class PlaceholderScene
 		}
 		// A class's own panel, named apart from the one layer it handles, sits under that layer's
 		// object, so it hides with it ("StageFailed_Panel" under "StageFailedUI_Panel").
-		foreach (Type type in game.GetTypes())
+		foreach (var handled in handledLayers)
 		{
-			var handled = new HashSet<string>();
-			foreach (MethodInfo method in type.GetMethods(Members))
-			{
-				var handler = method.GetCustomAttribute<HandlerAttribute>(false);
-				ParameterInfo[] parameters = method.GetParameters();
-				if (handler != null && handler.Name is string && parameters.Length == 1 && (parameters[0].ParameterType == typeof(UIELayerManager.Showed) || parameters[0].ParameterType == typeof(UIELayerManager.Showing)))
-					handled.Add((string)handler.Name);
-			}
-			if (handled.Count != 1)
+			if (handled.Value.Count != 1)
 				continue;
-			foreach (string layer in handled)
-				foreach (FieldInfo field in type.GetFields(Members))
+			foreach (string layer in handled.Value)
+				foreach (FieldInfo field in handled.Key.GetFields(Members))
 				{
 					string[] path = field.GetCustomAttribute<SceneInjectionAttribute>(false)?.path;
 					if (path != null && path.Length > 2 && path[0] == "UIRoot" && path[1].EndsWith("_Panel") && !layers.Contains(path[1].Substring(0, path[1].Length - 6)))
@@ -201,21 +205,17 @@ public static class PlaceholderScene
 					AddPlaceholder(target.gameObject, typeof(UIEEventDispatcher));
 		}
 		// A slider a handler takes SliderChanged of gets a UISlider; its dispatcher logs the changes.
-		foreach (Type type in game.GetTypes())
-			foreach (MethodInfo method in type.GetMethods(Members))
-			{
-				var handler = method.GetCustomAttribute<HandlerAttribute>(false);
-				string[] path = (handler?.Name as string)?.Split('/');
-				if (path == null || path.Length != 2 || method.GetParameters().Length != 1 || method.GetParameters()[0].ParameterType != typeof(UIEEventDispatcher.SliderChanged))
-					continue;
-				foreach (UIEEventDispatcher target in GameObjectEx.Find(false, path[0]).GetComponentsInChildren<UIEEventDispatcher>(true))
-					if (target.name == path[1])
-					{
-						if (target.GetComponent<UISlider>() == null)
-							AddPlaceholder(target.gameObject, typeof(UISlider));
-						target.DebugLogEnabled = true;
-					}
-			}
+		foreach (string name in sliders)
+		{
+			string[] path = name.Split('/');
+			foreach (UIEEventDispatcher target in GameObjectEx.Find(false, path[0]).GetComponentsInChildren<UIEEventDispatcher>(true))
+				if (target.name == path[1])
+				{
+					if (target.GetComponent<UISlider>() == null)
+						AddPlaceholder(target.gameObject, typeof(UISlider));
+					target.DebugLogEnabled = true;
+				}
+		}
 
 		foreach (string pool in pools)
 			Ensure(new[] { "Pools", pool }, typeof(SpawnPool));
