@@ -13,7 +13,7 @@ using UnityEngine;
 /// single components; and in the Repository a blank placeholder for every asset name the code looks
 /// up there. Besides, what the code finds at run time: children and senders it looks up by name,
 /// the colliders its raycasts look for, the main camera by tag, a loaded stage scene's root, and
-/// Nana's blank clips, costume list and default model.
+/// Nana's blank clips, costume list, default model and costume models.
 /// Engine scenes are not rebuilt; nothing here draws.
 /// </summary>
 public static class PlaceholderScene
@@ -435,8 +435,9 @@ public static class PlaceholderScene
 	/// <summary>
 	/// A list of names (StringList) loaded from Resources by a literal name (NanaCostumeList) lists
 	/// the models its class then loads from Resources by those names: the literal names the class
-	/// hands its own methods (its default model). Each is registered as a blank model with the
-	/// component the class takes from it (NanaModel), its fields wired to blanks.
+	/// hands its own methods (its default model) and the costumes of the data table. Each is
+	/// registered as a blank model with the component the class takes from it (NanaModel), its
+	/// fields wired to blanks.
 	/// </summary>
 	static void AddListedModels(List<CodeScan.Call> calls, Transform holder)
 	{
@@ -452,14 +453,21 @@ public static class PlaceholderScene
 						if (asked.Caller == load.Caller && asked.Callee.Name == "GetComponent" && asked.Callee.IsGenericMethod
 							&& ((MethodInfo)asked.Callee).GetGenericArguments()[0].Assembly == gameAssembly)
 							model = ((MethodInfo)asked.Callee).GetGenericArguments()[0];
+			var modelNames = new List<string>();
+			foreach (CodeScan.Call call in calls)
+				if (call.Caller.DeclaringType == owner && call.Callee.DeclaringType == owner && call.Literal != null && call.Arguments.Contains(call.Literal))
+					modelNames.Add(call.Literal);
+			// The costumes the data table that GameData.Load reads names (resource_name of its nana rows).
+			var table = (Dictionary<string, object>)MiniJSON.Json.Deserialize(((TextAsset)Resources.Load("WaterTossTable_retail")).text);
+			foreach (Dictionary<string, object> row in (List<object>)table["nana"])
+				modelNames.Add((string)row["resource_name"]);
 			StringList names = ScriptableObject.CreateInstance<StringList>();
 			names.name = list.Literal;
-			foreach (CodeScan.Call call in calls)
-				if (call.Caller.DeclaringType == owner && call.Callee.DeclaringType == owner && call.Literal != null && call.Arguments.Contains(call.Literal)
-					&& !names.strList.Contains(call.Literal))
+			foreach (string modelName in modelNames)
+				if (!names.strList.Contains(modelName))
 				{
-					names.strList.Add(call.Literal);
-					Resources.Register(call.Literal, MakeAsset(call.Literal, model, holder));
+					names.strList.Add(modelName);
+					Resources.Register(modelName, MakeAsset(modelName, model, holder));
 				}
 			Resources.Register(list.Literal, names);
 		}

@@ -17,7 +17,8 @@ using WaterToss;
 ///   touch X Y            a touch at a screen point for one frame
 ///   wait SECONDS         run that long
 ///   show PATH            print the text of every label under that object
-///   type PATH TEXT       set the text of that UIInput as typing does (TEXT: the rest of the line)
+///   type PATH TEXT       set the text of that UIInput as typing does (TEXT: the rest of the line after
+///                        the one blank after PATH, blanks kept)
 ///   submit PATH          the keyboard's Done on that UIInput
 ///   slide PATH VALUE     set the value (0 to 1) of that UISlider
 ///   player NAME [SETTING=VALUE ...]
@@ -208,10 +209,10 @@ public static class Program
 		return texts;
 	}
 
-	// The line after its first words.
+	// The line after its first words and the one blank after them, blanks kept.
 	static string Rest(string line, int words)
 	{
-		Match rest = Regex.Match(line.Trim(), @"^(\S+\s+){" + words + @"}(.*)$");
+		Match rest = Regex.Match(line, @"^\s*(\S+\s+){" + (words - 1) + @"}\S+\s?(.*)$");
 		return rest.Success ? rest.Groups[2].Value : "";
 	}
 

@@ -74,8 +74,7 @@ public class GachaController : Melvezo.Module
                 HasDailyGacha = false;
 
             GameInfo gameInfo = Model.gameInfo;
-            gameInfo.usedMileage += System.Math.Max(0, gameInfo.mileage - response.mileage);
-            gameInfo.mileage = response.mileage;
+            gameInfo.SpendMileage(response.Request.gachaId);
             gameInfo.cash = response.cash;
             GainPrize(response.type, response.id, response.count);
 

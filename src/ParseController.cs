@@ -978,8 +978,7 @@ public class ParseController : Module
             SyncToServer(response.cash,
                 Model.gameInfo.heartAmount,
                 0);
-            Model.gameInfo.usedMileage += Math.Max(0, Model.gameInfo.mileage - response.mileage);
-            Model.gameInfo.mileage = response.mileage;
+            Model.gameInfo.SpendMileage(response.Request.itemId);
 
             GameSystem.Dispatch(new StorageController.RequestSave());
 

@@ -151,6 +151,20 @@ namespace WaterToss
         }
 
         /// <summary>
+        /// A draw or purchase paid in mileage: the mileage falls by the shop entry's price, which
+        /// counts as used. The device keeps its own count, achievements' mileage included.
+        /// </summary>
+        public void SpendMileage(string itemId)
+        {
+            ShopItemInfo item;
+            if (Model.shopInfo.items.TryGetValue(itemId, out item) && item.Purchase == "mileage")
+            {
+                mileage -= (int)item.Price;
+                usedMileage += (int)item.Price;
+            }
+        }
+
+        /// <summary>
         /// The last main stage of the data table.
         /// </summary>
         public int maxStage

@@ -2,6 +2,7 @@
 // nothing drags it.
 using UnityEngine;
 
+[RequireComponent(typeof(UIPanel))]
 public class UIScrollView : MonoBehaviour
 {
 	public Vector3 currentMomentum { get; set; }
@@ -11,9 +12,6 @@ public class UIScrollView : MonoBehaviour
 
 	void Awake()
 	{
-		// NGUI's scroll view requires a panel beside it.
-		if (GetComponent<UIPanel>() == null)
-			gameObject.AddComponent<UIPanel>();
 		mHasStart = true;
 		mStart = transform.localPosition;
 	}

@@ -77,6 +77,8 @@ namespace UnityEngine
 
 		public Component AddComponent(Type componentType)
 		{
+			foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+				if (GetComponent(required.m_Type0) == null) AddComponent(required.m_Type0);
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			InitializeSerialized(c);
 			Attach(c);

@@ -211,4 +211,12 @@ namespace UnityEngine
 	// Marks an engine-internal field that Instantiate must not copy.
 	[AttributeUsage(AttributeTargets.Field)]
 	internal sealed class NonCopiedAttribute : Attribute { }
+
+	// A component that its object must hold: AddComponent adds it first when it is missing.
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public Type m_Type0;
+		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+	}
 }

@@ -269,6 +269,8 @@ namespace WaterToss.Tests
 				Assert.DoesNotContain("Exception", log);
 				Animation nana = Program.Find("NanaRoot/NanaLocation/PersistModel").GetComponent<Animation>();
 				Assert.True(nana["Start0"] != null && nana["Idle0"].enabled);
+				// Dressed in the city's costume.
+				Assert.NotNull(Program.Find("NanaRoot/NanaLocation/Nana_Pilot(Clone)"));
 			}
 			finally { End(); }
 		}

@@ -164,6 +164,16 @@ namespace WaterToss.Tests
 			// Two kinds of collections: the achievement's 50 mileage on top of the 70 left.
 			Assert.True(Model.gameInfo.achievements.ContainsKey(4));
 			Assert.Equal(120, Model.gameInfo.mileage);
+
+			// The next draw, before the server learns of the achievement, lowers the device's count by its price.
+			Program.Execute("click GachaUI_Panel/Close_Button");
+			Program.Wait(1f);
+			Program.Execute("click Map_Panel/Gacha_Button");
+			Program.Wait(1f);
+			Buy();
+			Assert.Equal(2, Model.gameInfo.collections[2].Count);
+			Assert.Equal(70, Model.gameInfo.mileage);
+			Assert.Equal(100, Model.gameInfo.usedMileage);
 		}
 
 		[Fact]

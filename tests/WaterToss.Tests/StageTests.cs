@@ -172,6 +172,29 @@ namespace WaterToss.Tests
 		}
 
 		[Fact]
+		public void ACollectionTokenFallingIntoAHole_IsStored_AndCompletesTheCollectionAchievement()
+		{
+			Boot();
+			Model.gameInfo.AddOrUpdate(1, new GameInfo.CollectionInfo(1));
+			Transform stage = Game.MakeStage(2);
+			WaterToken token = Game.AddToken(stage, "Collection", new Vector3(0f, 0.5f, 0f), WaterToken.FluidAffected.Torrus, true);
+			token.effectType = WaterToken.EffectType.Collection;
+			token.collectionID = 2;
+			GameObject hole = new GameObject("Hole");
+			hole.transform.SetParent(stage, false);
+			hole.AddComponent<BoxCollider>().isTrigger = true;
+			hole.AddComponent<WaterTankHole>();
+
+			Start(2);
+			Program.Wait(2f);
+
+			string save = System.IO.File.ReadAllText(System.IO.Path.Combine(Game.DataFolder, "WaterTossStorage.xml"));
+			Assert.Contains("<Collection Id=\"2\" Count=\"1\" />", save);
+			// Two kinds of collections held.
+			Assert.Contains("<Achievement Id=\"4\" />", save);
+		}
+
+		[Fact]
 		public void Pause_FreezesTheTank_AndContinueResumesIt()
 		{
 			Boot();
