@@ -2,6 +2,7 @@
 // (which tk2dCamera requires, so it is added with it) orthographic, one screen pixel a world pixel.
 using UnityEngine;
 
+[RequireComponent(typeof(Camera))]
 public class tk2dCamera : MonoBehaviour
 {
 	// The game's maps take one pixel as 1/1280 of a world unit (MapCloudController.BASE_WIDTH).
@@ -11,8 +12,6 @@ public class tk2dCamera : MonoBehaviour
 
 	void Awake()
 	{
-		if (GetComponent<Camera>() == null)
-			gameObject.AddComponent<Camera>();
 		GetComponent<Camera>().orthographic = true;
 		Update();
 	}

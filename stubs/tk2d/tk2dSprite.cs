@@ -2,15 +2,10 @@
 // A sprite is drawn by the MeshRenderer beside it, which it requires, so it is added with it.
 using UnityEngine;
 
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dBaseSprite : MonoBehaviour
 {
 	public string spriteName;
-
-	void Awake()
-	{
-		if (GetComponent<Renderer>() == null)
-			gameObject.AddComponent<MeshRenderer>();
-	}
 
 	public void SetSprite(string spriteName)
 	{
