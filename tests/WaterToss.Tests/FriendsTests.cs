@@ -101,6 +101,15 @@ namespace WaterToss.Tests
 			Program.Wait(1f);
 		}
 
+		/// <summary>The device starts, its status is due a refresh, and its mail box opens with one mail.</summary>
+		void OpenMailBox(string device)
+		{
+			Start(device);
+			Model.serverInfo.RecentRefreshStatusTime = DateTime.MinValue;
+			Open("TicketUI");
+			Game.WaitFor(() => Model.userInfo.Mails.Count == 1);
+		}
+
 		static List<string> Friends(string id)
 		{
 			return ((List<object>)GameServer.FindUser(id)["Friends"]).ConvertAll(o => (string)o);
@@ -250,10 +259,7 @@ namespace WaterToss.Tests
 			Game.WaitFor(() => witness.Last<DelayedRequestController.CompletedAll>() != null);
 			Assert.NotNull(Model.userInfo.GetHeartSentTime(other));
 
-			Start(otherDevice);
-			Model.serverInfo.RecentRefreshStatusTime = DateTime.MinValue;
-			Open("TicketUI");
-			Game.WaitFor(() => Model.userInfo.Mails.Count == 1);
+			OpenMailBox(otherDevice);
 			Assert.True(Model.userInfo.Mails[0] is HeartMail);
 			Assert.Equal(me, Model.userInfo.Mails[0].Sender.Id);
 		}
@@ -271,10 +277,7 @@ namespace WaterToss.Tests
 			Click("SendTicketUI_Panel/Exit_Button");
 			Game.WaitFor(() => GameSystem.FindModule<DelayedRequestController>().HeartPermits.Count == 0);
 
-			Start(otherDevice);
-			Model.serverInfo.RecentRefreshStatusTime = DateTime.MinValue;
-			Open("TicketUI");
-			Game.WaitFor(() => Model.userInfo.Mails.Count == 1);
+			OpenMailBox(otherDevice);
 			Assert.True(Model.userInfo.Mails[0] is PermitRequestMail);
 			Assert.Equal(me, Model.userInfo.Mails[0].Sender.Id);
 		}
@@ -286,12 +289,8 @@ namespace WaterToss.Tests
 			string me = Start(myDevice);
 			string other = Start(NewDevice());
 			GameServer.Call("SendHearts", new Dictionary<string, object> { { "ReceiverIds", new List<object> { me } } });
-			Start(myDevice);
-			Model.serverInfo.RecentRefreshStatusTime = DateTime.MinValue;
+			OpenMailBox(myDevice);
 			int hearts = Model.gameInfo.heartAmount;
-
-			Open("TicketUI");
-			Game.WaitFor(() => Model.userInfo.Mails.Count == 1);
 			Program.Wait(0.5f);
 			Assert.True(Model.userInfo.Mails[0] is HeartMail);
 
