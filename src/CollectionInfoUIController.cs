@@ -335,14 +335,15 @@ public class CollectionInfoUIController : SlidingPanelUIController
 
 		// Update Nana Image
 		Texture nanaImage = _backgroundController.GetCostumeTexture( m_nana_data.resourceName, "CollectionUI" );
-		// If the texture cannot be loaded, the preview is hidden. Nothing shown here turns it back
-		// on for a later costume.
+		// If the texture cannot be loaded, the preview is hidden. A later costume whose texture
+		// loads shows it again.
 		if ( !nanaImage )
 		{
 			m_tex_nana_image.gameObject.SetActive( false );
 		}
 		else{
 			m_tex_nana_image.mainTexture = nanaImage;
+			m_tex_nana_image.gameObject.SetActive( true );
 		}
 		
 		m_label_nana_name.text = m_nana_data.name;
