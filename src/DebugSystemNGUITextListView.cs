@@ -47,4 +47,11 @@ public class DebugSystemNGUITextListView : MonoBehaviour
     {
         CurTextList.Clear();
     }
+
+
+    void OnDestroy()
+    {
+        Melvezo.DebugSystem.LogAdded -= new Melvezo.DebugSystem.LogAdded_Handler(DebugSystem_LogAdded);
+        Melvezo.DebugSystem.LogCleared -= new System.Action(DebugSystem_LogCleared);
+    }
 }
