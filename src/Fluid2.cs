@@ -75,6 +75,10 @@ public class Fluid2
 	}	
 	
 	public float GetDensity(int x, int y) {
+		if (updateStepCount == 1)
+		{
+			return (density[x + 1 + (y + 1) * stride]);
+		}
 		return (densityCurrent[x + 1 + (y + 1) * stride]);
 	}
 	
