@@ -9,11 +9,12 @@ public class MapSideStageSetup : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Static, so it is shared by every side stage: whichever instance reads ParentStage first sets
-	/// the parent for them all.
+	/// Static, so it is shared by every side stage: whichever instance reads ParentStage first sets it.
 	/// </summary>
 	public static MapStageSetup MAP_STAGE;
 	public int ParentIndex;
+
+	private MapStageSetup m_ParentStage;
 
 	public Vector3 ImageLocalPosition_mainimg2Path = Vector3.zero;
 
@@ -23,12 +24,17 @@ public class MapSideStageSetup : MonoBehaviour
 	{
 		get
 		{
+			if ( m_ParentStage == null )
+			{
+				m_ParentStage = gameObject.transform.parent.GetComponent<MapStageSetup>();
+			}
+
 			if ( MAP_STAGE == null )
 			{
-				MAP_STAGE = gameObject.transform.parent.GetComponent<MapStageSetup>();
+				MAP_STAGE = m_ParentStage;
 			}
 			
-			return MAP_STAGE;
+			return m_ParentStage;
 		}
 	}
 
