@@ -168,6 +168,7 @@ public class MapVehicle : MonoBehaviour {
 
 		//목적지가 원위치일 경우에는 이동 없이 도착
 		if (origPos == null || duration < 0.01f || orig.IsSame(new StageLocate(destination, ticket))) {
+			_destinationLocate = dest;
 			InvokeArrivalEvent();
 
 			Locate(destination, ticket);
