@@ -113,9 +113,10 @@ public class Config
   //============================================================
   public void MergeTo(Config target, bool overWrite=true)
     {
-    // overWrite is not consulted; every key in this config replaces the target's.
+    // When overWrite is false, keys the target already has keep their values.
     foreach( var pair in MapList )
-      target.MapList.AddOrUpdate(pair.Key, pair.Value);
+      if( overWrite || !target.MapList.ContainsKey(pair.Key) )
+        target.MapList.AddOrUpdate(pair.Key, pair.Value);
     }
 
   //============================================================
