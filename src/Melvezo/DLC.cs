@@ -158,7 +158,7 @@ namespace Melvezo
 
             if ( File.Exists( ListFileLocalPath ) == false ) return ( false );
 
-            StreamReader SR = ResourcesEx.TextReaderFromHDD( ListFileLocalPath );
+            using ( StreamReader SR = ResourcesEx.TextReaderFromHDD( ListFileLocalPath ) )
 
             // 자물쇠 생성, 파일명, CRC 정보 등은 여기선 다루지 않는다.
             //
