@@ -86,7 +86,7 @@ namespace Melvezo
 		{
 			// RefreshTaskServer에 오는데 간헐적으로 FAILED가 오는 경우가 있다.
 			//
-            if ( inResponse == null || inRequest.Exception != null )
+            if ( inResponse == null || inRequest.Exception != null || !inResponse.IsSuccess )
             {
                 // Web Read 중 실패한 경우 inResponse에 null이 넘어오고 request.Exception에 예외가 있다.
                 UnityEngine.Debug.Log( "DownloadTask.HeadCallback(): " + inRequest.Exception );
@@ -119,7 +119,7 @@ namespace Melvezo
 		//--------------------------------------------------------------------------------
 		private void GetCallback( HTTPRequest inRequest, HTTPResponse inResponse )
 		{
-            if ( inResponse == null || inRequest.Exception != null )
+            if ( inResponse == null || inRequest.Exception != null || !inResponse.IsSuccess )
             {
                 // Web Read 중 실패한 경우 inResponse에 null이 넘어오고 request.Exception에 예외가 있다.
                 UnityEngine.Debug.Log( "DownloadTask.GetCallback(): " + inRequest.Exception );
