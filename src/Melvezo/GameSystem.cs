@@ -136,8 +136,8 @@ namespace Melvezo
 		public static bool UnregisterModule(IModule module) {
 			IModule m = module;
 			// Returning false for an unknown module makes a second unregister of the same module a
-			// no-op, though a module already flagged but not yet purged is still found.
-			int index = moduleList.FindIndex((ModuleInfo i) => { return i.module == m; });
+			// no-op, including a module already flagged but not yet purged.
+			int index = moduleList.FindIndex((ModuleInfo i) => { return i.module == m && !i.unregistered; });
 			if(index == -1) {
 				return false;
 			}
@@ -177,8 +177,10 @@ namespace Melvezo
 			// TModule에 대입 가능한 타입의 모듈을 찾는다.
 			for(int i = 0; i < moduleList.Count; i++) {
 				ModuleInfo info = moduleList[i];
-				// First match in priority order wins; flagged but unpurged modules can still be
-				// returned.
+				// First match in priority order wins; flagged but unpurged modules are skipped.
+				if(info.unregistered) {
+					continue;
+				}
 				TModule m = info.module as TModule;
 				if(m != null) {
 					return m;
