@@ -51,6 +51,10 @@ namespace Melvezo
         // 코루틴 전용 자식 게임 오브젝트를 하나 두고, 요청마다 그 위에 컴포넌트를 붙여 돌려줍니다.
         private GameObject CoroutineObject = null;
 
+        private class CoroutineProcessor : MonoBehaviour
+        {
+        }
+
         public MonoBehaviour AllocateCoroutineProcessor()
         {
             if (CoroutineObject == null)
@@ -58,7 +62,7 @@ namespace Melvezo
                 CoroutineObject = gameObject.CreateChild("Coroutines");
             }
 
-            return CoroutineObject.AddComponent<MonoBehaviour>();
+            return CoroutineObject.AddComponent<CoroutineProcessor>();
         }
 
         /* MonoBehaviour 구현 */
