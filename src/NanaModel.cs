@@ -121,6 +121,7 @@ public class NanaModel : MonoBehaviour
         // the face.
         eyeMat = CreateMaterial(faceMaterial, faceTexture);
         mouthMat = CreateMaterial(faceMaterial, faceTexture);
+        _currFaceType = _currMouthType = FaceType.Default;
         bagMat = CreateMaterial(bagMaterial, bagTexture);
 		
 		UpdateMaterial(modelInstance.transform);
