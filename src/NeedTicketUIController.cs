@@ -135,6 +135,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 			// Subtracting 60 keeps the leftover fraction, so the minute ticks do not drift.
 			// Resetting to zero would lose it.
 			m_sumElapsedTime -= 60.0f;
+			m_elapsedTimeForTimer = m_elapsedTimeForTimer.AddSeconds(60.0);
 			UpdateTimeInfo();
 		}
 	}
