@@ -49,6 +49,7 @@ public class SceneLoadModule : Module
 		public LoadRequest		request;
 		public float			startTime;
 		public bool				sent = false;
+		public bool				standBySent = false;
 		public AsyncOperation	async;
 	}
 
@@ -125,6 +126,12 @@ public class SceneLoadModule : Module
 		{
 			Debug.Log("SceneLoadModule.Apply(): No such StandBy Scene: " + scenename);
 			return false;
+		}
+
+		if (task.async == null)
+		{
+			task.request.standBy = false;
+			return true;
 		}
 
 		task.async.allowSceneActivation = true;
@@ -210,6 +217,10 @@ public class SceneLoadModule : Module
 		// 대기 상태 확정
 		if (task.request.standBy && task.async.progress >= 0.9f)
 		{
+			if (task.standBySent)
+				return;
+			task.standBySent = true;
+
 			if (task.request.onStandBySucceed != null)
 				task.request.onStandBySucceed(task.request.scenename);
 				
