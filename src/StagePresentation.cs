@@ -146,7 +146,7 @@ public class StagePresentation : Module {
 			return;
 		}
 
-		if (token.effectType != WaterToken.EffectType.Point) {
+		if (token.effectType == WaterToken.EffectType.Point) {
 			if (_isFirstPointTokenAppeared) {
 				_isFirstPointTokenAppeared = false;
 
