@@ -147,9 +147,10 @@ public abstract class UIBaseScrollView
 
 	public void UpdateScroll()
 	{
+		bool scrolled = Scrolled();
 		m_PosY = m_ContentTransform.localPosition.y;
 
-		if(Scrolled())
+		if(scrolled)
 			RepositionScrollItems();
 	}
 
