@@ -212,8 +212,9 @@ public class UIELayerManager: MonoBehaviour, IFirstAwake
     if( Instance==null )
       return;
 
+    // The dying layer is still a child at this point, so the rebuild waits for the next frame.
     if( Instance.LayerList.Remove(layer) )
-      Reposition();
+      Instance.RepositionRequest=true;
     }
 
   //============================================================
