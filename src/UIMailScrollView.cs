@@ -28,7 +28,7 @@ public class UIMailScrollView : UIBaseScrollView
 			if(y2 != null) yhasRead = y2.HasRead;
 
 			if(xhasRead != yhasRead)
-				return yhasRead.CompareTo(xhasRead);
+				return xhasRead.CompareTo(yhasRead);
 
 			return y.Mail.ExpireTime.CompareTo (x.Mail.ExpireTime);
 		}
