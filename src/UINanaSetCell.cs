@@ -89,6 +89,7 @@ public class UINanaSetCell : MonoBehaviour
 			return;
 		}
 		cell.nanaTexture.mainTexture = tex;
+		cell.nanaTexture.gameObject.SetActive(true);
 	}
 	
 	private void SetSpritesColor(UINanaCell nanaCell)
