@@ -46,9 +46,9 @@ public class UIStampCell : MonoBehaviour {
 
     void SetRandomStamp(int unloadCount)
     {
-        // Sprite names are 1-based, so unloadCount 0 gives "Stamp_Immigration1"; STAMP_TYPE_COUNT
-        // is not applied here, so unloadCount must already be in range.
-        stampSprite.spriteName = string.Format(STAMP_FORMAT, unloadCount + 1);
+        // Sprite names are 1-based, so unloadCount 0 gives "Stamp_Immigration1"; unloadCount
+        // is wrapped by STAMP_TYPE_COUNT so it always names an existing variant.
+        stampSprite.spriteName = string.Format(STAMP_FORMAT, unloadCount % STAMP_TYPE_COUNT + 1);
 
         // Applied after the sprite name is set, then MakePixelPerfect resizes to the chosen
         // sprite.
