@@ -267,6 +267,7 @@ public class WaterToken : MonoBehaviour
       effectID = 0;
       stage = initialStage;
       isDisappeared = false;
+      isAnimating = false;
 
       if (effectType != EffectType.None && rigidbody != null) {
          rigidbody.isKinematic = false;
@@ -892,7 +893,7 @@ public class WaterToken : MonoBehaviour
          // 1/(2√3) from its centre.
          forceApplyPoint.Add (new Vector3 (0, 0.57735f, 0) * 1.5f);
          forceApplyPoint.Add (new Vector3 (-0.5f, -0.2886751f, 0) * 1.5f);
-         forceApplyPoint.Add (new Vector3 (0.5f, 0.2886751f, 0) * 1.5f);
+         forceApplyPoint.Add (new Vector3 (0.5f, -0.2886751f, 0) * 1.5f);
          break;
       }
    }
@@ -1373,11 +1374,11 @@ public class WaterToken : MonoBehaviour
             power = TempVariable.cg_CommonValue.coefficientRingForceOne;
          }
       } else {
-         if (tokenInfo.selfAssistCount == 3 && tokenInfo.otherAssistCount == 0) {
+         if (tokenInfo.selfAssistCount == 2 && tokenInfo.otherAssistCount == 0) {
             dirAxis = Vector3.back;
             dirPos = Vector3.right;
             power = TempVariable.cg_CommonValue.coefficientRingForceAll;
-         } else if (tokenInfo.selfAssistCount == 0 && tokenInfo.otherAssistCount == 3) {
+         } else if (tokenInfo.selfAssistCount == 0 && tokenInfo.otherAssistCount == 2) {
             dirAxis = Vector3.forward;
             dirPos = Vector3.left;
             power = TempVariable.cg_CommonValue.coefficientRingForceAll;
