@@ -832,7 +832,7 @@ namespace WaterToss
 		}
 
 		/// <summary>
-		/// Conversion uses the current culture. Empty input yields 0, which SetDefault and
+		/// Conversion uses the invariant culture. Empty input yields 0, which SetDefault and
 		/// SetPinball treat as unset and replace with a default.
 		/// </summary>
 		static float ToSingle(object obj)
@@ -845,7 +845,7 @@ namespace WaterToss
 
 			try
 			{
-				return System.Convert.ToSingle(str);
+				return System.Convert.ToSingle(str, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			catch
 			{
