@@ -376,8 +376,8 @@ namespace WaterToss
                     subStream.AttributeOptional("ImageKey", ref s);
                     shopItemInfo.ImageKey = s;
                     
-                    // s still holds the ImageKey value here. If SaleBegin is absent, that value is
-                    // parsed as a date instead.
+                    // s is cleared here so that an absent SaleBegin keeps its default.
+                    s = null;
                     subStream.AttributeOptional("SaleBegin", ref s);
                     if (!string.IsNullOrEmpty(s))
                     {
