@@ -446,7 +446,7 @@ public class WaterTossController : Module
             remainInput = true;
             waterTank.Resume();
             ResumePhysics();
-            particleOfAirBlobParticles.Pause(false);
+            particleOfAirBlobParticles.Play();
             return;
         }
 
