@@ -80,7 +80,7 @@ public class Config
     if( value==null )
       throw new Exception("No Such Key: "+key);
 
-    return float.Parse(value);
+    return float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
     }
 
   //============================================================
@@ -107,7 +107,7 @@ public class Config
     string value = MapList.GetOrDefault(key);
     if( value==null )
       return defValue;
-    return float.Parse(value);
+    return float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
     }
 
   //============================================================
