@@ -312,6 +312,16 @@ namespace WaterToss.Tests
 		}
 
 		[Fact]
+		public void MailBox_ListsUnreadMail_BeforeReadMessages()
+		{
+			var read = new UIMailScrollView.ScrollItem { Mail = new MessageMail { HasRead = true, ExpireTime = DateTime.UtcNow.AddDays(2) } };
+			var heart = new UIMailScrollView.ScrollItem { Mail = new HeartMail { ExpireTime = DateTime.UtcNow.AddDays(1) } };
+			var items = new List<UIBaseScrollView.BaseScrollItem> { read, heart };
+			items.Sort(new UIMailScrollView.Comparer());
+			Assert.Same(heart, items[0]);
+		}
+
+		[Fact]
 		public void RegisterReferrer_SendsTheCode_AndItsOwnCodeGetsItsPopup()
 		{
 			string other = Start(NewDevice());

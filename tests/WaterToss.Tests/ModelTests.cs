@@ -131,6 +131,22 @@ namespace WaterToss.Tests
 		}
 
 		[Fact]
+		public void DataTable_UnderACommaDecimalLocale_ReadsItsDotDecimals()
+		{
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				WithData(NewDataFolder(), () =>
+				{
+					InitializeModel();
+					Assert.Equal(0.9f, Model.gameData.FindCity(7).waterLevel);
+				});
+			}
+			finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+		}
+
+		[Fact]
 		public void Localization_NamedAndHashedKeys_AKeyWithoutEntryFormatsAsItself()
 		{
 			WithData(NewDataFolder(), () =>
@@ -172,7 +188,10 @@ namespace WaterToss.Tests
 				Model.userInfo.AddOrUpdatePerson(friend);
 				Model.userInfo.EulaAcceptTime = new DateTime(2026, 5, 6, 0, 0, 0, DateTimeKind.Utc);
 				Model.optionInfo.selectedCostume = 2;
+				Model.shopInfo.items.Add("gem_10", new ShopItemInfo { Id = "gem_10", ImageKey = "Gem_Icon" });
 				Assert.True(Model.storage.Save());
+				// An older version's save: its shop item has an image key and no sale times.
+				File.WriteAllText(Model.storage.FullPath, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(Model.storage.FullPath), " Sale(Begin|End)=\"[^\"]*\"", ""));
 
 				InitializeModel();
 				game = Model.gameInfo;
@@ -193,6 +212,8 @@ namespace WaterToss.Tests
 				Assert.Equal("Ann", Model.userInfo.Persons["200000002"].Name);
 				Assert.Equal(3, Model.userInfo.Persons["200000002"].MaxStage);
 				Assert.Equal(2, Model.optionInfo.selectedCostume);
+				Assert.Equal("Gem_Icon", Model.shopInfo.items["gem_10"].ImageKey);
+				Assert.False(Model.shopInfo.items["gem_10"].HasSalePeriod);
 
 				File.Delete(Model.storage.FullPath);
 				GameSystem.config["DeviceId"] = "device-1";

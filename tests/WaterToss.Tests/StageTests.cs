@@ -290,6 +290,23 @@ namespace WaterToss.Tests
 		}
 
 		[Fact]
+		public void TheFirstPointToken_ShowsThePumpHoleHint()
+		{
+			Boot();
+			Transform stage = Game.MakeStage(2);
+			WaterToken token = Game.AddToken(stage, "Point", new Vector3(0f, 4f, 0f), WaterToken.FluidAffected.Torrus, true);
+			token.effectType = WaterToken.EffectType.Point;
+			token.lifeTime = 60f;
+			// The hint is scene art, as the stage is.
+			GameObject hint = new GameObject("Tutorial_PumpHole");
+			hint.transform.SetParent(GameObjectEx.Find(false, "UIRoot").transform, false);
+			hint.SetActive(false);
+			Start(2);
+
+			Assert.True(hint.activeSelf);
+		}
+
+		[Fact]
 		public void FirstStage_ShowsItsTutorialHint()
 		{
 			Boot();
