@@ -17,8 +17,7 @@ public class AchievementController : Module
 	{
 		get
 		{
-			bool flag = AchievementController.cachedMapController == null;
-			if (flag)
+			if (AchievementController.cachedMapController == null)
 			{
 				AchievementController.cachedMapController = GameSystem.FindModule<MapController>();
 			}
@@ -38,8 +37,7 @@ public class AchievementController : Module
 	{
 		// Many grants in one frame are merged into a single achievement update, save and sync
 		// request.
-		bool flag = 0 < this.pendingChanges;
-		if (flag)
+		if (0 < this.pendingChanges)
 		{
 			Model.gameInfo.UpdateAchievements();
 			GameSystem.Dispatch(new StorageController.RequestSave(), null, null);
@@ -51,13 +49,11 @@ public class AchievementController : Module
 	[Handler("Map", HandlerPriority.VeryLate)]
 	private void Handler_Map(UIELayerManager.Showed message)
 	{
-		bool shown = message.Visible;
-		if (shown)
+		if (message.Visible)
 		{
 			// The full scan runs once per controller lifetime, on the first map showing, to catch
 			// goals earned elsewhere.
-			bool flag = !this.checkedAll;
-			if (flag)
+			if (!this.checkedAll)
 			{
 				this.CheckAll();
 				this.checkedAll = true;
@@ -65,8 +61,7 @@ public class AchievementController : Module
 			this.UpdateDefault();
 			// At currentStage 1 no stage has been cleared yet, so arrival goals are checked here in place
 			// of the vehicle Arrived message.
-			bool flag2 = Model.gameInfo.currentStage == 1;
-			if (flag2)
+			if (Model.gameInfo.currentStage == 1)
 			{
 				this.UpdateStageArrived();
 			}
@@ -76,26 +71,21 @@ public class AchievementController : Module
 	[Handler(HandlerPriority.VeryLate)]
 	private void Handler_WaterTossController(WaterTossController.StageFinished message)
 	{
-		bool finished = message.isStageCleared;
-		if (finished)
+		if (message.isStageCleared)
 		{
 			MapController.Stage stage = AchievementController.MapControllerInstance.GetStage(Model.stageInfo.Id);
-			bool flag = stage == null;
-			if (!flag)
+			if (stage != null)
 			{
-				bool cleared = message.isCurrentRecord;
-				if (cleared)
+				if (message.isCurrentRecord)
 				{
 					Achievement achievement = new Achievement
 					{
 						achievement = AchievementType.StageCleared
 					};
 					City city = Model.gameData.cityList.Find((City candidate) => candidate.stage == Model.stageInfo.Id);
-					bool flag2 = city != null;
-					if (flag2)
+					if (city != null)
 					{
-						bool hasStamp = city.isMajorCity;
-						if (hasStamp)
+						if (city.isMajorCity)
 						{
 							AchievementController.AchievementUnlocked msg = new AchievementController.AchievementUnlocked
 							{
@@ -107,8 +97,7 @@ public class AchievementController : Module
 						}
 						// The stage's unlock costume is attached only when the player has no entry
 						// for it, so clearing the same stage again gives no new unlock notice.
-						bool flag3 = city.costumeId != 0 && !Model.gameInfo.costumes.ContainsKey(city.costumeId);
-						if (flag3)
+						if (city.costumeId != 0 && !Model.gameInfo.costumes.ContainsKey(city.costumeId))
 						{
 							achievement.costumeUnlock = city.costumeId;
 						}
@@ -133,8 +122,7 @@ public class AchievementController : Module
 	{
 		// The shark goal only reads the score after a pinball stage, and a save is asked for even
 		// if nothing new was earned.
-		bool flag = Model.stageInfo.Type == SimulationType.Pinball;
-		if (flag)
+		if (Model.stageInfo.Type == SimulationType.Pinball)
 		{
 			this.UpdateFeedingShark();
 			this.pendingChanges++;
@@ -178,9 +166,8 @@ public class AchievementController : Module
 	public static string GetConditionText(int key)
 	{
 		Achievement achievement;
-		bool flag = !Model.gameData.dictAchievement.TryGetValue(key, out achievement);
 		string result;
-		if (flag)
+		if (!Model.gameData.dictAchievement.TryGetValue(key, out achievement))
 		{
 			result = string.Empty;
 		}
@@ -194,8 +181,7 @@ public class AchievementController : Module
 	public static string GetConditionText(Achievement achievement)
 	{
 		string result = string.Empty;
-		bool flag = achievement == null;
-		if (flag)
+		if (achievement == null)
 		{
 			return result;
 		}
@@ -217,8 +203,7 @@ public class AchievementController : Module
 		{
 			string regionName = string.Empty;
 			Region region;
-			bool flag2 = Model.gameData.dictRegion.TryGetValue(Convert.ToInt32(achievement.param[0]), out region);
-			if (flag2)
+			if (Model.gameData.dictRegion.TryGetValue(Convert.ToInt32(achievement.param[0]), out region))
 			{
 				regionName = region.name;
 			}
@@ -234,8 +219,7 @@ public class AchievementController : Module
 		{
 			string regionName = string.Empty;
 			Region region;
-			bool flag3 = Model.gameData.dictRegion.TryGetValue(Convert.ToInt32(achievement.param[0]), out region);
-			if (flag3)
+			if (Model.gameData.dictRegion.TryGetValue(Convert.ToInt32(achievement.param[0]), out region))
 			{
 				regionName = region.name;
 			}
@@ -252,15 +236,13 @@ public class AchievementController : Module
 			int stage = Convert.ToInt32(achievement.param[0]);
 			string text = string.Empty;
 			City city = Model.gameData.cityList.Find((City candidate) => candidate.stage == stage);
-			bool flag4 = city != null;
-			if (flag4)
+			if (city != null)
 			{
 				text = city.name;
 			}
 			// Targets at or beyond maxStage get the alternative text in place of the stage and city
 			// name.
-			bool flag5 = Model.gameInfo.maxStage <= stage;
-			if (flag5)
+			if (Model.gameInfo.maxStage <= stage)
 			{
 				result = Model.strings.Format(2362818155u, new object[0]);
 			}
@@ -281,13 +263,11 @@ public class AchievementController : Module
 			stage++;
 			string cityName = string.Empty;
 			City city = Model.gameData.cityList.Find((City candidate) => candidate.stage == stage);
-			bool flag6 = city != null;
-			if (flag6)
+			if (city != null)
 			{
 				cityName = city.name;
 			}
-			bool flag7 = Model.gameInfo.maxStage <= stage;
-			if (flag7)
+			if (Model.gameInfo.maxStage <= stage)
 			{
 				result = Model.strings.Format(2362818155u, new object[0]);
 			}
@@ -316,19 +296,15 @@ public class AchievementController : Module
 			// Empty, zero and unknown ids are left out, and the names are joined with commas.
 			for (int i = 0; i < achievement.param.Length; i++)
 			{
-				bool flag8 = string.IsNullOrEmpty(achievement.param[i]);
-				if (!flag8)
+				if (!string.IsNullOrEmpty(achievement.param[i]))
 				{
 					int setId = Convert.ToInt32(achievement.param[i]);
-					bool flag9 = setId == 0;
-					if (!flag9)
+					if (setId != 0)
 					{
 						CollectionSet collectionSet;
-						bool flag10 = Model.gameData.dictCollectionSet.TryGetValue(setId, out collectionSet);
-						if (flag10)
+						if (Model.gameData.dictCollectionSet.TryGetValue(setId, out collectionSet))
 						{
-							bool flag11 = string.IsNullOrEmpty(setNames);
-							if (flag11)
+							if (string.IsNullOrEmpty(setNames))
 							{
 								setNames = collectionSet.name;
 							}
@@ -390,8 +366,7 @@ public class AchievementController : Module
 	public static void GetAchievementRate(int key, out string text, out int rate)
 	{
 		Achievement achievement;
-		bool flag = !Model.gameData.dictAchievement.TryGetValue(key, out achievement);
-		if (flag)
+		if (!Model.gameData.dictAchievement.TryGetValue(key, out achievement))
 		{
 			text = string.Empty;
 			rate = 0;
@@ -406,21 +381,18 @@ public class AchievementController : Module
 	{
 		text = string.Empty;
 		rate = 0;
-		bool flag = achievement == null;
-		if (flag)
+		if (achievement == null)
 		{
 			return;
 		}
 		MapController mapController = AchievementController.MapControllerInstance;
-		bool flag2 = mapController == null;
-		if (flag2)
+		if (mapController == null)
 		{
 			return;
 		}
 		AchievementInfo achievementInfo;
 		// A recorded achievement always reports 100 percent regardless of current counts.
-		bool flag3 = Model.gameInfo.achievements.TryGetValue(achievement.id, out achievementInfo);
-		if (flag3)
+		if (Model.gameInfo.achievements.TryGetValue(achievement.id, out achievementInfo))
 		{
 			text = Model.strings.Format(2360936772u, new object[0]);
 			rate = 100;
@@ -441,13 +413,11 @@ public class AchievementController : Module
 		{
 			int regionId = Convert.ToInt32(achievement.param[0]);
 			MapController.Region region = mapController.regions.Find((MapController.Region candidate) => candidate.id == regionId);
-			bool flag4 = region == null;
-			if (flag4)
+			if (region == null)
 			{
 				return;
 			}
-			bool flag5 = 0 < region.stageCount;
-			if (flag5)
+			if (0 < region.stageCount)
 			{
 				// Integer division truncates, e.g. 7 of 9 gives 77; a zero total yields 0 instead
 				// of dividing by zero.
@@ -467,13 +437,11 @@ public class AchievementController : Module
 		{
 			int regionId = Convert.ToInt32(achievement.param[0]);
 			MapController.Region region = mapController.regions.Find((MapController.Region candidate) => candidate.id == regionId);
-			bool flag6 = region == null;
-			if (flag6)
+			if (region == null)
 			{
 				return;
 			}
-			bool flag7 = 0 < region.maxStars;
-			if (flag7)
+			if (0 < region.maxStars)
 			{
 				rate = region.stars * 100 / region.maxStars;
 			}
@@ -495,18 +463,15 @@ public class AchievementController : Module
 			int currentStage = UnityEngine.Mathf.Max(1, Model.gameInfo.currentStage - 1);
 			int targetStage = Convert.ToInt32(achievement.param[0]);
 			City city = Model.gameData.cityList.Find((City candidate) => candidate.stage == currentStage);
-			bool flag8 = city == null;
-			if (flag8)
+			if (city == null)
 			{
 				return;
 			}
 			// When the target is at or beyond maxStage, progress is measured against target-1, e.g.
 			// current 4 and target 9 gives 4*100/8 = 50.
-			bool flag9 = Model.gameInfo.maxStage <= targetStage;
-			if (flag9)
+			if (Model.gameInfo.maxStage <= targetStage)
 			{
-				bool flag10 = 0 < targetStage - 1;
-				if (flag10)
+				if (0 < targetStage - 1)
 				{
 					rate = currentStage * 100 / (targetStage - 1);
 				}
@@ -517,8 +482,7 @@ public class AchievementController : Module
 			}
 			else
 			{
-				bool flag11 = 0 < targetStage;
-				if (flag11)
+				if (0 < targetStage)
 				{
 					rate = currentStage * 100 / targetStage;
 				}
@@ -538,8 +502,7 @@ public class AchievementController : Module
 		{
 			int target = Convert.ToInt32(achievement.param[0]);
 			int typeCount = Model.gameInfo.collections.Count;
-			bool flag12 = 0 < target;
-			if (flag12)
+			if (0 < target)
 			{
 				rate = typeCount * 100 / target;
 			}
@@ -560,16 +523,13 @@ public class AchievementController : Module
 			List<int> list = new List<int>();
 			for (int i = 0; i < achievement.param.Length; i++)
 			{
-				bool flag13 = string.IsNullOrEmpty(achievement.param[i]);
-				if (!flag13)
+				if (!string.IsNullOrEmpty(achievement.param[i]))
 				{
 					int setId = Convert.ToInt32(achievement.param[i]);
-					bool flag14 = setId == 0;
-					if (!flag14)
+					if (setId != 0)
 					{
 						CollectionSet collectionSet;
-						bool flag15 = !Model.gameData.dictCollectionSet.TryGetValue(setId, out collectionSet);
-						if (!flag15)
+						if (Model.gameData.dictCollectionSet.TryGetValue(setId, out collectionSet))
 						{
 							for (int j = 0; j < collectionSet.collectionList.Count; j++)
 							{
@@ -583,14 +543,12 @@ public class AchievementController : Module
 			int owned = 0;
 			for (int k = 0; k < list.Count; k++)
 			{
-				bool flag16 = Model.gameInfo.collections.ContainsKey(list[k]);
-				if (flag16)
+				if (Model.gameInfo.collections.ContainsKey(list[k]))
 				{
 					owned++;
 				}
 			}
-			bool flag17 = 0 < count;
-			if (flag17)
+			if (0 < count)
 			{
 				rate = owned * 100 / count;
 			}
@@ -613,8 +571,7 @@ public class AchievementController : Module
 				MapController.Region region = mapController.regions[l];
 				starCount += region.stars;
 			}
-			bool flag18 = 0 < target;
-			if (flag18)
+			if (0 < target)
 			{
 				// Rate is not capped and goes above 100 once the count exceeds the target, e.g.
 				// 150 stars for 100 gives 150; the same holds for the other count goals.
@@ -634,8 +591,7 @@ public class AchievementController : Module
 		{
 			int target = Convert.ToInt32(achievement.param[0]);
 			int usedMileage = Model.gameInfo.usedMileage;
-			bool flag19 = 0 < target;
-			if (flag19)
+			if (0 < target)
 			{
 				rate = usedMileage * 100 / target;
 			}
@@ -653,8 +609,7 @@ public class AchievementController : Module
 		{
 			int target = Convert.ToInt32(achievement.param[0]);
 			int friendCount = Model.userInfo.ActiveFriends.Count;
-			bool flag20 = 0 < target;
-			if (flag20)
+			if (0 < target)
 			{
 				rate = friendCount * 100 / target;
 			}
@@ -672,8 +627,7 @@ public class AchievementController : Module
 		{
 			int target = Convert.ToInt32(achievement.param[0]);
 			int stampCount = Model.gameInfo.ComputeStampCount();
-			bool flag21 = 0 < target;
-			if (flag21)
+			if (0 < target)
 			{
 				rate = stampCount * 100 / target;
 			}
@@ -712,11 +666,10 @@ public class AchievementController : Module
 	private void UpdateDefault()
 	{
 		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.Default];
-		for (int num = 0; num < list.Count; num++)
+		for (int i = 0; i < list.Count; i++)
 		{
-			Achievement achievement = list[num];
-			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
-			if (!flag)
+			Achievement achievement = list[i];
+			if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 			{
 				this.GainAchievements(achievement, true);
 			}
@@ -726,33 +679,29 @@ public class AchievementController : Module
 	// 지역 전체 수족관 달성
 	private void UpdateRegionClear()
 	{
-		for (int num = 0; num < AchievementController.MapControllerInstance.regions.Count; num++)
+		for (int i = 0; i < AchievementController.MapControllerInstance.regions.Count; i++)
 		{
-			MapController.Region region = AchievementController.MapControllerInstance.regions[num];
+			MapController.Region region = AchievementController.MapControllerInstance.regions[i];
 			this.UpdateRegionClear(region);
 		}
 	}
 
 	private void UpdateRegionClear(MapController.Region region)
 	{
-		bool flag = region == null;
-		if (!flag)
+		if (region != null)
 		{
 			List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.RegionClear];
 			// Percent is computed with 100 first to keep precision, e.g. 3 of 7 gives 42; the goal
 			// fires once it reaches the threshold in param[1].
-			int num = (0 >= region.stageCount) ? 0 : (100 * region.clearedStageCount / region.stageCount);
-			for (int num2 = 0; num2 < list.Count; num2++)
+			int clearedPercent = (0 >= region.stageCount) ? 0 : (100 * region.clearedStageCount / region.stageCount);
+			for (int i = 0; i < list.Count; i++)
 			{
-				Achievement achievement = list[num2];
-				bool flag2 = Model.gameInfo.achievements.ContainsKey(achievement.id);
-				if (!flag2)
+				Achievement achievement = list[i];
+				if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 				{
-					bool flag3 = Convert.ToInt32(achievement.param[0]) != region.id;
-					if (!flag3)
+					if (Convert.ToInt32(achievement.param[0]) == region.id)
 					{
-						bool flag4 = num < Convert.ToInt32(achievement.param[1]);
-						if (!flag4)
+						if (clearedPercent >= Convert.ToInt32(achievement.param[1]))
 						{
 							this.GainAchievements(achievement, false);
 						}
@@ -765,31 +714,27 @@ public class AchievementController : Module
 	// 지역 내 별 획득 달성
 	private void UpdateRegionStar()
 	{
-		for (int num = 0; num < AchievementController.MapControllerInstance.regions.Count; num++)
+		for (int i = 0; i < AchievementController.MapControllerInstance.regions.Count; i++)
 		{
-			MapController.Region region = AchievementController.MapControllerInstance.regions[num];
+			MapController.Region region = AchievementController.MapControllerInstance.regions[i];
 			this.UpdateRegionStar(region);
 		}
 	}
 
 	private void UpdateRegionStar(MapController.Region region)
 	{
-		bool flag = region == null;
-		if (!flag)
+		if (region != null)
 		{
 			List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.RegionStar];
 			int starCount = region.stars;
-			for (int num = 0; num < list.Count; num++)
+			for (int i = 0; i < list.Count; i++)
 			{
-				Achievement achievement = list[num];
-				bool flag2 = Model.gameInfo.achievements.ContainsKey(achievement.id);
-				if (!flag2)
+				Achievement achievement = list[i];
+				if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 				{
-					bool flag3 = Convert.ToInt32(achievement.param[0]) != region.id;
-					if (!flag3)
+					if (Convert.ToInt32(achievement.param[0]) == region.id)
 					{
-						bool flag4 = starCount < Convert.ToInt32(achievement.param[1]);
-						if (!flag4)
+						if (starCount >= Convert.ToInt32(achievement.param[1]))
 						{
 							this.GainAchievements(achievement, false);
 						}
@@ -816,24 +761,21 @@ public class AchievementController : Module
 			CollectionSetInfo value = keyValuePair.Value;
 			// Set completion is recorded under the id 1000200 plus the set key, so the notice is
 			// queued once per set and needs no config entry.
-			int num = 1000200 + key;
-			bool flag = Model.gameInfo.achievements.ContainsKey(num);
-			if (!flag)
+			int achievementId = 1000200 + key;
+			if (!Model.gameInfo.achievements.ContainsKey(achievementId))
 			{
 				CollectionSet collectionSet;
-				bool flag2 = !Model.gameData.dictCollectionSet.TryGetValue(key, out collectionSet);
-				if (!flag2)
+				if (Model.gameData.dictCollectionSet.TryGetValue(key, out collectionSet))
 				{
 					// A set counts as complete only when the owned count unlockCollectionCount equals the set's item
 					// count exactly.
-					bool flag3 = collectionSet.collectionList.Count != value.unlockCollectionCount;
-					if (!flag3)
+					if (collectionSet.collectionList.Count == value.unlockCollectionCount)
 					{
 						IdleMessageController.Enqueue(new AchievementController.CollectionSetAchieved
 						{
 							collectionSet = collectionSet
 						}, null, null);
-						Model.gameInfo.AddOrUpdate(num, new AchievementInfo());
+						Model.gameInfo.AddOrUpdate(achievementId, new AchievementInfo());
 						this.pendingChanges++;
 					}
 				}
@@ -846,15 +788,13 @@ public class AchievementController : Module
 	{
 		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.CollectionType];
 		int typeCount = Model.gameInfo.collections.Count;
-		for (int num = 0; num < list.Count; num++)
+		for (int i = 0; i < list.Count; i++)
 		{
-			Achievement achievement = list[num];
-			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
-			if (!flag)
+			Achievement achievement = list[i];
+			if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 			{
-				int num2 = Convert.ToInt32(achievement.param[0]);
-				bool flag3 = num2 > typeCount;
-				if (!flag3)
+				int requiredTypes = Convert.ToInt32(achievement.param[0]);
+				if (requiredTypes <= typeCount)
 				{
 					this.GainAchievements(achievement, false);
 				}
@@ -866,41 +806,35 @@ public class AchievementController : Module
 	private void UpdateCollectionSet()
 	{
 		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.CollectionSet];
-		for (int num = 0; num < list.Count; num++)
+		for (int index = 0; index < list.Count; index++)
 		{
-			Achievement achievement = list[num];
-			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
-			if (!flag)
+			Achievement achievement = list[index];
+			if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 			{
 				// Empty, zero or unknown set ids are skipped, so a goal whose entries are all
 				// skipped is granted at once.
-				bool flag2 = true;
+				bool allSetsComplete = true;
 				for (int i = 0; i < achievement.param.Length; i++)
 				{
-					bool flag3 = string.IsNullOrEmpty(achievement.param[i]);
-					if (!flag3)
+					if (!string.IsNullOrEmpty(achievement.param[i]))
 					{
 						int key = Convert.ToInt32(achievement.param[i]);
-						bool flag5 = key == 0;
-						if (!flag5)
+						if (key != 0)
 						{
 							CollectionSet collectionSet;
-							bool flag6 = !Model.gameData.dictCollectionSet.TryGetValue(key, out collectionSet);
-							if (!flag6)
+							if (Model.gameData.dictCollectionSet.TryGetValue(key, out collectionSet))
 							{
 								CollectionSetInfo collectionSetInfo;
-								bool flag7 = !Model.gameInfo.collectionSets.TryGetValue(key, out collectionSetInfo) || collectionSet.collectionList.Count != collectionSetInfo.unlockCollectionCount;
-								if (flag7)
+								if (!Model.gameInfo.collectionSets.TryGetValue(key, out collectionSetInfo) || collectionSet.collectionList.Count != collectionSetInfo.unlockCollectionCount)
 								{
-									flag2 = false;
+									allSetsComplete = false;
 									break;
 								}
 							}
 						}
 					}
 				}
-				bool flag8 = !flag2;
-				if (!flag8)
+				if (allSetsComplete)
 				{
 					this.GainAchievements(achievement, false);
 				}
@@ -912,20 +846,18 @@ public class AchievementController : Module
 	private void UpdateStar()
 	{
 		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.Star];
-		int num = 0;
-		for (int num2 = 0; num2 < AchievementController.MapControllerInstance.regions.Count; num2++)
+		int starCount = 0;
+		for (int i = 0; i < AchievementController.MapControllerInstance.regions.Count; i++)
 		{
-			MapController.Region region = AchievementController.MapControllerInstance.regions[num2];
-			num += region.stars;
+			MapController.Region region = AchievementController.MapControllerInstance.regions[i];
+			starCount += region.stars;
 		}
-		for (int num3 = 0; num3 < list.Count; num3++)
+		for (int i = 0; i < list.Count; i++)
 		{
-			Achievement achievement = list[num3];
-			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
-			if (!flag)
+			Achievement achievement = list[i];
+			if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 			{
-				bool flag2 = num < Convert.ToInt32(achievement.param[0]);
-				if (!flag2)
+				if (starCount >= Convert.ToInt32(achievement.param[0]))
 				{
 					this.GainAchievements(achievement, false);
 				}
@@ -938,14 +870,12 @@ public class AchievementController : Module
 	{
 		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.MileageUsed];
 		int usedMileage = Model.gameInfo.usedMileage;
-		for (int num = 0; num < list.Count; num++)
+		for (int i = 0; i < list.Count; i++)
 		{
-			Achievement achievement = list[num];
-			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
-			if (!flag)
+			Achievement achievement = list[i];
+			if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 			{
-				bool flag2 = usedMileage < Convert.ToInt32(achievement.param[0]);
-				if (!flag2)
+				if (usedMileage >= Convert.ToInt32(achievement.param[0]))
 				{
 					this.GainAchievements(achievement, false);
 				}
@@ -958,14 +888,12 @@ public class AchievementController : Module
 	{
 		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.Friend];
 		int count = Model.userInfo.ActiveFriends.Count;
-		for (int num = 0; num < list.Count; num++)
+		for (int i = 0; i < list.Count; i++)
 		{
-			Achievement achievement = list[num];
-			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
-			if (!flag)
+			Achievement achievement = list[i];
+			if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 			{
-				bool flag2 = count < Convert.ToInt32(achievement.param[0]);
-				if (!flag2)
+				if (count >= Convert.ToInt32(achievement.param[0]))
 				{
 					this.GainAchievements(achievement, false);
 				}
@@ -977,16 +905,14 @@ public class AchievementController : Module
 	private void UpdateStampType()
 	{
 		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.StampType];
-		int num = Model.gameInfo.ComputeStampCount();
-		for (int num2 = 0; num2 < list.Count; num2++)
+		int stampCount = Model.gameInfo.ComputeStampCount();
+		for (int i = 0; i < list.Count; i++)
 		{
-			Achievement achievement = list[num2];
-			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
-			if (!flag)
+			Achievement achievement = list[i];
+			if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 			{
-				int num3 = Convert.ToInt32(achievement.param[0]);
-				bool flag3 = num3 > num;
-				if (!flag3)
+				int requiredStamps = Convert.ToInt32(achievement.param[0]);
+				if (requiredStamps <= stampCount)
 				{
 					this.GainAchievements(achievement, false);
 				}
@@ -999,14 +925,12 @@ public class AchievementController : Module
 	{
 		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.StageArrived];
 		int arrivedStage = AchievementController.MapControllerInstance.vehicle.destinationLocate.stageIndex;
-		for (int num = 0; num < list.Count; num++)
+		for (int i = 0; i < list.Count; i++)
 		{
-			Achievement achievement = list[num];
-			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
-			if (!flag)
+			Achievement achievement = list[i];
+			if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 			{
-				bool flag3 = arrivedStage < Convert.ToInt32(achievement.param[0]);
-				if (!flag3)
+				if (arrivedStage >= Convert.ToInt32(achievement.param[0]))
 				{
 					this.GainAchievements(achievement, false);
 				}
@@ -1019,15 +943,13 @@ public class AchievementController : Module
 	{
 		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.StageCleared];
 		// Cleared stages are currentStage-1, so a goal with param[0] 5 is met once currentStage reaches 6.
-		int num = Model.gameInfo.currentStage - 1;
-		for (int num2 = 0; num2 < list.Count; num2++)
+		int clearedStages = Model.gameInfo.currentStage - 1;
+		for (int i = 0; i < list.Count; i++)
 		{
-			Achievement achievement = list[num2];
-			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
-			if (!flag)
+			Achievement achievement = list[i];
+			if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 			{
-				bool flag3 = num < Convert.ToInt32(achievement.param[0]);
-				if (!flag3)
+				if (clearedStages >= Convert.ToInt32(achievement.param[0]))
 				{
 					this.GainAchievements(achievement, false);
 				}
@@ -1040,14 +962,12 @@ public class AchievementController : Module
 	{
 		List<Achievement> list = Model.gameData.dictAchievementByType[AchievementType.FeedingShark];
 		int score = Model.gameInfo.bestPinballScore;
-		for (int num = 0; num < list.Count; num++)
+		for (int i = 0; i < list.Count; i++)
 		{
-			Achievement achievement = list[num];
-			bool flag = Model.gameInfo.achievements.ContainsKey(achievement.id);
-			if (!flag)
+			Achievement achievement = list[i];
+			if (!Model.gameInfo.achievements.ContainsKey(achievement.id))
 			{
-				bool flag3 = score < Convert.ToInt32(achievement.param[0]);
-				if (!flag3)
+				if (score >= Convert.ToInt32(achievement.param[0]))
 				{
 					this.GainAchievements(achievement, false);
 				}
@@ -1061,23 +981,19 @@ public class AchievementController : Module
 	/// </summary>
 	private void GainAchievements(Achievement achievement, bool silent = false)
 	{
-		bool flag = achievement.costume != 0;
-		if (flag)
+		if (achievement.costume != 0)
 		{
 			CostumeInfo costumeInfo;
-			bool flag2 = Model.gameInfo.costumes.TryGetValue(achievement.costume, out costumeInfo) && costumeInfo.state == CostumeInfo.CostumeState.Acquired;
-			if (flag2)
+			if (Model.gameInfo.costumes.TryGetValue(achievement.costume, out costumeInfo) && costumeInfo.state == CostumeInfo.CostumeState.Acquired)
 			{
 				UnityEngine.Debug.LogError(string.Format("AchievementController.GainAchievements() : costume {0} already exists. achievement id = {1}", achievement.costume, achievement.id));
 			}
 			// A costume already Acquired is only logged and not granted again; a missing entry or
 			// one in the Known state is upgraded to Acquired.
-			bool flag3 = costumeInfo == null || costumeInfo.state == CostumeInfo.CostumeState.Known;
-			if (flag3)
+			if (costumeInfo == null || costumeInfo.state == CostumeInfo.CostumeState.Known)
 			{
 				Model.gameInfo.AddOrUpdate(achievement.costume, new CostumeInfo(CostumeInfo.CostumeState.Acquired));
-				bool flag4 = !silent;
-				if (flag4)
+				if (!silent)
 				{
 					AchievementController.AchievementUnlocked msg = new AchievementController.AchievementUnlocked
 					{
@@ -1090,17 +1006,14 @@ public class AchievementController : Module
 				}
 			}
 		}
-		bool flag5 = achievement.costumeUnlock != 0;
-		if (flag5)
+		if (achievement.costumeUnlock != 0)
 		{
 			CostumeInfo costumeInfo2;
 			// An unlock costume (costumeUnlock) is added as Known only when no entry exists yet, so it never
 			// downgrades a costume that is already Known or Acquired.
-			bool flag6 = Model.gameInfo.costumes.TryGetValue(achievement.costumeUnlock, out costumeInfo2);
-			if (flag6)
+			if (Model.gameInfo.costumes.TryGetValue(achievement.costumeUnlock, out costumeInfo2))
 			{
-				bool flag7 = costumeInfo2.state == CostumeInfo.CostumeState.Acquired;
-				if (flag7)
+				if (costumeInfo2.state == CostumeInfo.CostumeState.Acquired)
 				{
 					UnityEngine.Debug.LogError(string.Format("AchievementController.GainAchievements() : costume {0} already exists. achievement id = {1}", achievement.costumeUnlock, achievement.id));
 				}
@@ -1108,8 +1021,7 @@ public class AchievementController : Module
 			else
 			{
 				Model.gameInfo.AddOrUpdate(achievement.costumeUnlock, new CostumeInfo(CostumeInfo.CostumeState.Known));
-				bool flag8 = !silent;
-				if (flag8)
+				if (!silent)
 				{
 					AchievementController.AchievementUnlocked msg2 = new AchievementController.AchievementUnlocked
 					{
@@ -1124,12 +1036,10 @@ public class AchievementController : Module
 		}
 		// Items need both a nonzero id and a positive count; the new count adds to any existing
 		// one, e.g. 3 owned plus itemNum 2 stores 5.
-		bool flag9 = achievement.item != 0 && 0 < achievement.itemNum;
-		if (flag9)
+		if (achievement.item != 0 && 0 < achievement.itemNum)
 		{
 			ItemInfo itemInfo;
-			bool flag10 = Model.gameInfo.items.TryGetValue(achievement.item, out itemInfo);
-			if (flag10)
+			if (Model.gameInfo.items.TryGetValue(achievement.item, out itemInfo))
 			{
 				itemInfo = new ItemInfo(itemInfo.Count + achievement.itemNum);
 			}
@@ -1139,13 +1049,11 @@ public class AchievementController : Module
 			}
 			Model.gameInfo.AddOrUpdate(achievement.item, itemInfo);
 			Item item;
-			bool flag11 = Model.gameData.dictItem.TryGetValue(achievement.item, out item);
-			if (flag11)
+			if (Model.gameData.dictItem.TryGetValue(achievement.item, out item))
 			{
 				Model.gameInfo.UnlockItem(item);
 			}
-			bool flag12 = !silent;
-			if (flag12)
+			if (!silent)
 			{
 				AchievementController.AchievementUnlocked msg3 = new AchievementController.AchievementUnlocked
 				{
@@ -1155,12 +1063,10 @@ public class AchievementController : Module
 				IdleMessageController.Enqueue(msg3, null, null);
 			}
 		}
-		bool flag13 = achievement.mileage != 0;
-		if (flag13)
+		if (achievement.mileage != 0)
 		{
 			Model.gameInfo.mileage += achievement.mileage;
-			bool flag14 = !silent;
-			if (flag14)
+			if (!silent)
 			{
 				AchievementController.AchievementUnlocked msg4 = new AchievementController.AchievementUnlocked
 				{
@@ -1172,12 +1078,10 @@ public class AchievementController : Module
 		}
 		// An id of 0 grants rewards without marking anything as earned or asking for a save, so
 		// such an entry can grant again on the next check.
-		bool flag15 = achievement.id != 0;
-		if (flag15)
+		if (achievement.id != 0)
 		{
 			AchievementInfo achievementInfo;
-			bool flag16 = !Model.gameInfo.achievements.TryGetValue(achievement.id, out achievementInfo);
-			if (flag16)
+			if (!Model.gameInfo.achievements.TryGetValue(achievement.id, out achievementInfo))
 			{
 				Model.gameInfo.AddOrUpdate(achievement.id, new AchievementInfo());
 			}
