@@ -501,7 +501,7 @@ public class PopupController : Melvezo.Module
         }
         // The grade text stays empty when there is no voucher. The wording depends on whether the
         // count read below is zero.
-        string text = string.Empty;
+        string currentGradeText = string.Empty;
         if (welcome.AcquiredVoucherReward != null)
         {
             if (welcome.ToNextComboCount != 0)
@@ -510,18 +510,18 @@ public class PopupController : Melvezo.Module
                 switch (voucherType)
                 {
                     case WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher:
-                        text = WaterToss.Model.strings.Format(1113254523u, new object[0]);
+                        currentGradeText = WaterToss.Model.strings.Format(1113254523u, new object[0]);
                         break;
                     default:
                         if (voucherType == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher)
                         {
-                            text = WaterToss.Model.strings.Format(1601678580u, new object[0]);
+                            currentGradeText = WaterToss.Model.strings.Format(1601678580u, new object[0]);
                         }
                         else
                         {
                             if (voucherType == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher)
                             {
-                                text = WaterToss.Model.strings.Format(66526889u, new object[0]);
+                                currentGradeText = WaterToss.Model.strings.Format(66526889u, new object[0]);
                             }
                         }
                         break;
@@ -533,33 +533,33 @@ public class PopupController : Melvezo.Module
                 switch (voucherType)
                 {
                     case WaterToss.GameData.DailyRewardType.AccPlayDay_PlatinumVoucher:
-                        text = WaterToss.Model.strings.Format(4150240417u, new object[0]);
+                        currentGradeText = WaterToss.Model.strings.Format(4150240417u, new object[0]);
                         break;
                     default:
                         if (voucherType == WaterToss.GameData.DailyRewardType.AccPlayDay_GoldVoucher)
                         {
-                            text = WaterToss.Model.strings.Format(1041029225u, new object[0]);
+                            currentGradeText = WaterToss.Model.strings.Format(1041029225u, new object[0]);
                         }
                         else
                         {
                             if (voucherType == WaterToss.GameData.DailyRewardType.AccPlayDay_SilverVoucher)
                             {
-                                text = WaterToss.Model.strings.Format(985718000u, new object[0]);
+                                currentGradeText = WaterToss.Model.strings.Format(985718000u, new object[0]);
                             }
                         }
                         break;
                 }
             }
         }
-        this.voucherCurrentGradeLabel.text = text;
+        this.voucherCurrentGradeLabel.text = currentGradeText;
         // The next-grade text is left empty when the count is nonzero but there is nothing to show
         // for a next grade.
-        string text2 = string.Empty;
+        string nextGradeText = string.Empty;
         if (welcome.ToNextComboCount != 0)
         {
             if (welcome.NextVoucherReward != null)
             {
-                text2 = WaterToss.Model.strings.Format(2512807633u, new object[]
+                nextGradeText = WaterToss.Model.strings.Format(2512807633u, new object[]
                 {
                     welcome.ToNextRequireExp
                 });
@@ -567,9 +567,9 @@ public class PopupController : Melvezo.Module
         }
         else
         {
-            text2 = WaterToss.Model.strings.Format(2513790443u, new object[0]);
+            nextGradeText = WaterToss.Model.strings.Format(2513790443u, new object[0]);
         }
-        this.voucherNextGradeLabel.text = text2;
+        this.voucherNextGradeLabel.text = nextGradeText;
     }
     private void SetDailyComboReward(DailyRewardController.ShowWelcomeMessage welcome)
     {
@@ -633,33 +633,33 @@ public class PopupController : Melvezo.Module
                 {
                     // Stays 0 for an item that is none of the four checked below, so the label
                     // reads "+0".
-                    int num = 0;
+                    int count = 0;
                     if (id == WaterToss.Model.gameData.itemMagnet.id)
                     {
-                        num = dailyReward.item_magnet;
+                        count = dailyReward.item_magnet;
                     }
                     else
                     {
                         if (id == WaterToss.Model.gameData.itemVortex.id)
                         {
-                            num = dailyReward.item_vortex;
+                            count = dailyReward.item_vortex;
                         }
                         else
                         {
                             if (id == WaterToss.Model.gameData.itemTime.id)
                             {
-                                num = dailyReward.item_clock;
+                                count = dailyReward.item_clock;
                             }
                             else
                             {
                                 if (id == WaterToss.Model.gameData.itemStarBonus.id)
                                 {
-                                    num = dailyReward.item_star2X;
+                                    count = dailyReward.item_star2X;
                                 }
                             }
                         }
                     }
-                    label.text = string.Format("{0} +{1}", item.name, num);
+                    label.text = string.Format("{0} +{1}", item.name, count);
                 }
                 else
                 {
@@ -681,10 +681,10 @@ public class PopupController : Melvezo.Module
             case WaterToss.GameData.RewardType.Nana:
             case WaterToss.GameData.RewardType.NanaUnlock:
             {
-                WaterToss.GameData.Nana nana2;
-                if (WaterToss.Model.gameData.dictPlant.TryGetValue(id, out nana2))
+                WaterToss.GameData.Nana nana;
+                if (WaterToss.Model.gameData.dictPlant.TryGetValue(id, out nana))
                 {
-                    label.text = nana2.name;
+                    label.text = nana.name;
                 }
                 break;
             }
@@ -1564,10 +1564,10 @@ public class PopupController : Melvezo.Module
     [Handler]
     private void Handler_AchievementController(AchievementController.AchievementUnlocked unlocked)
     {
-        string text = string.Empty;
-        string text2 = string.Empty;
+        string title = string.Empty;
+        string subTitle = string.Empty;
         string iconName = string.Empty;
-        string text3 = string.Empty;
+        string description = string.Empty;
         WaterToss.Localization.Tag tag = WaterToss.Localization.Tag.Subscript;
         switch (unlocked.rewardType)
         {
@@ -1582,49 +1582,49 @@ public class PopupController : Melvezo.Module
                 // so only empty texts are used.
                 if (item == WaterToss.Model.gameData.itemMagnet)
                 {
-                    text = WaterToss.Model.gameData.itemMagnet.name;
-                    text2 = WaterToss.Model.strings.Format(tag, 1684978514u, new object[0]);
+                    title = WaterToss.Model.gameData.itemMagnet.name;
+                    subTitle = WaterToss.Model.strings.Format(tag, 1684978514u, new object[0]);
                     // SpecialStageValue (166) picks which of two description texts is used.
                     if (WaterToss.Model.gameInfo.currentStage == 166)
                     {
-                        text3 = WaterToss.Model.strings.Format(3206481284u, new object[0]);
+                        description = WaterToss.Model.strings.Format(3206481284u, new object[0]);
                     }
                     else
                     {
-                        text3 = WaterToss.Model.strings.Format(2651668680u, new object[0]);
+                        description = WaterToss.Model.strings.Format(2651668680u, new object[0]);
                     }
                 }
                 else
                 {
                     if (item == WaterToss.Model.gameData.itemVortex)
                     {
-                        text = WaterToss.Model.gameData.itemVortex.name;
-                        text2 = WaterToss.Model.strings.Format(tag, 483542251u, new object[0]);
-                        text3 = WaterToss.Model.strings.Format(2281625573u, new object[0]);
+                        title = WaterToss.Model.gameData.itemVortex.name;
+                        subTitle = WaterToss.Model.strings.Format(tag, 483542251u, new object[0]);
+                        description = WaterToss.Model.strings.Format(2281625573u, new object[0]);
                     }
                     else
                     {
                         if (item == WaterToss.Model.gameData.itemTime)
                         {
-                            text = WaterToss.Model.gameData.itemTime.name;
-                            text2 = WaterToss.Model.strings.Format(tag, 891498137u, new object[0]);
-                            text3 = WaterToss.Model.strings.Format(1738734615u, new object[0]);
+                            title = WaterToss.Model.gameData.itemTime.name;
+                            subTitle = WaterToss.Model.strings.Format(tag, 891498137u, new object[0]);
+                            description = WaterToss.Model.strings.Format(1738734615u, new object[0]);
                         }
                         else
                         {
                             if (item == WaterToss.Model.gameData.itemStarBonus)
                             {
-                                text = WaterToss.Model.gameData.itemStarBonus.name;
-                                text2 = WaterToss.Model.strings.Format(tag, 1234281443u, new object[0]);
-                                text3 = WaterToss.Model.strings.Format(1674681929u, new object[0]);
+                                title = WaterToss.Model.gameData.itemStarBonus.name;
+                                subTitle = WaterToss.Model.strings.Format(tag, 1234281443u, new object[0]);
+                                description = WaterToss.Model.strings.Format(1674681929u, new object[0]);
                             }
                             else
                             {
                                 if (item == WaterToss.Model.gameData.itemBomb)
                                 {
-                                    text = WaterToss.Model.gameData.itemBomb.name;
-                                    text2 = WaterToss.Model.strings.Format(tag, 2155808379u, new object[0]);
-                                    text3 = WaterToss.Model.strings.Format(2998675778u, new object[0]);
+                                    title = WaterToss.Model.gameData.itemBomb.name;
+                                    subTitle = WaterToss.Model.strings.Format(tag, 2155808379u, new object[0]);
+                                    description = WaterToss.Model.strings.Format(2998675778u, new object[0]);
                                 }
                             }
                         }
@@ -1634,13 +1634,13 @@ public class PopupController : Melvezo.Module
             }
             case WaterToss.GameData.RewardType.Collection:
             {
-                text = WaterToss.Model.strings.Format(2221691978u, new object[0]);
-                text2 = WaterToss.Model.strings.Format(tag, 31294603u, new object[0]);
+                title = WaterToss.Model.strings.Format(2221691978u, new object[0]);
+                subTitle = WaterToss.Model.strings.Format(tag, 31294603u, new object[0]);
                 WaterToss.GameData.Collection collection;
                 if (WaterToss.Model.gameData.dictCollection.TryGetValue(unlocked.rewardId, out collection))
                 {
                     iconName = collection.spriteName;
-                    text3 = WaterToss.Model.strings.Format(3722713247u, new object[]
+                    description = WaterToss.Model.strings.Format(3722713247u, new object[]
                     {
                         collection.id,
                         collection.name
@@ -1651,20 +1651,20 @@ public class PopupController : Melvezo.Module
                     // line is appended in both cases.
                     if (collectionInfo == null || collectionInfo.Count < 2)
                     {
-                        text3 += WaterToss.Model.strings.Format(1010131111u, new object[0]);
+                        description += WaterToss.Model.strings.Format(1010131111u, new object[0]);
                     }
                 }
                 break;
             }
             case WaterToss.GameData.RewardType.Nana:
             {
-                text = WaterToss.Model.strings.Format(2176730376u, new object[0]);
-                text2 = WaterToss.Model.strings.Format(tag, 1878049902u, new object[0]);
+                title = WaterToss.Model.strings.Format(2176730376u, new object[0]);
+                subTitle = WaterToss.Model.strings.Format(tag, 1878049902u, new object[0]);
                 WaterToss.GameData.Nana nana;
                 if (WaterToss.Model.gameData.dictPlant.TryGetValue(unlocked.achievement.costume, out nana))
                 {
                     iconName = nana.resourceName;
-                    text3 = WaterToss.Model.strings.Format(664399647u, new object[]
+                    description = WaterToss.Model.strings.Format(664399647u, new object[]
                     {
                         nana.name
                     });
@@ -1673,13 +1673,13 @@ public class PopupController : Melvezo.Module
             }
             case WaterToss.GameData.RewardType.NanaUnlock:
             {
-                text = WaterToss.Model.strings.Format(471481229u, new object[0]);
-                text2 = WaterToss.Model.strings.Format(tag, 1878049902u, new object[0]);
+                title = WaterToss.Model.strings.Format(471481229u, new object[0]);
+                subTitle = WaterToss.Model.strings.Format(tag, 1878049902u, new object[0]);
                 WaterToss.GameData.Nana nana;
                 if (WaterToss.Model.gameData.dictPlant.TryGetValue(unlocked.achievement.costumeUnlock, out nana))
                 {
                     iconName = nana.resourceName;
-                    text3 = WaterToss.Model.strings.Format(1373649722u, new object[]
+                    description = WaterToss.Model.strings.Format(1373649722u, new object[]
                     {
                         nana.name
                     });
@@ -1688,13 +1688,13 @@ public class PopupController : Melvezo.Module
             }
             case WaterToss.GameData.RewardType.Stamp:
             {
-                text = WaterToss.Model.strings.Format(1624578130u, new object[0]);
-                text2 = WaterToss.Model.strings.Format(tag, 2751900984u, new object[0]);
+                title = WaterToss.Model.strings.Format(1624578130u, new object[0]);
+                subTitle = WaterToss.Model.strings.Format(tag, 2751900984u, new object[0]);
                 // Find returns null when no city matches, and then the description stays empty.
                 WaterToss.GameData.City city = WaterToss.Model.gameData.cityList.Find((WaterToss.GameData.City candidate) => candidate.stage == unlocked.rewardId);
                 if (city != null)
                 {
-                    text3 += WaterToss.Model.strings.Format(2023944923u, new object[]
+                    description += WaterToss.Model.strings.Format(2023944923u, new object[]
                     {
                         city.name
                     });
@@ -1704,13 +1704,13 @@ public class PopupController : Melvezo.Module
         }
         PopupController.RewardPopupMessage rewardMessage = new PopupController.RewardPopupMessage
         {
-            Description = text3,
+            Description = description,
             Type = PopupController.PopupType.Reward,
             Sender = unlocked,
             RewardType = unlocked.rewardType,
             RewardId = unlocked.rewardId,
-            Title = text,
-            SubTitle = text2,
+            Title = title,
+            SubTitle = subTitle,
             IconName = iconName
         };
         this.popupQueue.Enqueue(rewardMessage);
@@ -1752,8 +1752,8 @@ public class PopupController : Melvezo.Module
     [Handler]
     private void Handler_DailyRewardController(DailyRewardController.ShowDailyRewardPopup message)
     {
-        string text = string.Empty;
-        string text2 = string.Empty;
+        string title = string.Empty;
+        string subTitle = string.Empty;
         string iconName = string.Empty;
         // The message's own text is the default. Only a costume that is found replaces it.
         string description = message.Message;
@@ -1762,8 +1762,8 @@ public class PopupController : Melvezo.Module
         {
             case WaterToss.GameData.RewardType.Nana:
             {
-                text = WaterToss.Model.strings.Format(2176730376u, new object[0]);
-                text2 = WaterToss.Model.strings.Format(tag, 572528619u, new object[0]);
+                title = WaterToss.Model.strings.Format(2176730376u, new object[0]);
+                subTitle = WaterToss.Model.strings.Format(tag, 572528619u, new object[0]);
                 WaterToss.GameData.Nana nana;
                 if (WaterToss.Model.gameData.dictPlant.TryGetValue(message.RewardId, out nana))
                 {
@@ -1776,13 +1776,13 @@ public class PopupController : Melvezo.Module
                 break;
             }
             case WaterToss.GameData.RewardType.Mileage:
-                text = WaterToss.Model.strings.Format(2647967174u, new object[0]);
-                text2 = WaterToss.Model.strings.Format(tag, 3003121653u, new object[0]);
+                title = WaterToss.Model.strings.Format(2647967174u, new object[0]);
+                subTitle = WaterToss.Model.strings.Format(tag, 3003121653u, new object[0]);
                 break;
             case WaterToss.GameData.RewardType.Collection:
             {
-                text = WaterToss.Model.strings.Format(2221691978u, new object[0]);
-                text2 = WaterToss.Model.strings.Format(tag, 31294603u, new object[0]);
+                title = WaterToss.Model.strings.Format(2221691978u, new object[0]);
+                subTitle = WaterToss.Model.strings.Format(tag, 31294603u, new object[0]);
                 WaterToss.GameData.Collection collection;
                 if (WaterToss.Model.gameData.dictCollection.TryGetValue(message.RewardId, out collection))
                 {
@@ -1798,8 +1798,8 @@ public class PopupController : Melvezo.Module
             Sender = message,
             RewardType = message.Type,
             RewardId = message.RewardId,
-            Title = text,
-            SubTitle = text2,
+            Title = title,
+            SubTitle = subTitle,
             IconName = iconName
         };
         this.popupQueue.Enqueue(item);
