@@ -183,15 +183,15 @@ namespace Melvezo
         {
             // For an odd width the middle column stays in place. Example: width 5 swaps columns
             // 0-4 and 1-3.
-            int num = width / 2;
+            int half = width / 2;
             for (int i = 0; i < height; i++)
             {
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < half; j++)
                 {
-                    int num2 = width - 1 - j;
+                    int mirrored = width - 1 - j;
                     T val = this[j, i];
-                    this[j, i] = this[num2, i];
-                    this[num2, i] = val;
+                    this[j, i] = this[mirrored, i];
+                    this[mirrored, i] = val;
                 }
             }
         }
@@ -199,15 +199,15 @@ namespace Melvezo
         public void FlipY()
         {
             // For an odd height the middle row stays in place.
-            int num = height / 2;
-            for (int i = 0; i < num; i++)
+            int half = height / 2;
+            for (int i = 0; i < half; i++)
             {
-                int num2 = height - 1 - i;
+                int mirrored = height - 1 - i;
                 for (int j = 0; j < width; j++)
                 {
                     T val = this[j, i];
-                    this[j, i] = this[j, num2];
-                    this[j, num2] = val;
+                    this[j, i] = this[j, mirrored];
+                    this[j, mirrored] = val;
                 }
             }
         }
