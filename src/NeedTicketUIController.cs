@@ -407,7 +407,7 @@ public class NeedTicketUIController : SlidingPanelUIController
 		DateTime currentTime = m_elapsedTimeForTimer;
 		TimeSpan offsetTime = MapController.PermitWaitingTime;
 		// At most three friends are used, one per slot.
-		int friendListCount = Mathf.Min(m_friendList.Count, 3);
+		int friendListCount = Mathf.Min(m_friendList.Count, permitCount);
 
 		// The wait starts at permitCount times the wait and shrinks by one wait each pass. Because
 		// the loop runs from index 2 down, slot i opens at received + (i + 1) × wait. With a 4h
