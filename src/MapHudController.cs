@@ -226,7 +226,7 @@ public partial class MapHudController : Module {
 
 	#region Event Handlers
 	//! UIELayerManager 가 켜지거나 꺼짐.
-	[Melvezo.Handler((object) "Map")]
+	[Melvezo.Handler("Map")]
 	public void Handler_UIELayerManager_Enabled(UIELayerManager.Showed ptMessage)
 	{
 		// Hiding the map does nothing here. Showing it refreshes hearts, money, messages and

@@ -248,7 +248,7 @@ public static class MapPath
 				// Each insert takes 1/(remaining pieces) of the span still left, so the pieces
 				// come out even; the index moves onto the new point and the span is recomputed
 				// because the point count grew.
-				spline.AddPoint(((float)1.0f / (float)(addPointCount - i)) * (SplineLengthPer01_To - SplineLengthPer01_From) + SplineLengthPer01_From);
+				spline.AddPoint((1.0f / (addPointCount - i)) * (SplineLengthPer01_To - SplineLengthPer01_From) + SplineLengthPer01_From);
 				pointIndex += 1;
 				SplineLengthPer01_From = (float)pointIndex / (float)(spline.GetPointCount() - 1);
 				SplineLengthPer01_To = (float)(pointIndex + 1) / (float)(spline.GetPointCount() - 1);

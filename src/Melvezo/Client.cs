@@ -639,7 +639,7 @@ namespace Melvezo
         public HandlerAttribute() : this(null, 3000) {}
         public HandlerAttribute(object name) : this(name, 3000) {}
         public HandlerAttribute(HandlerPriority priority) : this(null, (int)priority) {}
-        public HandlerAttribute(int priority) : this(null, (int)priority) {}
+        public HandlerAttribute(int priority) : this(null, priority) {}
         public HandlerAttribute(object name, HandlerPriority priority) : this(name, (int)priority) {}
 
         public HandlerAttribute(object name, int priority)
