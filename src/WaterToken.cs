@@ -783,14 +783,14 @@ public class WaterToken : MonoBehaviour
          // "Right" counts toward self or other assist. These counters drive the ring push in
          // HandleRingAssist.
          if (t.affected == FluidAffected.Torrus && containsN) {
-            TokenInfo hack = tokenInfos.Find ((info) => info.token == t);
+            TokenInfo tokenInfo = tokenInfos.Find ((info) => info.token == t);
 
             if (area.name.Contains ("Left")) {
-               hack.selfAssistCount++;
-               HandleRingAssist (hack, area, true, false);
+               tokenInfo.selfAssistCount++;
+               HandleRingAssist (tokenInfo, area, true, false);
             } else if (area.name.Contains ("Right")) {
-               hack.otherAssistCount++;
-               HandleRingAssist (hack, area, true, true);
+               tokenInfo.otherAssistCount++;
+               HandleRingAssist (tokenInfo, area, true, true);
             }
          }
       }
@@ -830,14 +830,12 @@ public class WaterToken : MonoBehaviour
 
          if (area != null) {
             if (t.affected == FluidAffected.Torrus && containsN) {
-               TokenInfo hack = tokenInfos.Find ((info) => info.token == t);
-
                if (area.name.Contains ("Left")) {
                   infoToRemove.selfAssistCount--;
-                  HandleRingAssist (hack, area, false, false);
+                  HandleRingAssist (infoToRemove, area, false, false);
                } else if (area.name.Contains ("Right")) {
                   infoToRemove.otherAssistCount--;
-                  HandleRingAssist (hack, area, false, true);
+                  HandleRingAssist (infoToRemove, area, false, true);
                }
             }
          }
