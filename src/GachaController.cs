@@ -105,9 +105,7 @@ public class GachaController : Melvezo.Module
         if (type == "collection")
         {
             int collectionId = System.Convert.ToInt32(id);
-            CollectionInfo prev;
-            gameInfo.collections.TryGetValue(collectionId, out prev);
-            gameInfo.AddOrUpdate(collectionId, new CollectionInfo((prev != null ? prev.Count : 0) + count));
+            gameInfo.AddCollection(collectionId, count);
             GameData.Collection collection;
             if (Model.gameData.dictCollection.TryGetValue(collectionId, out collection))
                 GameSystem.Dispatch(new WaterTank.CollectionAchieved { collection = collection });

@@ -663,9 +663,7 @@ public class WaterTank
 			Model.gameData.dictCollection.TryGetValue(token.collectionID, out collection))
 		{
 			// Stored before the message goes out, as the daily reward does: one more, or 1 when new.
-			GameInfo.CollectionInfo prev;
-			Model.gameInfo.collections.TryGetValue(token.collectionID, out prev);
-			Model.gameInfo.AddOrUpdate(token.collectionID, new GameInfo.CollectionInfo((prev != null ? prev.Count : 0) + 1));
+			Model.gameInfo.AddCollection(token.collectionID, 1);
 			GameSystem.Dispatch(new CollectionAchieved() { collection = collection }, null, token);
 		}
 	}

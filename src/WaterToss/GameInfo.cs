@@ -244,6 +244,16 @@ namespace WaterToss
             UpdateAchievements();
         }
 
+        /// <summary>
+        /// Raises the collection's count by count; a collection not held yet starts at count.
+        /// </summary>
+        public void AddCollection(int collectionId, int count)
+        {
+            CollectionInfo prev;
+            _collections.TryGetValue(collectionId, out prev);
+            AddOrUpdate(collectionId, new CollectionInfo((prev != null ? prev.Count : 0) + count));
+        }
+
         public void AddOrUpdate(int achievementId, AchievementInfo info)
         {
             _achievements.AddOrUpdate(achievementId, info);
