@@ -661,6 +661,12 @@ public static class GameServer
 		return Rows(table, key);
 	}
 
+	// The data table's voucher rows of that type, in the table's order.
+	static List<Dictionary<string, object>> Vouchers(string type)
+	{
+		return TableRows("voucher").Where(v => (string)v["type"] == type).ToList();
+	}
+
 	// A number of the data table, which holds them as text; an empty one is 0.
 	static int TableInt(Dictionary<string, object> row, string key)
 	{
@@ -671,7 +677,7 @@ public static class GameServer
 	// The daily combo row of that many days in a row (the last row once past it), as the device picks it.
 	static int DailyComboMileage(int combo)
 	{
-		var rows = TableRows("voucher").Where(v => (string)v["type"] == "DailyCombo").ToList();
+		var rows = Vouchers("DailyCombo");
 		if (rows.Count == 0)
 			return 0;
 		var row = combo <= TableInt(rows[rows.Count - 1], "days") ? rows.Find(v => TableInt(v, "days") == combo) : rows[rows.Count - 1];
@@ -681,9 +687,9 @@ public static class GameServer
 	// On the day a voucher falls due, the best tier whose condition the score meets, as the device picks it.
 	static int VoucherMileage(int playDays, int score)
 	{
-		var platinum = TableRows("voucher").Where(v => (string)v["type"] == "AccPlayDay_PlatinumVoucher").ToList();
-		var gold = TableRows("voucher").Where(v => (string)v["type"] == "AccPlayDay_GoldVoucher").ToList();
-		var silver = TableRows("voucher").Where(v => (string)v["type"] == "AccPlayDay_SilverVoucher").ToList();
+		var platinum = Vouchers("AccPlayDay_PlatinumVoucher");
+		var gold = Vouchers("AccPlayDay_GoldVoucher");
+		var silver = Vouchers("AccPlayDay_SilverVoucher");
 		int i = platinum.FindIndex(v => playDays <= TableInt(v, "days"));
 		if (i < 0 || TableInt(platinum[i], "days") != playDays)
 			return 0;
