@@ -121,9 +121,6 @@ public static class Program
 		foreach (var setting in hostSettings)
 			Environment.SetEnvironmentVariable(setting.Key, devices[name].ContainsKey(setting.Key) ? devices[name][setting.Key] : setting.Value);
 		Application.Quit();
-		// The quit unregistered the modules; an update loop takes them off the list.
-		GameSystem.RegisterModule(new Purge());
-		GameSystem.Update();
 		return Restart(Path.Combine(dataRoot, "player-" + name));
 	}
 
