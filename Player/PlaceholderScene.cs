@@ -642,7 +642,7 @@ public static class PlaceholderScene
 			|| type == typeof(UIInput) || typeof(UIProgressBar).IsAssignableFrom(type)) && target.GetComponent<Collider>() == null)
 			target.AddComponent<BoxCollider>();
 		// The code reads a toggle's checkmark (UIToggle.activeSprite).
-		if (type == typeof(UIToggle) && component.GetComponent<UIToggle>().activeSprite == null)
+		if (type == typeof(UIToggle) && ((UIToggle)component).activeSprite == null)
 		{
 			GameObject checkmark = new GameObject("Checkmark");
 			checkmark.transform.SetParent(target.transform, false);
