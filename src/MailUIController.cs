@@ -463,7 +463,7 @@ public class MailUIController : SlidingPanelUIController {
 				person = people[i];
 				if (person != null) {
 					friend = userInfo.FindFriend(person.Id) != null;
-					if (!friend && !userInfo.Profile.ignoredFriendList.Contains(person.Id)) {
+					if (friend || !userInfo.Profile.ignoredFriendList.Contains(person.Id)) {
 						break;
 					}
 				}

@@ -287,7 +287,8 @@ namespace WaterToss.Tests
 		{
 			string myDevice = NewDevice();
 			string me = Start(myDevice);
-			string other = Start(NewDevice());
+			string otherDevice = NewDevice();
+			string other = Start(otherDevice);
 			GameServer.Call("SendHearts", new Dictionary<string, object> { { "ReceiverIds", new List<object> { me } } });
 			OpenMailBox(myDevice);
 			int hearts = Model.gameInfo.heartAmount;
@@ -309,6 +310,21 @@ namespace WaterToss.Tests
 			Assert.Equal(hearts + 1, Model.gameInfo.heartAmount);
 			Assert.Empty(Model.userInfo.Mails);
 			Assert.Contains(other, Friends(me));
+
+			// A heart from a friend: the prompt offers a heart back, and accepting sends it.
+			Start(otherDevice);
+			GameServer.Call("SendHearts", new Dictionary<string, object> { { "ReceiverIds", new List<object> { me } } });
+			OpenMailBox(myDevice);
+			Program.Wait(0.5f);
+			Assert.True(UICamera.Click(CellButton<WaterToss.UITicketListCustomCell>(c => c.mail.Sender, other, "Select_Toggle").gameObject));
+			Program.Wait(0.2f);
+			Click("TicketUI_Panel/Accept_Button");
+			ClosePopup(witness.Last<MailUIController.IsTakeMessagesPopup>(), true);
+			Assert.True(witness.Last<MailUIController.TicketAutoResponsePopup>().friend);
+			ClosePopup(witness.Last<MailUIController.TicketAutoResponsePopup>(), true);
+			Game.WaitFor(() => witness.Last<ParseController.MessagesUsed>() != null);
+			OpenMailBox(otherDevice);
+			Assert.Equal(me, Model.userInfo.Mails[0].Sender.Id);
 		}
 
 		[Fact]
