@@ -131,7 +131,8 @@ namespace Melvezo
         /// <summary>
         /// Handlers for the message's name run first, in priority order. Unnamed handlers run only
         /// if no named handler returned true. The return value says whether any handler was found,
-        /// not whether one consumed the message.
+        /// not whether one consumed the message. Each list is copied first, so a handler may
+        /// register or unregister handlers of this type while it runs.
         /// </summary>
         public bool Handle(MessageBase message)
         {
@@ -146,7 +147,7 @@ namespace Melvezo
                 var infoes = nameToHandlerInfoes.GetOrDefault(message.First);
                 if(infoes != null)
                 {
-                    foreach(var info in infoes)
+                    foreach(var info in infoes.ToArray())
                     {
                         hasHandlers = true;
                         handled = info.Handle(castedMessage);
@@ -159,7 +160,7 @@ namespace Melvezo
             // A true result from a named handler also skips every unnamed handler.
             if(handled == false)
             {
-                foreach(var info in generalHandlerInfoes)
+                foreach(var info in generalHandlerInfoes.ToArray())
                 {
                     hasHandlers = true;
                     handled = info.Handle(castedMessage);

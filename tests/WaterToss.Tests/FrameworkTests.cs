@@ -43,6 +43,15 @@ namespace WaterToss.Tests
 				GameSystem.dispatcher.Register(typeof(Ping), "B", (System.Action<Ping>)(m => listener.calls.Add("B")));
 				GameSystem.Dispatch(new Ping(), "B");
 				Assert.Equal(new[] { "B", "unnamed" }, listener.calls);
+
+				// A handler may unregister itself while the message is dispatched; the rest still run.
+				listener.calls.Clear();
+				System.Action<Ping> once = null;
+				once = m => { listener.calls.Add("once"); GameSystem.dispatcher.Unregister(typeof(Ping), "B", once, HandlerPriority.Early); };
+				GameSystem.dispatcher.Register(typeof(Ping), "B", once, HandlerPriority.Early);
+				GameSystem.Dispatch(new Ping(), "B");
+				GameSystem.Dispatch(new Ping(), "B");
+				Assert.Equal(new[] { "once", "B", "unnamed", "B", "unnamed" }, listener.calls);
 			}
 			finally
 			{
