@@ -156,8 +156,8 @@ public class Person
         }
 
         Dictionary<string, object> pms = parseObject.GetOrDefault<Dictionary<string, object>>("MaxStage");
-        // Throws if the MaxStage dictionary is missing or has no "Stage" key.
-        MaxStage = Convert.ToInt32(pms["Stage"]);
+        // A record without the MaxStage dictionary or its "Stage" key counts as stage 0.
+        MaxStage = pms == null ? 0 : Convert.ToInt32(pms.GetOrDefault("Stage"));
         DefaultName = parseObject.GetOrDefault<string>("Name");
 
         string previousProfileUrl = ProfileUrl;
