@@ -37,7 +37,7 @@ namespace WaterToss
         {
             get
             {
-                return mail.Sender;
+                return mail == null ? null : mail.Sender;
             }
         }
 
@@ -48,10 +48,9 @@ namespace WaterToss
                 bool tempFlag = true;
                 return heartToggler.value == tempFlag;
             }
-            // The setter ignores the assigned value and always clears the toggle.
             set
             {
-                heartToggler.value = false;
+                heartToggler.value = value;
             }
         }
         #endregion
@@ -142,8 +141,7 @@ namespace WaterToss
 
         protected override void StartLoadImage()
         {
-            // A mail with no person, or a null mail, throws in HeartPerson; a null person shows
-            // the NoImage texture.
+            // A null mail, or a mail with no person, shows the NoImage texture.
             if (HeartPerson == null)
             {
                 SetTextureForce(Melvezo.Repository.Find<Texture2D>("NoImage"));
