@@ -284,8 +284,9 @@ public class PopupController : Melvezo.Module
         }
         else
         {
-            // Opens at most one popup per frame, and only after the previous one has fully closed.
-            if (!this.isPopupOpen && this.popupQueue.Count > 0)
+            // Opens at most one popup per frame, and only after the previous one has fully closed,
+            // its closing tween included.
+            if (!this.isPopupOpen && !this.isTweening && this.popupQueue.Count > 0)
             {
                 this.OpenPopup(this.popupQueue.Dequeue());
             }

@@ -159,6 +159,15 @@ namespace WaterToss.Tests
 				Program.Execute("click Popup_Panel/Ok_Button");
 				Program.Wait(1f);
 				Assert.Equal(new object[] { "First", "Second" }, witness.closed.ToArray());
+
+				// Closed from outside with another waiting: the next opens once the first has closed.
+				GameSystem.Dispatch(new PopupController.NetworkFailed(), "Third", null);
+				GameSystem.Dispatch(new PopupController.NotLoggedIn(), "Fourth", null);
+				Program.Wait(1f);
+				GameSystem.Dispatch(new PopupController.ClosePopupFromOutside());
+				Program.Wait(1f);
+				Assert.Equal(new object[] { "First", "Second", "Third" }, witness.closed.ToArray());
+				Assert.True(popups.IsPopupOpen());
 			}
 			finally
 			{
