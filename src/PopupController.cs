@@ -402,9 +402,9 @@ public class PopupController : Melvezo.Module
         this.getDescriptionLabel.cachedGameObject.SetActive(true);
         this.getDescriptionLabel.text = message.Description;
         WaterToss.GameData.RewardType rewardType = message.RewardType;
-        // The generic item sprite is shown for NONE, Mileage and Cash. Mileage and Cash get fixed
-        // icon names below.
-        this.getItemSprite.cachedGameObject.SetActive(rewardType == WaterToss.GameData.RewardType.NONE || rewardType == WaterToss.GameData.RewardType.Mileage || rewardType == WaterToss.GameData.RewardType.Cash);
+        // The generic item sprite is shown for Item, NONE, Mileage and Cash. Mileage and Cash get
+        // fixed icon names below.
+        this.getItemSprite.cachedGameObject.SetActive(rewardType == WaterToss.GameData.RewardType.Item || rewardType == WaterToss.GameData.RewardType.NONE || rewardType == WaterToss.GameData.RewardType.Mileage || rewardType == WaterToss.GameData.RewardType.Cash);
         this.getCollectionSprite.cachedGameObject.SetActive(rewardType == WaterToss.GameData.RewardType.Collection);
         this.getCostumeTexture.cachedGameObject.SetActive(rewardType == WaterToss.GameData.RewardType.Nana || rewardType == WaterToss.GameData.RewardType.NanaUnlock);
         this.getStampSprite.cachedGameObject.SetActive(rewardType == WaterToss.GameData.RewardType.Stamp);

@@ -120,6 +120,15 @@ namespace WaterToss.Tests
 			Assert.True(Model.gameInfo.achievements.ContainsKey(goal.id));
 			Assert.Equal(mileage + goal.mileage, Model.gameInfo.mileage);
 			Game.WaitFor(() => witness.seen.Exists(m => m is PopupController.OpenedPopupMessage && ((PopupController.OpenedPopupMessage)m).Message.Sender is AchievementController.AchievementUnlocked));
+			// An item reward shows the item's icon.
+			GameSystem.Dispatch(new PopupController.ClosePopupFromOutside { ClearQueue = true });
+			Program.Wait(1f);
+			var magnet = new AchievementController.AchievementUnlocked { achievement = new Achievement { item = Model.gameData.itemMagnet.id }, rewardId = Model.gameData.itemMagnet.id };
+			GameSystem.Dispatch(magnet);
+			Game.WaitFor(() => witness.seen.Exists(m => m is PopupController.OpenedPopupMessage && ((PopupController.OpenedPopupMessage)m).Message.Sender == magnet));
+			UISprite icon = GameObjectEx.Find(false, "UIRoot", "Popup_Panel", "GetPopup_Window", "Get_Item_Sprite").GetComponent<UISprite>();
+			Assert.True(icon.gameObject.activeSelf);
+			Assert.Equal(Model.gameData.itemMagnet.spriteName, icon.spriteName);
 
 			// Without Facebook the progress goes up with the login's sync.
 			GameSystem.Dispatch(new LoginController.RequestLogin());
